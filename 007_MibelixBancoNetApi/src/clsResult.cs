@@ -1,0 +1,7 @@
+namespace Mibelix.Banco.NetApi
+{
+    public class clsResult
+    {
+        public clsResult() { }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+
+namespace Mibelix.Banco.ChipcardVerwaltung
+{
+   /// <summary>
+   /// Values are not contiguous; code comparing or storing these must use the explicit numbers.
+   /// </summary>
+   public enum ePrgModus
+   {
+      Normal = 0,
+      InitChip = 2,
+      Chip = 4, 
+      ChangePIN = 6,
+      EntsperrenPIN = 7,
+      AskPIN = 8
+   }
+}

@@ -1,0 +1,115 @@
+using System;
+
+namespace Mibelix.Banco.Comm
+{
+   /// <summary>
+   /// Undefined is 0, so a default-initialized result is neither Success nor Error until set
+   /// explicitly.
+   /// </summary>
+   public enum mibelixCommResult
+   {
+      Undefined = 0,
+      Success   = 1,
+      Error     = 2,
+   }
+
+  /// <summary>
+  /// Members after AICHK take consecutive values, so inserting or reordering shifts every later
+  /// identifier's number.
+  /// </summary>
+  public enum mibelixCommKennungen
+  {
+      AICHK = 0,  // Checkvon User Kundennummer und Password nach einer Verschlüsselung mit     symmetrischen Schlüssel
+      AIDAT,      // eigentliche Datenübertragung ()
+      AIDSG,      // DSG
+      AIERR,
+      AIGET,      // ListOfDownload(kundeNr , CommModus.CheckNew)
+      AILIZ,      // liznr und cpuid zur Freischaltung der Software und Info ob ein Update zur
+                  // Verfügung steht
+      AINEW,      // Kundendaten an alfaBank
+      AIOLD,      // User mit alter Registriernummer vorhanden
+      AIPAY,      // Check auf Bezahlung
+      AIPDT,
+      AIPIC,      // aktuelles Banklogo
+      AIRMG,
+      AISTP,      // Übertragungsstop
+      AIUSR,      // KundenLogin
+      AIWPK,      // WerkPaket
+
+      AKCHK,      // Checkvon User Kundennummer und Password nach einer Verschlüsselung mit     symmetrischen Schlüssel
+      AKDAT,      // eigentliche Datenübertragung ()
+      AKPDT,
+      AKPIC,
+      AKSPT,      // Übertragungsstop
+   }
+  /// <summary>
+  /// Only None is pinned to 0; the other modes number by position, so the order must stay fixed if
+  /// the numbers cross the wire.
+  /// </summary>
+  public  enum mibelixCommModus
+   {
+      None = 0,
+      SendUserData,  // ‡bergebenen User an Bank schicken [ user ]
+      GetNew,       // nach neuen Updateinfos anfragen [ Dateityp ]
+      GetFile,   // Datei von Bank holen [ Dateityp , Typ , Version ]
+      GetDate,     // zurzeit Version verwenden [ Dateityp, Typ ]
+      CheckUser,     // User in Bank prfen [  user ]
+      Pay,           // Bezahlung prfen [ ]
+      CheckNew,      // Picture und UpdateListe ermitteln
+      ChangeUser,    // Alter Benutzer vorhanden
+      PayData ,      // testweise Userdaten übertragen
+      RegData ,      // Date rfr Kundenregistrierung holen
+      WPK ,          // WerkPaket holen, gibt es ein neues WPK [WPK_Name,WPK_Version]
+      NewWPK ,       // neues WPK [WPK_Name,WPK_Version, WPK_Msg]
+      TGA ,          // testweise Userdaten übertragen
+      FGA,           // fertige Registrierung übertragen
+      GetAllWPK,
+      SendLog,
+      PWD,           // Kundenpaswoert beantragen
+      Support,
+      DSG,
+      Message,
+      SysInfo,
+   }
+   /// <summary>
+   /// Values are explicit and not contiguous; EbicsModul is negative and NewInstall sits between
+   /// Blocked and RegBasis by value, not by position.
+   /// </summary>
+   public enum mibelixCommState
+   {
+      NotStarted = 0,
+      TestStarted = 1,
+      TestOver= 2,
+      Payed = 3,
+      Blocked = 4,
+
+      RegBasis = 10,
+      RegEasy  = 15,
+      RegSpezial = 20,
+      RegProfi = 30,
+      RegBusiness = 35,
+      EbicsModul = -1,
+      NewInstall = 5,
+   }
+   /// <summary>
+   /// Success is 10 and distinct from NoError at 0, so callers testing for success must say which
+   /// of the two they mean.
+   /// </summary>
+   public enum mibelixCommFehler
+   {
+      NoError   = 0,
+      NoConnection = 1,
+      Other     = 2,
+      NoBankLicence = 3,
+      NotRegistered = 4,
+      KundeNotFound = 5,
+      KundeExists    = 6,
+      NotPayed = 7,
+      Disconnect = 8,
+      Success = 10,
+      KundeOldVersion = 20,
+      AktieNichtGefunden = 30,
+      Critical = 999,
+      KundeNichtFreigeschaltet = 9041,
+   }
+}

@@ -1,0 +1,17 @@
+using Mibelix.Gardafen.Controls.Charts.ItemContainers;
+using System.Runtime.InteropServices;
+
+namespace Mibelix.Banco.Controls.Charts.Interfaces;
+
+/// <summary>
+/// IDispatch-only; late-bound COM callers resolve these members by name, so keep names stable.
+/// </summary>
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+public interface IDataContainerNettoBruttoNetto
+{
+    string ChartTitel { get; set; }
+    DataItemYear createYear(int year);
+    void addYear(DataItemYear year);
+    void createRandom(int startYear, int count);
+
+}

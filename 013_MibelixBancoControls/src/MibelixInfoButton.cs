@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// An 18 by 18 information icon with a hand cursor. Errors while loading the icon are swallowed
+    /// and leave it empty.
+    /// </summary>
+    public class MibelixInfoButton : System.Windows.Controls.Image
+    {
+        public MibelixInfoButton()
+        {
+            try
+            {
+                Height = AldaTraettings.BUTTON_HEIGHT_INFO;
+                Width = AldaTraettings.BUTTON_HEIGHT_INFO;
+                Uri uri = new Uri("/AldaTra;component/Resources/Info.png", UriKind.Relative);
+                BitmapImage bi = new BitmapImage(uri);
+                this.Source = bi;
+                this.Cursor = Cursors.Hand;
+            }
+            catch 
+            {
+                
+            }
+        }
+
+
+
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows.Controls;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// List view with the shared font that takes part in tab navigation.
+    /// </summary>
+    public class MibelixListView : ListView
+    {
+        public MibelixListView()
+        {
+            try
+            {
+                FontSize = AldaTraettings.FONT_SIZE;
+                FontFamily = AldaTraettings.FONT_FAMILY;
+                IsTabStop = true;
+            }
+            catch
+            {
+            }
+        }
+
+      
+    }
+}

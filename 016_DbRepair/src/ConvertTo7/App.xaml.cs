@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace ConvertTo7
+{
+    /// <summary>
+    /// Interaktionslogik für App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+using Mibelix.Banco.Option;
+
+namespace Mibelix.Banco.Login
+{
+    public static class Global
+    {
+        /// <summary>
+        /// Shared images and owner window for the login dialogs, set elsewhere before use.
+        /// </summary>
+        public static Procs.MibelixImages Images;
+        public static Window Owner;
+    }
+}

@@ -1,0 +1,56 @@
+namespace Mibelix.Banco.Hbci
+{
+    /// <summary>
+    /// HBCI-Status des Benutzers.
+    /// </summary>
+    public enum MibelixHbciStatus
+    {
+        /// <summary>
+        /// The first member has the value 0, so it is the default of an unset field of this type.
+        /// </summary>
+        Disconnect,
+        Connect,
+        Unsent,
+        Sent,
+        Error,
+        Warning,
+        Success
+    }
+
+
+    /// <summary>
+    /// Auftragstyp.
+    /// </summary>
+    public enum MibelixAuftragsTyp
+    {
+        Abruf,
+        Anonym,
+        DialogEnde,
+        DialogInit,
+        IPStatus,
+        SPA,
+        Transaktion
+    }
+
+    /// <summary>
+    /// Dialogtypen.
+    /// </summary>
+    public enum MibelixDialogTyp
+    {
+        /// <summary>
+        /// None, with the value 0, is the default of an unset dialog type field.
+        /// </summary>
+        None,
+        Anonym,
+        BankKeys,
+        BankKeysLength,
+        Parameter,
+        Protokoll,
+        SchluessenSperren,
+        Standard,
+        Sync,
+        SendKeys,
+        TAN,
+        TanMediumBez,
+    }
+}

@@ -1,0 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace Mibelix.Banco.Wizard
+{
+}

@@ -1,0 +1,11 @@
+using System.Net;
+
+namespace Mibelix.Banco.Sockets
+{
+    public class StateObject
+    {
+        public HttpWebRequest HttpWebRequest { get; set; }
+        public byte[] PostData { get; set; }
+
+    }
+}
