@@ -1,0 +1,32 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    /// <summary>
+    /// Der Start des Hauptprogramms: App.Main zeigt images/splashscreen.png und öffnet über StartupUri
+    /// das MainWindow. WPF läuft unter Mono nicht, daher werden die kompilierten Ressourcen geprüft.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void HauptprogrammEnthaeltSplashUndMainWindow()
+        {
+            Assembly exe = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MIBELIXBanCo10.exe"));
+            var namen = new List<string>();
+            using (Stream s = exe.GetManifestResourceStream("MIBELIXBanCo10.g.resources"))
+            using (var reader = new ResourceReader(s))
+                foreach (DictionaryEntry e in reader)
+                    namen.Add((string)e.Key);
+            Assert.Contains("images/splashscreen.png", namen);
+            // StartupUri="MainWindow.xaml" gilt relativ zu App.xaml (src/).
+            Assert.Contains("src/app.baml", namen);
+            Assert.Contains("src/mainwindow.baml", namen);
+        }
+    }
+}
