@@ -24,9 +24,8 @@ namespace Mibelix.Tests
                 foreach (DictionaryEntry e in reader)
                     namen.Add((string)e.Key);
             Assert.Contains("images/splashscreen.png", namen);
-            // StartupUri="MainWindow.xaml" gilt relativ zu App.xaml (src/).
-            Assert.Contains("src/app.baml", namen);
-            Assert.Contains("src/mainwindow.baml", namen);
+            Assert.Contains("app.baml", namen);
+            Assert.Contains("mainwindow.baml", namen);
         }
     }
 }
