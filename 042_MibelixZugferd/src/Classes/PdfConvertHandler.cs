@@ -111,12 +111,13 @@ namespace Mibelix.Zugferd.Classes
 
 
                 iTextSharp.text.pdf.PdfDictionary catalog = reader.Catalog;
-                iTextSharp.text.pdf.PdfDictionary names = catalog.GetAsDict(iTextSharp.text.pdf.PdfName.NAMES);
+                iTextSharp.text.pdf.PdfDictionary names = catalog.GetAsDict(iTextSharp.text.pdf.PdfName.Names);
                 // The change is written through the temporary stamper opened on the same reader;
                 // the rewritten file is then reopened for the real attachment pass.
-                names.Remove(iTextSharp.text.pdf.PdfName.EMBEDDEDFILES);
+                names.Remove(iTextSharp.text.pdf.PdfName.Embeddedfiles);
 
                 temp_stamper.Close();
+                fs_temp.Close(); // iTextSharp.LGPLv2.Core: PdfStamper.Close schließt den Ausgabestream nicht
                 reader.Close();
                 System.IO.File.Delete(_workFilename);
                 System.IO.File.Move(newPdfFilename, _workFilename);
@@ -156,7 +157,7 @@ namespace Mibelix.Zugferd.Classes
             iTextSharp.text.pdf.PdfDictionary embeddedFiles = null;
             iTextSharp.text.pdf.PdfDictionary fileArrayElement = null;
             iTextSharp.text.pdf.PdfDictionary efDictionary = null;
-            iTextSharp.text.pdf.PRStream fileStream = null;
+            iTextSharp.text.pdf.PrStream fileStream = null;
             FileContent fileContentAux = null;
             List<FileContent> fileContent = null;
 
@@ -164,15 +165,15 @@ namespace Mibelix.Zugferd.Classes
 
             fileContent = new List<FileContent>();
 
-            names = (iTextSharp.text.pdf.PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(catalog.Get(iTextSharp.text.pdf.PdfName.NAMES));
+            names = (iTextSharp.text.pdf.PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(catalog.Get(iTextSharp.text.pdf.PdfName.Names));
 
             if (names != null)
             {
-                embeddedFiles = (iTextSharp.text.pdf.PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(names.Get(iTextSharp.text.pdf.PdfName.EMBEDDEDFILES));
+                embeddedFiles = (iTextSharp.text.pdf.PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(names.Get(iTextSharp.text.pdf.PdfName.Embeddedfiles));
 
                 if (embeddedFiles != null)
                 {
-                    iTextSharp.text.pdf.PdfArray fileArray = embeddedFiles.GetAsArray(iTextSharp.text.pdf.PdfName.NAMES);
+                    iTextSharp.text.pdf.PdfArray fileArray = embeddedFiles.GetAsArray(iTextSharp.text.pdf.PdfName.Names);
                     // The Names array alternates name string and file spec, so the extra increment
                     // skips to the spec at each odd index.
                     for (int i = 0; i < fileArray.Size; i++)
@@ -183,7 +184,7 @@ namespace Mibelix.Zugferd.Classes
 
                         foreach (iTextSharp.text.pdf.PdfName key in efDictionary.Keys)
                         {
-                            fileStream = (iTextSharp.text.pdf.PRStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(efDictionary.GetAsIndirectObject(key));
+                            fileStream = (iTextSharp.text.pdf.PrStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(efDictionary.GetAsIndirectObject(key));
 
                             fileContentAux = new FileContent();
                             // The file name is taken from the spec under the same key as the
