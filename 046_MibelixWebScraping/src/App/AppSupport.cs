@@ -1,5 +1,6 @@
 using Mibelix.WebScraping.Web;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

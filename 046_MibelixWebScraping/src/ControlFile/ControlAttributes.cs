@@ -93,9 +93,9 @@ namespace Mibelix.WebScraping.ControlFile
 		{
 			foreach (KeyValuePair<string, ControlAttribute> item in this)
 			{
-				// Writes each entry as an XML attribute, while ReadXml reads child elements. The
-				// written form therefore does not read back into the same entries.
-				writer.WriteAttributeString(item.Key, item.Value.Value);
+				// Writes each entry as a child element, as ReadXml reads them, so the written form
+				// reads back into the same entries.
+				writer.WriteElementString(item.Key, item.Value.Value);
 			}
 		}
 

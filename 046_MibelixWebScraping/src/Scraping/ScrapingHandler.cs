@@ -1,4 +1,5 @@
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using System;

@@ -1,0 +1,1 @@
+// ws50033302: Bankspezifische Ergänzung zu alfwebscraping.js; diese Bank braucht keine eigenen Funktionen.
