@@ -218,6 +218,22 @@ namespace Mibelix.Banco.Option {
                     return curSet.MenuAutoEntries;
                 case mibelixSettings.MenuFontSize:
                     return curSet.MenuFontSize;
+                case mibelixSettings.XF_MibelixUmsatzXLSExportPath:
+                    return curSet.ExExcelPath;
+                case mibelixSettings.AllOpt_PfadImExOFX:
+                    return curSet.ImOFXFile;
+                case mibelixSettings.InstallDatum:
+                    return curSet.InstallDatum;
+                case mibelixSettings.ssc_BearbeiterTaMa:
+                    return curSet.SscBearbeiter;
+                // Wie PdfPath: leer heißt Benutzerordner, Ergebnis immer als voller Pfad.
+                case mibelixSettings.GutLas_Path:
+                    string sammel = curSet.SammellaufPfad;
+                    if (string.IsNullOrWhiteSpace(sammel)) {
+                        sammel = mPath.CurUser;
+                    }
+
+                    return BralaLia.GetFullPath(sammel);
 
             // Unhandled settings show a message box and yield an empty string, so callers cannot
             // tell an unknown setting from an empty value. Every new enum member needs a case here
@@ -422,6 +438,21 @@ namespace Mibelix.Banco.Option {
                     break;
                 case mibelixSettings.ExCamtFile :
                     curSet.ExCamtFile = sValue;
+                    break;
+                case mibelixSettings.XF_MibelixUmsatzXLSExportPath :
+                    curSet.ExExcelPath = sValue;
+                    break;
+                case mibelixSettings.AllOpt_PfadImExOFX :
+                    curSet.ImOFXFile = sValue;
+                    break;
+                case mibelixSettings.InstallDatum :
+                    curSet.InstallDatum = sValue;
+                    break;
+                case mibelixSettings.ssc_BearbeiterTaMa :
+                    curSet.SscBearbeiter = sValue;
+                    break;
+                case mibelixSettings.GutLas_Path :
+                    curSet.SammellaufPfad = sValue;
                     break;
 
                 // Settings without a case here, such as the path, version and image entries, are
@@ -702,6 +733,26 @@ namespace Mibelix.Banco.Option {
                     return cFlag.PayPalDetailsAbruf   ;
                 case mibelixFlags.CamtEinzelposten :
                     return cFlag.CamtEinzelposten   ;
+                case mibelixFlags.DafueShowStart:
+                    return cFlag.DafueShowStart;
+                case mibelixFlags.DataCodeChanged:
+                    return cFlag.DataCodeChanged;
+                case mibelixFlags.KeinHttpClientWCopyV4:
+                    return cFlag.KeinHttpClientWCopyV4;
+                case mibelixFlags.Minimalbetrieb:
+                    return cFlag.Minimalbetrieb;
+                case mibelixFlags.Online:
+                    return cFlag.AbrufOnline;
+                case mibelixFlags.SEND_NOW_DEFAULT:
+                    return cFlag.SendNowDefault;
+                case mibelixFlags.SendManuSperr:
+                    return cFlag.SendManuSperr;
+                case mibelixFlags.TrxPerPageA4:
+                    return cFlag.TrxPerPageA4;
+                case mibelixFlags.UMBOFFL_TEXT:
+                    return cFlag.UmbOfflText;
+                case mibelixFlags.flagSofortUpload:
+                    return cFlag.SofortUpload;
                   
 
                 // Unknown flags show a message box and read as false. Each new flag needs a case
@@ -1115,6 +1166,36 @@ namespace Mibelix.Banco.Option {
                     break;
                 case mibelixFlags.CamtEinzelposten :
                     cFlag.CamtEinzelposten = bValue;
+                    break;
+                case mibelixFlags.DafueShowStart:
+                    cFlag.DafueShowStart = bValue;
+                    break;
+                case mibelixFlags.DataCodeChanged:
+                    cFlag.DataCodeChanged = bValue;
+                    break;
+                case mibelixFlags.KeinHttpClientWCopyV4:
+                    cFlag.KeinHttpClientWCopyV4 = bValue;
+                    break;
+                case mibelixFlags.Minimalbetrieb:
+                    cFlag.Minimalbetrieb = bValue;
+                    break;
+                case mibelixFlags.Online:
+                    cFlag.AbrufOnline = bValue;
+                    break;
+                case mibelixFlags.SEND_NOW_DEFAULT:
+                    cFlag.SendNowDefault = bValue;
+                    break;
+                case mibelixFlags.SendManuSperr:
+                    cFlag.SendManuSperr = bValue;
+                    break;
+                case mibelixFlags.TrxPerPageA4:
+                    cFlag.TrxPerPageA4 = bValue;
+                    break;
+                case mibelixFlags.UMBOFFL_TEXT:
+                    cFlag.UmbOfflText = bValue;
+                    break;
+                case mibelixFlags.flagSofortUpload:
+                    cFlag.SofortUpload = bValue;
                     break;
                 // Flags without a case show a message box, and nothing is stored.
                 default:

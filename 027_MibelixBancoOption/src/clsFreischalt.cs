@@ -87,6 +87,7 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.LBSBauspar:
             case BralaLia.mibelixFunctions.ZahlEchtzeit:
             case BralaLia.mibelixFunctions.ZahlQRExport:
+            case BralaLia.mibelixFunctions.Kreditkartenabrechnungen:
               return true;
           }
         }
@@ -126,6 +127,7 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.ZahlOffSplit:
             case BralaLia.mibelixFunctions.ZahlQRCode:
             case BralaLia.mibelixFunctions.ZahlSkontoText:
+            case BralaLia.mibelixFunctions.GetKryptoUmsatz:
               return true;
           }
         }
@@ -168,6 +170,8 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.UsbSync:
             case BralaLia.mibelixFunctions.AdoSync:
             case BralaLia.mibelixFunctions.OCRPDF:
+            case BralaLia.mibelixFunctions.Dafue:
+            case BralaLia.mibelixFunctions.GPZImport:
               return true;
 
           }

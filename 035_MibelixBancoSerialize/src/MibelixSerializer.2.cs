@@ -237,6 +237,19 @@ namespace Mibelix.Banco.Serialize
         public bool CamtEinzelposten { get; set; }
         public bool ExpCamtAddNotizToVWZ { get; set; }
         public bool ExpVwzKurz { get; set; }
+        private bool _DafueShowStart = true;
+        public bool DafueShowStart { get { return _DafueShowStart; } set { _DafueShowStart = value; } }
+        public bool DataCodeChanged { get; set; }
+        public bool KeinHttpClientWCopyV4 { get; set; }
+        public bool Minimalbetrieb { get; set; }
+        private bool _AbrufOnline = true;
+        public bool AbrufOnline { get { return _AbrufOnline; } set { _AbrufOnline = value; } }
+        public bool SendNowDefault { get; set; }
+        public bool SendManuSperr { get; set; }
+        public bool TrxPerPageA4 { get; set; }
+        private bool _UmbOfflText = true;
+        public bool UmbOfflText { get { return _UmbOfflText; } set { _UmbOfflText = value; } }
+        public bool SofortUpload { get; set; }
     }
 
     /// <summary>
@@ -468,6 +481,10 @@ namespace Mibelix.Banco.Serialize
         /// stored XML.
         /// </summary>
         public int LastschriftVorlaufzeit { get { return _LastschriftVorlaufzeit; } set { if (string.IsNullOrEmpty(value.ToString())) _LastschriftVorlaufzeit = 6; else _LastschriftVorlaufzeit = value; } }
+        public string ImOFXFile { get; set; }
+        public string InstallDatum { get; set; }
+        public string SscBearbeiter { get; set; }
+        public string SammellaufPfad { get; set; }
     }
 
     /// <summary>
