@@ -305,12 +305,11 @@ namespace Mibelix.Banco.Paypal
                     DateTime.TryParse(sdtTest, out dtTest);
                     try
                     {
-                        frmMaxUms frm = new frmMaxUms(anzahlAberufene, sdtTest, iWarning_eingeblendet);
-                        frm.ShowDialog();
+                        int iOption = ZeigeMaxUms(anzahlAberufene, sdtTest);
                         // Option 0 forces Success, which ends the loop, and turns further prompts
                         // off. Any other choice keeps paging and moves the baseline to the current
                         // count.
-                        if (frm.Option == 0)//alle
+                        if (iOption == 0)//alle
                         {
                             result = Response.Success;
                             bWarning_100_überschritten = false;
@@ -333,6 +332,16 @@ namespace Mibelix.Banco.Paypal
             // ascending order.
             paypalResult.Items = paypalResult.Items.OrderBy(t => t.Date).ToList();
             return paypalResult;
+        }
+
+        /// <summary>
+        /// Dialog bei zu vielen Umsätzen (eigene Methode: die Abfrage selbst braucht so kein WPF)
+        /// </summary>
+        private int ZeigeMaxUms(int iAnzahl, string sDatum)
+        {
+            frmMaxUmsWPF frm = new frmMaxUmsWPF(iAnzahl, sDatum);
+            frm.ShowDialog();
+            return frm.Option;
         }
 
         /// <summary>

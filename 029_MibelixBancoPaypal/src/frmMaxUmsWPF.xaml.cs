@@ -22,6 +22,7 @@ namespace Mibelix.Banco.Paypal
             InitializeComponent();
 
             string s = "Es wurde bereits " + Ums.ToString() + "Umsätze von " + DateOldestUms + " bis Heute geholt";
+            lblInfo.Content = s;
 
         }
         public int Option
