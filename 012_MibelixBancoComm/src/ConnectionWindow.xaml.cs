@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Security;
 using static Mibelix.Banco.Option.BralaLia;
 
 namespace Mibelix.Banco.Comm

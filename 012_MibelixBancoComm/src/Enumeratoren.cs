@@ -5,7 +5,8 @@ namespace Mibelix.Banco.Comm
 	/// </summary>
 	public enum CommModule
 	{
-		Ebics = 0
+		Ebics = 0,
+		ModulEbics = Ebics
 	}   
 
 	/// <summary>

@@ -90,6 +90,31 @@ namespace Mibelix.Banco.Comm
       RegBusiness = 35,
       EbicsModul = -1,
       NewInstall = 5,
+
+      // Namen anderer Programmteile (clsFreischalt, Seiten des Assistenten) für dieselben Zustände
+      LiveVer0 = NotStarted,          // noch kein Zustand geladen
+      Test = TestStarted,             // Testphase läuft
+      Semester = RegBasis,            // ab der kleinsten freigeschalteten Version
+      Basis = RegBasis,
+      RegSilber = RegBasis,           // kleinste als Test angebotene Version
+      Lizenz = RegBasis,              // vollständig freigeschaltet
+      AGBOk = RegBasis,               // Kunde mit angenommenen AGB (freigeschaltet)
+      RegPlus = RegBasis,             // Stand wird an den Server gemeldet
+      RegNetto = RegBasis,            // Lizenz-Hinweise zu Arbeitsplätzen
+      RegZahl = RegBasis,             // darunter: noch nicht bezahlt/freigeschaltet
+      SingleUser = RegEasy,
+      Standard = RegSpezial,
+      Premium = RegProfi,
+      SingleUserPremium = RegProfi,
+      RegProfessional = RegProfi,
+      SingleUserPlus = RegBusiness,
+      RegPremium = RegBusiness,       // höchste Version
+      RegEtbicsOld = RegBusiness,     // Test dieser Version schließt das EBICS-Modul ein
+
+      // Zustände, die es hier sonst nicht gibt (der Server liefert sie nicht)
+      UserBasic = 6,                  // Benutzer ohne Konten-Grundfunktionen
+      Kostenlos = 9,                  // kostenlose Version, unter der Basis-Version
+      Removed = -2,                   // Test-Version entfernt
    }
    /// <summary>
    /// Success is 10 and distinct from NoError at 0, so callers testing for success must say which

@@ -2,7 +2,6 @@ using Mibelix.Banco.Controls;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Mibelix.Banco.Wpf;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Option;
 using System.Windows.Controls;

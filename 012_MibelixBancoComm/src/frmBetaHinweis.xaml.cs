@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Comm
 
             // Only enum members with a value of 10 or more go into the list, in enum declaration
             // order.
-            foreach (var item in Enum.GetValues(typeof(mibelixCommState)))
+            foreach (var item in System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Cast<mibelixCommState>(Enum.GetValues(typeof(mibelixCommState)))))  // Namens-Aliase nur einmal
             {
                 mibelixCommState state = (mibelixCommState)item;
                 var =(int) state;

@@ -71,7 +71,7 @@ namespace Mibelix.Banco.Comm
             // unchanged number means nothing arrived.
             int n = mComm.User.DateiNr;
 
-            mComm.Modus = Procs.mibelixCommModus.GetNew;
+            mComm.Modus = mibelixCommModus.GetNew;
             mComm.Send();
 
             if (n == mComm.User.DateiNr)

@@ -29,11 +29,11 @@ namespace Mibelix.Banco.Comm
             // Texts of 30 characters or fewer are rejected as empty, with the same prompt.
             if (txtNachricht.Text.Length>30)
             {
-                mComm.Modus = Procs.mibelixCommModus.Message;
+                mComm.Modus = mibelixCommModus.Message;
                 mComm.SupportData.Text = txtNachricht.Text;
                 mComm.Send();
 
-                if (mComm.Result==Procs.mibelixCommResult.Success)
+                if (mComm.Result==mibelixCommResult.Success)
                 {
                     MessageBox.Show("Danke für Ihre Nachricht. Der Support wird sich bei Ihnen per E-Mail melden.", "Nachricht erhalten", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }

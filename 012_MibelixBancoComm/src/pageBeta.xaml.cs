@@ -72,7 +72,7 @@ namespace Mibelix.Banco.Comm
             }
 
             // Kombobox vorbelegen
-            Array values = Enum.GetValues(typeof(Mibelix.Banco.Comm.mibelixCommState));
+            Array values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Cast<mibelixCommState>(Enum.GetValues(typeof(Mibelix.Banco.Comm.mibelixCommState)))));  // Namens-Aliase nur einmal
             foreach (Mibelix.Banco.Comm.mibelixCommState item in values)
             {
                 // Only enum values from RegSilber upward are offered as trial editions. This

@@ -1,4 +1,3 @@
-using Mibelix.Banco.Design;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Wizard;

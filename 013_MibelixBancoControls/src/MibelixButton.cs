@@ -30,7 +30,7 @@ namespace Mibelix.Banco.Controls
                 IsTabStop = true;
 
                 System.Windows.ResourceDictionary ButtonStyle = new System.Windows.ResourceDictionary();
-                ButtonStyle.Source = new System.Uri("/AldaTra;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
+                ButtonStyle.Source = new System.Uri("/MIBELIXBanCo10;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
                 Resources.MergedDictionaries.Add(ButtonStyle);
 
                 // A resource reference, so the style is resolved from the merged dictionary above
@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Controls
         public System.Windows.Style ButtonStyle()
         {
             System.Windows.ResourceDictionary ButtonStyle = new System.Windows.ResourceDictionary();
-            ButtonStyle.Source = new System.Uri("/AldaTra;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
+            ButtonStyle.Source = new System.Uri("/MIBELIXBanCo10;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
             Resources.MergedDictionaries.Add(ButtonStyle);
 
             System.Windows.Style bs = new System.Windows.Style();

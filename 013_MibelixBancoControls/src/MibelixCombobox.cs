@@ -22,7 +22,7 @@ namespace Mibelix.Banco.Controls
                 // The styles file is merged into this control's own resources so that FindResource
                 // below can resolve the template key.
                 ResourceDictionary Dict = new ResourceDictionary();
-                Dict.Source = new System.Uri("/AldaTra;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
+                Dict.Source = new System.Uri("/MIBELIXBanCo10;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
                 this.Resources.MergedDictionaries.Add(Dict);
                 Style = this.FindResource("MibelixComboBoxTemplate") as Style;
                 Style = ComboBoxStyle();

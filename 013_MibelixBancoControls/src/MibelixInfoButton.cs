@@ -17,7 +17,7 @@ namespace Mibelix.Banco.Controls
             {
                 Height = AldaTraettings.BUTTON_HEIGHT_INFO;
                 Width = AldaTraettings.BUTTON_HEIGHT_INFO;
-                Uri uri = new Uri("/AldaTra;component/Resources/Info.png", UriKind.Relative);
+                Uri uri = new Uri("/MIBELIXBanCo10;component/Resources/Info.png", UriKind.Relative);
                 BitmapImage bi = new BitmapImage(uri);
                 this.Source = bi;
                 this.Cursor = Cursors.Hand;

@@ -31,8 +31,8 @@ namespace Mibelix.Banco.Controls
         /// Pack URIs of the two eye icons; the current image source is also how the control tells
         /// which of the two boxes is active.
         /// </summary>
-        string Img_Visible = @"pack://application:,,,/AldaTra;component/Resources/visibility_on.png";
-        string Img_Hidden = @"pack://application:,,,/AldaTra;component/Resources/visibility_off.png";
+        string Img_Visible = @"pack://application:,,,/MIBELIXBanCo10;component/Resources/visibility_on.png";
+        string Img_Hidden = @"pack://application:,,,/MIBELIXBanCo10;component/Resources/visibility_off.png";
 
         private bool _ShowUpperCase = false;
         private bool _UseUpperCase = false;

@@ -42,10 +42,10 @@ namespace Mibelix.Banco.Controls
         private bool mDirty = false;
         private Brush brushSB;
         private bool mBusy = false;
-        private string Img_Left = "pack://application:,,,/AldaTra;component/Resources/left.png";
-        private string Img_Left_Dis = "pack://application:,,,/AldaTra;component/Resources/left_dis.png";
-        private string Img_Right = "pack://application:,,,/AldaTra;component/Resources/right.png";
-        private string Img_Right_Dis = "pack://application:,,,/AldaTra;component/Resources/right_dis.png";
+        private string Img_Left = "pack://application:,,,/MIBELIXBanCo10;component/Resources/left.png";
+        private string Img_Left_Dis = "pack://application:,,,/MIBELIXBanCo10;component/Resources/left_dis.png";
+        private string Img_Right = "pack://application:,,,/MIBELIXBanCo10;component/Resources/right.png";
+        private string Img_Right_Dis = "pack://application:,,,/MIBELIXBanCo10;component/Resources/right_dis.png";
         private int btnTag = -1;
         static StreamWriter sr;
         private string mCurUserPath = "";

@@ -49,8 +49,8 @@ namespace Mibelix.Banco.Controls
     private string _LastBereich = "";
     private int _LastBereichNumber = 0;
     private DataContainerBanco mDC = null;
-    private BitmapImage imgDown = new BitmapImage(new Uri("pack://application:,,,/AldaTra;component/Resources/down.png", UriKind.Absolute));
-    private BitmapImage imgTop = new BitmapImage(new Uri("pack://application:,,,/AldaTra;component/Resources/right.png", UriKind.Absolute));
+    private BitmapImage imgDown = new BitmapImage(new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/down.png", UriKind.Absolute));
+    private BitmapImage imgTop = new BitmapImage(new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/right.png", UriKind.Absolute));
     #endregion
 
     #region Construction

@@ -2,7 +2,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Xml;
 using System;
 using System.Data;
 using Mibelix.Banco;

@@ -9,13 +9,12 @@ using System.Xml;
 using System.Data;
 
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Log;
 using System.IO;
 using System.Data.Common;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using Mibelix.Banco.Fin;
 using Mibelix.Banco.Procs;
+using Mibelix.Banco.Login;
 
 namespace Mibelix.Banco.Db
 {
@@ -88,6 +87,14 @@ namespace Mibelix.Banco.Db
         private int mLastID = 0;
 
         private bool bSQLCrypt = true;
+
+        /// <summary>
+        /// Die zuletzt geöffnete Benutzerdatenbank (.obdaria/.alfsql), gesetzt von Open, gelesen von UseConnection.
+        /// </summary>
+        private static class Global
+        {
+            public static Connection gConn;
+        }
         #endregion
         #region Constructor
 

@@ -1,6 +1,5 @@
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Tools;
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using Mibelix.Banco.DockControls;
 
 namespace Mibelix.Banco.Grids
 {

@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Controls;
+using Mibelix.Banco.DockControls;
 
 
 namespace Mibelix.Banco.Grids

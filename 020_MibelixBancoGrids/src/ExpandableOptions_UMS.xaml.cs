@@ -11,8 +11,8 @@ using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Utilities;
 
 using Mibelix.Banco.Option;
-using MibelixPrintMisc.ColSelector;
 using System.ComponentModel;
+using Mibelix.Banco.DockControls;
 
 
 namespace Mibelix.Banco.Grids

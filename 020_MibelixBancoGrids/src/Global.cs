@@ -16,7 +16,6 @@ using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Utilities;
 using static Mibelix.Banco.Option.BralaLia;
 using static Mibelix.Banco.Option.clsFarben;
-using static MibelixWpfControls10.MibelixLegend;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace Mibelix.Banco.Grids
@@ -111,10 +110,10 @@ namespace Mibelix.Banco.Grids
         public static string KEINE_DATEN = "Es sind keine Daten vorhanden";
         public static string KEINE_DATEN_VERTRAEGE = "Bitte klicken Sie auf 'Umsätze durchsuchen', um wiederkehrende Zahlungen zu finden und die erkannten Verträge bereitzustellen.";
         public static string KEINE_DATEN_KONTO = "Für dieses Konto sind diese Daten nicht verfügbar. Bitte wählen Sie ein anderes Konto oder eine andere Funktion";
-        public static Uri uriPlus = new Uri("pack://application:,,,/JalveVex;component/Resources/add_circle_16dp_01B1D1.png");
-        public static Uri uriMinus = new Uri("pack://application:,,,/JalveVex;component/Resources/remove_circle_16dp_01B1D1.png");
-        public static Uri uriFileDark = new Uri("pack://application:,,,/JalveVex;component/Resources/paperclip_black16.png");
-        public static Uri uriFileLight = new Uri("pack://application:,,,/JalveVex;component/Resources/paperclip_white16.png");
+        public static Uri uriPlus = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/add_circle_16dp_01B1D1.png");
+        public static Uri uriMinus = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/remove_circle_16dp_01B1D1.png");
+        public static Uri uriFileDark = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/paperclip_black16.png");
+        public static Uri uriFileLight = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/paperclip_white16.png");
         public static double gEinnahmen = 0;
         public static double gAusgaben = 0;
         public static double gEndSaldo = 0;

@@ -1,5 +1,4 @@
 using Mibelix.Banco.Auswertung;
-using AldaTra.DataGrid;
 using System;
 using System.Collections.Generic;
 using System.Data;

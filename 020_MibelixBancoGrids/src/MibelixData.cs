@@ -3,8 +3,6 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Windows.Documents;
 using System;
-using Mibelix.Banco.Queries;
-using Mibelix.Banco.Dockdialogs;
 using System.Windows.Controls.Primitives;
 using Mibelix.Banco.Controls;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-using Mibelix.Banco.Control;
+using Mibelix.Banco.Controls;
 using System;
 using System.Windows;
 using System.Windows.Input;

@@ -76,7 +76,7 @@ namespace Mibelix.Banco.Grids
                 mColFlags = new List<int>();
 
                 // Drucken
-                Print pr = new Print();
+                Print.Print pr = new Print.Print();
                 Table tb = new Table();
 
                 // Block headers always need two entries, and a single entry is padded with an
@@ -166,7 +166,7 @@ namespace Mibelix.Banco.Grids
         private static bool mDruckKonto = false; // Konto in UmsTable wird nicht immer gedruckt
 
         #region Drucken
-        private static void PrintInit(out Print p, out PrintDirector pd)
+        private static void PrintInit(out Print.Print p, out PrintDirector pd)
         {
             p = null;
             pd = null;
@@ -179,7 +179,7 @@ namespace Mibelix.Banco.Grids
                 // Layouts outside 1 to 7 fall back to layout 1, so a print<n>.xml design file is
                 // always chosen within that range.
                 if (iTemp < 1 || iTemp > 7) sTemp = "1";
-                p = new Print();
+                p = new Print.Print();
                 pd = new PrintDirector();
                 pd.DocumentName = "MIBELIX-BanCo";
                 pd.DesignFilename = BralaLia.GetSetting(BralaLia.mibelixSettings.BankOFolder) + "Print\\print" + sTemp + ".xml";
@@ -850,7 +850,7 @@ namespace Mibelix.Banco.Grids
                 mlColumns = lColumns;
 
                 // Drucken
-                Print pr = new Print();
+                Print.Print pr = new Print.Print();
                 Table tb = new Table();
 
                 if (BlockHeader == null) BlockHeader = new string[] { "", "" };
@@ -1043,7 +1043,7 @@ namespace Mibelix.Banco.Grids
                 mlColumns = lColumns;
 
                 // Drucken
-                Print pr = new Print();
+                Print.Print pr = new Print.Print();
                 Table tb = new Table();
 
                 if (BlockHeader == null) BlockHeader = new string[] { "","" };
@@ -1294,7 +1294,7 @@ namespace Mibelix.Banco.Grids
                 // The loops below index both sources with this single count.
                 UmsCount = mTable == null ? _umsaetze.Count : mGrid.Items.Count;
 
-                Print pr = new Print();
+                Print.Print pr = new Print.Print();
                 Table tb = new Table();
 
                 if (BlockHeader == null || BlockHeader.Length == 0) BlockHeader = new string[] { "", "" };
@@ -2098,7 +2098,7 @@ namespace Mibelix.Banco.Grids
                 mColFlags = new List<int>();
 
                 // Drucken
-                Print pr = new Print();
+                Print.Print pr = new Print.Print();
                 Table tb = new Table();
                 
                 if (BlockHeader == null) BlockHeader = new string[] { ausw.Name, "" };

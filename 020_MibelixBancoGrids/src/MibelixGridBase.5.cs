@@ -139,8 +139,13 @@ namespace Mibelix.Banco.Grids
 
         public enum eKategorieModus
         {
+            Unbekannt = 0,
             Auswahl = 1,
-            Verwaltung = 2
+            Verwaltung = 2,
+            nurKategorien = 3,
+            EditNurMitte = 4,
+            Datei = 5,
+            UseItemSource = 6
         }
         // user control grids
         public delegate void ColumnsChangedEventHandler();
@@ -427,17 +432,17 @@ namespace Mibelix.Banco.Grids
             // This overload differs only in also passing the depot sum lines. The header and
             // block-header arguments are passed in swapped order compared with this method's
             // parameters.
-            MibelixHelper.MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe, DepotSumme);
+            MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe, DepotSumme);
         }
 
         public void Druck(DruckOptionen opt, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe)
         {
-            MibelixHelper.MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
+            MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
         }
 
         public void DruckAuswertung(DruckOptionen opt, AuswData ausw, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe)
         {
-            MibelixHelper.MibelixDruck.DruckAuswertung(mGrid, ausw, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
+            MibelixDruck.DruckAuswertung(mGrid, ausw, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
         }
 
         public string GetKey(Key key)

@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using Mibelix.Banco.Db;
 using System.Runtime.InteropServices;
-using Mibelix.Banco.Buchen;
 using System.Windows.Media.Effects;
 
 namespace Mibelix.Banco.Grids
@@ -28,11 +27,6 @@ namespace Mibelix.Banco.Grids
         public static extern int GetWindowText(int hwnd, System.Text.StringBuilder s, int nMaxCount);
 
         #region public delegates
-        public delegate void DeleteClickedEventHandler(object sender, HotKeyDeleteEventArgs e);
-        public delegate void ColumnsChangedEventHandler(object sender, GridColumnsChangedEventArgs e);
-        public delegate void ComboBoxSelectionChangedEventHandler(object sender, GridComboBoxSelectionChangedEventArgs e);
-        public delegate void CheckBoxHeaderClickedEventHandler(object sender, CheckBoxHeaderClickedEventArgs e);
-        public delegate void CheckBoxCheckedEventHandler(object sender, GridBaseCheckedEventArgs e);
         public event ComboBoxSelectionChangedEventHandler CBBaseSelectionChanged;
         public event CheckBoxHeaderClickedEventHandler GridBaseHeaderClicked;
         public event CheckBoxCheckedEventHandler GridBaseChecked;

@@ -1,8 +1,7 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using BraneRel10;
-using MibelixSerializer10;
+using Mibelix.Banco.Serialize;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,7 @@
-using Mibelix.Banco.DB;
-using Mibelix.Banco.Grids.Controls;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Controls;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Print;
-using Mibelix.Banco.Profile;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

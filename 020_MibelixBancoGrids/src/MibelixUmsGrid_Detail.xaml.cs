@@ -9,15 +9,12 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MibelixProcs = Mibelix.Banco.Procs;
-using MibelixSerializer;
+using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Misc;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Globals;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Print;
 
-using Serialiser = MibelixSerializer.ClassSerializer;
 
 namespace Mibelix.Banco.Grids
 {
@@ -101,31 +98,12 @@ namespace Mibelix.Banco.Grids
 
         #region Controls
 
-        internal Grid grd;
-        internal MibelixDataGridBase aGrid;
-        internal Image imgImageCol;
-        internal Popup popUp;
-        internal ListBox lstPopup;
-        internal Border spKat;
-        internal MibelixGrid grdBorder;
-        internal MibelixTextBox txtKat;
-        internal MibelixHierarchieGrid grdKat;
-        internal MibelixGrid grdKostenstelle;
-        internal MibelixLabel lblKS;
-        internal MibelixComboBox cboKostenstelle;
-        internal MibelixButton btnKostenstelle;
 
         #endregion
 
         #region Delegates
 
 
-        public delegate void GridDoubleClickEventHandler();
-        public delegate void GridClickEventHandler();
-        public delegate void GridPopupClickEventHandler(string KatName, int KatID, string Notiz);
-        public delegate void RefreshUnreadEventHandler();
-        public delegate void RefreshSumsEventHandler();
-        public delegate void RefreshKategorienEventHandler();
 
         #endregion
 

@@ -8,17 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
 
-using Mibelix.Banco.Misc;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Segment;
 using Mibelix.Banco.WpfControls;
 
-using Banco.Umsaetze;
-using Banco.SegLib;
-using Banco.SegLib.Skripts;
 
 namespace Mibelix.Banco.Grids
 {

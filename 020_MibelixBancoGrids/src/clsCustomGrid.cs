@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Mibelix.Banco.Dockdialogs;
 
 namespace Mibelix.Banco.Grids
 {

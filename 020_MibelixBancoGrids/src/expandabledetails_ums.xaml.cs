@@ -7,6 +7,7 @@ using Mibelix.Banco.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Mibelix.Banco.Procs;
+using Mibelix.Banco.DockControls;
 
 namespace Mibelix.Banco.Grids
 {
@@ -26,10 +27,10 @@ namespace Mibelix.Banco.Grids
         /// </summary>
         private bool bCollapsed = false;
 
-        public Uri uriObenRechts = new Uri("pack://application:,,,/JalveVex;component/Resources/oben_rechts.png", UriKind.Absolute);
-        public Uri uriObenLinks = new Uri("pack://application:,,,/JalveVex;component/Resources/oben_links.png", UriKind.Absolute);
-        public Uri uriUntenRechts = new Uri("pack://application:,,,/JalveVex;component/Resources/unten_rechts.png", UriKind.Absolute);
-        public Uri uriUntenLinks = new Uri("pack://application:,,,/JalveVex;component/Resources/unten_links.png", UriKind.Absolute);
+        public Uri uriObenRechts = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/oben_rechts.png", UriKind.Absolute);
+        public Uri uriObenLinks = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/oben_links.png", UriKind.Absolute);
+        public Uri uriUntenRechts = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/unten_rechts.png", UriKind.Absolute);
+        public Uri uriUntenLinks = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/unten_links.png", UriKind.Absolute);
         Mibelix.Banco.Option.BralaLia.mibelixPages page = Mibelix.Banco.Option.BralaLia.mibelixPages.segment;
         public event EventHandler BtnMoveClicked;
 

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Mibelix.Banco.Option;
 using System.Windows.Media.Imaging;
+using Mibelix.Banco.DockControls;
 
 namespace Mibelix.Banco.Grids
 {
@@ -87,10 +88,10 @@ namespace Mibelix.Banco.Grids
         /// <summary>
         /// Move icons as pack URIs, picked by MoveImage.
         /// </summary>
-        public Uri uriObenRechts = new Uri("pack://application:,,,/JalveVex;component/Resources/oben_rechts.png");
-        public Uri uriObenLinks = new Uri("pack://application:,,,/JalveVex;component/Resources/oben_links.png");
-        public Uri uriUntenRechts = new Uri("pack://application:,,,/JalveVex;component/Resources/unten_rechts.png");
-        public Uri uriUntenLinks = new Uri("pack://application:,,,/JalveVex;component/Resources/unten_links.png");
+        public Uri uriObenRechts = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/oben_rechts.png");
+        public Uri uriObenLinks = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/oben_links.png");
+        public Uri uriUntenRechts = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/unten_rechts.png");
+        public Uri uriUntenLinks = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Resources/unten_links.png");
 
         /// <summary>
         /// Accepts 0 to 3 only. Any other value ends initialisation with no UriSource, which

@@ -59,7 +59,7 @@ namespace Mibelix.Banco.Procs
             set
             {
                 this.mWasUsed = value;
-                this.Zuletzt = WelmeRa.TodayHbci();
+                this.Zuletzt = MibelixProcs.TodayHbci();
             }
         }
 
@@ -397,7 +397,7 @@ namespace Mibelix.Banco.Procs
                 {
                     // Converts the month count into an HBCI date cutoff that IsFilter compares
                     // against.
-                    filter.ZuletztHbci = WelmeRa.ConvDate2Hbci(DateTime.Today.AddMonths(-filter.ZuletztMonate));
+                    filter.ZuletztHbci = MibelixProcs.ConvDate2Hbci(DateTime.Today.AddMonths(-filter.ZuletztMonate));
                 }
                 if (filter.SuchText != null && filter.SuchText.Length > 0)
                 {

@@ -574,7 +574,7 @@ namespace Mibelix.Banco.Procs
                         {
                             if (medien[i].StartsWith(sUser + ":"))
                             {
-                                int usrBankID = WelmeRa.StringToInt(medien[i].Substring(p + 1));
+                                int usrBankID = MibelixProcs.StringToInt(medien[i].Substring(p + 1));
                                 if (usrBankID > 0)
                                 {
                                     if (usrBankID == bankID || BankIDExistsInKonto(usrBankID, konto))

@@ -76,7 +76,7 @@ namespace Mibelix.Banco.Wizard
     {
         get
         {
-            return Mibelix.Banco.Controls.Global.Owner;
+            return Mibelix.Banco.Wizard.Global.Owner;
         }
     }
 

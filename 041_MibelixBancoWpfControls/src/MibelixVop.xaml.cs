@@ -19,8 +19,8 @@ namespace Mibelix.Banco.WpfControls
     {
         public delegate void EntrySelectedEventHandler(object sender, Entry e);
 
-        Uri uriPlus = new Uri("pack://application:,,,/MibelixParser10;component/Images/plus.gif", UriKind.Absolute);
-        Uri uriMinus = new Uri("pack://application:,,,/MibelixParser10;component/Images/minus.gif", UriKind.Absolute);
+        Uri uriPlus = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Images/plus.gif", UriKind.Absolute);
+        Uri uriMinus = new Uri("pack://application:,,,/MIBELIXBanCo10;component/Images/minus.gif", UriKind.Absolute);
 
         private bool _isSelected = false;
         private bool bPlus = false;

@@ -13,7 +13,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.QR;
-using Mibelix.Banco.Serialize.BanCoColors;
+using static Mibelix.Banco.Serialize.BanCoColors;
 using Mibelix.Banco.Sepa;
 
 namespace Mibelix.Banco.WpfControls

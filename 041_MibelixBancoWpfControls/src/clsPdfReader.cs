@@ -30,18 +30,18 @@ namespace Mibelix.Banco.WpfControls
                     opOK = true;
 
                     //Get the raw PDF data
-                    PdfObject pdfPage = reader.GetPageN(page).Get(PdfName.CONTENTS);
+                    PdfObject pdfPage = reader.GetPageN(page).Get(PdfName.Contents);
 
                     try
                     {
                         //Get unfiltered PDF stream
-                        PdfObject obj = reader.GetPdfObject(((PRIndirectReference)pdfPage).Number);
+                        PdfObject obj = reader.GetPdfObject(((PrIndirectReference)pdfPage).Number);
                         if (obj.IsStream())
                         {
-                            PRStream prstream = (PRStream)obj;
+                            PrStream prstream = (PrStream)obj;
 
                             //Create a tokenizer for easy parsing of the PDF stream
-                            PRTokeniser tokenizer = new PRTokeniser(
+                            PrTokeniser tokenizer = new PrTokeniser(
                                 new RandomAccessFileOrArray(
                                     PdfReader.GetStreamBytes(prstream)));
 
@@ -50,7 +50,7 @@ namespace Mibelix.Banco.WpfControls
                             {
                                 while (tokenizer.NextToken())
                                 {
-                                    if (tokenizer.TokenType == PRTokeniser.TK_STRING)
+                                    if (tokenizer.TokenType == PrTokeniser.TK_STRING)
                                     {
                                         string value = tokenizer.StringValue;
                                         // Each string from a single-stream page ends with a
@@ -86,18 +86,18 @@ namespace Mibelix.Banco.WpfControls
                             foreach (object arrayItem in ((PdfArray)pdfPage).ArrayList)
                             {
                                 //Get the current stream data
-                                PRIndirectReference refItem =
-                                    (PRIndirectReference)((PdfArray)pdfPage).ArrayList[arrayElement];
+                                PrIndirectReference refItem =
+                                    (PrIndirectReference)((PdfArray)pdfPage).ArrayList[arrayElement];
 
                                 //Get raw PDF data
                                 PdfObject obj = reader.GetPdfObject(refItem.Number);
                                 if (obj.IsStream())
                                 {
                                     //Get the stream
-                                    PRStream prstream = (PRStream)obj;
+                                    PrStream prstream = (PrStream)obj;
 
                                     //Tokenize the stream
-                                    PRTokeniser tokenizer = new PRTokeniser(
+                                    PrTokeniser tokenizer = new PrTokeniser(
                                         new RandomAccessFileOrArray(
                                             PdfReader.GetStreamBytes(prstream)));
 
@@ -106,7 +106,7 @@ namespace Mibelix.Banco.WpfControls
                                     {
                                         while (tokenizer.NextToken())
                                         {
-                                            if (tokenizer.TokenType == PRTokeniser.TK_STRING)
+                                            if (tokenizer.TokenType == PrTokeniser.TK_STRING)
                                             {
                                                 string value = tokenizer.StringValue;
                                                 sb.Append(value);

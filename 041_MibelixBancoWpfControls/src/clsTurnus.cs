@@ -1,14 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco;
-using MIBELIXBusiness;
-using Mibelix.Helpers;
-using BralaLia;
-using Mibelix.Iban;
-using Mibelix.Anagrafiche;
 using Microsoft.Win32;
 using Mibelix.Banco;
-using Mibelix.Menu;
 namespace Mibelix.Banco.WpfControls
 {
 internal class clsTurnus

@@ -15,7 +15,9 @@ namespace Mibelix.Banco.WpfControls
         Name,
         Kat,
         Umbuch,
-        UmbOff
+        UmbOff,
+        None,
+        BIC
     }
     public class Entry
     {

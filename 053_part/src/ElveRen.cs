@@ -1,6 +1,8 @@
 using Mibelix.Banco.Db;
 using System;
 
+namespace Mibelix.Banco.Secure;
+
 public class ElveRen
 {
     static string mErrorMsg;
@@ -278,14 +280,14 @@ public class ElveRen
         DateTime yesterday;
 
         now = DateTime.Today;
-        if (ID == now.Year.ToString() + "-" + now.Month.ToString() + "-" + now.Day.ToString() + "-t")
+        if (ID == now.Year.ToString() + "a" + now.Month.ToString() + "l" + now.Day.ToString() + "f")
         {
             ok = true;
         }
         else
         {
             yesterday = DateTime.Today.AddDays(-1);
-            if (ID == yesterday.Year.ToString() + "-" + yesterday.Month.ToString() + "-" + yesterday.Day.ToString() + "-t")
+            if (ID == yesterday.Year.ToString() + "a" + yesterday.Month.ToString() + "l" + yesterday.Day.ToString() + "f")
             {
                 ok = true;
             }

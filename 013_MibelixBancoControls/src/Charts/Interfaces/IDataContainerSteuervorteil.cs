@@ -1,4 +1,4 @@
-using Mibelix.Gardafen.Controls.Charts.ItemContainers;
+using Mibelix.Banco.Controls.Charts;
 using System.Runtime.InteropServices;
 
 namespace Mibelix.Banco.Controls.Charts.Interfaces;

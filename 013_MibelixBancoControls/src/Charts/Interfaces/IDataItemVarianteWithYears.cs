@@ -1,5 +1,5 @@
 using Mibelix.Banco.Controls.Charts.Enums;
-using Mibelix.Gardafen.Controls.Charts.ItemContainers;
+using Mibelix.Banco.Controls.Charts;
 using System.Runtime.InteropServices;
 
 namespace Mibelix.Banco.Controls.Charts.Interfaces;

@@ -1,8 +1,8 @@
-using Mibelix.Syleno.Controls;
-using Mibelix.Syleno.Db;
-using Mibelix.Syleno.Option;
-using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Serialize;
+using Mibelix.Banco.Controls;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
+using Mibelix.Banco.Procs;
+using Mibelix.Banco.Serialize;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Mibelix.Syleno.Grids
+namespace Mibelix.Banco.Grids
 {
     /// <summary>
     /// Interaction logic for MibelixUmsGrid_Detail.xaml
@@ -67,7 +67,7 @@ namespace Mibelix.Syleno.Grids
         /// </summary>
         public void FillKostenstellen()
         {
-            if (!Mibelix.Syleno.Option.BralaLia.IsAllowed(BralaLia.mibelixFunctions.BanKostenstellen))
+            if (!Mibelix.Banco.Option.BralaLia.IsAllowed(BralaLia.mibelixFunctions.BanKostenstellen))
             {
                 cboKostenstelle.Visibility = Visibility.Collapsed;
                 return;
@@ -338,7 +338,7 @@ namespace Mibelix.Syleno.Grids
                 {
                     // For printing, the user's chronological-print option decides the order
                     // instead of the grid's current sort.
-                    if (Mibelix.Syleno.Option.BralaLia.Serializer.CurUser.Option.Flag.UmsDruckChronologisch)
+                    if (Mibelix.Banco.Option.BralaLia.Serializer.CurUser.Option.Flag.UmsDruckChronologisch)
                         sb.Append(" ASC");
                     else
                         sb.Append(" DESC");
@@ -420,7 +420,7 @@ namespace Mibelix.Syleno.Grids
                 {
                     if (mSuche.Konto > 0)
                         l.Add("KontoID = " + mSuche.Konto.ToString());
-                    else if (!Mibelix.Syleno.Option.BralaLia.Rechte.IsAdmin)
+                    else if (!Mibelix.Banco.Option.BralaLia.Rechte.IsAdmin)
                     {
                         // Non-admins without a chosen account are limited to their permitted
                         // accounts; "where" is stripped because the condition is joined here with
@@ -530,7 +530,7 @@ namespace Mibelix.Syleno.Grids
 
                     // The view right is checked per row's account and passed on so that
                     // GetFilterUms can handle rows the user may not see.
-                    hasRight = Mibelix.Syleno.Option.BralaLia.Rechte.HasRight(BralaLia.mibelixRights.UmsichttAnzeigen, rs.GetLong("KontoID"));
+                    hasRight = Mibelix.Banco.Option.BralaLia.Rechte.HasRight(BralaLia.mibelixRights.UmsichttAnzeigen, rs.GetLong("KontoID"));
                     if (!CheckSearchCriteria(rs))
                     {
                         //6.4.23 Zusatz in Suche:

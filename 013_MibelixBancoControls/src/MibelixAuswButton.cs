@@ -1,0 +1,39 @@
+using System.Windows.Controls.Primitives;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// Umschaltknopf der Auswertung (Tabelle/Grafik) mit Schrift und Farben der Mibelix-Controls;
+    /// der gewählte Knopf zeigt die Markierungsfarbe.
+    /// </summary>
+    public class MibelixAuswButton : ToggleButton
+    {
+        #region Instance Management
+        public MibelixAuswButton()
+        {
+            try
+            {
+                FontSize = AldaTraettings.FONT_SIZE;
+                FontFamily = AldaTraettings.FONT_FAMILY;
+                IsTabStop = true;
+                Checked += (s, e) => Refresh();
+                Unchecked += (s, e) => Refresh();
+                Refresh();
+            }
+            catch { }
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Übernimmt die aktuellen Farben (z.B. nach einer Farbänderung).
+        /// </summary>
+        public void Refresh()
+        {
+            Foreground = AldaTraettings.Foreground;
+            Background = IsChecked == true ? AldaTraettings.Selected : AldaTraettings.Background;
+            BorderBrush = AldaTraettings.Foreground;
+        }
+        #endregion
+    }
+}
