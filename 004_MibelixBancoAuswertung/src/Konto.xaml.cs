@@ -7,7 +7,7 @@ using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
 using Mibelix.Banco;
 using Mibelix.Banco.Wizard;
-using Mibelix.Banco.Forms;
+using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Log;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco;
-using Mibelix.Banco.Forms;
+using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Controls;
 
 namespace Mibelix.Banco.Auswertung

@@ -1,9 +1,7 @@
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Location;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Secure;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Win.Backup.Brandmaukern;
 using System;
 using System.IO;
 using System.Windows;

@@ -11,6 +11,7 @@ namespace Mibelix.Banco.Comm
       Undefined = 0,
       Success   = 1,
       Error     = 2,
+      RetOK     = Success,
    }
 
   /// <summary>
@@ -70,6 +71,7 @@ namespace Mibelix.Banco.Comm
       DSG,
       Message,
       SysInfo,
+      SendPWD = PWD,
    }
    /// <summary>
    /// Values are explicit and not contiguous; EbicsModul is negative and NewInstall sits between

@@ -8,6 +8,9 @@ namespace Mibelix.Banco.Controls
     /// </summary>
     public class MibelixGrid : Grid
     {
+        /// <summary>Typ der Gruppen in der Tabelle Gruppen (1 = Kontengruppen).</summary>
+        public enum eGruppen { Konto = 1 }
+
         public MibelixGrid()
         {
             this.Background = Brushes.Transparent;

@@ -4,7 +4,6 @@ using System.IO;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.Crypt;
 using Mibelix;
-using Mibelix.Banco.Arithmetic;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Misc;
 using System.Numerics;

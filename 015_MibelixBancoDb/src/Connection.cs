@@ -22,7 +22,7 @@ namespace Mibelix.Banco.Db
     [ProgId("MibelixNet")]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("13CB6DE0-D832-4CBB-BC68-44E29AC94581")]
-    public class Connection : Mibelix.Banco.Db.IConHelper, IDisposable
+    public partial class Connection : Mibelix.Banco.Db.IConHelper, IDisposable
     {
         #region Property
 

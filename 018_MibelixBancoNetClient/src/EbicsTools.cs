@@ -39,7 +39,7 @@ namespace Mibelix.Banco.NetClient
                         if (Bank.BankName == "") 
                             Bank.BankName = rs.GetValue("BankName");
 
-                        Bank.Modus      = HbSecModus.UtfPIN;
+                        Bank.Modus      = HbSecModus.EBICS;
 
                         try
                         {

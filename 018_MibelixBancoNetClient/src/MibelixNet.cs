@@ -7,7 +7,6 @@ using Galvira.EBICS.Admin;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Db;
 using System.Collections.Generic;
-using Mibelix.Banco.NetClient.Classes;
 using Mibelix.Banco.Procs;
 using System.Reflection;
 
@@ -204,7 +203,7 @@ namespace Mibelix.Banco.NetClient
             }
             else
             {
-                banken.Modus = HbSecModus.PayPal;
+                banken.Modus = HbSecModus.PAYPAL;
                 banken.BankName = "PayPal";
             }
             // The entry is added even when it has no orders, so Count is at least 1 and the empty
@@ -219,7 +218,7 @@ namespace Mibelix.Banco.NetClient
             bool retVal;
             // The send path is chosen from the Sicherheitsmodus read from BankDaten; every value
             // other than PayPal goes to EBICS.
-            if (banken.Modus == HbSecModus.PayPal)
+            if (banken.Modus == HbSecModus.PAYPAL)
             {
                 retVal = clsPayPal.PayPalSend(banken, Status, oBanksToSend);
             }
@@ -306,9 +305,9 @@ namespace Mibelix.Banco.NetClient
                                 banken.Modus = (HbSecModus)r.GetLong("Sicherheitsmodus");
                             }
                         }
-                        else if (konto.KontoTyp == mibelixKontoTyp.typePayPal)
+                        else if (konto.KontoTyp == mibelixKontoTyp.PayPal)
                         {
-                            banken.Modus = HbSecModus.PayPal;
+                            banken.Modus = HbSecModus.PAYPAL;
                             banken.BankName = "PayPal";
                         }
                         oBanksToSend.Add(banken);
@@ -380,7 +379,7 @@ namespace Mibelix.Banco.NetClient
                         bankInfo.BankID = ParentID;
                         // Every new setup is recorded as EbicsChipCard. The medium is Disk only
                         // for a SettableFloppy medium and Chip for all others.
-                        bankInfo.Modus = HbSecModus.EbicsChipCard;
+                        bankInfo.Modus = HbSecModus.EBICS;
                         if (newContact.SecurityMediumType == EbicsSecurityMediumType.SettableFloppy)
                             bankInfo.Medium = clsBankDaten.eMedium.Disk;
                         else 

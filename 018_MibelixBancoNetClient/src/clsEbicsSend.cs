@@ -1,7 +1,4 @@
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Dialoge;
-using Mibelix.Banco.Model;
-using Mibelix.Banco.NetClient.Model;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Galvira.EBICS;

@@ -8,9 +8,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
 
-using Galvira.Ebics;
-using Galvira.Ebics.Reports;
-using Galvira.Ebics.Ini;
 
 
 namespace Mibelix.Banco.NetClient

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Galvira.EBICS;
-using Galvira.EBICS.Win32;
 using System.IO;
 using Mibelix.Banco.Option;
 using System.Diagnostics;
@@ -12,7 +11,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Procs;
 using System.Windows;
 using Mibelix.Banco.Parser;
-using Mibelix.Banco.NetClient.Classes;
 
 namespace Mibelix.Banco.NetClient
 {

@@ -44,6 +44,7 @@ namespace Mibelix.Banco.Grids
             mGrid = aGrid;
             lstRowData = new List<clsRowData>();
             aGrid.ItemContainerGenerator.StatusChanged += ItemContainerChange;
+            InitEvents();
         }
         #endregion
 

@@ -1,6 +1,7 @@
 using Mibelix.Banco.Auswertung;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
 using System;
@@ -1735,7 +1736,7 @@ namespace Mibelix.Banco.Grids
 					foreach (RowDef rd in gd.Display) {
 						if (rd.Children.Count > 0) {
 							rd.IsExpanded = true;
-							ExpandChildren(rd);
+							ExpandChildren(rd, true);
 						}
 					}
 				}
@@ -1779,6 +1780,113 @@ namespace Mibelix.Banco.Grids
 				}
 			}
 		}
+
+		/// <summary>
+		/// Kopf der ersten Spalte: klappt alle Kategorien auf bzw. zu. Das Bild im Kopf (erstes
+		/// Kind von sp) zeigt danach die Aktion des nächsten Klicks (Minus = zuklappen).
+		/// </summary>
+		private void Expand(StackPanel sp)
+		{
+			mColExpanded = !mColExpanded;
+
+			Image img = sp.Children.Count > 0 ? sp.Children[0] as Image : null;
+			if (img != null) {
+				BitmapImage bi = new BitmapImage();
+				bi.BeginInit();
+				bi.UriSource = mColExpanded ? Global.uriMinus : Global.uriPlus;
+				bi.EndInit();
+				img.Source = bi;
+			}
+
+			ExpandKats(mColExpanded);
+		}
+
+		#region Kategorie auswählen
+		/// <summary>
+		/// Autovervollständigen: wählt die erste Kategorie (in Baum-Reihenfolge, auch in
+		/// zugeklappten Ästen), deren Name in Großbuchstaben mit sSuche beginnt. sName erhält den
+		/// Namen der Kategorie, KatID ihre ID.
+		/// </summary>
+		public bool SelectKategorie(string sSuche, ref string sName, ref int KatID)
+		{
+			if (string.IsNullOrEmpty(sSuche))
+				return false;
+
+			RowDef rd = FindKategorie(sSuche, 0);
+			if (rd == null)
+				return false;
+
+			sName = rd.Cells[mKatColName].cell;
+			KatID = rd.ID;
+			SelectKategorieRow(rd);
+			return true;
+		}
+
+		/// <summary>
+		/// Wählt die Kategorie mit der ID KatID aus; übergeordnete Kategorien werden aufgeklappt.
+		/// </summary>
+		public bool SelectKategorie(int KatID)
+		{
+			RowDef rd = FindKategorie(null, KatID);
+			if (rd == null)
+				return false;
+
+			SelectKategorieRow(rd);
+			return true;
+		}
+
+		/// <summary>
+		/// Sucht nach Namensanfang (sSuche ungleich null) oder sonst nach ID.
+		/// </summary>
+		private RowDef FindKategorie(string sSuche, int KatID)
+		{
+			GridDef gd = aGrid.DataContext as GridDef;
+			if (gd == null)
+				return null;
+
+			foreach (RowDef rd in gd.Source) {
+				RowDef rdFound = FindKategorie(rd, sSuche, KatID);
+				if (rdFound != null)
+					return rdFound;
+			}
+			return null;
+		}
+
+		private RowDef FindKategorie(RowDef rd, string sSuche, int KatID)
+		{
+			if (sSuche == null) {
+				if (rd.ID == KatID)
+					return rd;
+			}
+			else if (rd.Cells.Count > mKatColName && rd.Cells[mKatColName].cell != null &&
+					 rd.Cells[mKatColName].cell.ToUpper().StartsWith(sSuche)) {
+				return rd;
+			}
+
+			foreach (RowDef rdSub in rd.Children) {
+				RowDef rdFound = FindKategorie(rdSub, sSuche, KatID);
+				if (rdFound != null)
+					return rdFound;
+			}
+			return null;
+		}
+
+		private void SelectKategorieRow(RowDef rd)
+		{
+			// Zugeklappte Eltern zuerst aufklappen, damit die Zeile im Grid steht.
+			for (RowDef rdParent = rd.Parent; rdParent != null; rdParent = rdParent.Parent) {
+				if (rdParent.IsExpanded == false)
+					rdParent.IsExpanded = true;
+			}
+
+			aGrid.SelectedItem = rd;
+			if (aGrid.SelectedItem != null) {
+				mID = rd.ID;
+				mRow = aGrid.SelectedIndex;
+				aGrid.ScrollIntoView(aGrid.SelectedItem);
+			}
+		}
+		#endregion
 
 		private void ExpandChildren(RowDef rd, Boolean bExpand)
 		{

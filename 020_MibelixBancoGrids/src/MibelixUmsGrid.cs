@@ -829,6 +829,30 @@ namespace Mibelix.Banco.Grids
             }
         }
 
+        /// <summary>
+        /// Füllt den Kategorienbaum tv mit allen Kategorien aus Global.gKat (Unterkategorien als
+        /// Kinder), wie sie ShowKategorie und OnTreeViewItemSelected erwarten.
+        /// </summary>
+        private void FillGridKat(TreeView tv)
+        {
+            tv.Items.Clear();
+            if (Global.gKat == null) return;
+            foreach (KategorieDaten kd in Global.gKat.Items)
+            {
+                tv.Items.Add(NewKatNode(kd));
+            }
+        }
+
+        private clsTreeView NewKatNode(KategorieDaten kd)
+        {
+            clsTreeView cls = new clsTreeView(kd);
+            foreach (KategorieDaten kdSub in kd.Childs)
+            {
+                cls.Children.Add(NewKatNode(kdSub));
+            }
+            return cls;
+        }
+
         bool IsKatSelected(clsTreeView cls, int IDSelect)
         {
             if (cls.dKat.ID == IDSelect)

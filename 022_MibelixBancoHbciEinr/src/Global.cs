@@ -7,8 +7,6 @@ using System.Windows;
 using Mibelix.Banco.Option;
 using System.Windows.Controls;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Publics;
-using Mibelix.Banco.Misc;
 using Mibelix.Banco.Crypt;
 
 namespace Mibelix.Banco.Hbci.Einr

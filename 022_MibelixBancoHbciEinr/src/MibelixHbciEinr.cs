@@ -8,7 +8,6 @@ using Mibelix.Banco.Send;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Crypt;
 using System.Windows.Controls;
-using Mibelix.Banco.Misc;
 
 namespace Mibelix.Banco.Hbci.Einr
 {

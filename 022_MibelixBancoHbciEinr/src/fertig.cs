@@ -4,15 +4,11 @@ using System.Windows.Controls;
 using Mibelix.Banco;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Hbci10;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Segment;
-using Mibelix.Banco.Segment.Procs;
-using Mibelix.NetHbci10;
 using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Chipcard;
-using Mibelix.Banco.Serializer;
+using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.Hbci.Einr

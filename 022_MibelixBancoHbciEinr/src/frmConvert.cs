@@ -5,7 +5,6 @@ using System;
 using System.Windows;
 using Microsoft.Win32;
 using System.IO;
-using Mibelix.Banco.Publics;
 using Mibelix.Banco.Crypt;
 
 

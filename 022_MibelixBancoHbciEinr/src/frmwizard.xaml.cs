@@ -2,13 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using Mibelix.Banco.Control;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Sec;
 using Mibelix.Banco.Hbci.Chip;
-using Mibelix.Banco.Hbci.Segment;
-using Mibelix.Banco.Os;
 namespace Mibelix.Banco.Hbci.Einr
 {
 	/// <summary>

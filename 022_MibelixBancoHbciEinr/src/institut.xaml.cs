@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Mibelix.Banco.Control;
 using System.IO;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;

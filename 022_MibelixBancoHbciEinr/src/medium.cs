@@ -7,10 +7,8 @@ using System.IO;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
 
-using Mibelix.Banco.Misc;
 using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Send;
-using Mibelix.Banco.Sec;
 using Mibelix.Banco.Procs;
 
 using Mibelix.Banco.Option;

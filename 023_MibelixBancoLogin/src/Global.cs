@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Login
         /// <summary>
         /// Shared images and owner window for the login dialogs, set elsewhere before use.
         /// </summary>
-        public static Procs.MibelixImages Images;
+        public static Banco.Procs.MibelixImages Images;
         public static Window Owner;
     }
 }

@@ -23,7 +23,12 @@ namespace Mibelix.Banco.Login
             PasswordInvalid = 3,
             UserNameNotFound = 4,
             Cancel = 5,
-            NoUsers = 6
+            NoUsers = 6,
+            OK = Success,
+            Abort = Cancel,
+            PwdFalsch = PasswordInvalid,
+            UserNotFound = UserNameNotFound,
+            UserNotValid = UserIdNotFound
         };
         /// <summary>
         /// Modus für UserLocal
@@ -34,7 +39,11 @@ namespace Mibelix.Banco.Login
             delete = 1,
             chkExist = 2,
             get = 3,
-            changeUId = 4
+            changeUId = 4,
+            Current = add,
+            Unknown = delete,
+            List = get,
+            Demo = changeUId
         }
         /// <summary>
         /// Konstruktor

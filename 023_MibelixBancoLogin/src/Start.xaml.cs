@@ -1,7 +1,4 @@
-using Mibelix.banco;
 using Mibelix.Banco.Wizard;
-using MibelixComm10.banco;
-using MibelixComm10.Compa10.wrapper;
 using System.Windows;
 using System.Windows.Controls;
 

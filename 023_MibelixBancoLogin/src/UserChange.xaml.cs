@@ -27,7 +27,7 @@ namespace Mibelix.Banco.Login
         public UserChange(bool fromDemo, bool deleteUser)
         {
             InitializeComponent();
-            Owner = Mibelix.Banco.Global.Owner;
+            Owner = Mibelix.Banco.Login.Global.Owner;
             ShowUsers(fromDemo);
             Procs.CommRegState();
             lblHeader.Content = Procs.CommRegDaten;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using System.IO;
 using Mibelix.Banco.Secure;
+using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using static Mibelix.Banco.Option.BralaLia;
 

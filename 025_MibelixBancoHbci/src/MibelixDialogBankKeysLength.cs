@@ -1,4 +1,3 @@
-using Mibelix.Banco.Segment;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Hbci

@@ -1,6 +1,4 @@
-using Mibelix.Banco.Segment;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Const;
 
 namespace Mibelix.Banco.Hbci
 {

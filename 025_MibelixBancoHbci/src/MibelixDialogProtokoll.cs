@@ -1,4 +1,3 @@
-using Mibelix.Banco.Segment;
 
 namespace Mibelix.Banco.Hbci
 {

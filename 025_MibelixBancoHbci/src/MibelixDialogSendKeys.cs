@@ -1,3 +1,4 @@
+using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Misc;
 using Mibelix.Banco.Procs;
 using System;

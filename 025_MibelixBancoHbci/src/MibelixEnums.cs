@@ -14,7 +14,17 @@ namespace Mibelix.Banco.Hbci
         Sent,
         Error,
         Warning,
-        Success
+        Success,
+        // Namen anderer Versionen der aufrufenden Teile: gleiche Stufe, Aborted liegt unter allen.
+        Aborted = -1,
+        FailedNotSent = Unsent,
+        Failed = Error,
+        Fehler = Error,
+        eError = Error,
+        PreparingFinished = Warning,
+        NOK_DlgEnd = Warning,
+        OrderOKWithData = Success,
+        eDialogFinished = Success
     }
 
 
@@ -29,7 +39,9 @@ namespace Mibelix.Banco.Hbci
         DialogInit,
         IPStatus,
         SPA,
-        Transaktion
+        Transaktion,
+        // Aufträge mit TAN/Signatur: andere Schreibweise von Transaktion
+        Signiert = Transaktion
     }
 
     /// <summary>

@@ -2,13 +2,11 @@ using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Segment;
-using Mibelix.Net.Socket;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using MibelixKonto = Mibelix.Banco.Crypt.MibelixUPDKonto;
+using MibelixKonto = Mibelix.Banco.Hbci.MibelixUPDKonto;
 
 namespace Mibelix.Banco.Hbci
 {

@@ -1,7 +1,5 @@
-using Mibelix.Banco.Const;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Segment;
 
 namespace Mibelix.Banco.Hbci
 {

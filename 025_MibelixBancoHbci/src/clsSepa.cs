@@ -1,6 +1,5 @@
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Segment;
 using System;
 
 namespace Mibelix.Banco.Hbci

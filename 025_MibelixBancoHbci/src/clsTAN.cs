@@ -1,4 +1,3 @@
-using Mibelix.Banco.Segment;
 using System;
 using System.Security.Policy;
 using Mibelix.Banco.Procs;

@@ -1,6 +1,6 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Hbci.Chip.de.syrinor.services;
+using Mibelix.Banco.Hbci.Einr.de.syrinor.services;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Wizard;

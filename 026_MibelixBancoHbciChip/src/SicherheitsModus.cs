@@ -1,4 +1,3 @@
-using Mibelix.Banco.Wpf;
 
 namespace Mibelix.Banco.Hbci.Chip {
 	class SicherheitsModus {

@@ -449,6 +449,9 @@ namespace Mibelix.Banco.Option
             Berechtigung_EKR = Kreditkartenabrechnungen,
         }
 
+        /// <summary>Typ der Gruppen in der Tabelle Gruppen (1 = Kontengruppen).</summary>
+        public enum mibelixGruppenTyp { cbKonten = 1 }
+
         public enum mibelixPages
         {
             None = 0,

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Parser
     {
         public AccountStatement()
         {
-            Transactions = new List<BankTransaction>();
+            Transactions = new List<MibelixUmsatz>();
         }
 
         public string Inhaber { get; set; }
@@ -31,7 +31,7 @@ namespace Mibelix.Banco.Parser
         /// Set on its own; nothing here keeps it equal to Transactions.Count.
         /// </summary>
         public int Count { get; set; }
-        public List<BankTransaction> Transactions { get; set; }
+        public List<MibelixUmsatz> Transactions { get; set; }
 
         private void OnChanged(string prop)
         {

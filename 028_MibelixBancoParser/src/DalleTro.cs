@@ -2,10 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Linq;
 using Mibelix;
-using Mibelix.Fin;
-using Mibelix.Fin.Classes;
-using Mibelix.Ex;
-using Mibelix.Com;
 
 namespace Mibelix.Banco.Parser
 {

@@ -204,7 +204,7 @@ namespace Mibelix.Banco.Parser
                     if (!rsX.EOF)
                     {
                         mibelixKontoTyp Typ = (mibelixKontoTyp)rsX.GetLong("KontoTyp");
-                        if (Typ == mibelixKontoTyp.typDepot || Typ == mibelixKontoTyp.typWKN)
+                        if (Typ == mibelixKontoTyp.Depot || Typ == mibelixKontoTyp.DepotOffline)
                         {
                             Logger.WriteLog("Parser: Depot - Saldo für Kontonummer " + rsX.GetValue("Kontonummer") + ", Saldo: " + sSaldo + ", Datum: " + MibelixProcs.TodayHbci(), false);
                             rsX.SetValue("SaldoAbruf", MibelixProcs.TodayHbci());

@@ -4,10 +4,10 @@ namespace Mibelix.Banco.Parser {
     /// Holds one T record of the foreign-payment format as 32 fixed-width text fields. Fields are
     /// read and written through the index constants in MibelixConstants.
     /// </summary>
-    public class DtazvTRecord {
+    public class MibelixDTAZV_T {
         private string[] DT = new string[32];
 
-        public DtazvTRecord() {
+        public MibelixDTAZV_T() {
             // Each field starts as blanks of its own width, so Get returns strings the same length
             // as a parsed record's fields.
             DT[MibelixConstants.DTAZV_T_1] = "".PadRight(4);
@@ -49,7 +49,7 @@ namespace Mibelix.Banco.Parser {
         /// A shorter string makes Substring throw, and a null string throws before any field is
         /// set.
         /// </summary>
-        public DtazvTRecord( string t ) {
+        public MibelixDTAZV_T( string t ) {
             DT = new string[32];
             Parse( t );
         }

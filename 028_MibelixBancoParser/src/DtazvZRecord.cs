@@ -5,10 +5,10 @@ namespace Mibelix.Banco.Parser {
     /// Holds one Z record. Parse reads 256 characters, since the last field starts at 35 and is 221
     /// wide.
     /// </summary>
-    public class DtazvZRecord {
+    public class MibelixDTAZV_Z {
         private string[] DT = new string[5];
 
-        public DtazvZRecord() {
+        public MibelixDTAZV_Z() {
             DT[MibelixConstants.DTAZV_Z_1] = "".PadRight(4);
             DT[MibelixConstants.DTAZV_Z_2] = "".PadRight(1);
             DT[MibelixConstants.DTAZV_Z_3] = "".PadRight(15);
@@ -19,7 +19,7 @@ namespace Mibelix.Banco.Parser {
         /// <summary>
         /// z must hold at least 256 characters, or Substring throws.
         /// </summary>
-        public DtazvZRecord( string z ) {
+        public MibelixDTAZV_Z( string z ) {
             Parse(z);
         }
 

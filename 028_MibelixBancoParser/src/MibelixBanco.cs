@@ -1,6 +1,5 @@
 using System.Xml;
 using System.Xml.Linq;
-using Mibelix.Banco.Number;
 using ext = System.Xml.Xsl;
 using System.Collections.Generic;
 using System;
@@ -14,7 +13,7 @@ namespace Mibelix.Banco.Parser
     /// <summary>
     /// Klasse zur Erzeugung und Zerlegung von XML-Dateien (ISO 20022 pain.001.001.09) für SEPA-Überweisungen. (18/09/17: leicht generalisiert für andere Anwendungen (nicht nur für HBCI)
     /// </summary>
-    public class SepaTransferMessage
+    public class MibelixHKAUP
     {
       private const string SEPA_XML_SCHEMA = "http://www.w3.org/2001/XMLSchema-instance";
       private const string SEPA_DECLARATION = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
@@ -31,7 +30,7 @@ namespace Mibelix.Banco.Parser
       /// <summary>
       /// Initialisiert die Klasse
       /// </summary>
-      public SepaTransferMessage()
+      public MibelixHKAUP()
       {
         Init();
       }
@@ -39,7 +38,7 @@ namespace Mibelix.Banco.Parser
       /// Initialisiert die Klasse und befüllt den Datensatz
       ///</summary>
       ///<param name="daten">MibelixDTAZVDaten Datenstruktur</param>
-      public SepaTransferMessage(MibelixDTAZVDaten daten)
+      public MibelixHKAUP(MibelixDTAZVDaten daten)
       {
         Init();
         mAuftrag = daten;
@@ -49,7 +48,7 @@ namespace Mibelix.Banco.Parser
       /// Initialisiert die Klasse und erstellt das doc intern
       /// </summary>
       /// <param name="sXML"></param>
-      public SepaTransferMessage(string sXML)
+      public MibelixHKAUP(string sXML)
       {
         // DTAZVString is set to the input whether or not Parse succeeded.
         Init();
@@ -691,6 +690,13 @@ namespace Mibelix.Banco.Parser
   /// </summary>
   public class MibelixKonto
   {
+    /// <summary>Bits der Spalte Flags der Tabelle Konten.</summary>
+    public enum konto_Flags
+    {
+      /// <summary>Gesetzt: keine Prüfung/Markierung unbekannter Lastschriften.</summary>
+      Lastschrift = 0x0008
+    }
+
     public MibelixKonto()
     {
       ID = 0;
@@ -706,6 +712,8 @@ namespace Mibelix.Banco.Parser
     public string Nummer { get; set; }
     public string Name { get; set; }
     public string BankCode { get; set; }
+    /// <summary>Bankleitzahl; andere Schreibweise von BankCode.</summary>
+    public string BLZ { get { return BankCode; } set { BankCode = value; } }
     public string IBAN { get; set; }
     public string BIC { get; set; }
     public string Waehrung { get; set; }

@@ -53,7 +53,7 @@ namespace Mibelix.Banco.Parser
         /// Dual-purpose accessor: an empty or null Text reads the entry at ind, otherwise Text is
         /// appended and ind is ignored. Both the append and an out-of-range read return "".
         /// </summary>
-        public string Exchange(int ind, string Text)
+        public string Exchange(int ind, string Text = "")
         {
             if (string.IsNullOrEmpty(Text))
             {

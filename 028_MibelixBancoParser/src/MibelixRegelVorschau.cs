@@ -25,7 +25,7 @@ namespace Mibelix.Banco.Parser
 		public string NotizNew { get; set; }
 
 		public MibelixRegel Regel  { get; set; }
-		public BankTransaction Ums   { get; set; }
+		public MibelixUmsatz Ums   { get; set; }
 
 
 		private bool _Checked =false;

@@ -36,6 +36,10 @@ namespace Mibelix.Banco.Procs
         {
             return this.AddMenu(Text, Key, Enabled, "");
         }
+        public MenuItem AddMenu(string Text, string Key, string Gesture)
+        {
+            return this.AddMenu(Text, Key, true, Gesture);
+        }
         /// <summary>
         /// Gesture ist nur der angezeigte Tastenkürzel-Text, z.B. "Strg+S".
         /// </summary>
@@ -90,6 +94,13 @@ namespace Mibelix.Banco.Procs
         public void AddSeparator()
         {
             this.mMenu.Items.Add(new Separator());
+        }
+        /// <summary>
+        /// Trennlinie im Untermenü Parent.
+        /// </summary>
+        public void AddSeparator(MenuItem Parent)
+        {
+            Parent.Items.Add(new Separator());
         }
         #endregion
 

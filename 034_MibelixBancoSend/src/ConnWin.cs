@@ -238,8 +238,8 @@ namespace Mibelix.Banco.Send
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                Mibelix.Banco.Log.Add(System.Environment.NewLine + "_________________Sendemeldungen___________________" + System.Environment.NewLine + System.Environment.NewLine);
-                Mibelix.Banco.Log.Add(txtOut.Text);
+                Log.Add(System.Environment.NewLine + "_________________Sendemeldungen___________________" + System.Environment.NewLine + System.Environment.NewLine);
+                Log.Add(txtOut.Text);
             }));
         }
 

@@ -2,6 +2,7 @@ using Mibelix.Banco.Option;
 using System;
 using System.IO;
 using System.Text;
+using Mibelix.Utilities;
 
 namespace Mibelix.Banco.Send
 {

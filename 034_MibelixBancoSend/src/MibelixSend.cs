@@ -7,20 +7,14 @@ using System.Dynamic;
 using System.Windows;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Segment;
 using Mibelix.Banco.Comm;
 using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Misc;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Ebics;
 using Mibelix.Banco.Grids;
-using Mibelix.Banco.Send.MibelixSendWPF;
-using Mibelix.Banco.Reg;
-using Mibelix.Banco.Grafics;
 using Mibelix.Banco.Chipcard;
-using Mibelix.Utilities;
 
 namespace Mibelix.Banco.Send
 {

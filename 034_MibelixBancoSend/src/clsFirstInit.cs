@@ -4,12 +4,6 @@ using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Misc;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Root;
-using Mibelix.Banco.Sec.Bankenspez;
-using Mibelix.Com.HBCI;
-using Mibelix.Crypt.Base;
-using Mibelix.Crypt.Misc;
-using Mibelix.OpticTan;
 using System;
 using System.Linq;
 using System.Windows;
@@ -39,7 +33,7 @@ namespace Mibelix.Banco.Send
         }
 
         public static MibelixZugang Zugang = new MibelixZugang();
-        static Root.clsBank Bank = null;
+        static clsBank Bank = null;
 
         public static void ContinueFirstInit()
         {
@@ -671,7 +665,7 @@ namespace Mibelix.Banco.Send
             MibelixBPD bpd = new MibelixBPD();
             bpd.Load(Zugang.BLZ, Zugang.HbciVersion);
 
-            bool result = clsParams.CheckTANVerf(Zugang, bpd, Bank);
+            bool result = clsParams.CheckTANVerf(Zugang, bpd, Bank, true);
             return result;
         }
 

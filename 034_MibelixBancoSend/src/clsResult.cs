@@ -10,6 +10,7 @@ using Mibelix.Banco.Procs;
 using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Comm;
 using Mibelix.Banco.Send.Classes;
+using KontoTyp = Mibelix.Banco.Procs.mibelixKontoTyp;
 
 namespace Mibelix.Banco.Send
 {

@@ -68,7 +68,7 @@ namespace Mibelix.Banco.Send
             string ausdatmsg;
             // A false result stops the order. A non-null message holds a corrected date, which is
             // stored back to the batch so later steps and copies use it.
-            if (clsSepa.AusfDatumCheck(AusfDatum, IsSammelLast(Kennung), out ausdatmsg))
+            if (Exe.clsSepa.AusfDatumCheck(AusfDatum, IsSammelLast(Kennung), out ausdatmsg))
             {
                 if (ausdatmsg != null)
                 {

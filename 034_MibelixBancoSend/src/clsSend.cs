@@ -5,9 +5,7 @@ using System.Windows.Threading;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Comm;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.GlePl;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.HbWPF;
 using System.Linq;
 using static Mibelix.Banco.Option.BralaLia;
 

@@ -64,7 +64,7 @@ namespace Mibelix.Banco.Send
         private void zeigeDaten()
         {
             Log.Add("ZeigeDaten: Start");
-            this.grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.eBestandLast);
+            this.grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SendBestandLast);
 
             string zeitraum = mDialog.Bpd.GetValue("HIDSBS", Hbci.Elements.HIDSBSParams, Hbci.SubElements.Speicherzeitraum); // hbci
             Log.Add("ZeigeDaten: Zeitraum = " + zeitraum);

@@ -146,7 +146,7 @@ namespace Mibelix.Banco.Send
 			try
 			{
 				int i = 0;
-				grdKonten.Init(MibelixGridBase.eModus.IsEdit);
+				grdKonten.Init(MibelixGridBase.eModus.SendKontoNeu);
 				foreach (MibelixUPDKonto oKto in upd.Konten)
 				{
 					if (oKto.KontoID != 0)

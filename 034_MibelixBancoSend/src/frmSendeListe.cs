@@ -17,7 +17,6 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Ebics;
 using Mibelix.Banco.Comm;
 using Mibelix.Banco.Parser;
 
@@ -190,7 +189,7 @@ namespace Mibelix.Banco.Send
                 int row = 0;
                 MibelixBPD bpd = new MibelixBPD();
                 // Spalten: 0=Check; 1=Aufträge; 2=Institut; 3=Medium; 4=Summe; 5=Summe letzter
-                grdDaten.Init(MibelixGridBase.eModus.ComboCheckRows5);
+                grdDaten.Init(MibelixGridBase.eModus.SendListe);
                 // Each bank gets exactly one row, so row always equals i here.
                 for (Int32 i = 0; i < Global.BankSend.Count; i++)
                 {

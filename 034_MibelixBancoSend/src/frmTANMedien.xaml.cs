@@ -80,7 +80,7 @@ namespace Mibelix.Banco.Send {
 				Log.Add( "TAN-Medien: zeigeDaten: Kennung = " + dlg.Auftraege[1].Kennung );
 				return;
 			}
-			grdDaten.Init( MibelixGridBase.eModus.Default );
+			grdDaten.Init( MibelixGridBase.eModus.SendTANMedien );
 			foreach ( MibelixSegment seg in dlg.Auftraege[1].AntwortSegmente ) {
 				if ( seg.Kennung == "HITAB" ) {
 					string strTxt = seg.GetValue( Mibelix.Banco.Hbci.Elements.EL_0301 );

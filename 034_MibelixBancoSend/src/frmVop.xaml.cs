@@ -101,7 +101,7 @@ namespace Mibelix.Banco.Send
             mAnzNearMatch = 0;
             mAnzNoMatch = 0;
 
-            grdDaten.Init(MibelixGridBase.eModus.fixedModus);
+            grdDaten.Init(MibelixGridBase.eModus.VopErgebnis);
             Log.Add("ZeigeDaten: Count = " + mPs.Auftraege.Count);
             grdDaten.Rows = mPs.Auftraege.Count;
             for (int i = 0; i < mPs.Auftraege.Count; i++)
@@ -119,7 +119,7 @@ namespace Mibelix.Banco.Send
                 grdDaten.SetText(i, "Name", auftrag.Auftrag.Empfaenger);
                 grdDaten.SetText(i, "IBAN", auftrag.Auftrag.GegenKonto.IBAN);
                 if (String.IsNullOrEmpty(auftrag.Auftrag.Betrag.Wert)) {
-                    grdDaten.SetText(i, "Betrag");
+                    grdDaten.SetText(i, "Betrag", "");
                 }
                 else {
                     grdDaten.SetText(i, "Betrag", auftrag.Auftrag.Betrag.Wert);

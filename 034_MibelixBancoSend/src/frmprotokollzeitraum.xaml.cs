@@ -2,23 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Mibelix.Banco.Cons;
-using Mibelix.Banco.DialogClasses;
-using Mibelix.Banco.Segments;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Crypt;
-using Mibelix.Banco.GetBankParameters2;
-using Mibelix.Banco.GetCustomerInfo;
-using Mibelix.Banco.GetAccountInfo;
-using Mibelix.Banco.GetBalance;
-using Mibelix.Banco.GetStatement;
-using Mibelix.Banco.GetHistory;
-using Mibelix.Banco.GetTransInfo4;
-using Mibelix.Banco.GetSeqDetails;
-using Mibelix.Banco.GetCreditCardStatement;
-using Mibelix.Banco.GetEstatement;
-using Mibelix.Banco.GetOverview;
-using Mibelix.Banco.Misc;
 
 namespace Mibelix.Banco.Send
 {

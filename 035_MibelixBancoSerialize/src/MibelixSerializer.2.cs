@@ -655,6 +655,7 @@ namespace Mibelix.Banco.Serialize
     /// </summary>
     public enum eSerializeModus
     {
-        CurUser, AllUsers, All
+        CurUser, AllUsers, All,
+        file = CurUser     // Optionendatei eines Benutzers
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Mibelix.WebScraping;
-using Mibelix.Banco.Out;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Mibelix.Banco.Parser;
@@ -222,7 +221,7 @@ namespace Mibelix.Banco.Scraping
             {
                 ReadUmsFromJson(e.Data);
             }
-            else if (e.ResultDataType == ResultDataType.SalesPending)
+            else if (e.ResultDataType == ResultDataType.PendingSales)
             {
                 ReadVorgemerktFromJson(e.Data);
             }
@@ -324,12 +323,12 @@ namespace Mibelix.Banco.Scraping
 
         private void SetDataSourceValues()
         {
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.UserId.ToString(), Global.Zugang.Username);
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Password.ToString(), Global.Zugang.Password);
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.FromDate.ToString(), Global.VonDatum);
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.ToDate.ToString(), Global.BisDatum);
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.AccountNumber.ToString(), Global.Zugang.AccountNr);
-            mibelixWebScraper.SetDataSourceValue(DataSourceKey.ContractNumber.ToString(), Global.Zugang.Iban);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Anmeldename.ToString(), Global.Zugang.Username);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Passwort.ToString(), Global.Zugang.Password);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Startdatum.ToString(), Global.VonDatum);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Enddatum.ToString(), Global.BisDatum);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Kontonummer.ToString(), Global.Zugang.AccountNr);
+            mibelixWebScraper.SetDataSourceValue(DataSourceKey.Iban.ToString(), Global.Zugang.Iban);
 
         }
 

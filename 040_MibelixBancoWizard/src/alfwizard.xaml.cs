@@ -1081,7 +1081,10 @@ namespace Mibelix.Banco.Wizard
         Freigeschaltet = 5,
         Budget = 6,
         DatenPruefen = 7,
-        Chip = 8
+        Chip = 8,
+        Upgrade = Freigeschaltet,
+        WithoutLast = Basis,
+        CheckOnlineCheck = DatenPruefen
     }
     }
 }

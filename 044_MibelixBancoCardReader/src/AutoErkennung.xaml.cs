@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.IO;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.Wizard;
-using Mibelix.Banco.Serializer;
+using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Controls;

@@ -1,6 +1,4 @@
 using Mibelix.Banco.Parser;
-using Mibelix.Banco.Parser.DTO.MT940;
-using Mibelix.Banco.Parser.DTO.Camt053;
 
 namespace Mibelix.Banco.Import
 {

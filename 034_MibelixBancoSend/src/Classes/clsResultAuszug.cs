@@ -9,6 +9,7 @@ namespace Mibelix.Banco.Send.Classes
     using Mibelix.Banco.Parser;
     using Mibelix.Banco.Procs;
     using Mibelix.Banco.Option;
+    using Log = Mibelix.Banco.Send.Log;
 
     internal static class clsResultAuszug
     {

@@ -1,5 +1,5 @@
 namespace Mibelix.Banco.Exe.Forms {
-  public class frmEbicsZusatz : Mibelix.Banco.Exe.MibelixFormBase, System.Windows.Markup.IComponentConnector {
+  public class frmEbicsZusatz : Mibelix.Banco.Exe.Forms.MibelixFormBase, System.Windows.Markup.IComponentConnector {
     /// <summary>
     /// chkMT940-Name.
     /// </summary>
@@ -245,7 +245,7 @@ namespace Mibelix.Banco.Exe.Forms {
     }
   }
 
-  public class frmKontoAbfrage : Mibelix.Banco.Exe.MibelixFormBase, System.Windows.Markup.IComponentConnector {
+  public class frmKontoAbfrage : Mibelix.Banco.Exe.Forms.MibelixFormBase, System.Windows.Markup.IComponentConnector {
     /// <summary>
     /// optAlle-Name.
     /// </summary>
@@ -522,7 +522,7 @@ namespace Mibelix.Banco.Exe.Forms {
     }
   }
 
-  public class frmOptionenKonten : Mibelix.Banco.Exe.MibelixFormBase, System.Windows.Markup.IComponentConnector {
+  public class frmOptionenKonten : Mibelix.Banco.Exe.Forms.MibelixFormBase, System.Windows.Markup.IComponentConnector {
     /// <summary>
     /// chkIcon-Name.
     /// </summary>

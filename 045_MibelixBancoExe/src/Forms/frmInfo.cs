@@ -6,7 +6,7 @@ using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Exe.Forms
 {
- public partial class frmInfo: Mibelix.Banco.Forms.MibelixFormBase
+ public partial class frmInfo: Mibelix.Banco.Exe.Forms.MibelixFormBase
  {
   public frmInfo ()
   {

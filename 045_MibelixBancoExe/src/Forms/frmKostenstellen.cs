@@ -5,7 +5,7 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Forms;
+using Mibelix.Banco.Exe.Forms;
 
 namespace Mibelix.Banco.Exe.Forms
 {

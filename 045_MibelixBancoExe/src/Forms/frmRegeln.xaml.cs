@@ -2,6 +2,7 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
+using MibelixUmsatz = Mibelix.Banco.Parser.MibelixUmsatz;
 using Mibelix.Banco.Procs;
 using System;
 using System.Collections.Generic;

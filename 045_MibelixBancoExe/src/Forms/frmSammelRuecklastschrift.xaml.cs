@@ -10,7 +10,7 @@ using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Exe.Forms
 {
-    public partial class frmSammelRuecklastschrift : Mibelix.Banco.Controls.MibelixFormBase
+    public partial class frmSammelRuecklastschrift : Mibelix.Banco.Exe.Forms.MibelixFormBase
     {
         #region Spaltenbezeichnungen
         private const string COL_ERL = "Erledigt";

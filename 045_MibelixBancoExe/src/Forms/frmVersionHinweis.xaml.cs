@@ -1,7 +1,7 @@
 using Mibelix.Banco;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Enumerations;
-using Mibelix.Banco.Forms;
+using Mibelix.Banco.Exe.Forms;
 using System;
 using Mibelix.Banco.Procs;
 using System.Windows;

@@ -3,7 +3,7 @@ using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Pages;
+using Mibelix.Banco.Exe.Pages;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.WpfControls;

@@ -4,10 +4,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
-using Mibelix.Banco.ChipVerwaltung;
 using Mibelix.Banco.Procs;
 
-using Mibelix.Banco.DB;
 
 namespace Mibelix.Banco.Hbci.Einr.de.syrinor.services {
     using System;

@@ -1,0 +1,129 @@
+namespace Mibelix.Banco.Send
+{
+    // Werte der Datenbankspalten, die das Senden schreibt und liest. Die Zahlen folgen den
+    // Stellen, an denen andere Teile dieselben Spalten mit Zahlen lesen oder schreiben.
+
+    #region Aufträge
+    /// <summary>Spalte Typ der Tabelle Aufträge: 0 = offener Auftrag.</summary>
+    internal enum AuftragsTyp
+    {
+        Hbci = 0
+    }
+
+    /// <summary>
+    /// Spalte Status der Tabelle Aufträge: 0 = sendebereit, 5 = neue Aufträge für "nur neue
+    /// senden" (clsDb.LöscheNeueAufträge löscht Status 5).
+    /// </summary>
+    internal enum mibelixAuftragStatus
+    {
+        ZuSenden = 0,
+        AddRequest = 5
+    }
+
+    /// <summary>
+    /// Spalte Status der Tabelle Aufträge nach der Rückmeldung der Bank. Entwurf ist wieder
+    /// sendebereit (ohne Flag kip wird er beim nächsten Senden wieder hervorgeholt).
+    /// </summary>
+    internal enum StatusArt
+    {
+        Entwurf = 0,
+        Fehlerfrei = 1,
+        OKmitFehler = 2,
+        Fehler = 3
+    }
+
+    /// <summary>Bits der Spalte Flags der Tabelle Aufträge (Bit 1 wertet der Sendebericht aus).</summary>
+    internal enum FlagArt
+    {
+        kip = 1
+    }
+
+    /// <summary>Spalte Beleg der Tabelle Aufträge: 1 = Gutschrift-Beleg, 3 = Lastschrift-Beleg.</summary>
+    internal enum BelegArt
+    {
+        Gutschrift = 1,
+        Lastschrift = 3
+    }
+
+    /// <summary>Werte für Aufträge (Typ/Status) und offene Umsätze (Typ) beim Screen-Scraping.</summary>
+    internal enum mibelixStatus
+    {
+        Auftrag = 0,
+        Daten = 1,
+        Fertig = (int)StatusArt.Fehlerfrei,
+        Error = (int)StatusArt.Fehler
+    }
+    #endregion
+
+    #region Offene Umsätze
+    /// <summary>Spalte Typ der Tabelle OffeneUmsätze: 0 = gesendeter Auftrag, 1 = ungebuchter Umsatz.</summary>
+    internal enum OffeneUmsatzTyp
+    {
+        Auftrag = 0,
+        Ungebucht = 1
+    }
+
+    /// <summary>Spalte Status der Tabelle OffeneUmsätze: 0 = noch nicht bearbeitet.</summary>
+    internal enum UmsatzStatus
+    {
+        Unbekannt = 0
+    }
+    #endregion
+
+    #region Bestand
+    /// <summary>Spalte Typ der Tabelle Bestand.</summary>
+    internal enum BestandTyp
+    {
+        Dauerauf = 0,
+        Einmalige = 1,
+        Einzel = 2,
+        Sammel = 3
+    }
+
+    /// <summary>
+    /// Spalte Status der Tabelle Bestand (8 = inaktiv). Änderung: gelöscht oder geändert, bleibt
+    /// bis zum nächsten Bestandsabruf.
+    /// </summary>
+    internal enum BestandStatus
+    {
+        Vorhanden = 0,
+        Aktiv = 1,
+        Änderung = 2,
+        Inaktiv = 8
+    }
+    #endregion
+
+    #region Konten, Banken, Daten
+    /// <summary>
+    /// Bits der Spalte Abruf der Tabelle Konten: 0x01 Umsätze, 0x02 Salden, 0x04 Daueraufträge,
+    /// 0x08 Termine, 0x10 Depot.
+    /// </summary>
+    [System.Flags]
+    internal enum AbrufModus
+    {
+        optKontoauszug = 0x01,
+        optLimKum = 0x02,
+        optKontoauszugCamtDtaus = 0x04,
+        optKontoauszugCamtBasis = 0x08,
+        optDepot = 0x10
+    }
+
+    /// <summary>Spalte OnlineKonto der Tabelle Konten: 99 = Screen-Scraping-Konto.</summary>
+    internal enum mibelixOnlineModus
+    {
+        SSC = 99
+    }
+
+    /// <summary>Bits der Spalte Flags der Tabelle Banken (die Bits 2 bis 5 setzt die Kontobearbeitung).</summary>
+    internal enum mibelixBankFlags
+    {
+        BenutzerKIDGleich = 0x01
+    }
+
+    /// <summary>Spalte Typ der Tabelle Daten.</summary>
+    internal enum DatenArt
+    {
+        Kim = 50
+    }
+    #endregion
+}
