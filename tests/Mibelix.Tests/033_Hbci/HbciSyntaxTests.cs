@@ -76,7 +76,7 @@ namespace Mibelix.Tests
             AppDomain.CurrentDomain.ResourceResolve += h;
             try
             {
-                foreach (string k in new[] { "HKSAL", "HISAL", "HKTAN", "HISYN", "HNHBK", "HKIDN", "HIUPD", "HIKAZS", "HIBPA", "DKPAE", "XYZ" })
+                foreach (string k in new[] { "HKCDB", "HICDB", "HKTLA", "HIVPP", "HNSHK", "HKEND", "HIUPD", "HIKAZS", "HIBPA", "DKPAE", "XYZ" })
                     Assert.Null(Loader.LoadGV(k));
             }
             finally
@@ -85,8 +85,8 @@ namespace Mibelix.Tests
             }
             const string P = "Mibelix.Banco.Hbci.Resources.Syntax.";
             Assert.Equal(new[] {
-                P + "GVAus.HKSAL.xml", P + "GVEin.HISAL.xml", P + "AdminAus.HKTAN.xml", P + "AdminEin.HISYN.xml",
-                P + "Allgemein.HNHBK.xml", P + "Allgemein.HKIDN.xml", P + "Allgemein.HIUPD.xml",
+                P + "GVAus.HKCDB.xml", P + "GVEin.HICDB.xml", P + "AdminAus.HKTLA.xml", P + "AdminEin.HIVPP.xml",
+                P + "Allgemein.HNSHK.xml", P + "Allgemein.HKEND.xml", P + "Allgemein.HIUPD.xml",
                 P + "BPD.HIKAZS.xml", P + "BPD.HIBPA.xml", P + "GVAus.DKPAE.xml", P + "XYZ.xml" }, angefragt);
         }
 
