@@ -1,5 +1,6 @@
 // Ersatz (Stub) für Galvira.EBICS.EbicsContact, EbicsSecurityMediumType und EbicsFileSpoolerCredentials
-// aus dem nicht erhältlichen Galvira-Kern; nur die von 055_GalviraEBICS aufgerufenen Member.
+// aus dem nicht erhältlichen Galvira-Kern; nur die von 055_GalviraEBICS und 018 (MibelixNet) aufgerufenen Member
+// (die Kontaktdaten für 018 stehen in EbicsContactDaten.cs).
 // Ein Kontakt wird als XML gesendet (BuildXmlDocument) und als JSON empfangen (FromJson), beide mit den
 // Namen HostID, PartnerID und SecurityMediumType.
 using System;
@@ -9,9 +10,15 @@ using Galvira.Json;
 namespace Galvira.EBICS
    {
 
+   /// <summary>Art des Sicherheitsmediums; der Zahlwert steht in der Spalte BankDaten.Sicherheitsmedium
+   /// (1 = Schlüsseldatei, alles andere gilt dort als Chipkarte).</summary>
    public enum EbicsSecurityMediumType
    {
-   SecureApplication
+   SmartCard = 0,
+   File = 1,
+   SettableFloppy = 2,
+   NoSecurity = 3,
+   SecureApplication = 4
    }
 
    public class EbicsFileSpoolerCredentials
@@ -20,7 +27,7 @@ namespace Galvira.EBICS
    public string Password { get; set; }
    }
 
-   public class EbicsContact
+   public partial class EbicsContact
    {
    const string FIELD_HOSTID = "HostID";
    const string FIELD_PARTNERID = "PartnerID";
