@@ -8,9 +8,7 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using Mibelix.Banco;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.GridColors.Controls;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.GridColors;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.Auswertung {

@@ -10,7 +10,6 @@ using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Log;
 
 namespace Mibelix.Banco.Auswertung
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using MibelixDB;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.Auswertung

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Mibelix.Banco.Common;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.Auswertung

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Mibelix.Banco.Xml;
 using Mibelix.Banco.Procs;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Windows;
-using Mibelix.Banco.Options;
-using Mibelix.Banco.Log;
-using Mibelix.Banco.DB;
 using Mibelix.Banco.Controls;
 
 namespace Mibelix.Banco.Auswertung

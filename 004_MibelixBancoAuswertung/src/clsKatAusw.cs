@@ -1,8 +1,6 @@
 using Mibelix.Banco.Db;
-using Mibelix.Banco.GridColors;
-using Mibelix.Banco.GridColors.Controls;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Serializer;
+using Mibelix.Banco.Serialize;
 using System;
 using System.Collections.Generic;
 

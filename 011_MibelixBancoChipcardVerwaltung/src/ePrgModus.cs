@@ -12,6 +12,9 @@ namespace Mibelix.Banco.ChipcardVerwaltung
       Chip = 4, 
       ChangePIN = 6,
       EntsperrenPIN = 7,
-      AskPIN = 8
+      AskPIN = 8,
+      // Kurznamen der Aufrufer (Einrichtung 022): T = Transport-PIN ändern, E = leere Karte einrichten
+      T = ChangePIN,
+      E = InitChip
    }
 }

@@ -771,6 +771,18 @@ namespace Mibelix.Banco.Db
             }
         }
 
+        public void SetLong(string Key, long value)
+        {
+            try
+            {
+                mList[mPos][Key] = value;
+            }
+            catch
+            {
+
+            }
+        }
+
         public void SetValue(string Key, string value)
         {
             try

@@ -132,12 +132,39 @@ namespace Mibelix.Banco.Export
             Gespeichert = 8,
             App = 9,
             Auto = 10,
+            TAN = TANListe,
+        }
+
+        /// <summary>
+        /// Typ der Zeilen in der Tabelle "Daten", die gespeicherte Exporte halten: Auto (9) läuft beim
+        /// Programmende, AppExport (109) ist der Sofort-Export, AutoApp (118) ist beides.
+        /// </summary>
+        public enum eDataTyp : int
+        {
+            Auto = 9,
+            Export = 100,
+            AppExport = 109,
+            AutoApp = 118,
+        }
+
+        /// <summary>
+        /// Kontoarten der Kontenauswahl; die Werte sind die von mibelixKontoTyp, in den die Seite
+        /// sie umwandelt (Bank und Umsatz: Online-Konto, Sparen: Bausparkonto).
+        /// </summary>
+        public enum KontoTyp : int
+        {
+            Umsatz = 0x1,
+            Bank = 0x1,
+            Depot = 0x4,
+            Sparen = 0x80,
+            Alle = 0xFFFFFF,
         }
 
         public enum eFormat : int
         {
             CSV = 1,
             DTA = 2,
+            DTAUS = DTA,
             QIF = 3,
             MT940 = 4,
             OFX = 5,

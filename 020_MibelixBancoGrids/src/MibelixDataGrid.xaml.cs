@@ -90,6 +90,55 @@ namespace Mibelix.Banco.Grids
         }
 
         /// <summary>
+        /// Grid ohne gespeicherte Spalten (z.B. Depotverlauf): eine Textspalte je Spalte der
+        /// DataTable in deren Reihenfolge, gleich breit. Mit bDetails stehen Betrag, Saldo und
+        /// Summe rechtsbündig.
+        /// </summary>
+        public void Init(DataTable dt, bool bDetails)
+        {
+            mbInit = true;
+            mKey = "";
+            mTable = new DataTable();
+            lstRowData = new List<clsRowData>();
+            lstBoldRows = new List<int>();
+            lstOutlineLevel = new List<int>();
+            mTop = 0;
+            mLeft = 0;
+
+            SetGridLookAndFeel();
+            aGrid.DataContext = SetColors();
+
+            GridTable gt = new GridTable();
+            for (int l = 0; l < dt.Columns.Count; l++)
+            {
+                GridColumn gc = new GridColumn();
+                gc.Name = dt.Columns[l].ColumnName;
+                gc.Binding = gc.Name;
+                gc.Index = l;
+                gc.Width = 1;
+                gc.WidthUnit = DataGridLengthUnitType.Star;
+                gc.Flag = (int)eColFlags.Visible;
+                gc.Type = (int)eColTyp.String;
+                bool bBetrag = gc.Name == "Betrag" || gc.Name == "Saldo" || gc.Name == "Summe";
+                gc.Align = (bDetails && bBetrag) ? (int)eColAlign.Right : (int)eColAlign.Left;
+                gt.Columns.Add(gc);
+            }
+            SetColumns(gt);
+            AddRowDataColumn(false);
+
+            foreach (GridColumn gc in lColumns)
+            {
+                if (!mTable.Columns.Contains(gc.Name))
+                    mTable.Columns.Add(gc.Name, typeof(string));
+            }
+            if (!mTable.Columns.Contains("RowData"))
+                mTable.Columns.Add("RowData", typeof(string));
+
+            this.Resources[SystemColors.HighlightBrushKey] = Global.grdCustom.ZeileMarkiert;
+            this.Resources[SystemColors.InactiveSelectionHighlightBrushKey] = Global.grdCustom.ZeileMarkiert;
+        }
+
+        /// <summary>
         /// Legt die Spalten in Anzeigereihenfolge (GridColumn.Index) an: Kontrollkästchen, Bild,
         /// Auswahlliste und Link über die Basisklasse, sonst Textspalten; Beträge und Daten
         /// werden formatiert.

@@ -121,6 +121,11 @@ namespace Mibelix.Banco.Grids
             Start_Rechnungen,
             Vorschau,
             VopErgebnis,
+            ReadOnly,            // frmGruppen: Gruppenliste nur zur Auswahl
+            FilterKat,           // frmKategorien: gefilterte Kategorien (flach)
+            nurRegeln,           // frmKategorien: Regeln der markierten Kategorie
+            Truncate,            // frmKIM: Texte kürzen
+            Text,                // frmKIM: reine Textspalten
         }
 
         // grid types

@@ -62,6 +62,15 @@ namespace Mibelix.Banco.Grids
             Exop.ExpandOptions();
         }
 
+        /// <summary>
+        /// Spaltenauswahl über das Tabellenmenü: true klappt sie auf, false wieder zu.
+        /// </summary>
+        public void ZeigeOptions(bool bAnzeigen)
+        {
+            if (bAnzeigen) ZeigeOptions();
+            else CollapseOptions();
+        }
+
         public void CollapseOptions()
         {
             if (Exop != null)
@@ -199,6 +208,34 @@ namespace Mibelix.Banco.Grids
                 if (dlg.ShowDialog() != true) return;
 
                 File.WriteAllText(dlg.FileName, GetCSV(frm.Option == 1), Encoding.Default);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(FEHLER + ex.Message, "ExportCSV", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// CSV-Export mit (true) oder ohne (false) Abfrage alle/markierte Zeilen; ohne Abfrage
+        /// werden alle Zeilen exportiert.
+        /// </summary>
+        public void ExportCSV(bool bAbfrage)
+        {
+            if (bAbfrage)
+            {
+                ExportCSV();
+                return;
+            }
+            try
+            {
+                if (mGrid == null || mTable == null) return;
+                Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+                dlg.Filter = "CSV-Dateien (*.csv)|*.csv|Alle Dateien (*.*)|*.*";
+                dlg.DefaultExt = ".csv";
+                dlg.FileName = (mKey == "" ? "Export" : mKey) + ".csv";
+                if (dlg.ShowDialog() != true) return;
+
+                File.WriteAllText(dlg.FileName, GetCSV(false), Encoding.Default);
             }
             catch (Exception ex)
             {

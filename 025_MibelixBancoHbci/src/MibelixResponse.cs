@@ -49,7 +49,7 @@ namespace Mibelix.Banco.Hbci
                     MibelixNachrichtBase nachricht = Crypt.Decrypt(message);
                     if (nachricht == null && !BralaLia.SettAllUser.Setting.ChipcardLog)
                     {
-                        dlg.DoAbortSend("Decypt: " + Mibelix.Banco.Crypt.MibelixError.GetLastError());
+                        dlg.DoAbortSend("Decypt: " + Mibelix.Banco.Chipcard.MibelixError.GetErrortext());
                         Log.AddNewLine();
                         Log.Add(dlg.SecMed.Log);
                         Log.AddNewLine();

@@ -452,6 +452,11 @@ namespace Mibelix.Banco.Option
         /// <summary>Typ der Gruppen in der Tabelle Gruppen (1 = Kontengruppen).</summary>
         public enum mibelixGruppenTyp { cbKonten = 1 }
 
+        /// <summary>Spalte Typ der Tabelle Aufträge (0 = offen, 1 = gesendet).</summary>
+        public enum eAuftragTyp { KontoAufträge = 0 }
+        /// <summary>Spalte Status der Tabelle Aufträge (0 = sendebereit).</summary>
+        public enum eAuftragStatus { OffenerAuftrag = 0 }
+
         public enum mibelixPages
         {
             None = 0,

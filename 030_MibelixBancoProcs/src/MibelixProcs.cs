@@ -1,7 +1,10 @@
 namespace Mibelix.Banco.Procs
 {
     using Mibelix.Banco.Db;
+    using Mibelix.Banco.Option;
+    using Mibelix.Banco.Sepa;
     using System;
+    using System.Collections.Generic;
     using System.Globalization;
     using System.Windows.Media;
 
@@ -12,6 +15,61 @@ namespace Mibelix.Banco.Procs
     public static class MibelixProcs
     {
         private static readonly CultureInfo mDeutsch = new CultureInfo("de-DE");
+
+        #region Aufzählungen
+        /// <summary>
+        /// Spalte Typ der Tabelle UmsZusatz: 0 = Bearbeitung eines Umsatzes, 1 = Teil einer Splitbuchung.
+        /// </summary>
+        public enum mibelixUmsTyp
+        {
+            Split = 1
+        }
+
+        /// <summary>
+        /// Bits der Spalte EditStatus der Tabelle Umsätze: Bit 1 Name geändert, Bit 2 Zusätze in
+        /// UmsZusatz (Split), deren Kategorien zur Buchung gehören.
+        /// </summary>
+        public enum editStatus
+        {
+            kategorie = 2
+        }
+
+        /// <summary>
+        /// Spalte Typ der Tabelle Daten für allgemeine Einträge (Spalte Daten: Texte mit Tab getrennt).
+        /// </summary>
+        public enum eDatAllg
+        {
+            Textbausteine = 14
+        }
+
+        /// <summary>
+        /// Spalte Typ der Tabelle Daten für Datumswerte je Konto (BankID = KontoID, Daten = Datum).
+        /// </summary>
+        public enum xDatum
+        {
+            DDLetzterExport = 15
+        }
+
+        /// <summary>
+        /// Spalte Typ der Tabelle Bestand für SEPA-Aufträge (wie in pageZahlung und clsUmsVorschau:
+        /// 12 Dauerauftrag, 13 Terminüberweisung, 14 bis 17 Terminlastschriften, 14 und 16 wiederholt).
+        /// </summary>
+        public enum BestandTyp
+        {
+            HKCDE = 12,
+            HKCSE = 13,
+            HKDSE = 15,
+            HKDDE = 16
+        }
+
+        /// <summary>
+        /// Spalte Typ der Tabelle Zahlungen: 0 = Zahlung eines Empfängers (Betrag, Vwz).
+        /// </summary>
+        public enum eZahlTyp
+        {
+            Buchung = 0
+        }
+        #endregion
 
         #region Beträge
         /// <summary>
@@ -312,6 +370,384 @@ namespace Mibelix.Banco.Procs
                 rsKonto.Update();
             }
             rsKonto.Close();
+        }
+        #endregion
+        #region Institute
+        private const string BANKINFO_KEY = "YOUR-BANKINFO-SERVICE-KEY";
+
+        /// <summary>
+        /// Sucht URL und HBCI-Version zur BLZ beim Bankinfo-Dienst: bei PIN/TAN die PIN/TAN-Adresse,
+        /// sonst die HBCI-Adresse. true, wenn eine URL gefunden wurde. Meldung zeigt einen Fehler
+        /// der Verbindung an.
+        /// </summary>
+        public static bool SucheHbciDataOnline(HbSecModus Modus, string BLZ, out string Url, out string Version, bool Meldung = true)
+        {
+            Url = "";
+            Version = "";
+            if (string.IsNullOrEmpty(BLZ) || BLZ.Trim().Length != 8) return false;
+            try
+            {
+                var svc = new Mibelix.Banco.Hbci.Einr.de.syrinor.services.BancoBankinfoService();
+                var res = svc.getBankinfo(BANKINFO_KEY, Mibelix.Banco.Hbci.Einr.de.syrinor.services.Searchmode.eBlz, BLZ.Trim());
+                if (res == null || res.zugang == null || res.blz != BLZ.Trim()) return false;
+                if (Modus == HbSecModus.HBCI_PIN_TAN)
+                {
+                    Url = res.zugang.url_pintan ?? "";
+                    Version = res.zugang.hbciversion_pintan ?? "";
+                }
+                else
+                {
+                    Url = res.zugang.url_hbci ?? "";
+                    Version = res.zugang.hbciversion_hbci ?? "";
+                }
+                return Url != "";
+            }
+            catch (Exception ex)
+            {
+                if (Meldung) System.Windows.MessageBox.Show("Die Zugangsdaten konnten nicht online gesucht werden:" + Environment.NewLine + ex.Message, "Institut suchen");
+                return false;
+            }
+        }
+        #endregion
+
+        #region Empfänger
+        /// <summary>
+        /// Durchsucht alle Umsätze nach Gegenkonten, die noch nicht in der Empfängerliste stehen, und
+        /// fügt sie mit einer Zahlung (Betrag, Währung, Vwz des Umsatzes) hinzu. Verglichen wird über
+        /// die IBAN; Kontonummer und BLZ werden dafür umgewandelt. Gibt die Anzahl neuer Empfänger zurück.
+        /// </summary>
+        public static int ScanForEmpf(Connection Db, bool bAsk)
+        {
+            int iAdd = 0;
+            int iCount = 0;
+            string kto, sKtoNr, sBLZ;
+            string bic = "", iban = "";
+            List<string> collEmpf = new List<string>();
+
+            if (bAsk)
+            {
+                if (BralaLia.MsgBox("Sollen jetzt alle Umsätze nach neuen Empfängern durchsucht und diese automatisch der Empfängerliste hinzugefügt werden?" + Environment.NewLine +
+                    "Dieser Vorgang kann einige Minuten dauern.", "Empfänger übernehmen", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.No) return 0;
+            }
+            RecordSet rsUms = new RecordSet("SELECT * FROM [Umsätze]", Db);
+            RecordSet rsEmpf = new RecordSet("SELECT * FROM [Empfänger]", Db);
+            RecordSet rsZ = new RecordSet("SELECT * FROM Zahlungen WHERE ID = 0", Db);
+            int iBlock = rsUms.RecordCount / 100;
+            if (iBlock == 0) iBlock = 1;
+            MibelixProgress progress = new MibelixProgress();
+            progress.Show("Empfänger übernehmen", "Durchsuchen ...", false);
+            try
+            {
+                rsEmpf.MoveFirst();
+                while (!rsEmpf.EOF)
+                {
+                    kto = rsEmpf.GetValue("KontoNummer");
+                    if (SepaCheck.IsIBAN(kto, true)) collEmpf.Add(kto);
+                    else collEmpf.Add(SepaCheck.GetIBANandBICFromKonto(rsEmpf.GetValue("Bankleitzahl"), kto, ref iban, ref bic));
+                    if (collEmpf.Count % 100 == 0) progress.Text = "Empfänger einlesen: " + collEmpf.Count.ToString();
+                    rsEmpf.MoveNext();
+                }
+                int lastEmp = Db.GetMax("ID", "Empfänger");
+                int lastZHL = Db.GetMax("ID", "Zahlungen");
+                rsUms.MoveFirst();
+                while (!rsUms.EOF)
+                {
+                    sKtoNr = rsUms.GetValue("KontoNummer");
+                    sBLZ = rsUms.GetValue("BLZ_Konto");
+                    // Umsätze ohne Kontonummer oder BLZ haben keinen Empfänger
+                    if (!(string.IsNullOrWhiteSpace(sBLZ) || string.IsNullOrWhiteSpace(sKtoNr)))
+                    {
+                        if (SepaCheck.IsIBAN(sKtoNr, true)) kto = sKtoNr;
+                        else
+                        {
+                            kto = SepaCheck.GetIBANandBICFromKonto(sBLZ, sKtoNr, ref iban, ref bic);
+                            sBLZ = bic;
+                        }
+                        if (kto != "" && !collEmpf.Contains(kto))
+                        {
+                            rsEmpf.AddNew();
+                            lastEmp++;
+                            rsEmpf.SetLong("ID", lastEmp);
+                            rsEmpf.SetValue("Name", rsUms.GetValue("Name"));
+                            rsEmpf.SetValue("KontoNummer", kto);
+                            rsEmpf.SetValue("Bankleitzahl", sBLZ);
+                            if (kto.StartsWith("DE")) rsEmpf.SetLong("Typ", 2); else rsEmpf.SetLong("Typ", 3);
+
+                            rsZ.AddNew();
+                            lastZHL++;
+                            rsZ.SetLong("ID", lastZHL);
+                            rsZ.SetLong("Typ", (int)eZahlTyp.Buchung);
+                            rsZ.SetLong("EmpfID", lastEmp);
+                            rsZ.SetValue("Betrag", Betrag2String(Math.Abs(BetragWert(rsUms.GetValue("Betrag")))));
+                            rsZ.SetValue("Währung", rsUms.GetValue("Währung"));
+                            rsZ.SetValue("Vwz", rsUms.GetValue("Vwz"));
+                            iAdd++;
+                            collEmpf.Add(kto);
+                        }
+                    }
+                    iCount++;
+                    if (iCount % 20 == 0)
+                    {
+                        progress.Progress = iCount / iBlock;
+                        progress.Text = "Durchsuchen: " + iCount.ToString() + " Neu: " + iAdd.ToString();
+                    }
+                    rsUms.MoveNext();
+                }
+                // neue Empfänger und Zahlungen gemeinsam schreiben
+                rsEmpf.Update();
+                rsZ.Update();
+            }
+            finally
+            {
+                rsZ.Close();
+                rsEmpf.Close();
+                rsUms.Close();
+                progress.Close();
+            }
+            if (bAsk)
+            {
+                if (iAdd > 0) BralaLia.MsgBox("Es wurden " + iAdd.ToString() + " neue Empfänger gefunden und der Empfänger-Liste hinzugefügt.", "Empfänger");
+                else BralaLia.MsgBox("Es wurden keine neuen Empfänger gefunden.", "Empfänger");
+            }
+            return iAdd;
+        }
+
+        /// <summary>
+        /// Favoriten aus den Umsätzen der letzten zwei Jahre (die neuesten 10000) ermitteln. Ohne
+        /// Empfänger werden die häufigsten Gegenkonten (mindestens zweimal, höchstens 50) mit ihrer
+        /// Zahlung als Empfänger angelegt; sonst wird für Empfänger ohne Anzahl gezählt, wie oft sie
+        /// vorkommen. Umsätze von Verrechnungskonten und von Konten außerhalb von Konten zählen nicht.
+        /// bAuto: keine Meldung, wenn nichts übernommen wurde.
+        /// </summary>
+        public static void ReadEmpfFavFromUms(Connection Db, MibelixKonten Konten, bool bAuto)
+        {
+            MibelixProgress apL = null;
+            try
+            {
+                int i = 0;
+                bool bFully = false;
+                int iAdd = 0;
+                int FavMax = 0;
+                int iScan = 0;
+                clsEmpfDaten dat = null;
+                List<clsEmpfDaten> colEmpf = new List<clsEmpfDaten>();
+                apL = new MibelixProgress();
+                RecordSet RsZahlung = new RecordSet("SELECT * FROM Zahlungen WHERE ID = 0", Db);
+                RecordSet rs = new RecordSet("SELECT * FROM [Empfänger]", Db);
+                // letzte Zahlung je Empfänger (in ID-Folge)
+                Dictionary<int, string[]> letzteZahlung = new Dictionary<int, string[]>();
+                RecordSet rsZ = new RecordSet("SELECT * FROM Zahlungen WHERE Typ = " + ((int)eZahlTyp.Buchung).ToString() + " ORDER BY ID", Db);
+                while (!rsZ.EOF)
+                {
+                    letzteZahlung[rsZ.GetLong("EmpfID")] = new string[] { rsZ.GetValue("Betrag"), rsZ.GetValue("Vwz") };
+                    rsZ.MoveNext();
+                }
+                rsZ.Close();
+                // nur Umsätze der letzten zwei Jahre, die neuesten zuerst
+                string sLastDate = ConvDate2Hbci(DateTime.Today.AddYears(-2));
+                RecordSet UmsRS = new RecordSet("SELECT * FROM [Umsätze] ORDER BY BuchungsID DESC", Db);
+                apL.Show("Empfänger-Favoriten ermitteln", "Vorhandene Empfänger lesen", false);
+
+                rs.MoveFirst();
+                while (!rs.EOF)
+                {
+                    i++;
+                    dat = AddEmpf(colEmpf, rs.GetLong("ID"), rs.GetValue("KontoNummer"), rs.GetValue("Bankleitzahl"), rs.GetLong("Anzahl"), false);
+                    dat.Betrag = rs.GetValue("Betrag");
+                    dat.Vwz = rs.GetValue("Vwz");
+                    // Empfänger ohne Betrag und Vwz bekommen beides aus ihrer letzten Zahlung
+                    string[] z;
+                    if (dat.Betrag == "" & dat.Vwz == "" && letzteZahlung.TryGetValue(dat.ID, out z))
+                    {
+                        dat.Betrag = z[0];
+                        dat.Vwz = z[1];
+                        rs.SetValue("Betrag", dat.Betrag);
+                        rs.SetValue("Vwz", dat.Vwz);
+                        rs.Update();
+                    }
+                    if (i % 10 == 0) apL.Text = "Vorhandene Empfänger lesen: " + i.ToString();
+                    rs.MoveNext();
+                }
+
+                // ohne Empfänger werden neue angelegt, sonst nur die vorhandenen gezählt
+                if (colEmpf.Count == 0) bFully = true;
+                i = 0;
+                UmsRS.MoveFirst();
+                while (!UmsRS.EOF && (i < 10000) && (colEmpf.Count < 2000))
+                {
+                    if (string.Compare(UmsRS.GetValue("Buchungsdatum"), sLastDate, StringComparison.Ordinal) <= 0)
+                    {
+                        UmsRS.MoveNext();
+                        continue;
+                    }
+                    bool bFound = false;
+                    mibelixKontoTyp ktyp = mibelixKontoTyp.Verrechnung;
+                    iScan++;
+                    string sKtoNr = UmsRS.GetValue("KontoNummer");
+                    string sBLZ = UmsRS.GetValue("BLZ_Konto");
+                    try
+                    {
+                        SepaCheck.GetIBANandBIC(ref sKtoNr, ref sBLZ);
+                        KontoDaten ko = Konten == null ? null : Konten.ItemByID(UmsRS.GetLong("KontoID"));
+                        if (ko != null) ktyp = ko.KontoTyp;
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    string s = UmsRS.GetValue("GVCode");
+                    if ((ktyp != mibelixKontoTyp.Verrechnung) && (!bFully || IsZahlungGVCode(s)))
+                    {
+                        bool bAdd = false;
+                        if (!(sKtoNr == "" && sBLZ == ""))
+                        {
+                            bAdd = true;
+                            foreach (var d in colEmpf)
+                            {
+                                if (sKtoNr == d.Konto && sBLZ == d.BLZ)
+                                {
+                                    bAdd = false;
+                                    bFound = true;
+                                    dat = d;
+                                    break;
+                                }
+                            }
+                        }
+                        if (bAdd && bFully)
+                        {
+                            dat = AddEmpf(colEmpf, 0, sKtoNr, sBLZ, 1, bAdd);
+                            dat.Name = UmsRS.GetValue("Name");
+                            dat.Betrag = Betrag2String(Math.Abs(BetragWert(UmsRS.GetValue("Betrag"))));
+                            dat.Währung = UmsRS.GetValue("Währung");
+                            dat.Vwz = UmsRS.GetValue("Vwz");
+                        }
+                        else if (bFound)
+                        {
+                            // gezählt werden nur Empfänger ohne gespeicherte Anzahl und neue
+                            if (dat.Neu)
+                            {
+                                dat.Anzahl++;
+                                dat.Changed = true;
+                                if (dat.Anzahl > FavMax) FavMax = dat.Anzahl;
+                            }
+                        }
+                    }
+                    i++;
+                    if (i % 100 == 0)
+                    {
+                        apL.Progress = i / 10000.0 * 100.0;
+                        apL.Text = "Durchsuche Umsätze: " + i.ToString();
+                    }
+                    UmsRS.MoveNext();
+                }
+                UmsRS.Close();
+                apL.Progress = 0;
+                apL.Text = "Favoriten übernehmen";
+                if (bFully)
+                {
+                    int iLastEmp = Db.GetMax("ID", "Empfänger");
+                    int iLastZHL = Db.GetMax("ID", "Zahlungen");
+                    // die häufigsten zuerst, mindestens zweimal, höchstens 50
+                    for (int j = FavMax; j >= 2 && iAdd < 50; j--)
+                    {
+                        for (int j2 = 0; j2 < colEmpf.Count && iAdd < 50; j2++)
+                        {
+                            dat = colEmpf[j2];
+                            if (dat.Anzahl == j)
+                            {
+                                rs.AddNew();
+                                iLastEmp++;
+                                rs.SetLong("ID", iLastEmp);
+                                if (dat.Konto.StartsWith("DE")) rs.SetLong("Typ", 2); else if (SepaCheck.IsIBAN(dat.Konto, true)) rs.SetLong("Typ", 10);
+                                rs.SetValue("Name", dat.Name);
+                                rs.SetValue("KontoNummer", dat.Konto);
+                                rs.SetValue("Bankleitzahl", dat.BLZ);
+                                rs.SetValue("Betrag", dat.Betrag);
+                                rs.SetValue("Vwz", dat.Vwz);
+                                rs.SetLong("Anzahl", dat.Anzahl);
+
+                                RsZahlung.AddNew();
+                                RsZahlung.SetLong("Typ", (int)eZahlTyp.Buchung);
+                                iLastZHL++;
+                                RsZahlung.SetLong("ID", iLastZHL);
+                                RsZahlung.SetLong("EmpfID", iLastEmp);
+                                RsZahlung.SetValue("Betrag", dat.Betrag);
+                                RsZahlung.SetValue("Währung", dat.Währung);
+                                RsZahlung.SetValue("Vwz", dat.Vwz);
+                                iAdd++;
+                                apL.Progress = iAdd / 50.0 * 100.0;
+                                apL.Text = "Favoriten übernehmen: " + iAdd.ToString();
+                            }
+                        }
+                    }
+                    rs.Update();
+                    RsZahlung.Update();
+                }
+                else
+                {
+                    foreach (var e in colEmpf)
+                    {
+                        if (e.Changed)
+                        {
+                            rs.MoveFirst();
+                            if (rs.Find("ID", e.ID.ToString()) && !rs.EOF)
+                            {
+                                iAdd++;
+                                rs.SetLong("Anzahl", e.Anzahl);
+                                rs.Update();
+                            }
+                        }
+                    }
+                }
+                RsZahlung.Close();
+                rs.Close();
+                apL.Close();
+                apL = null;
+                if (bFully)
+                {
+                    if (!(bAuto && iAdd == 0))
+                        BralaLia.MsgBox("Die aktuellsten " + iScan.ToString() + " Umsätze wurden durchsucht und daraus wurden " + iAdd.ToString() + " Empfänger als Favoriten übernommen.");
+                }
+                else
+                    BralaLia.MsgBox("Die aktuellsten " + iScan.ToString() + " Umsätze wurden durchsucht und für die vorhandenen " + colEmpf.Count.ToString() +
+                        " Empfänger wurden " + iAdd.ToString() + " Favoriten ermittelt.");
+            }
+            catch (Exception e)
+            {
+                if (apL != null) apL.Close();
+                System.Windows.MessageBox.Show(e.Message, "ReadEmpfFavFromUms");
+            }
+        }
+
+        private static clsEmpfDaten AddEmpf(List<clsEmpfDaten> colEmpf, int ID, string Konto, string BLZ, int Anzahl, bool bNeu)
+        {
+            clsEmpfDaten dat = new clsEmpfDaten() { Konto = Konto, BLZ = BLZ, Anzahl = Anzahl, ID = ID };
+            if (Anzahl == 0 | bNeu) dat.Neu = true;
+            colEmpf.Add(dat);
+            return dat;
+        }
+
+        /// <summary>
+        /// Geschäftsvorfall-Codes von Zahlungen (Überweisung, Lastschrift, Dauerauftrag usw.).
+        /// </summary>
+        private static bool IsZahlungGVCode(string GVCode)
+        {
+            switch (GVCode)
+            {
+                case "013":
+                case "020":
+                case "077":
+                case "116":
+                case "119":
+                case "152":
+                case "166":
+                case "177":
+                case "206":
+                case "835":
+                    return true;
+                default:
+                    return false;
+            }
         }
         #endregion
     }

@@ -37,5 +37,25 @@ namespace Mibelix.Banco.Procs
         {
             return MibelixProcs.Left(Text, Anzahl);
         }
+
+        public static string FormatBetrag(this string Betrag)
+        {
+            return MibelixProcs.FormatBetrag(Betrag);
+        }
+
+        public static string FormatBetragOut(this string Betrag)
+        {
+            return MibelixProcs.FormatBetragOut(Betrag);
+        }
+
+        public static string FormatBetragOut(this double Betrag)
+        {
+            return MibelixProcs.FormatBetragOut(Betrag);
+        }
+
+        public static string ConvDate2String(this DateTime Datum)
+        {
+            return MibelixProcs.ConvDate2String(Datum);
+        }
     }
 }

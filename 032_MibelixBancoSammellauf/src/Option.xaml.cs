@@ -6,7 +6,6 @@ using System.IO;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Utility;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.DB;
 using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Sammellauf

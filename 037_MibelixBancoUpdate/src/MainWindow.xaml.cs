@@ -1,5 +1,4 @@
 using System;
-using Mibelix.Banco.Dialog;
 
 using System.Windows;
 using System.Windows.Threading;

@@ -1,8 +1,6 @@
 using System;
-using Mibelix.Banco.Dialog;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Database;
 
 using System.Windows.Threading;
 

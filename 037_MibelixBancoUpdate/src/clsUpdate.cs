@@ -5,7 +5,6 @@ using System.Windows;
 using System.IO;
 
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Option.Dialog;
 using Mibelix.Banco.Sockets;
 
 namespace Mibelix.Banco.Update

@@ -1,5 +1,5 @@
 using System;
-using Mibelix.Vvw.Classes.MyEnums;
+using static Mibelix.Vvw.Classes.MyEnums;
 
 namespace Mibelix.Banco.Vertraege
 {

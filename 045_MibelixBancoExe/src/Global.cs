@@ -8,14 +8,12 @@ using Mibelix.Banco.Comm;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.Exe;
 using Mibelix.Banco.Exe.Forms;
-using Mibelix.Banco.Exe.Functions;
 using Mibelix.Banco.Exe.Pages;
 using Mibelix.Banco.Export;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Sammellauf;
-using Mibelix.Banco.Security;
 using Mibelix.Banco.WpfControls;
 
 namespace Mibelix.Banco.Exe

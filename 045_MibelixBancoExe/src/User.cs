@@ -1033,7 +1033,7 @@ namespace Mibelix.Banco.Exe
                             "Datensicherung", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, BralaLia.mibelixFlags.BackupManualWarn) == System.Windows.MessageBoxResult.Yes)
                         {
                             Log.Add("CheckManualBackup: DoBackup");
-                            Global.MainWin.DoBackup(eModus.manual);
+                            Global.MainWin.DoBackup(eModus.Manuell);
                         }
 
                         // If the user disabled this message via its flag, the interval is set to 0

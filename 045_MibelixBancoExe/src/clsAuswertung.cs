@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Exe
         /// without a wizard applies those to the new chart. Before any wizard call only defaults
         /// are applied and no data is shown.
         /// </summary>
-        public static void SetChart(MibelixChart chart, BraneRel wiz = null)
+        public static void SetChart(MibelixChart chart, Mibelix.Banco.Auswertung.BraneRel wiz = null)
         {
             if (wiz != null)
             {

@@ -17,7 +17,6 @@ using Mibelix.Banco.Comm;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Windows.Controls.Primitives;
-using MIBELIX.Secc;
 using System.Windows.Forms;
 using System.Windows.Input;
 

@@ -1,23 +1,15 @@
 using Mibelix;
 using Mibelix.Banco;
-using Mibelix.Banco.Campt;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe;
 using Mibelix.Banco.Exe.Forms;
-using Mibelix.Banco.Exp;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Impl;
-using Mibelix.Banco.Input;
-using Mibelix.Banco.Lst;
-using Mibelix.Banco.MultiBank;
-using Mibelix.Banco.Mvc;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Print;
 using Mibelix.Banco.Print.Drawing;
 using Mibelix.Banco.Print.Objects;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Test;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -25,10 +17,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
-using Mibelix.Windows;
 
 namespace Mibelix.Banco.Exe
 {
+  using Print = Mibelix.Banco.Print.Print;
   public static class clsDruck
   {
     /// <summary>

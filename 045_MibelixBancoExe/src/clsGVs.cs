@@ -12,7 +12,6 @@ using Mibelix.Banco.WpfControls;
 using static Mibelix.Banco.Option.BralaLia;
 using Mibelix.Banco.Import;
 using System.Windows.Controls;
-using Mibelix.Banco.Option.Dialogs;
 
 namespace Mibelix.Banco.Exe
 {

@@ -1,7 +1,7 @@
 using Mibelix.Banco.Exe.Pages;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.WpfControls.MibelixZahlform;
+using Mibelix.Banco.WpfControls;
 using System;
 
 namespace Mibelix.Banco.Exe

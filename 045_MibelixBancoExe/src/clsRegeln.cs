@@ -16,6 +16,10 @@ namespace Mibelix.Banco.Exe
     /// </summary>
     internal static class clsRegeln
     {
+        /// <summary>
+        /// Regel-Typen (Spalte Typ der Tabelle Regeln), wie frmRegelEdit sie auswertet.
+        /// </summary>
+        public enum enTyp { KAT = 0, KT_AUSZUG = 1, VWZ_NAMEN = 2, FARBE = 3, SPLIT = 4, NOTIZ = 5, NAME = 6 }
         static bool mbLog;
         public static void ImportRegelnStd(bool bSilent)
         {

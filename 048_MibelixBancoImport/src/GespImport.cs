@@ -8,6 +8,7 @@ using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Parser;
+using Mibelix.Banco.Sammellauf;
 
 namespace Mibelix.Banco.Import
 {

@@ -9,7 +9,6 @@ using System.Windows.Shapes;
 using System.IO;
 
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Util;
 
 namespace Mibelix.Banco.Import
 {

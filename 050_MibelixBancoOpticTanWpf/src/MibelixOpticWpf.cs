@@ -1,7 +1,5 @@
 using Mibelix.Banco.Option;
 using Mibelix.Banco.OpticTan;
-using Mibelix.Banco.Serializer;
-using Mibelix.Banco.Serializer.OpticTan;
 using System;
 using System.Security.Policy;
 using System.Windows;

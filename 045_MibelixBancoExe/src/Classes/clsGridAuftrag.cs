@@ -5,7 +5,6 @@ using Mibelix.Banco.Procs;
 using Mibelix.Banco.Update;
 using System;
 using System.Linq;
-using Mibelix.Banco.Devices;
 
 namespace Mibelix.Banco.Exe.Classes
 {

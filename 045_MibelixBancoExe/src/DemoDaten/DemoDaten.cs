@@ -3,11 +3,9 @@ using System.Linq;
 using System.Windows;
 
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Db.RemDB;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Ebics;
 
 namespace Mibelix.Banco.Exe.DemoDaten
 {

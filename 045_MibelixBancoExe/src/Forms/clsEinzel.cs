@@ -1,7 +1,6 @@
 using System;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.WpfControls;
-using Mibelix.Banco.Tools;
 using System.Windows;
 
 namespace Mibelix.Banco.Exe.Forms

@@ -6,10 +6,6 @@ using System.Windows.Controls.Primitives;
 
 
 using System.IO;
-using Mibelix.Banco.Data;
-using BankingHbci;
-using Mibelix.Banco.Debug;
-using Mibelix.Banco.Bestz;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Import;
 using Mibelix.Banco.Exe.Pages;
@@ -18,26 +14,12 @@ using System.Xml.Serialization;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Update;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Exe.Login;
-using Mibelix.Banco.Card;
-using Mibelix.Banco.Check;
 using Mibelix.Banco.Chipcard;
-using Mibelix.Banco.Stamm;
-using Mibelix.Banco.Split;
 using Mibelix.Banco.Vertraege;
-using Mibelix.Banco.Komm;
 
 
-using Mibelix.Banco.KontoAuszug;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Sammellauf;
-using Mibelix.Banco.Erzeugung;
-using Mibelix.Banco.Chipverwaltung;
-using Mibelix.Banco.WpfControls.DataFields;
-using Mibelix.Banco.HbciEinrichtung;
-using Mibelix.Banco.Option.SettingPages;
-using Mibelix.Banco.Pdf;
-using Mibelix.Banco.BudgetLauf;
 using Mibelix.Banco.Hbci;
 
 namespace Mibelix.Banco.Exe.Forms

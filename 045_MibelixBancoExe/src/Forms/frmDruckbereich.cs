@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Exe.Forms
             cboLayout.SelectedIndex = layout - 1;
 
             mModus = modus;
-            if (modus == DruckModus.dmBeleg)
+            if (modus == DruckModus.NurAusrichtung)
             {
                 // nur Ausrichtung, keine Optionen
                 grpBereich.Visibility = Visibility.Collapsed;
@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Exe.Forms
                 grpListe.Visibility = Visibility.Collapsed;
                 chkSaldo.Visibility = Visibility.Collapsed;
             }
-            else if (modus == DruckModus.dmNeueBelege)
+            else if (modus == DruckModus.UmsatzDetails)
             {
                 // wie Beleg, zusätzlich ohne Spaltenauswahl
                 grpBereich.Visibility = Visibility.Collapsed;
@@ -85,14 +85,14 @@ namespace Mibelix.Banco.Exe.Forms
                 else
                     chkSaldo.Visibility = Visibility.Collapsed;
             }
-            else if (modus == DruckModus.dmListe)
+            else if (modus == DruckModus.StandardListe)
             {
                 grpDarstellung.Visibility = Visibility.Collapsed;
                 grpListe.Visibility = Visibility.Collapsed;
                 chkSaldo.Visibility = Visibility.Collapsed;
                 if (!bMarkierung) grpBereich.Visibility = Visibility.Collapsed;
             }
-            else if (modus == DruckModus.dmSammelAuftrag)
+            else if (modus == DruckModus.Sammel)
             {
                 // Darstellung - Als Liste / Detail
 
@@ -100,7 +100,7 @@ namespace Mibelix.Banco.Exe.Forms
                 optListe.Content = "Sammelaufträge";
                 optDetails.Content = "Einzelaufträge";
             }
-            else if (modus == DruckModus.dmKasse)
+            else if (modus == DruckModus.Umsaetze)
             {
                 // Bereich - Zeitraum (alle / nur Zeitraum)
                 // Darstellung - Als Liste / Detail /Kontoauszug
@@ -128,14 +128,14 @@ namespace Mibelix.Banco.Exe.Forms
             else
             { // Liste
                 grpListe.Visibility = Visibility.Collapsed;
-                if(modus != DruckModus.dmNeueBelege)
+                if(modus != DruckModus.UmsatzDetails)
                     chkSaldo.Visibility = Visibility.Collapsed;
                 optMark.IsEnabled = bMarkierung; // wichtig, wenn der Druckbereich vorgegeben wird
             }
 
             // Without a grid there are no columns to pick, except in the cash book and new receipt
             // modes, which keep the group for the balance box.
-            if (mModus != DruckModus.dmKasse && grid == null && mModus != DruckModus.dmNeueBelege)
+            if (mModus != DruckModus.Umsaetze && grid == null && mModus != DruckModus.UmsatzDetails)
             {
                 grpSpalten.Visibility = Visibility.Collapsed;
             }
@@ -143,14 +143,14 @@ namespace Mibelix.Banco.Exe.Forms
             optHoch.IsChecked = !BralaLia.Flag.DruckQuerformat;
             optQuer.IsChecked = BralaLia.Flag.DruckQuerformat;
 
-            if (modus != DruckModus.dmBeleg)
+            if (modus != DruckModus.NurAusrichtung)
             {
                 int druckBereich = MibelixProcs.StringToInt(BralaLia.Setting.DruckBereich);
                 if (druckBereich <0 || druckBereich > 2) druckBereich = 0;
                 // Only the cash book mode shows the period row, so a stored "period" choice falls
                 // back to "all" in every other mode.
-                if (modus != DruckModus.dmKasse && druckBereich == 2) druckBereich = 0;   // nur einzelauftrag und sammelauftrag kennt keinen Zeitraum
-                if (modus != DruckModus.dmKasse)
+                if (modus != DruckModus.Umsaetze && druckBereich == 2) druckBereich = 0;   // nur einzelauftrag und sammelauftrag kennt keinen Zeitraum
+                if (modus != DruckModus.Umsaetze)
                 {
                     // Outside the cash book mode a stored "marked" choice with nothing marked
                     // would select a disabled option, so it becomes "all".
@@ -180,7 +180,7 @@ namespace Mibelix.Banco.Exe.Forms
                 if (bMarkierung) optMark.IsChecked = true;
                 int druckDarstellung = MibelixProcs.StringToInt(BralaLia.Setting.DruckDarstellung);
                 if (druckDarstellung < 0 || druckDarstellung > 2) druckDarstellung = 0;
-                if (modus != DruckModus.dmKasse && druckDarstellung == 2) druckDarstellung = 0; // nur liste und detailliste ist erlaubt
+                if (modus != DruckModus.Umsaetze && druckDarstellung == 2) druckDarstellung = 0; // nur liste und detailliste ist erlaubt
                 // The statement view is refused when the licence disabled that option above, so
                 // the stored value falls back to the list.
                 if (druckDarstellung == 2 && !optAuszug.IsEnabled) druckDarstellung = 0;
@@ -191,7 +191,7 @@ namespace Mibelix.Banco.Exe.Forms
                 else if (druckDarstellung == 2) 
                     optAuszug.IsChecked = true;
 
-                if (modus == DruckModus.dmKasse)
+                if (modus == DruckModus.Umsaetze)
                 {
                     optEinzeilig.IsChecked = BralaLia.Flag.DruckEinzeilig;
                     optMehrzeilig.IsChecked = !BralaLia.Flag.DruckEinzeilig;
@@ -211,7 +211,7 @@ namespace Mibelix.Banco.Exe.Forms
                 BralaLia.Setting.DruckLayout = (cboLayout.SelectedIndex + 1).ToString();
                 Options.Querformat = optQuer.IsChecked.Value;
                 BralaLia.Flag.DruckQuerformat = Options.Querformat;
-                if (mModus != DruckModus.dmBeleg)
+                if (mModus != DruckModus.NurAusrichtung)
                 {
                     int druckBereich = 0;
                     if (optAlle.IsChecked.Value)
@@ -226,10 +226,10 @@ namespace Mibelix.Banco.Exe.Forms
                     else if (optZeitraum.IsChecked.Value)
                     {
                         druckBereich = 2;
-                        Options.Bereich = DruckBereich.Zeitraum;
+                        Options.Bereich = DruckBereich.Bereich;
                         // Only a free period whose dates were typed in is remembered; named
                         // periods are restored through their own entry.
-                        if (cboZeitraum.BereichAsEnum == MibelixBereich.eBereich.Undefined)
+                        if (cboZeitraum.BereichAsEnum == MibelixBereich.eBereich.Bereich)
                         {
                             mLastVonDatum = cboZeitraum.DatumVonAsDate;
                             mLastBisDatum = cboZeitraum.DatumBisAsDate;
@@ -262,12 +262,12 @@ namespace Mibelix.Banco.Exe.Forms
                     }
                     BralaLia.Setting.DruckDarstellung = druckDarstellung.ToString();
 
-                    if (mModus == DruckModus.dmKasse)
+                    if (mModus == DruckModus.Umsaetze)
                     {
                         BralaLia.Flag.DruckEinzeilig = optEinzeilig.IsChecked.Value;
                     }
 
-                    if (mModus == DruckModus.dmKasse || mModus == DruckModus.dmNeueBelege)
+                    if (mModus == DruckModus.Umsaetze || mModus == DruckModus.UmsatzDetails)
                     {
                         // A hidden balance box means the user lacks the right, so neither the
                         // option nor the stored flag is touched.
@@ -292,19 +292,19 @@ namespace Mibelix.Banco.Exe.Forms
         private void optListe_Checked(object sender, RoutedEventArgs e)
         {
             // The single or multi line choice only applies to the list view of the cash book.
-            if (mModus == DruckModus.dmKasse)
+            if (mModus == DruckModus.Umsaetze)
                 grpListe.Visibility = Visibility.Visible;
         }
 
         private void OptDetails_Checked(object sender, RoutedEventArgs e)
         {
-            if (mModus == DruckModus.dmKasse)
+            if (mModus == DruckModus.Umsaetze)
                 grpListe.Visibility = Visibility.Collapsed;
         }
 
         private void OptAuszug_Checked(object sender, RoutedEventArgs e)
         {
-            if (mModus == DruckModus.dmKasse)
+            if (mModus == DruckModus.Umsaetze)
                 grpListe.Visibility = Visibility.Collapsed;
         }
 

@@ -1,6 +1,5 @@
 using Mibelix.Banco;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Enumerations;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Procs;
 using System;

@@ -8,6 +8,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Exe.Forms;
+using T = Mibelix.Banco.Exe.Forms.MibelixFarben.eFarbenTypen;
 
 namespace Mibelix.Banco.Exe.Forms
 {

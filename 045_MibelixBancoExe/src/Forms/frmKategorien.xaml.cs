@@ -171,7 +171,7 @@ namespace Mibelix.Banco.Exe.Forms
 						while (!rs.EOF)
 						{
 							this.grdRegeln.Rows = i + 1;
-							string strTmp = Mibelix.Banco.Exe.Forms.clsRegeln.RegelText(rs.GetValue("Regel"));
+							string strTmp = Mibelix.Banco.Exe.clsRegeln.RegelText(rs.GetValue("Regel"));
 
 							// A KontoID of 0 marks a rule that applies to all accounts; an ID not
 							// found among the loaded accounts is shown as an inactive account.
@@ -324,7 +324,7 @@ namespace Mibelix.Banco.Exe.Forms
 			ShowProgress("Regeln für Kategorie löschen " + kat.Name);
 			// Only rules of the category-rule type are removed; rows of other rule types with the
 			// same KatID stay.
-			User.Db.Execute("DELETE FROM Regeln WHERE Typ = " + (int)Mibelix.Banco.Exe.Forms.clsRegeln.regelTyp.katRegel + " AND KatID = " + kat.ID.ToString());
+			User.Db.Execute("DELETE FROM Regeln WHERE Typ = " + (int)Mibelix.Banco.Exe.clsRegeln.enTyp.KAT + " AND KatID = " + kat.ID.ToString());
 			User.Db.Execute("DELETE FROM Kategorien WHERE ID = " + kat.ID.ToString());
 			// Recursion is depth-first over the in-memory Childs list, so each sub-category also
 			// gets its bookings reset and its category rules deleted.
@@ -390,7 +390,7 @@ namespace Mibelix.Banco.Exe.Forms
 					clsRegeln.ExportRegeln();
 					break;
 				case "regeln":
-					Mibelix.Banco.Exe.Forms.clsForms.ShowRegelWindow();
+					Mibelix.Banco.Exe.clsForms.ShowRegelWindow();
 					zeigeRegeln();
 					break;
 				case "ToMain":
@@ -511,7 +511,7 @@ namespace Mibelix.Banco.Exe.Forms
 					ShowProgress("Lösche Kategorien");
 					User.Db.Execute("DELETE FROM Kategorien");
 					ShowProgress("Lösche Regeln");
-					User.Db.Execute("DELETE FROM Regeln WHERE Typ = " + (int)Mibelix.Banco.Exe.Forms.clsRegeln.regelTyp.katRegel);
+					User.Db.Execute("DELETE FROM Regeln WHERE Typ = " + (int)Mibelix.Banco.Exe.clsRegeln.enTyp.KAT);
 
 					int intTmp = 0;
 					RecordSet rs = new RecordSet("SELECT * FROM Umsätze", User.Db);

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Exe.Exe;
 using Mibelix.Banco.Grids;
-using Mibelix.Banco.View;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 

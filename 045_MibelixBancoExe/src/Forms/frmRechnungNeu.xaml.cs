@@ -5,7 +5,6 @@ using System.Windows;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.WpfControls;
-using Mibelix.ChipAccess;
 
 namespace Mibelix.Banco.Exe.Forms
 {

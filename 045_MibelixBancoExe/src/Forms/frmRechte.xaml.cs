@@ -382,7 +382,7 @@ namespace Mibelix.Banco.Exe.Forms {
 			int iRow = 0;
 			string local;
 
-			grdBenutzer.Init(MibelixGridBase.eModus.Benutzer);
+			grdBenutzer.Init(MibelixGridBase.eModus.RechteUser);
 			chkKonten.IsEnabled = false;
 			chkAdmin.IsEnabled = false;
 			btnAlle.IsEnabled = false;

@@ -1,6 +1,5 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
-using MelvoVel;
 using System;
 using System.Windows;
 using System.Windows.Input;

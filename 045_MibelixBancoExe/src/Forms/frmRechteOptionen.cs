@@ -1,6 +1,5 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Secure;
-using MelvoVel;
 using System.Windows;
 
 namespace Mibelix.Banco.Exe.Forms

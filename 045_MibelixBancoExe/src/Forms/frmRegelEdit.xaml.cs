@@ -14,6 +14,7 @@ using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.WpfControls;
+using MibelixRegel = Mibelix.Banco.Controls.MibelixRegel;
 
 namespace Mibelix.Banco.Exe.Forms
 {

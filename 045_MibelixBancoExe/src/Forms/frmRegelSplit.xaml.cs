@@ -65,7 +65,7 @@ namespace Mibelix.Banco.Exe.Forms
                 }
             }
 
-            grdDetails.Init(MibelixGridBase.eModus.mUmsSplit);
+            grdDetails.Init(MibelixGridBase.eModus.Split_Ums);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace Mibelix.Banco.Exe.Forms
 
             using (RecordSet rs = new RecordSet(sql, User.Db))
             {
-                grdDaten.Init(MibelixGridBase.eModus.mRegelSplit);
+                grdDaten.Init(MibelixGridBase.eModus.Splitbuchung);
                 rs.MoveFirst();
                 int row = 0;
                 while (!rs.EOF)

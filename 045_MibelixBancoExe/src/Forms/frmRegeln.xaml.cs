@@ -130,7 +130,7 @@ namespace Mibelix.Banco.Exe.Forms
                 Log.Add("frmRegeln zeigeRegeln");
                 grdRegeln.Clear();
                 grdRegeln.Visibility = Visibility.Hidden;
-                grdRegeln.Init(MibelixGridBase.eModus.EinfachUmrandet | MibelixGridBase.eModus.Drag);
+                grdRegeln.Init(MibelixGridBase.eModus.Regeln);
                 grdRegeln.AllowDragDrop = true;
 
                 // The grid starts with one row and grows per shown rule at line 290, so an empty
@@ -233,7 +233,7 @@ namespace Mibelix.Banco.Exe.Forms
                                         // HBCI date for the description. A shorter ID throws here,
                                         // and the outer catch then ends the whole listing with a
                                         // message.
-                                        fn = bid.Substring(0, 8).ConvHbci2DateString();
+                                        fn = MibelixProcs.ConvHbci2DateString(bid.Substring(0, 8));
                                         // KontoId goes through StringToInt, and single quotes in
                                         // the BuchungsID are doubled so that the value stays
                                         // inside the SQL string literal.

@@ -49,12 +49,12 @@ namespace Mibelix.Banco.Exe.Forms
             try
             {
                 grdDaten.Clear();
-                grdDaten.Init(MibelixGridBase.eModus.mSammelBestand);
+                grdDaten.Init(MibelixGridBase.eModus.Sammelbestand);
                 int row = 0;
                 // The account filter uses mKontoID, which is 0 until the combo box selection sets
                 // it, so the first call from Init lists only orders stored under account 0.
                 string sql = "SELECT* FROM SammelAufträge WHERE" +
-                    "[Typ] = " + (int)(SammelTyp.Lastschrift) + " AND KontoId = " + mKontoID.ToString() + " order by Datum, Kennung";
+                    "[Typ] = " + BanCoKonstanten.SAMMEL_TYP_BESTAND + " AND KontoId = " + mKontoID.ToString() + " order by Datum, Kennung";
                 using (RecordSet rs = new RecordSet(sql, User.Db))
                 {
                     rs.MoveFirst();
@@ -244,7 +244,7 @@ namespace Mibelix.Banco.Exe.Forms
             // Printing needs the Pruefung permission; the chosen print range is also required,
             // otherwise nothing is printed.
             if (!BralaLia.IsAllowed(BralaLia.mibelixFunctions.Pruefung)) return;
-            DruckOptionen dOpt = clsDruck.WähleDruckBereich(DruckModus.Geschwindigkeit);
+            DruckOptionen dOpt = clsDruck.WähleDruckBereich(DruckModus.Sammel);
             if (!dOpt.Result) return;
             // The Betrag column is summed in the printout.
             string[] ColSum = new string[] { "Betrag" };

@@ -11,7 +11,6 @@ using Mibelix;
 using Mibelix.Banco;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Enums;
 using Mibelix.Banco.Db;
 
 namespace Mibelix.Banco.Exe.Forms

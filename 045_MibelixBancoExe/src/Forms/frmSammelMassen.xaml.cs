@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Exe.Wizard;
 using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Exe.Forms

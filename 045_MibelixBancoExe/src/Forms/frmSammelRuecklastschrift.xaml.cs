@@ -55,9 +55,9 @@ namespace Mibelix.Banco.Exe.Forms
             Owner = Global.MainWin;
             User.Konten.Anzeige(cboKonto, false, mibelixKontoTyp.alfgirokonto, BralaLia.mibelixRights.urlasttraegerbearbeiten);
             FillToolBar();
-            grdUms.Init(MibelixGridBase.eModus.Rueck);
-            grdSammel.Init(MibelixGridBase.eModus.Auftrag);
-            grdEinzel.Init(MibelixGridBase.eModus.Einzel);
+            grdUms.Init(MibelixGridBase.eModus.Rueck_SammelUms);
+            grdSammel.Init(MibelixGridBase.eModus.Rueck_Sammel);
+            grdEinzel.Init(MibelixGridBase.eModus.Rueck_SammelEinzel);
             grdSammel.SelectionMode = System.Windows.Controls.DataGridSelectionMode.Single;
             ShowButtons(true);
             bereich.BereichNumber = Option.BralaLia.Setting.Rueck_Bereich;
@@ -455,12 +455,12 @@ namespace Mibelix.Banco.Exe.Forms
             // skipped.
             if (grdUms.RowHeight < 10) return;
             DruckOptionen dop = new DruckOptionen();
-            grdUms.Modus = Grids.MibelixGridBase.eModus.Rueck;
+            grdUms.Modus = Grids.MibelixGridBase.eModus.Rueck_SammelUms;
 
             dop.Querformat = true;
             dop.Bereich = DruckBereich.Alle;
             // The options set above are replaced by the result of the print-range dialog.
-            dop = clsDruck.WähleDruckBereich( DruckModus.Liste, true, grdUms);
+            dop = clsDruck.WähleDruckBereich( DruckModus.StandardListe, true, grdUms);
             
             string[] header = new string[5];
             header[0] = "Rücklastschriften:" + cboKonto.Text;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Drawing;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
@@ -65,8 +64,8 @@ namespace Mibelix.Banco.Exe.Forms
 
             lblInfo.Content = "Such-Eingabe :Sammelauftrags-Datum = "+mBuchungsdatum.ToString("dd.MM.yyyy")+", Betrag = "+MibelixProcs.FormatBetragOut(mBetrag)+" EUR";
             grdDaten.MibelixKonten			= User.Konten;
-			grdDetails.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.DataModus | Grids.MibelixGridBase.eModus.Checked);
-			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.DataModus | Grids.MibelixGridBase.eModus.Selected | Grids.MibelixGridBase.eModus.NotReadonly);
+			grdDetails.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SammelSplittenEinzel);
+			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SammelSplitten);
             // Setting the index raises SelectionChanged, which loads the list, so the grids must
             // be initialised before this line.
             cboFilter.SelectedIndex = 0;

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.WpfControls;
-using Mibelix.Banco.Tools;
 using Mibelix.Banco.Exe.Pages;
 
 namespace Mibelix.Banco.Exe.Forms
@@ -86,8 +85,8 @@ namespace Mibelix.Banco.Exe.Forms
 			
 			this.Owner = Global.MainWin;
 			this.mibelixZahl.Init(User.Db, User.Kategorien, User.Konten, Global.Images);
-			this.mibelixZahl.Modus = MibelixZahlform.MibelixZahlModus.SammelForm;
-			this.mibelixZahl.Typ = (this.mModus == 2) ? MibelixZahlform.MibelixZahlTyp.Lastschrift : MibelixZahlform.MibelixZahlTyp.Zahlung;
+			this.mibelixZahl.Modus = MibelixZahlform.MibelixZahlModus.Sammel;
+			this.mibelixZahl.Typ = (this.mModus == 2) ? MibelixZahlform.MibelixZahlTyp.Last : MibelixZahlform.MibelixZahlTyp.Gut;
 			this.mibelixZahl.Background = this.Background;
 
 			if (this.mbEdit)
@@ -297,14 +296,14 @@ namespace Mibelix.Banco.Exe.Forms
 			try
 			{
 				RecordSet rs = new RecordSet("Select * from SammelEinzel where SammelID = " + this.mSammelID.ToString(), User.Db);
-				if (rs.State() == DBState.Activ)
+				if (rs.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
 				{
 					rs.AddNew();
 					// The new id is the highest existing id plus one, e.g. 41 becomes 42;
 					// mEinzelID then points at the new row for AddEinzel.
 					this.mEinzelID = clsDb.FindLastID("SammelEinzel") + 1;
 					rs.SetLong("ID", this.mEinzelID);
-					rs.SetValue("Kennung", clsSammel.GetSammelKennung(this.mibelixZahl.Typ == MibelixZahlform.MibelixZahlTyp.Zahlung, true));
+					rs.SetValue("Kennung", clsSammel.GetSammelKennung(this.mibelixZahl.Typ == MibelixZahlform.MibelixZahlTyp.Gut, true));
 					rs.SetLong("SammelID", this.mSammelID);
 					this.SetEinzelData(rs);
 					
@@ -333,7 +332,7 @@ namespace Mibelix.Banco.Exe.Forms
 			{
 				RecordSet rs = new RecordSet("Select * from SammelEinzel where ID = " + this.mEinzelID.ToString(), User.Db);
 				rs.MoveFirst();
-				if (rs.State() == DBState.Activ)
+				if (rs.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
 				{
 					if (!rs.EOF)
 					{

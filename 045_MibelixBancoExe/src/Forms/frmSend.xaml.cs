@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System;
-using Mibelix.Banco.Tools;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 

@@ -514,12 +514,12 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void optEinnahme_Checked(object sender, RoutedEventArgs e)
         {
-            MibelixZahl.Typ = MibelixZahlform.MibelixZahlTyp.Stapel;
+            MibelixZahl.Typ = MibelixZahlform.MibelixZahlTyp.Last;
         }
 
         private void optAusgabe_Checked(object sender, RoutedEventArgs e)
         {
-            MibelixZahl.Typ = MibelixZahlform.MibelixZahlTyp.Echtzeit;
+            MibelixZahl.Typ = MibelixZahlform.MibelixZahlTyp.Gut;
         }
 
         private void grdDaten_Popup(string key, MibelixContextMenu.PopupClickEvent clickEvent)

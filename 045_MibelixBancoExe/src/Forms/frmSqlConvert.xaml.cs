@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using Mibelix.Banco.DockControls;
-using Mibelix.Banco.Logging;
-using Mibelix.Banco.Update10;
 
 namespace Mibelix.Banco.Exe.Forms
 {

@@ -532,7 +532,7 @@ namespace Mibelix.Banco.Exe.Forms
                                 // Split parts are moved only when the Splitbuchung bit is set in
                                 // EditStatus. Without that, the UmsZusatz rows would keep the old
                                 // date and old BuchungsID.
-                                if ((mrsUms.GetLong("EditStatus") & (int)EditStati.Splitbuchung) == (int)EditStati.Splitbuchung)
+                                if ((mrsUms.GetLong("EditStatus") & (int)MibelixEStatic.UmsEditStatus.Split) == (int)MibelixEStatic.UmsEditStatus.Split)
                                     MoveSplit(strNewDatum, buchid, buchidnew);
                             }
                         }
@@ -620,7 +620,7 @@ namespace Mibelix.Banco.Exe.Forms
             try
             {
                 RecordSet rs = new RecordSet("SELECT * FROM UmsZusatz WHERE BuchungsID = '" + (oldBuchID ?? "").Replace("'", "''") + "' " +
-                                          "AND Typ = " + ((int)UmsZusatzTypen.Splitbuchung).ToString() + " " +
+                                          "AND Typ = " + ((int)MibelixEStatic.UmsZusatzTyp.Split).ToString() + " " +
                                           "AND KontoID = " + KontoID.ToString(), User.Db);
 
                 if (rs.State() == 1)

@@ -103,7 +103,7 @@ namespace Mibelix.Banco.Exe.Forms
                 if (m_AnzLas > 0)
                 {
                     clsGrid.GridFillLasWarn(grdLas, true, out m_AnzLas, -1);
-                    dock.ItemByKey("lastschriften").State = DockState.Reduced;
+                    dock.ItemByKey("lastschriften").State = DockState.Closed;
                 }
                 else
                 {
@@ -354,7 +354,7 @@ namespace Mibelix.Banco.Exe.Forms
             if (ID > 0)
             {
                 rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = " + ID.ToString(), User.Db);
-                if (rs.State() == (int)AdoState.Open)
+                if (rs.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
                 {
                     return (!rs.EOF);
                 }
@@ -428,12 +428,12 @@ namespace Mibelix.Banco.Exe.Forms
                     // Rows from the debit grid always become direct-debit plans; otherwise the
                     // sign of the amount chooses expense (below 0) or income.
                     if (m_bLasGrid == true)
-                        nArt = (int)clsUms.Art.Lastschrift;
+                        nArt = BanCoKonstanten.BE_TYP_PLAN_LAS;
                     else
                     if (MibelixProcs.BetragWert(cBetrag) < 0d)
-                        nArt = (int)clsUms.Art.Ausgabe;
+                        nArt = BanCoKonstanten.BE_TYP_PLAN_AUS;
                     else
-                        nArt = (int)clsUms.Art.Einnahme;
+                        nArt = BanCoKonstanten.BE_TYP_PLAN_EIN;
 
                     clsUms.NeuePlanung(rsUms.GetLong ("KontoID"), cKtoNr, cBlz, cName, cBetrag, 
                                        cText, rsUms.GetValue("Buchungsdatum"), nArt, Turnus, rsUms.GetLong("Kategorie"));

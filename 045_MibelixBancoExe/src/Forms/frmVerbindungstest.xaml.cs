@@ -3,7 +3,6 @@ using System.Windows;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Update10;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.DockControls;

@@ -1,6 +1,5 @@
 using Mibelix.Banco;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Enumerations;
 using Mibelix.Banco.Exe.Forms;
 using System;
 using Mibelix.Banco.Procs;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Tabs.KontoEdit;
-using Mibelix.Banco.Files;
 using Mibelix.Banco.Hbci.Einr;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;

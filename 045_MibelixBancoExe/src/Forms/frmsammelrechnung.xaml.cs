@@ -62,7 +62,7 @@ namespace Mibelix.Banco.Exe.Forms
 			tbUnten.Add("Abbrechen", "cancel");
 			clsRechnung.SetContextMenu(btn, MenuClickHandler);
 
-			grdDaten.Init(MibelixGridBase.eModus.Demo);
+			grdDaten.Init(MibelixGridBase.eModus.Rechnungen);
 			grdDaten.SelectionMode = System.Windows.Controls.DataGridSelectionMode.Extended;
 			grdDaten.SetColumnVisibility("Auftragsdatum", System.Windows.Visibility.Hidden);
 			scb = grdDaten.TryFindResource("KontoGridHeaderBackgroundBrush") as SolidColorBrush;
@@ -274,7 +274,7 @@ namespace Mibelix.Banco.Exe.Forms
 		{
 			// After every grid load the filter falls back to all due invoices, and the filter box
 			// shows "alle".
-			mFilterKey = (int)RgKeys.alleFaelligenRechnungen;
+			mFilterKey = clsRechnung.REC_ZEIT_ALLE;
 			DoMarkierung(mFilterKey);
 			btn.Items.Clear();
 			btn.Items.Add("alle");

@@ -6,7 +6,6 @@ using Mibelix.Banco.Controls;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Db;
-using Mibelix.HBCI;
 
 namespace Mibelix.Banco.Exe.Forms
 {
@@ -61,11 +60,11 @@ namespace Mibelix.Banco.Exe.Forms
             // Only send orders with a nonzero Flags value are loaded; the loop below further keeps
             // just those with bit 1 set, so a row appears only for orders whose lowest flag bit is
             // on.
-            Db.RecordSet rsAuftr = new Mibelix.Banco.Db.RecordSet("SELECT * FROM Aufträge WHERE Typ = " + ((int)clsHbSubs.eHbAuftrType.Sendeauftrag).ToString() + " AND Flags <> 0", User.Db);
+            Db.RecordSet rsAuftr = new Mibelix.Banco.Db.RecordSet("SELECT * FROM Aufträge WHERE Typ = " + Option.BanCoKonstanten.AUFT_TYP_GESENDET.ToString() + " AND Flags <> 0", User.Db);
             if (rsAuftr.State() == 1) // OPEN
             {
                 rsAuftr.MoveFirst();
-                grdDaten.Init(MibelixGridBase.eModus.Dyn10);
+                grdDaten.Init(MibelixGridBase.eModus.Sendebericht);
                 while (!rsAuftr.EOF)
                 {
                     // Rows are appended one at a time, so Rows always equals the count of matching
@@ -106,7 +105,7 @@ namespace Mibelix.Banco.Exe.Forms
                 if (rsAuftr.State() == 1) // OPEN
                 {
                     rsAuftr.MoveFirst();
-                    grdDetails.Init(MibelixGridBase.eModus.Aufträge);
+                    grdDetails.Init(MibelixGridBase.eModus.Details);
                     clsGrid.GridFillAuftrDetails(grdDetails, rsAuftr);
                     rsAuftr.Close();
                 }

@@ -29,6 +29,22 @@ namespace Mibelix.Banco.Exe.Pages
         }
         #endregion
 
+        #region Ereignisse
+        public delegate void KontoChangedDel(int NewKontoId);
+
+        /// <summary>
+        /// Die Seite hat selbst ein anderes Konto gewählt (z.B. Klick auf ein Konto der Übersicht);
+        /// das Hauptfenster macht es zum aktiven Konto und meldet es allen Seiten (KontoChanged).
+        /// </summary>
+        public event KontoChangedDel KontoGewechselt;
+
+        protected void RaiseKontoChangedEvent(int KontoID)
+        {
+            if (KontoGewechselt != null)
+                KontoGewechselt(KontoID);
+        }
+        #endregion
+
         #region IPage Members
         /// <summary>
         /// Lädt die Daten der Seite neu.

@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Exe.Pages {
             grdSumme.IsEnabled = false;
 			
             grdDaten.Konten = User.Konten;
-			User.Konten.Anzeige(ref cboKonto, false, mibelixKontoTyp.Wertpapier);
+			User.Konten.Anzeige(cboKonto, false, mibelixKontoTyp.Wertpapier);
 			bKonten = cboKonto.Items.Count > 0;
 			if (bKonten) {
 				bool bFound = false;

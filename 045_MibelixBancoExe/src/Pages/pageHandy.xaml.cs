@@ -8,6 +8,7 @@ using Mibelix.Banco.Grids;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
+using Mibelix.Banco.Controls;
 using Key = System.Windows.Input.Key;
 
 namespace Mibelix.Banco.Exe.Pages

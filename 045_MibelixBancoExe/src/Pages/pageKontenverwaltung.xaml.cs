@@ -16,6 +16,7 @@ using Mibelix.Banco.Send;
 using Mibelix.Banco.Comm;
 using Mibelix.Banco.Exe.Tabs;
 using Mibelix.Banco.Exe.Forms;
+using DepotArt = Mibelix.Banco.Enumerations.DepotVerlaufTypen;
 
 namespace Mibelix.Banco.Exe.Pages {
   /// <summary>

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Imaging;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Exe.Forms;

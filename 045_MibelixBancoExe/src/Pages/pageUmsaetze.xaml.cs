@@ -3,7 +3,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Grids;
-using Mibelix.Banco.Horbanking.Orders;
 using Mibelix.Banco.Procs;
 using System;
 using System.Collections.Generic;
@@ -11,12 +10,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using Mibelix.Banco.DockControls;
-using Mibelix.Banco.Horbanking;
 using Mibelix.Banco.Option;
 using System.Windows;
 using Mibelix.Banco.Export;
-using Mibelix.Banco.Banking.Base;
-using Mibelix.Banco.Horbanking.Segment;
 using Mibelix.Banco.Controls;
 
 namespace Mibelix.Banco.Exe.Pages

@@ -14,6 +14,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Sammellauf;
 using Mibelix.Banco.WpfControls;
+using frmGruppen = Mibelix.Banco.Controls.frmGruppen;
 
 namespace Mibelix.Banco.Exe.Pages
 {

@@ -13,7 +13,6 @@ using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Print;
 using Mibelix.Banco.Print.Drawing;
 using Mibelix.Banco.Print.Objects;
-using Mibelix.Banco.Resources;
 using Mibelix.Banco.WpfControls;
 using Mibelix.Banco.Exe.Classes;
 using Mibelix.Banco.Exe.Forms;

@@ -1,13 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using Mibelix.Banco.Config;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Exe.Pages
 {
-    using Mm2 = Mm2_;
-
     /// <summary>
     /// Interaktionslogik für pagetemplate.xaml
     /// </summary>

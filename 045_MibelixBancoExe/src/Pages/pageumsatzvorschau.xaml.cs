@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Mibelix.Banco.Config;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Exe.Forms;
@@ -9,7 +8,6 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Grids;
-using Mm2 = Mibelix.Banco.Exe.Mm2_;
 
 namespace Mibelix.Banco.Exe.Pages
 {

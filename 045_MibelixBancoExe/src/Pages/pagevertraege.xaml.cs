@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Navigation;
-using Mibelix.Banco.Classes;
 using EnumItemType = Mibelix.Vvw.Classes.MyEnums.EnumItemType;
 
 namespace Mibelix.Banco.Exe.Pages

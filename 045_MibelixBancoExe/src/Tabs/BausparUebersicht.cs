@@ -66,7 +66,7 @@ namespace Mibelix.Banco.Exe.Tabs
             KontoDaten Konto = User.AktivKonto;
 
             // The grid is set up and emptied before any rows are added.
-            this.grdDaten.Init(Grids.MibelixGridBase.eModus.modus_Positionen_ohne_Zeilentrenner);
+            this.grdDaten.Init(Grids.MibelixGridBase.eModus.Details);
             grdDaten.Clear();
 
             // With no active account the grid is still bound, just without rows.

@@ -132,11 +132,11 @@ namespace Mibelix.Banco.Exe.Tabs
             }
 
             if (sAbruf == "") sAbruf = "-";
-            else sAbruf = sAbruf.ConvHbci2DateString();
+            else sAbruf = MibelixProcs.ConvHbci2DateString(sAbruf);
 
             if (chkAuszug.IsChecked.Value)
                 tbKontoAuszug.Text = "letzter automatischer Abruf: " + sAbruf + " / nächster Abruf: "
-                    + DatumAuszugNext.ConvHbci2DateString();
+                    + MibelixProcs.ConvHbci2DateString(DatumAuszugNext);
             else
                 tbKontoAuszug.Text = "kein automatischer Abruf";
         }

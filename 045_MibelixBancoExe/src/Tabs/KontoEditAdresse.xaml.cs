@@ -1,7 +1,6 @@
 using Mibelix.Banco.Db;
 using Microsoft.Win32;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Dialogs;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.DockControls;
@@ -9,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Drawing.Text;
 using System.Xml.Schema;
-using static Mibelix.Banco.Db.SepaReader;
 
 #pragma warning disable CA1416
 namespace Mibelix.Banco.Exe.Tabs

@@ -101,7 +101,7 @@ namespace Mibelix.Banco.Exe.Tabs
 
             RecordSet rs = new RecordSet("SELECT * FROM BankDaten", User.Db);
 
-            grdMedien.Init(Grids.MibelixGridBase.eModus.eKontoMedien);
+            grdMedien.Init(Grids.MibelixGridBase.eModus.Kontenmedien);
             grdMedien.Rows = ids.Length;
             if (rs.State() == 1)
             {
@@ -123,7 +123,7 @@ namespace Mibelix.Banco.Exe.Tabs
                             if (sMed == "")
                                 sMed = rs.GetValue("BankName");
                             grdMedien.SetText(i, COL_MED_NAM, sMed);
-                            grdMedien.SetText(i, COL_MED_TYP, MediumName(rs.GetLong("SicherheitsModus"), rs.GetLong("Sicherheitsmedium")));
+                            grdMedien.SetText(i, COL_MED_TYP, MediumName((HbSecModus)rs.GetLong("SicherheitsModus"), (HbMedium)rs.GetLong("Sicherheitsmedium")));
                             if (rs.GetLong("ID") == this.Zugang.BankID)
                             {
                                 grdMedien.SetText(i, COL_MED_AKT, "true");
@@ -150,7 +150,7 @@ namespace Mibelix.Banco.Exe.Tabs
                     if (sMed == "")
                         sMed = rs.GetValue("BankName");
                     grdMedien.SetText(i, COL_MED_NAM, sMed);
-                    grdMedien.SetText(i, COL_MED_TYP, MediumName(rs.GetLong("SicherheitsModus"), rs.GetLong("Sicherheitsmedium")));
+                    grdMedien.SetText(i, COL_MED_TYP, MediumName((HbSecModus)rs.GetLong("SicherheitsModus"), (HbMedium)rs.GetLong("Sicherheitsmedium")));
                     grdMedien.SetText(i, COL_MED_AKT, "true");
                     // This recheck always holds because the query filtered on this ID. COL_MED_AKT
                     // is already set just above.
@@ -871,7 +871,7 @@ namespace Mibelix.Banco.Exe.Tabs
         {
 
             MibelixSend send = new MibelixSend();
-            send.TestTan(Send.frmTAN.eModus.eOptic, "");
+            send.TestTan(Send.frmTAN.eModus.Optic, "");
             send = null;
         }
 
@@ -882,7 +882,7 @@ namespace Mibelix.Banco.Exe.Tabs
             // "(Standardleser)".
             string sLeser = this.cboKartenleser.Text;
             MibelixSend send = new MibelixSend();
-            send.TestTan(Send.frmTAN.eModus.eChip, sLeser);
+            send.TestTan(Send.frmTAN.eModus.ChipUsb, sLeser);
             send = null;
         }
 

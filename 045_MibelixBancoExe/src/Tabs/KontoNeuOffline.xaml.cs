@@ -26,7 +26,7 @@ namespace Mibelix.Banco.Exe.Tabs
         {
             InitializeComponent();
 
-            txtBlz.DataContext = Banco.User.Db;
+            txtBlz.DataContext = Exe.User.Db;
         }
 
         public System.Windows.Controls.Grid GetGrid()
@@ -42,7 +42,7 @@ namespace Mibelix.Banco.Exe.Tabs
             cboWaehrung.Items.Add("EUR");
             cboWaehrung.SelectedIndex = 0;
 
-            foreach (Banco.Procs.ImageItem itm in Banco.Global.Images.Konten)
+            foreach (Banco.Procs.ImageItem itm in Exe.Global.Images.Konten)
             {
                 cboIcon.Items.Add(itm.Name);
             }
@@ -91,7 +91,7 @@ namespace Mibelix.Banco.Exe.Tabs
                 // lookup is made.
                 if (CheckKontoNew())
                 {
-                    RecordSet rs = new RecordSet("SELECT * FROM Konten", Banco.User.Db);
+                    RecordSet rs = new RecordSet("SELECT * FROM Konten", Exe.User.Db);
 
                     rs.AddNew();
 
@@ -184,7 +184,7 @@ namespace Mibelix.Banco.Exe.Tabs
             // In this page the items are plain name strings added in OnLoad.
             string shortname = cboIcon.SelectedItem.ToString();
 
-            imgIcon.Source = Banco.Global.Images.KontoIconByName(shortname).Image;
+            imgIcon.Source = Exe.Global.Images.KontoIconByName(shortname).Image;
         }
     }
 }

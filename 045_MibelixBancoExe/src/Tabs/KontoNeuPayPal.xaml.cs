@@ -99,7 +99,7 @@ namespace Mibelix.Banco.Exe.Tabs
                 rs.SetValue("UnterKonto", txtPasswort.Text);
                 rs.SetValue("Medien", txtUnterschrift.Text);
                 rs.SetValue("KontoWährung", cboWaehrung.Text);
-                rs.SetLong("KontoTyp", (int)Kontoart.Paypal);
+                rs.SetLong("KontoTyp", (int)Procs.mibelixKontoTyp.PayPal);
 
                 rs.SetValue("Kontoproduktbezeichnung", "PayPal -Konto");
                 rs.SetValue("KundenID", "PayPal");

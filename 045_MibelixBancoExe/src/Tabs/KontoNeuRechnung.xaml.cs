@@ -31,7 +31,7 @@ namespace Mibelix.Banco.Exe.Tabs
         /// </summary>
         public override bool OnLoad()
         {
-            foreach (Banco.Procs.ImageItem itm in Banco.Global.Images.Konten)
+            foreach (Banco.Procs.ImageItem itm in Exe.Global.Images.Konten)
             {
                 cboIcon.Items.Add(itm);
             }
@@ -62,7 +62,7 @@ namespace Mibelix.Banco.Exe.Tabs
                     return false;
                 }
 
-                RecordSet rs = new RecordSet("SELECT * FROM Konten", Banco.User.Db);
+                RecordSet rs = new RecordSet("SELECT * FROM Konten", Exe.User.Db);
 
                 rs.AddNew();
 
@@ -118,7 +118,7 @@ namespace Mibelix.Banco.Exe.Tabs
             // ToString of the ImageItem must give a name that KontoIconByName can resolve.
             string shortname = cboIcon.SelectedItem.ToString();
 
-            imgIcon.Source = Banco.Global.Images.KontoIconByName(shortname).Image;
+            imgIcon.Source = Exe.Global.Images.KontoIconByName(shortname).Image;
         }
     }
 }

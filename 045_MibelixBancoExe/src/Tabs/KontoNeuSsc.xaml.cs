@@ -90,7 +90,7 @@ namespace Mibelix.Banco.Exe.Tabs
             rs.SetValue("UnterKonto", "");
             rs.SetValue("Medien", "");
             rs.SetValue("KontoWährung", cboWaehrung.Text);
-            rs.SetLong("KontoTyp", (int)Kontoart.Privatkonto);
+            rs.SetLong("KontoTyp", (int)Procs.mibelixKontoTyp.Privat);
             rs.SetLong("OnlineKonto", 99);
             rs.SetValue("Saldo", "");
             rs.SetLong("BankID", 0);

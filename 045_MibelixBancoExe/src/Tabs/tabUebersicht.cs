@@ -1,8 +1,6 @@
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Download.Parser;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Wizard;
-using Mibelix.Banco.Wizard.Busy;
 using System.Windows;
 using System.Windows.Controls;
 

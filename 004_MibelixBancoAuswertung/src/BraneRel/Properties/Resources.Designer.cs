@@ -1,4 +1,4 @@
-namespace BraneRel.Properties {
+namespace Mibelix.Banco.Auswertung.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace ElleRa.Properties {
+namespace Mibelix.Banco.Import.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -3,15 +3,17 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 
-using Mibelix.Syleno.Controls;
-using Mibelix.Syleno.Grids;
-using Mibelix.Syleno.Db;
-using Mibelix.Syleno.DockControls;
-using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Exe.Forms;
+using Mibelix.Banco.Controls;
+using Mibelix.Banco.Grids;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.DockControls;
+using Mibelix.Banco.Procs;
+using Mibelix.Banco.Exe.Forms;
+using Mibelix.Banco.Exe;
+using Mibelix.Banco.Exe.Pages;
 
-using clsAnzeige = Mibelix.Syleno.Exe.Procs.clsAnzeige;
-using clsGVs = Mibelix.Syleno.Exe.Procs.clsGVs;
+using clsAnzeige = Mibelix.Banco.Exe.clsAnzeige;
+using clsGVs = Mibelix.Banco.Exe.clsGVs;
 
 namespace Mibelix.Syleno.Exe.Pages
 {
