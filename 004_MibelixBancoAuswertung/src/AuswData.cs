@@ -156,5 +156,20 @@ namespace Mibelix.Banco.Auswertung
 			return cData.Rows[iRow].Data(iCol).Betrag;
 		}
 
+		#region MibelixBase
+		/// <summary>
+		/// Kennungen der erzeugten Zeilen (RowKey, im Druck auch als Ebene gelesen), wie
+		/// AuswDataTable sie vergibt: -2 Saldo, -4 Summe, -5 Gesamt-Zwischensumme einer Ebene.
+		/// </summary>
+		public class MibelixBase
+		{
+			public enum MatrixLists
+			{
+				LevelEnden = -2,
+				LevelPerSum = -4,
+				LevelSum = -5
+			}
+		}
+		#endregion
 	}
 }

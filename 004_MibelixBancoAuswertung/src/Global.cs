@@ -96,7 +96,48 @@ namespace Mibelix.Banco.Auswertung
             KategorieEmpfänger = 8,
             EmpfängerKategorie = 9,
             Ein = 10,
-            Aus = 11
+            Aus = 11,
+            // weitere Varianten der Auswertungsseite, des Drucks und der Startseite
+            Kontosaldierung = 12,
+            EinAusGrafisch = 13,
+            Prognose = 14,
+            EinAusKumuliert = 15,
+            KontostandKumuliert = 16,
+            Konten = 17,
+            Kriterien = 18,
+            Sankey = 19,
+            BuchungenDetail = 20,
+            BuchungenLaenger = 21,
+            DepotPositionen = 22,
+            DepotPositionenMonAb = 23,
+            JahreAbsolut = 24,
+            JahreRelativ = 25,
+            MonateAbsolut = 26,
+            MonateRelativ = 27,
+            KategorienAbsolutUms = 28,
+            KategorienMonAb = 29,
+            Kategorie_Summierung_prozentual = 30,
+            Kategorie_Differenz_Zeitraum = 31,
+            Kategorie_Differenz_prozentual = 32
+        }
+
+        /// <summary>
+        /// Darstellung (Intervall) einer Auswertung, wie Zeitraum sie in gAusw.Darstellung setzt.
+        /// </summary>
+        public enum eDarstellung
+        {
+            Monat = 1,
+            Jahr = 12,
+            Woche = 52,
+            Tag = 365
+        }
+
+        /// <summary>
+        /// Werte der Spalte Typ in DepotVerlauf: 0 sind die Werte der Wertpapiere (Depot.WriteToDepotverlauf).
+        /// </summary>
+        public enum eValsven
+        {
+            Wertpapier = 0
         }
 
         public static string gLastBuchID = "";

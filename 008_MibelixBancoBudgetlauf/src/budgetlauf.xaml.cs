@@ -67,7 +67,7 @@ namespace Mibelix.Banco.Budgetlauf
       // the other pages are neither added nor initialised.
       if (Global.bKonten)
       {
-        wiz.Modus = MibelixWizard.eModus.Custom;
+        wiz.Modus = MibelixWizard.eModus.Budget;
         wiz.AddPage("Konto", k, "");
 
         k.lblKonten.Content = "Bitte wählen Sie die Konten, die beim Soll-Ist-Vergleich  berücksichtigt werden sollen.";

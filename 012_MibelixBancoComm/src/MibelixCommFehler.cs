@@ -12,6 +12,8 @@ namespace Mibelix.Banco.Comm
       Success   = 1,
       Error     = 2,
       RetOK     = Success,
+      OK        = Success,
+      mibelixOk = Success,
    }
 
   /// <summary>
@@ -72,6 +74,11 @@ namespace Mibelix.Banco.Comm
       Message,
       SysInfo,
       SendPWD = PWD,
+      mibelixModusCheck = CheckNew,       // clsFreischalt: auf neue Nachrichten prüfen
+      mibelixModusSendCheck = Pay,        // clsFreischalt: Bezahlung/Freischaltung prüfen
+      mibelixModusSend = PayData,         // clsFreischalt: danach die Daten übertragen
+      WPKNEU = NewWPK,
+      nurPruefen = DSG,                   // TorreDor: Datenschutz-Zustimmung (Send(mibelixCommDSG))
    }
    /// <summary>
    /// Values are explicit and not contiguous; EbicsModul is negative and NewInstall sits between
@@ -117,6 +124,25 @@ namespace Mibelix.Banco.Comm
       UserBasic = 6,                  // Benutzer ohne Konten-Grundfunktionen
       Kostenlos = 9,                  // kostenlose Version, unter der Basis-Version
       Removed = -2,                   // Test-Version entfernt
+
+      // weitere Namen aus dem Hauptprogramm für dieselben Zustände
+      Begin = NotStarted,             // Anfangszustand: Assistent statt Lizenzanzeige
+      TestBasis = TestStarted,        // Test läuft (TestVer = Basis)
+      mibelixWorkState = TestStarted, // noch nicht freigeschaltet: Test läuft
+      mibelixExpiredState = TestOver, // Test abgelaufen
+      Blockiert = Blocked,
+      Gesperrt = Blocked,
+      Seriennummer = RegBasis,        // ab hier freigeschaltet (kein Freischalt-Link)
+      syBasis = RegBasis,
+      acsDialogInit = RegBasis,       // Basis-Version mit Basiskonto
+
+      // Namen ohne Zustand beim Server (nie gesetzt): LoadUserSaveFlags liest die Flags
+      // (4-Augen) daher immer aus der Datenbank, SetRowAutoHeight nimmt die Standardhöhe
+      OnlineReq = 100,
+      IniReqTAN = 101,
+      CHBCI_DIALOG_INIT = 102,
+      ALFHBCI_DIALOG_INIT = 103,
+      NETHBCI_DIALOG_INIT = 104,
    }
    /// <summary>
    /// Success is 10 and distinct from NoError at 0, so callers testing for success must say which

@@ -31,7 +31,7 @@ namespace Mibelix.Banco.Controls
             aktueller_Monat = 3, letzter_Monat = 4, vorletzter_Monat = 25, letzte_2_Monate = 23, letzte_3_Monate = 6, letzte_4_Monate = 24, letzte_6_Monate = 5, letzte_9_Monate = 26,
             letzte_12_Monate = 0, letzte_13_Monate = 27, letzte_18_Monate = 20, letzte_24_Monate = 21,
             aktuelles_Quartal = 7, letztes_Quartal = 8, heute = 9, gestern = 10, letzte_7_Tage = 22, letzte_14_Tage = 11, letzte_30_Tage = 12, letzte_60_Tage = 18, letzte_90_Tage = 19,
-            aktuelles_und_letztes_Jahr = 31, Bereich = -1, Zeitraum = 99, eNie = alle, mibelixCustom = Bereich };
+            aktuelles_und_letztes_Jahr = 31, Bereich = -1, Zeitraum = 99 };
 
         public enum eModus { Umsatz = 1, Export = 2, Auswertung = 3, Depot = 4, Depot_Chart = 5, Umsatz_Druck = 6 };
 

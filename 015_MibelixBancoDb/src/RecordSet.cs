@@ -35,6 +35,18 @@ namespace Mibelix.Banco.Db
         private string mTable = "";
         private bool mCrypt = false;
 
+        /// <summary>Die Werte von State(): geschlossen 0, offen 1.</summary>
+        public static class stateValue
+        {
+            public const int rsClosed = 0, rsOpen = 1;
+        }
+
+        /// <summary>Andere Namen der Aufrufer für den Wert "offen" von State().</summary>
+        public static class enuState { public const int RecordSetOpen = stateValue.rsOpen; }
+        public static class mibelixDbState { public const int adStateOpen = stateValue.rsOpen; }
+        public static class States { public const int Open = stateValue.rsOpen, adStateOpen = stateValue.rsOpen; }
+        public static class RecordSetStates { public const int Open = stateValue.rsOpen; }
+
         public void Dispose()
         {
             GC.Collect();

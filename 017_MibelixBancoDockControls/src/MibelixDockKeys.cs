@@ -36,5 +36,7 @@ namespace Mibelix.Banco.DockControls
 		Open = 0,
 		Closed = 1,
 		Hidden = 2,
+		dtsActive = Open,		// pageUmsaetze: aktiv (sichtbar)
+		dtsHide = Hidden,		// pageUmsaetze: passiv (ausgeblendet)
 	}
 }

@@ -121,11 +121,68 @@ namespace Mibelix.Banco.Grids
             Start_Rechnungen,
             Vorschau,
             VopErgebnis,
-            ReadOnly,            // frmGruppen: Gruppenliste nur zur Auswahl
-            FilterKat,           // frmKategorien: gefilterte Kategorien (flach)
-            nurRegeln,           // frmKategorien: Regeln der markierten Kategorie
-            Truncate,            // frmKIM: Texte kürzen
-            Text,                // frmKIM: reine Textspalten
+            DisplaySingle,       // clsDepot: Druck liest die Depotzeilen einzeln (nicht Depot2)
+            ebicsProtokoll,      // frmBestandOrder: Anzahl, Art, Betrag, Datum, Name, Erstellt, Info
+
+            // andere Namen derselben Tabellen
+            ReadOnly = Gruppen,
+            Auswertung = Gruppen,
+            FilterKat = Kategorien,
+            nurRegeln = Kategorie_Regeln,
+            Truncate = KIM,                     // frmKIM: Truncate | Text = KIM
+            Text = KIM,
+            Auftragslisten = Auf_Sent,
+            Übersicht = Auf_Offen,
+            ZahlungenListe = Zahl_Offene_Ueberweisungen,
+            StartSeiteAlteAufträge = Start_Auft_Sent,
+            StartSeiteNeueAufträge = Start_Aufträge,
+            EtikettenHinzufügen = Zahl_Ueberweisung,
+            Bestand1 = Zahl_Offene_Dauerauftraege,
+            Bestand2 = Zahl_Offene_Terminauftraege,
+            Bestand3 = Zahl_Offene_Lastschriften,
+            Bestand4 = Planung_Legit_Empf,
+            Terminplaner1 = Planung_Geplante_Zahlung,
+            Terminplaner2 = Planung_Alle_bekannten_Lastschriften,
+            UmsEingang = Planung_Umsatz,
+            UmsAkt = Start_Umsatz,
+            UmsZahlung = Zahl_Umsätze,
+            UmsNeuStart = Start_NeuUmsätze,
+            UmsNeu2 = NeueUmsätze,
+            UmsNeuLes = NeueUmsätze,
+            UmsNeuNeu = NeueUmsätze,
+            UmsatzVorschau = UmsVorschau,
+            UmsatzVorschauStart = Start_UmsVorschau,
+            EmpfaengerFav = Zahl_Favoriten,
+            EmpfaengerZ = Zahl_Empfaenger,
+            EmpfEdit = Empfänger,
+            ZahlEdit = Empfänger_Vorlage,
+            SplitBuchung = Splitbuchung,
+            WithOwnTab = Sammelaufträge,
+            eRechnung = Rechnungen,
+            Konto = Kontenverwaltung,
+            Freistell = Freistellungsaufträge,
+            Popup = Ausw_Gespeichert,
+            Datei = Auswertung_Details,
+            Haushalt = Auswertung_KatUms,
+            BudgetVorschau = Budgetlauf_Vorschau,
+            UnkatUmsaetze = Budgetlauf_Umsatz,
+            Chipkarte = ChipkartenBenutzerEinrichtung,
+            debitCredit = Zugänge_Medien,
+            Readonly_Selection_MultiCell = Vorschau,
+            ebDepot = Depot2,
+            DisplayAll = Depot2,                // clsDepot: nach dem Druck wieder Depot2
+            ebDepotDetails = DepotDetails,
+            ebDepotSums = DepotSums,
+            Depotorderbuch = DepotOrderbuch,
+            DepotorderbuchDetails = DepotDetails,
+            Bauspar = Details,                  // senkrechte Tabellen Feld | Wert
+            GridVertikal = Details,
+            querydata = Details,
+            details = Details,
+            // pageSuche: details | popUp = Details (Detailtabelle),
+            // Details | popUp | popUpChg = Suche (Suchergebnis; Suche = 63 enthält die Bits von Details = 13)
+            popUp = Details,
+            popUpChg = Suche,
         }
 
         // grid types

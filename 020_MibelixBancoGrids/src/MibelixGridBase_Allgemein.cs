@@ -270,6 +270,7 @@ namespace Mibelix.Banco.Grids
                     string s;
                     if (item is DataRowView) s = GetSearchText((DataRowView)item, c);
                     else if (item is MibelixUmsatz) s = GetUmsSearchText(r, c, (MibelixUmsatz)item);
+                    else if (item is RowDef) s = GetSearchText(((RowDef)item).RowNumber, c);
                     else s = GetSearchText(r, c);
                     if (s != null && s.IndexOf(Text, cmp) >= 0)
                     {

@@ -63,12 +63,31 @@ namespace Mibelix.Banco.Grids
         }
 
         /// <summary>
-        /// Spaltenauswahl über das Tabellenmenü: true klappt sie auf, false wieder zu.
+        /// Spaltenauswahl über das Tabellenmenü. bMREF: Mandatsreferenz und Auftragsdatum stehen
+        /// zur Auswahl (Lastschriften), bei Überweisungen (false) nicht.
         /// </summary>
-        public void ZeigeOptions(bool bAnzeigen)
+        public void ZeigeOptions(bool bMREF)
         {
-            if (bAnzeigen) ZeigeOptions();
-            else CollapseOptions();
+            ZeigeOptions(bMREF, 0);
+        }
+
+        /// <summary>
+        /// Wie ZeigeOptions(bMREF); dHeight ist die Höhe des Bereichs (Dock), in die die
+        /// Auswahl passen soll (0 = ohne Begrenzung).
+        /// </summary>
+        public void ZeigeOptions(bool bMREF, double dHeight)
+        {
+            if (lColumns == null) return;
+            if (Exop == null)
+            {
+                AddExpandableOption();
+                Exop.GridKey = mKey;
+                Panel p = this.Content as Panel;
+                if (p != null) p.Children.Add(Exop);
+            }
+            Exop.MREF = bMREF;
+            if (dHeight > 0) Exop.GridHeight = dHeight;
+            Exop.ExpandOptions();
         }
 
         public void CollapseOptions()
@@ -151,6 +170,78 @@ namespace Mibelix.Banco.Grids
                 dgr.BorderBrush = Global.grdCustom.Tabellenkopflinie ?? Brushes.Black;
                 dgr.BorderThickness = new Thickness(0, 1, 0, 0);
             }
+        }
+
+        /// <summary>
+        /// Die Zeile als eine durchgehende Zelle mit dem Text zeigen (z.B. Kontoname als
+        /// Gruppenkopf). Gilt für den nächsten Aufbau der Zeilen (SetItemSource).
+        /// </summary>
+        public void MergeRow(int row, string sText)
+        {
+            int i = lstMergedRows.IndexOf(row);
+            if (i > -1)
+                lstMergedText[i] = sText;
+            else
+            {
+                lstMergedRows.Add(row);
+                lstMergedText.Add(sText);
+            }
+        }
+
+        /// <summary>
+        /// Startseite: die Zeile mit der Zeilen-ID (z.B. ein als gelesen markierter Umsatz) fett
+        /// oder normal zeigen, ohne das Grid neu aufzubauen.
+        /// </summary>
+        public void SetBoldStart(int ID, bool bBold)
+        {
+            if (mTable == null) return;
+            int c = mbInit ? mTable.Columns.Count - 1 : 0;
+            for (int row = 0; row < mTable.Rows.Count; row++)
+            {
+                if (mTable.Rows[row][c].ToString() != ID.ToString()) continue;
+                if (mGridTyp == eGridTyp.HierarchieGrid && mGridDef != null)
+                {
+                    if (bBold && !lstBoldRows.Contains(row)) lstBoldRows.Add(row);
+                    if (!bBold) lstBoldRows.Remove(row);
+                    RowDef rd = FindRowDef(mGridDef.Source, row);
+                    if (rd != null) rd.IsBold = bBold ? 1 : 0;
+                }
+                else SetBold(row, bBold);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Hierarchie-Grid: Text einer Zelle in der Tabelle und in der angezeigten Zeile ändern
+        /// (z.B. die Markierungsfarbe in Spalte 1), ohne das Grid neu aufzubauen. row ist die
+        /// Tabellenzeile (SelectedRowNumbers).
+        /// </summary>
+        public void UpdateHGridText(int row, int col, string sText)
+        {
+            int c = GetColIndex(col);
+            string sCol = mColName;
+            SetText(row, col, sText);
+            if (!String.IsNullOrEmpty(sCol)) c = mTable.Columns.IndexOf(sCol);
+            if (mGridDef == null) return;
+            RowDef rd = FindRowDef(mGridDef.Source, row);
+            if (rd != null && rd.Cells != null && c > -1 && c < rd.Cells.Count)
+            {
+                rd.Cells[c].cell = sText;
+                rd.CellChanged();
+            }
+        }
+
+        /// <summary>Die RowDef einer Tabellenzeile (RowNumber), auch unter aufgeklappten Zeilen.</summary>
+        protected static RowDef FindRowDef(IEnumerable<RowDef> rows, int row)
+        {
+            if (rows == null) return null;
+            foreach (RowDef rd in rows)
+            {
+                if (rd.RowNumber == row) return rd;
+                RowDef child = FindRowDef(rd.Children, row);
+                if (child != null) return child;
+            }
+            return null;
         }
 
         /// <summary>Schriftfarbe einer Zelle (z.B. Gewinn grün, Verlust rot).</summary>

@@ -2041,6 +2041,14 @@ namespace Mibelix.Banco.Grids
 			aGrid.Focus();
 		}
 
+		/// <summary>
+		/// Suche (Strg+F) in den sichtbaren Zeilen des Hierarchie-Grids.
+		/// </summary>
+		public void SearchHierarchie()
+		{
+			Search();
+		}
+
 		private void aGrid_LoadingRow(object sender, DataGridRowEventArgs e)
 		{
 			if (mAllowDrop) {

@@ -798,6 +798,14 @@ namespace Mibelix.Banco.Grids
     }
 
     /// <summary>
+    /// Suche (Strg+F) in den Umsätzen des Grids
+    /// </summary>
+    public void SearchUms()
+    {
+      Search();
+    }
+
+    /// <summary>
     /// reagiert auf die Änderungen in den Options, wenn mit Okay geagiert
     /// </summary>
     /// <param name="sender"></param>

@@ -268,7 +268,7 @@ namespace Mibelix.Banco.Grids
                         rbBis.IsChecked = true;
                         dtBis.SelectedDate = mSuche.Bis;
                     }
-                    ctBereich.Bereich = Controls.MibelixBereich.eBereich.mibelixCustom.ToString();
+                    ctBereich.Bereich = Controls.MibelixBereich.eBereich.Bereich.ToString();
                     break;
             }
 

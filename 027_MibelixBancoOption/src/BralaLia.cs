@@ -457,6 +457,38 @@ namespace Mibelix.Banco.Option
         /// <summary>Spalte Status der Tabelle Aufträge (0 = sendebereit).</summary>
         public enum eAuftragStatus { OffenerAuftrag = 0 }
 
+        /// <summary>
+        /// Einstellung SperrenNach (Minuten bis zur Sperre): -1 = keine Sperre vorhanden (Anzeige
+        /// ausblenden), 0 = nie sperren; die Optionsseite bietet -1 bis 90 an.
+        /// </summary>
+        public enum SperrenTyp { NichtVorhanden = -1, Nie = 0 }
+
+        /// <summary>Spalte Status der Umsätze: 1 = neu abgeholt (UMS_STATUS_NEU), 0 = alt.</summary>
+        public enum mibelixUmsStatus { alt = 0, neu = BanCoKonstanten.UMS_STATUS_NEU }
+
+        /// <summary>
+        /// Spalte Typ der Tabelle Bestand (BanCoKonstanten.BE_TYP_*), wie clsGVs die Bestände der
+        /// Bank löscht: Einzahlung = terminierte SEPA-Überweisung (HKCSL), Auszahlung = terminierte
+        /// SEPA-Lastschrift (HKDSL), Dauerauftrag (HKCDL), Lastschrift = SEPA-Dauerlastschrift
+        /// (HKDDL). Die "immer aktuellen" Typen Giro bis Depot schreibt kein Teil des Programms; sie
+        /// haben eigene, sonst unbenutzte Nummern.
+        /// </summary>
+        public enum mibelixBestandTyp
+        {
+            typDauerauftragAlt = BanCoKonstanten.BE_TYP_DA_ONLINE,
+            typEinzahlung = BanCoKonstanten.BE_TYP_SEPA_TU_ONLINE,
+            typAuszahlung = BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE,
+            typDauerauftrag = BanCoKonstanten.BE_TYP_SEPA_DA_ONLINE,
+            typLastschrift = BanCoKonstanten.BE_TYP_SEPA_LAS_DA,
+            ktoPlanEingang = BanCoKonstanten.BE_TYP_PLAN_EIN,   // geplanter Zahlungseingang
+            DafueUms = ktoPlanEingang,
+            typGiro = 3,
+            typSchließung = 10,
+            typÜberzugSVerw = 11,
+            typNoPosition = 18,
+            typDepot = 19
+        }
+
         public enum mibelixPages
         {
             None = 0,

@@ -59,7 +59,7 @@ namespace Mibelix.Banco.Procs
             HKCDE = 12,
             HKCSE = 13,
             HKDSE = 15,
-            HKDDE = 16
+            HKDDE = 14      // manuelle SEPA-Dauerlastschrift (BanCoKonstanten.BE_TYP_SEPA_LAS_DA_MAN)
         }
 
         /// <summary>

@@ -28,6 +28,16 @@ namespace Mibelix.Banco.Procs
             return MibelixProcs.ConvHbci2Date(HbciDatum);
         }
 
+        public static string ConvHbci2DateString(this string HbciDatum)
+        {
+            return MibelixProcs.ConvHbci2DateString(HbciDatum);
+        }
+
+        public static string ConvTime2String(this string HbciZeit)
+        {
+            return MibelixProcs.ConvTime2String(HbciZeit);
+        }
+
         public static int StringToInt(this string Text)
         {
             return MibelixProcs.StringToInt(Text);

@@ -36,7 +36,15 @@ namespace Mibelix.Banco.Send
             Synchronisierung,   
             TanBezeichnung,     
             TanMedien,           
-            TanGenSync             
+            TanGenSync,
+            // Namen der Aufrufer (045 clsHbciAdmin) für dieselben Dialoge
+            Unknown = None,
+            BankKey = BankSchluesselAbruf,
+            LockKeys = SchluesselSperren,
+            TanSync = TanGenSync,
+            SendBankParams = Parameter,
+            Sync = Synchronisierung,
+            AnonParams = BPDAnonymHolen
         }
 
         /// <summary>

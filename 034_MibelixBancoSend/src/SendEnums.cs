@@ -71,25 +71,17 @@ namespace Mibelix.Banco.Send
     #endregion
 
     #region Bestand
-    /// <summary>Spalte Typ der Tabelle Bestand.</summary>
+    /// <summary>
+    /// Spalte Typ der Tabelle Bestand (BanCoKonstanten.BE_TYP_*), dieselben Typen, die der
+    /// Bestandsabruf (clsDb.WriteBestandToDb) für HICDB, HICSB und HIDBS schreibt. Die Spalte Status
+    /// ist Mibelix.Banco.BestandStatus (045).
+    /// </summary>
     internal enum BestandTyp
     {
-        Dauerauf = 0,
-        Einmalige = 1,
-        Einzel = 2,
-        Sammel = 3
-    }
-
-    /// <summary>
-    /// Spalte Status der Tabelle Bestand (8 = inaktiv). Änderung: gelöscht oder geändert, bleibt
-    /// bis zum nächsten Bestandsabruf.
-    /// </summary>
-    internal enum BestandStatus
-    {
-        Vorhanden = 0,
-        Aktiv = 1,
-        Änderung = 2,
-        Inaktiv = 8
+        Dauerauf = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_DA_ONLINE,
+        Einmalige = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_TU_ONLINE,
+        Einzel = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE,
+        Sammel = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE
     }
     #endregion
 

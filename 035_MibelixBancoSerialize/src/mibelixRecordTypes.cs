@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Serialize
     /// </summary>
     public enum mibelixRecordTypes
     {
-        GlaeubigerId = 12
+        GlaeubigerId = Mibelix.Banco.Option.BanCoKonstanten.DAT_TYP_GLAEUBIGERID
     }
     #endregion
 }

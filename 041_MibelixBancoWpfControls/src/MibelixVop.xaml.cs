@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Enums;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;

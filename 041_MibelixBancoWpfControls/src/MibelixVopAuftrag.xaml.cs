@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Enums;
 
 namespace Mibelix.Banco.WpfControls
 {

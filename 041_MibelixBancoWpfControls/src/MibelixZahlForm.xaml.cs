@@ -43,7 +43,21 @@ namespace Mibelix.Banco.WpfControls
             Umb,
             LastBasis,
             LastCor1,
-            LastFirmen
+            LastFirmen,
+            // andere Namen: Offline-Buchungen (Einzahlung = Gut, Auszahlung = Last), Wiederkehrende
+            Einzahlung = Gut,
+            Auszahlung = Last,
+            Umbuchung = Umb,
+            eZAHLUNG = Gut,
+            eEINZUG = Last,
+            // Lastschrift-Arten nach der Kennung, die die Aufrufer senden:
+            // HKDSE Basis, HKDSC COR1, HKBSE Firmen (B2B)
+            Lastschrift = LastBasis,
+            Abbuchung = LastBasis,
+            Firmenlastschrift = LastCor1,
+            G_V = LastCor1,
+            EZLastschrift = LastFirmen,
+            FirmenLend = LastFirmen
         }
         /// <summary>
         /// Payment mode. The numeric values matter: several checks compare ranges ((int)mModus &lt;
@@ -65,7 +79,25 @@ namespace Mibelix.Banco.WpfControls
             Sammel = 55,
             SAMassen = 60,
             Rechnung = 70,
-            Freischalt = 99
+            Freischalt = 99,
+            // andere Namen derselben Modi
+            Ueberweisung = Ueberw,
+            Einzel = Ueberw,
+            Auszahl = Ueberw,
+            moEinzelZahlung = Ueberw,
+            DAuftrag = Dauer,
+            Normal = Dauer,                     // HKCDE/HKCDN: Dauerauftrag mit Turnus
+            TUeberweisung = Termin,
+            Umb = Termin,                       // HKCSE/HKCSA: terminiert
+            Lastschrift = Last,
+            Einzug = Last,
+            DTA = Last,
+            Umbuchung = Umbuch,
+            Umbucher = Umbuch,
+            UmbIn = Umbuch,
+            moUmbuchung = Umbuch,
+            OfflineBuchung = Offline,
+            OfflineBuch = Offline
         }
 
         private Connection mDbConn;

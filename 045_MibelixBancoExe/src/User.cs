@@ -14,6 +14,7 @@ using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Exe.Pages;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
+using static Mibelix.Banco.Option.BralaLia;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Secure;

@@ -7,7 +7,7 @@ using System.Windows;
 
 namespace Mibelix.Banco.Exe
 {
-    public static class clsDb
+    public static partial class clsDb
     {
         private static MibelixProgress progress;
         private static bool mbCancel;

@@ -14,6 +14,7 @@ namespace Mibelix.Banco.Exe
     using Mibelix.Banco.Send;
     using Mibelix.Banco.Exe.Pages;
     using Mibelix.Banco.Exe.Forms;
+    using frmKontoNeu = Mibelix.Banco.Exe.Forms.frmKontoNeu;
     using Mibelix.Banco.Export;
 
 

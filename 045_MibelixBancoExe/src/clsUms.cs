@@ -7,6 +7,7 @@ using Mibelix.Banco.Exe;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
+using static Mibelix.Banco.Option.BralaLia;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Update;
 using Mibelix.Banco.Print;

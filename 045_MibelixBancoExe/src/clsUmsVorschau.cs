@@ -483,7 +483,7 @@ namespace Mibelix.Banco.Exe
         d.Vwz = rs.GetValue("Vwz").Replace('\t', ' ');
         d.Kontonummer = rs.GetValue("EmpfKonto");
         d.ID = rs.GetLong("ID");
-        d.Kategorie = Mibelix.Banco.User.Kategorien.NameByID(rs.GetLong("Kategorie"));
+        d.Kategorie = Mibelix.Banco.Exe.User.Kategorien.NameByID(rs.GetLong("Kategorie"));
         d.Waehrung = rs.GetValue("Währung");
         d.Kontoname = kto.KontoName;
         d.Notiz = rs.GetValue("Notiz");
@@ -779,7 +779,7 @@ namespace Mibelix.Banco.Exe
       data.Name = clsDb.DbSplitWert(rs.GetValue("Name"), 1);
       data.Vwz = rs.GetValue("Vwz").Replace('\t', ' ').Replace('\n', ' ');
       data.Kontonummer = rs.GetValue("KontoNummer");
-      data.Kategorie = Mibelix.Banco.User.Kategorien.NameByID(KatID);
+      data.Kategorie = Mibelix.Banco.Exe.User.Kategorien.NameByID(KatID);
       data.Waehrung = rs.GetValue("Währung");
       data.Kontoname = kto.KontoName;
       data.Notiz = rs.GetValue("Notiz");

@@ -62,6 +62,7 @@ namespace Mibelix.Banco.Exe.Forms {
     /// </summary>
     public frmEbicsZusatz() {
       this.InitializeComponent();
+      this.Loaded += MibelixFormBase_Loaded; // Connect verbindet kein Ereignis des Fensters selbst
       tbUnten.Add("_Ok", "ok");
       tbUnten.Add("_Abbrechen", "cancel");
     }
@@ -160,7 +161,7 @@ namespace Mibelix.Banco.Exe.Forms {
         return;
       }
       _contentLoaded = true;
-      System.Uri resourceLocater = new System.Uri("/GalbeTra;component/forms/frmebicszusatz.xaml", System.UriKind.Relative);
+      System.Uri resourceLocater = new System.Uri("/MIBELIXBanCo10;component/forms/frmebicszusatz.xaml", System.UriKind.Relative);
       System.Windows.Application.LoadComponent(this, resourceLocater);
     }
 
@@ -298,6 +299,7 @@ namespace Mibelix.Banco.Exe.Forms {
     /// </summary>
     public frmKontoAbfrage() {
       this.InitializeComponent();
+      this.Loaded += MibelixFormBase_Loaded; // Connect verbindet kein Ereignis des Fensters selbst
       tbUnten.Add("Ok", "ok");
       tbUnten.Add("Abbrechen", "cancel");
       User.Konten.Anzeige(cboKonto, false, Mibelix.Banco.Procs.mibelixKontoTyp.gesamt);
@@ -443,7 +445,7 @@ namespace Mibelix.Banco.Exe.Forms {
       return;
     }
     _contentLoaded = true;
-    System.Uri resourceLocater = new System.Uri("/GalbeTra;component/forms/konten/frmkontoabfrage.xaml", System.UriKind.Relative);
+    System.Uri resourceLocater = new System.Uri("/MIBELIXBanCo10;component/forms/konten/frmkontoabfrage.xaml", System.UriKind.Relative);
       System.Windows.Application.LoadComponent(this, resourceLocater);
   }
 
@@ -556,6 +558,7 @@ namespace Mibelix.Banco.Exe.Forms {
     /// </summary>
     public frmOptionenKonten() {
       this.InitializeComponent();
+      this.Loaded += MibelixFormBase_Loaded; // Connect verbindet kein Ereignis des Fensters selbst
       tbUnten.Add("_Ok", "ok");
       tbUnten.Add("_Abbrechen", "cancel");
     }
@@ -592,7 +595,7 @@ namespace Mibelix.Banco.Exe.Forms {
       return;
     }
     _contentLoaded = true;
-    System.Uri resourceLocater = new System.Uri("/GalbeTra;component/forms/frmoptionenkonten.xaml", System.UriKind.Relative);
+    System.Uri resourceLocater = new System.Uri("/MIBELIXBanCo10;component/forms/frmoptionenkonten.xaml", System.UriKind.Relative);
       System.Windows.Application.LoadComponent(this, resourceLocater);
   }
 

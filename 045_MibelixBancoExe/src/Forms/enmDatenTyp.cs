@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Exe.Forms
     /// </summary>
     public enum enmDatenTyp
     {
-        x4Augen = 31,
-        x4AugenPrinzip = 32,
+        x4Augen = (int)bralaLiaenTyp.UserOption,
+        x4AugenPrinzip = (int)bralaLiaenTyp.Is4Augen,
     }
 }

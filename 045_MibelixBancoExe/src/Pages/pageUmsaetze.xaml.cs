@@ -1714,7 +1714,7 @@ namespace Mibelix.Banco.Exe.Pages
                 rs.SetLong("UmsZeitraum", mZeitraum);
                 // Start and end dates are stored only for a free period; other periods are stored
                 // as their number.
-                if (cboZeitraum.BereichAsEnum == MibelixBereich.eBereich.fzBereich)
+                if (cboZeitraum.BereichAsEnum == MibelixBereich.eBereich.Zeitraum)
                 {
                     rs.SetValue("UmsDatumVon", cboZeitraum.UmsDatumVon);
                     rs.SetValue("UmsDatumBis", cboZeitraum.UmsDatumBis);

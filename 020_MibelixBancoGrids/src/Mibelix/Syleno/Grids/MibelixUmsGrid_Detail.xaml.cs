@@ -302,7 +302,7 @@ namespace Mibelix.Banco.Grids
         /// <summary>
         /// Builds the bookings query for one account, or for every account the user may view when
         /// KontoID is 0. Dates are compared as HBCI-formatted strings, so that format must sort the
-        /// same way as the dates. A range of eNie adds no date condition.
+        /// same way as the dates. A range of alle adds no date condition.
         /// </summary>
         private string GetRS(int KontoID, MibelixBereich bereich, bool UmsAbsteigend = false, bool bDruck = false)
         {
@@ -316,7 +316,7 @@ namespace Mibelix.Banco.Grids
                     // GetKontoIDs already supplies the " where" clause, which is why this branch
                     // continues with " and".
                     sb.Append(GetKontoIDs());
-                    if (bereich.BereichAsEnum != MibelixBereich.eBereich.eNie)
+                    if (bereich.BereichAsEnum != MibelixBereich.eBereich.alle)
                     {
                         sb.Append(" and [Buchungsdatum] >= '" + sVon + "' AND [Buchungsdatum] <= '" + sBis + "'");
                     }
@@ -324,7 +324,7 @@ namespace Mibelix.Banco.Grids
                 else
                 {
                     sb.Append(" where KontoID = " + KontoID.ToString());
-                    if (bereich.BereichAsEnum != MibelixBereich.eBereich.eNie)
+                    if (bereich.BereichAsEnum != MibelixBereich.eBereich.alle)
                     {
                         sb.Append(" AND [Buchungsdatum] >= '" + sVon + "' AND [Buchungsdatum] <= '" + sBis + "'");
                     }
@@ -912,7 +912,7 @@ namespace Mibelix.Banco.Grids
                         sSQLZusatz = "select * from UmsZusatz" + sKontoIDs;
                     }
 
-                    if (Bereich.BereichAsEnum != MibelixBereich.eBereich.eNie)
+                    if (Bereich.BereichAsEnum != MibelixBereich.eBereich.alle)
                     {
                         string sVon = MibelixProcs.ConvDate2Hbci(Bereich.DatumVonAsDate),
                                sBis = MibelixProcs.ConvDate2Hbci(Bereich.DatumBisAsDate);
