@@ -401,7 +401,7 @@ namespace Mibelix.Banco.Controls
         || this.mAuswData.Variante == Mibelix.Banco.Auswertung.Global.eVariante.DepotPositionenMonAb)
       {
         grdKats.AuswertungData = this.mAuswData;
-        grdKats.BackgroundColor = Mibelix.Banco.Grids.Global.grdCustom.Tabellenkopf;
+        grdKats.BackgroundColor = (System.Windows.Media.SolidColorBrush)Mibelix.Banco.Grids.Global.grdCustom.Tabellenkopf;
         grdKats.SetItemContainerEvent(true);
         grdKats.Init(dt, (this.mAuswData.Variante == Mibelix.Banco.Auswertung.Global.eVariante.DepotPositionenMonAb) ? true : false);
         // Reapplies the saved column-hiding choices. The Init call above recreates the columns,
@@ -413,7 +413,7 @@ namespace Mibelix.Banco.Controls
       else
       {
         grdData.AuswertungData = this.mAuswData;
-        grdData.BackgroundColor = Mibelix.Banco.Grids.Global.grdCustom.Tabellenkopf;
+        grdData.BackgroundColor = (System.Windows.Media.SolidColorBrush)Mibelix.Banco.Grids.Global.grdCustom.Tabellenkopf;
         grdData.SetItemContainerEvent(true);
         grdData.Init(dt, false);
       }

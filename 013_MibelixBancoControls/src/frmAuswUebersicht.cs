@@ -101,8 +101,8 @@ namespace Mibelix.Banco.Controls
                 if (sSp.Length > 2)
                 {
                     // Convert.ToInt16 throws on a non-numeric third field.
-                    Global.eVariante iVar = (Global.eVariante)Convert.ToInt16(sSp[2]);
-                    return (iVar == Global.eVariante.BuchungenLaenger || iVar == Global.eVariante.BuchungenDetail);
+                    Mibelix.Banco.Auswertung.Global.eVariante iVar = (Mibelix.Banco.Auswertung.Global.eVariante)Convert.ToInt16(sSp[2]);
+                    return (iVar == Mibelix.Banco.Auswertung.Global.eVariante.BuchungenLaenger || iVar == Mibelix.Banco.Auswertung.Global.eVariante.BuchungenDetail);
 
                 }
                 else return false;

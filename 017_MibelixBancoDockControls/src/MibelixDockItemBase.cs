@@ -18,7 +18,7 @@ namespace Mibelix.Banco.DockControls
         public string Title;
         public DockAlign Align;
         public int Pos;
-        public string Key;
+        public string Key { get; set; }
         public bool CanClose;
         public bool CanMinimize;
         public bool CanResize;

@@ -2049,6 +2049,21 @@ namespace Mibelix.Banco.Grids
 			Search();
 		}
 
+		/// <summary>
+		/// Den Text einer zusammengefassten Zeile (Gruppenkopf, z.B. mit den Summen der markierten
+		/// Rechnungen) ändern, ohne das Grid neu aufzubauen. row ist die Tabellenzeile.
+		/// </summary>
+		public void UpdateMergeText(int row, string sText)
+		{
+			MergeRow(row, sText);
+			if (mGridDef == null) return;
+			RowDef rd = FindRowDef(mGridDef.Source, row);
+			if (rd != null && rd.IsMerged) {
+				rd.MergedText = sText;
+				rd.CellChanged();
+			}
+		}
+
 		private void aGrid_LoadingRow(object sender, DataGridRowEventArgs e)
 		{
 			if (mAllowDrop) {

@@ -753,7 +753,7 @@ namespace Mibelix.Banco.Hbci.Einr
             mibelixSec.User.HbciVersion = (int)Global.HbciVersion;
             mibelixSec.User.BLZ = Global.BLZ;
             mibelixSec.User.Benutzerkennung = Global.Benutzer;
-            mibelixSec.User.SecVersion = MibelixMisc.SecModus2EVersion(Global.Modus);
+            mibelixSec.User.SecVersion = Mibelix.Banco.Misc.MibelixMisc.SecModus2EVersion(Global.Modus);
 
             if (mibelixSec.Chip.Login(true))
             {

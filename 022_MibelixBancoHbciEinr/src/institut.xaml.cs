@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.IO;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using System.Timers;
 
 namespace Mibelix.Banco.Hbci.Einr

@@ -35,6 +35,23 @@ namespace Mibelix.Banco.Parser
         }
 
         /// <summary>
+        /// Fügt den Text in Zeilen zu höchstens laenge Zeichen an (feste HBCI-Zeilenlänge, z.B. 35);
+        /// leerer Text: keine Zeile.
+        /// </summary>
+        public void Add(string text, int laenge)
+        {
+            if (string.IsNullOrEmpty(text))
+                return;
+            if (laenge <= 0)
+            {
+                mZeilen.Add(text);
+                return;
+            }
+            for (int i = 0; i < text.Length; i += laenge)
+                mZeilen.Add(text.Substring(i, System.Math.Min(laenge, text.Length - i)));
+        }
+
+        /// <summary>
         /// Zeile i, "" wenn es sie nicht gibt.
         /// </summary>
         public string GetText(int i)
@@ -78,6 +95,14 @@ namespace Mibelix.Banco.Parser
         }
 
         /// <summary>
+        /// Alle Zeilen, getrennt durch den Text trenner (z.B. " " oder "").
+        /// </summary>
+        public string GetAll(string trenner)
+        {
+            return string.Join(trenner ?? "", mZeilen);
+        }
+
+        /// <summary>
         /// Ersetzt die Zeilen durch die Teile des Textes; leerer Text: keine Zeile.
         /// </summary>
         public void SetAll(string text, char trenner = '\t')
@@ -100,6 +125,14 @@ namespace Mibelix.Banco.Parser
                 foreach (string z in mZeilen)
                     sb.Append(z);
                 return sb.ToString();
+            }
+            set
+            {
+                // Der ganze Text wird eine Zeile; leerer Text: keine Zeile.
+                mZeilen.Clear();
+                mPos = 0;
+                if (!string.IsNullOrEmpty(value))
+                    mZeilen.Add(value);
             }
         }
 

@@ -48,6 +48,11 @@ namespace Mibelix.Banco.Procs
             return MibelixProcs.Left(Text, Anzahl);
         }
 
+        public static string Right(this string Text, int Anzahl)
+        {
+            return MibelixProcs.Right(Text, Anzahl);
+        }
+
         public static string FormatBetrag(this string Betrag)
         {
             return MibelixProcs.FormatBetrag(Betrag);

@@ -35,7 +35,7 @@ namespace Mibelix.Banco.WpfControls
         public MibelixVop()
         {
             InitializeComponent();
-            this.DataContext = Global.grdCustom;
+            this.DataContext = Mibelix.Banco.Grids.Global.grdCustom;
         }
 
         public MibelixPSRAuftrag Daten { get { return mDaten; } set { mDaten = value; SetDaten(mDaten); } }

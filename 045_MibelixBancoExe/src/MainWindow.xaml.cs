@@ -1,15 +1,458 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
+using Mibelix.Banco.Backup;
+using Mibelix.Banco.Exe.Classes;
+using Mibelix.Banco.Exe.Forms;
+using Mibelix.Banco.Exe.Pages;
+using Mibelix.Banco.Export;
+using Mibelix.Banco.Import;
+using Mibelix.Banco.Login;
+using Mibelix.Banco.Option;
+using Mibelix.Banco.WpfControls;
 
 namespace Mibelix.Banco.Exe
 {
     /// <summary>
-    /// Das Hauptfenster des Programms (StartupUri von App.xaml).
+    /// Das Hauptfenster des Programms (StartupUri von App.xaml): Ribbon, Dock mit Funktionsmenü und
+    /// Kontenliste, Seiten-Frame, Demo-/Archiv-Hinweis, Sperr-Anzeige und Statuszeile.
     /// </summary>
     public partial class MainWindow : Window
     {
+        /// <summary>
+        /// true: beim Schließen ohne Rückfragen beenden (Logout, Update, abgebrochener Benutzerwechsel)
+        /// </summary>
+        public bool CloseSilently = false;
+
+        private bool mInitOK = false;
+        private bool mAutoImport = false;
+        private Stack<MibelixPageBase> mHistorie = new Stack<MibelixPageBase>();
+
         public MainWindow()
         {
             InitializeComponent();
+            ribbon.Click += ribbon_Click;
+            mainMenu.Click += mainMenu_Click;
+            ktoListe.KontoChanged += ktoListe_KontoChanged;
+            ktoListe.DoubleClick += ktoListe_DoubleClick;
+            ktoListe.KontoAdd += ktoListe_KontoAdd;
+            // jede Eingabe setzt die Sperrzeit zurück
+            PreviewMouseDown += (s, e) => clsTimer.Reset();
+            PreviewKeyDown += (s, e) => clsTimer.Reset();
         }
+
+        #region Start und Ende
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            Log.Add("MainWindow.Loaded");
+            // MainWin und Comm vor Global.Init setzen (Init gibt MainWin als Owner weiter und nutzt Comm)
+            Global.MainWin = this;
+            Global.Comm = new Mibelix.Banco.Comm.MibelixComm();
+            Global.Init();
+            ribbon.Init(Global.Images);
+            if (!User.Init(ribbon, mainDock, spDock, (int)colLeft.Width.Value))
+            {
+                Log.Add("MainWindow: User.Init = false");
+                CloseSilently = true;
+                Close();
+                return;
+            }
+            mInitOK = true;
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            // ohne erfolgreiche Anmeldung gibt es nichts abzuarbeiten
+            if (!mInitOK) return;
+            if (!Global.Programmende(CloseSilently))
+            {
+                CloseSilently = false;
+                e.Cancel = true;
+            }
+        }
+
+        /// <summary>
+        /// Nach installiertem Update ohne Rückfragen beenden
+        /// </summary>
+        public void CloseByUpdate()
+        {
+            CloseSilently = true;
+            Close();
+        }
+        #endregion
+
+        #region Seiten
+        /// <summary>
+        /// Erste Seite nach der Anmeldung: eingestellte Startseite, sonst die zuletzt gezeigte, sonst die Übersicht
+        /// </summary>
+        public void FirstPage()
+        {
+            mHistorie.Clear();
+            Global.CurrentPage = null;
+            string titel = BralaLia.GetSetting(BralaLia.mibelixSettings.StartSeite);
+            if (String.IsNullOrEmpty(titel)) titel = BralaLia.GetSetting(BralaLia.mibelixSettings.LetzteSeite);
+            BralaLia.mibelixPages page = BralaLia.mibelixPages.Uebersicht;
+            foreach (BralaLia.mibelixPages p in Enum.GetValues(typeof(BralaLia.mibelixPages)))
+            {
+                if (p != BralaLia.mibelixPages.None && BralaLia.GetPageTitle(p) == titel)
+                {
+                    page = p;
+                    break;
+                }
+            }
+            NavigateToPage(page);
+        }
+
+        public void NavigateToPage(BralaLia.mibelixPages page)
+        {
+            MibelixPageBase seite = null;
+            switch (page)
+            {
+                case BralaLia.mibelixPages.Start: seite = new pageStart(); break;
+                case BralaLia.mibelixPages.Uebersicht:
+                    if (clsPages.pgUebersicht == null) clsPages.pgUebersicht = new pageUebersicht();
+                    seite = clsPages.pgUebersicht;
+                    break;
+                case BralaLia.mibelixPages.Umsaetze:
+                case BralaLia.mibelixPages.Umsatzliste:
+                    if (clsPages.pgUmsaetze == null) clsPages.pgUmsaetze = new pageUmsaetze();
+                    seite = clsPages.pgUmsaetze;
+                    break;
+                case BralaLia.mibelixPages.Umsatzvorschau: seite = new pageUmsatzvorschau(); break;
+                case BralaLia.mibelixPages.Kontoauszuege: seite = new pageKontoauszuege(); break;
+                case BralaLia.mibelixPages.Suche: seite = new pageSuche(); break;
+                case BralaLia.mibelixPages.Auswertung:
+                    if (Global.pageAusw == null) Global.pageAusw = new pageAuswertung();
+                    seite = Global.pageAusw;
+                    break;
+                case BralaLia.mibelixPages.Zahlung: seite = new pageZahlung(); break;
+                case BralaLia.mibelixPages.Sammel: seite = new pageSammelauftraege(); break;
+                case BralaLia.mibelixPages.Zahlungsverkehr: seite = new Mibelix.Syleno.Exe.Pages.pageZahlungsverkehr(); break;
+                case BralaLia.mibelixPages.Wiederkehrend: seite = new pageWiederkehrend(); break;
+                case BralaLia.mibelixPages.Rechnungen: seite = new pageRechnung(); break;
+                case BralaLia.mibelixPages.Auftraege:
+                case BralaLia.mibelixPages.AuftraegeOffen: seite = new pageAuftraege(false); break;
+                case BralaLia.mibelixPages.AuftraegeGesendet: seite = new pageAuftraege(true); break;
+                case BralaLia.mibelixPages.Planung:
+                case BralaLia.mibelixPages.PlanZahl: seite = new pagePlanung(false); break;
+                case BralaLia.mibelixPages.PlanLast: seite = new pagePlanung(true); break;
+                case BralaLia.mibelixPages.Depot:
+                case BralaLia.mibelixPages.DepotChart:
+                case BralaLia.mibelixPages.DepotTop: seite = new pageDepot(); break;
+                case BralaLia.mibelixPages.DepotKauf: seite = new pageDepotKauf(); break;
+                case BralaLia.mibelixPages.DepotOrderbuch: seite = new pageDepotOrderBuch(); break;
+                case BralaLia.mibelixPages.Zusatz:
+                case BralaLia.mibelixPages.Freistell: seite = new pageFreistell(); break;
+                case BralaLia.mibelixPages.Handy: seite = new pageHandy(); break;
+                case BralaLia.mibelixPages.Kontenverwaltung: seite = new pageKontenverwaltung(); break;
+                case BralaLia.mibelixPages.Vertraege: seite = new pageVertraege(); break;
+                case BralaLia.mibelixPages.Zugaenge: seite = new pageZugaenge(); break;
+                case BralaLia.mibelixPages.Nachrichten:
+                case BralaLia.mibelixPages.Kundenmeldung: seite = new pageKundenmeldung(); break;
+                case BralaLia.mibelixPages.KIM: clsHbSubs.zeigeKIM(); return;
+                case BralaLia.mibelixPages.InfosVonMibelix: Global.Comm.ShowInfos(); return;
+                default:
+                    Log.Add("NavigateToPage: keine Seite für " + page.ToString());
+                    return;
+            }
+            if (seite.Page == BralaLia.mibelixPages.None) seite.Page = page;
+            NavigateToPage(seite);
+        }
+
+        public void NavigateToPage(MibelixPageBase page)
+        {
+            if (page == null || page == Global.CurrentPage) return;
+            if (Global.CurrentPage != null)
+            {
+                // die Seite darf das Verlassen verweigern (z.B. ungespeicherte Daten)
+                if (!Global.CurrentPage.PageClosing()) return;
+                mHistorie.Push(Global.CurrentPage);
+            }
+            ZeigeSeite(page);
+        }
+
+        /// <summary>
+        /// Zurück zur vorher gezeigten Seite
+        /// </summary>
+        public void Zurueck()
+        {
+            if (mHistorie.Count == 0) return;
+            if (Global.CurrentPage != null && !Global.CurrentPage.PageClosing()) return;
+            ZeigeSeite(mHistorie.Pop());
+        }
+
+        private void ZeigeSeite(MibelixPageBase page)
+        {
+            Global.CurrentPage = page;
+            fraMain.Content = page;
+            mainMenu.Page = page.Page;
+            RefreshKonten(true);
+        }
+
+        /// <summary>
+        /// Kontenliste links: true baut sie für die aktuelle Seite neu auf, false aktualisiert nur Texte und Anzahlen
+        /// </summary>
+        public void RefreshKonten(bool bNeu)
+        {
+            if (Global.CurrentPage == null) return;
+            if (bNeu) User.FillKontoListe(ktoListe, Global.CurrentPage.Page, User.AlleKonten);
+            else User.RefreshKontoListe();
+        }
+
+        /// <summary>
+        /// Farben/Layout neu setzen; bSeite: auch die aktuelle Seite
+        /// </summary>
+        public void RefreshLayout(bool bSeite)
+        {
+            ribbon.SetColors();
+            ktoListe.SetColors();
+            if (bSeite && Global.CurrentPage != null) Global.CurrentPage.RefreshLayout();
+        }
+        #endregion
+
+        #region Ribbon, Menü, Kontenliste
+        private void ribbon_Click(string Key)
+        {
+            ribbon.AddAuto(Key);
+            switch (Key)
+            {
+                case "Zurück": Zurueck(); break;
+                case "Drucken": if (Global.CurrentPage != null) Global.CurrentPage.Drucken(); break;
+                case "Konten abrufen": clsSend.HbDoSend(false, false, true); break;
+                case "Senden": clsSend.HbDoSend(true); break;
+                case "Überweisung": NavigateToPage(BralaLia.mibelixPages.Zahlung); break;
+                case "Dauerauftrag": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Dauer); break;
+                case "Terminüberweisung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Termin); break;
+                case "Lastschrift": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Last); break;
+                case "Umbuchung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Umbuch); break;
+                case "Auslandsüberweisung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Ausland); break;
+                case "Export": new MibelixExport(User.Db) { Owner = this }.ShowDialog(); break;
+                case "Import": DoImport(""); break;
+                case "Datensicherung": DoBackup(eModus.Manuell); break;
+                case "Datenrücksicherung": DoBackup(eModus.Restore); break;
+                case "Rechnerumzug": DoBackup(eModus.Umzug_Backup); break;
+                case "SQL Server":
+                case "SQL Export": new frmSqlConvert { Owner = this }.ShowDialog(); break;
+                case "Beenden": Close(); break;
+                case "Neues Konto": clsHbSubs.NeuesKontoNeueBank(); break;
+                case "Kartenleser": clsChipcard.Einrichten(); break;
+                case "Chipkarte": clsHbciAdmin.StartChipVerwaltung(); break;
+                case "Empfänger": clsForms.ShowEmpfWindow(); break;
+                case "Kategorien": clsForms.ShowKatWindow(); break;
+                case "Regeln": clsForms.ShowRegelWindow(); break;
+                case "Kostenstellen": clsForms.ShowKostenWindow(); break;
+                case "Benutzer wechseln": User.Change(ribbon); break;
+                case "Neuer Benutzer": User.Add(ribbon); break;
+                case "Benutzer bearbeiten": User.Edit(); break;
+                case "Benutzer löschen": User.Delete(); break;
+                case "Rechte": new frmRechte { Owner = this }.ShowDialog(); break;
+                case "Optionen": if (BralaLia.ShowOptions()) RefreshLayout(true); break;
+                case "Layout": clsForms.ShowLayout(); break;
+                case "Taschenrechner": Global.Taschenrechner(); break;
+                case "Freischaltung": clsComm.StartWizard(); break;
+                case "Update prüfen": clsUpdate.ShowUpdate(); break;
+                case "Festgeldvergleich": Global.ZeigeFestgeld(); break;
+                case "Tagesgeldvergleich": Global.ZeigeTagesgeld(); break;
+                case "Handbuch": Global.ZeigeHandbuch(); break;
+                case "Produktinfo": clsForms.ShowInfoWindow(); break;
+                case "Internet": Global.ZeigeHP(); break;
+                case "Neuigkeiten": Global.ZeigeNeuerungen(); break;
+                case "Demodaten": User.StartDemoDaten(ribbon, true); break;
+                case "Support": Global.ZeigeSupport(); break;
+                case "FAQ": Global.ZeigeFaq(); break;
+                case "Forum": Global.ZeigeForum(); break;
+                case "Verbindung": Global.Verbindungstest(); break;
+                case "Fernwartung": Global.StartProgram(Global.PathBanCo + BanCoKonstanten.PRG_FERNWARTUNG, ""); break;
+                case "Protokolle": clsForms.ShowSendeprotokolle(this); break;
+                default:
+                    // übrige Schaltflächen (auch Favoriten) tragen den Titel ihrer Seite
+                    foreach (BralaLia.mibelixPages p in Enum.GetValues(typeof(BralaLia.mibelixPages)))
+                    {
+                        if (p != BralaLia.mibelixPages.None && BralaLia.GetPageTitle(p) == Key)
+                        {
+                            NavigateToPage(p);
+                            return;
+                        }
+                    }
+                    switch (Key)
+                    {
+                        case "Suche": NavigateToPage(BralaLia.mibelixPages.Suche); break;
+                        case "Zugang":
+                        case "Zugänge / Medien": NavigateToPage(BralaLia.mibelixPages.Zugaenge); break;
+                        case "Depot": NavigateToPage(BralaLia.mibelixPages.Depot); break;
+                        case "Chart": NavigateToPage(BralaLia.mibelixPages.DepotChart); break;
+                        case "Rechnungen": NavigateToPage(BralaLia.mibelixPages.Rechnungen); break;
+                        default: Log.Add("Ribbon: keine Funktion für " + Key); break;
+                    }
+                    break;
+            }
+        }
+
+        private void mainMenu_Click(string key, BralaLia.mibelixPages page)
+        {
+            NavigateToPage(page);
+        }
+
+        private void ktoListe_KontoChanged(int NewKontoId)
+        {
+            User.SetzeAktivesKonto(NewKontoId);
+            if (Global.CurrentPage != null) Global.CurrentPage.KontoChanged();
+        }
+
+        private void ktoListe_DoubleClick(int NewKontoId)
+        {
+            clsPages.NavitateToUms(NewKontoId);
+        }
+
+        private void ktoListe_KontoAdd()
+        {
+            clsHbSubs.NeuesKontoNeueBank();
+        }
+
+        private void lnkDemoDaten_Click(object sender, RoutedEventArgs e)
+        {
+            User.Change(ribbon);
+        }
+
+        private void lnkArchivClose_Click(object sender, RoutedEventArgs e)
+        {
+            ArchivClose();
+        }
+
+        /// <summary>
+        /// Archiv schließen und die Datenbank des Benutzers wieder öffnen
+        /// </summary>
+        public void ArchivClose()
+        {
+            User.Logout(false);
+            User.Archiv = false;
+            mainMenu.Archiv = false;
+            User.InitArchiv(ribbon);
+        }
+        #endregion
+
+        #region Sperren (clsTimer)
+        /// <summary>
+        /// Restzeit bis zur Sperre; kommt vom Timer-Thread
+        /// </summary>
+        public void SetTimerText(TimeSpan zeit)
+        {
+            SetTimerText(((int)zeit.TotalMinutes).ToString() + ":" + zeit.Seconds.ToString("00") + " Min.");
+        }
+
+        public void SetTimerText(string text)
+        {
+            Dispatcher.BeginInvoke(new Action(() => tbSperren.Text = text));
+        }
+
+        /// <summary>
+        /// Sperrzeit abgelaufen: Fenster verbergen und neu anmelden lassen; Abbruch beendet das Programm
+        /// </summary>
+        public void IdleTimer()
+        {
+            Dispatcher.BeginInvoke(new Action(Sperren));
+        }
+
+        private void Sperren()
+        {
+            clsTimer.Stop();
+            grdMain.Visibility = Visibility.Hidden;
+            bool ok = new MibelixLogin().RenewLogin();
+            grdMain.Visibility = Visibility.Visible;
+            if (ok)
+            {
+                clsTimer.Start();
+            }
+            else
+            {
+                CloseSilently = true;
+                Close();
+            }
+        }
+
+        private void btnSperren_Click(object sender, RoutedEventArgs e)
+        {
+            Sperren();
+        }
+        #endregion
+
+        #region Fortschritt und Senden
+        public void Progress(int prozent)
+        {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => Progress(prozent)));
+                return;
+            }
+            prgMain.Value = prozent;
+            prgMain.Visibility = (prozent > 0 && prozent < 100) ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        public void Send_Progress(int prozent)
+        {
+            Progress(prozent);
+        }
+
+        public void SendStart()
+        {
+            Cursor = Cursors.Wait;
+            ribbon.IsEnabled = false;
+            mainDock.IsEnabled = false;
+            tbStatus.Text = "Senden ...";
+        }
+
+        public void SendFinished()
+        {
+            Cursor = null;
+            ribbon.IsEnabled = true;
+            mainDock.IsEnabled = true;
+            tbStatus.Text = "";
+            Progress(0);
+        }
+        #endregion
+
+        #region Datensicherung und Import
+        public void DoBackup(eModus Modus)
+        {
+            MibelixBackup bk = new MibelixBackup(Modus, ref User.Db);
+            bk.Owner = this;
+            bk.ShowDialog();
+        }
+
+        public void DoImport(string sOption)
+        {
+            ElleRa imp = new ElleRa(User.Db, sOption, User.Konten);
+            imp.Owner = this;
+            imp.ShowDialog();
+            clsAnzeige.AktualisiereAnzeige();
+            if (Global.CurrentPage != null) Global.CurrentPage.Aktualisiere();
+        }
+
+        /// <summary>
+        /// Vom Dateiwächter (clsAutoImport) - anderer Thread, oft mehrfach je Datei
+        /// </summary>
+        public void DoAutoImport()
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (mAutoImport || User.Db == null) return;
+                mAutoImport = true;
+                if (new ElleRa().DoAutoImport(User.Db, "auto", AutoImport_Callback))
+                {
+                    clsAnzeige.AktualisiereAnzeige();
+                    if (Global.CurrentPage != null) Global.CurrentPage.Aktualisiere();
+                }
+                mAutoImport = false;
+            }));
+        }
+
+        private void AutoImport_Callback(int iError, int iImpOk, string sText)
+        {
+            Log.Add("AutoImport: " + sText);
+            tbStatus.Text = sText;
+        }
+        #endregion
     }
 }

@@ -359,7 +359,7 @@ namespace Mibelix.Banco.Exe
      /// Formats a holding amount with len decimal places. Callers here pass either 3 or
      /// mNachkommastellen.
      /// </summary>
-     public static String CBetrag2StrDepot(Double dBetrag, Int32 len)
+     public static String CBetrag2StrDepot(Double dBetrag, Int32 len = 3)
       { return MibelixProcs.FormatBetragOut(dBetrag, len);
       }
 

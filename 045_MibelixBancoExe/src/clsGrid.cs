@@ -766,7 +766,7 @@ namespace Mibelix.Banco.Exe
         /// <param name="rsUms">Der Umsatz-Recordset</param>
         /// <param name="Offene">Offene Umsätze anzeigen?</param>
         /// <param name="Alle">Alle Felder anzeigen?</param>
-        public static void GridFillUmsDetails(MibelixDataGrid grdDetails, RecordSet rsUms, bool Offene, bool Alle)
+        public static void GridFillUmsDetails(MibelixDataGrid grdDetails, RecordSet rsUms, bool Offene, bool Alle = false)
         {
             bool redHide = false;
             bool bEigenesKonto;

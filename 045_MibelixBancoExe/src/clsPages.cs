@@ -32,7 +32,7 @@ namespace Mibelix.Banco.Exe
         /// <summary>
         /// The account is made active before the page is built, so the page opens on that account.
         /// </summary>
-        public static void ZahlungEdit(int KontoID, int BestandID, int AuftrID)
+        public static void ZahlungEdit(int KontoID, int BestandID, int AuftrID = 0)
         {
             User.SetzeAktivesKonto(KontoID);
             pageZahlung page = new pageZahlung(BestandID, AuftrID);

@@ -291,7 +291,7 @@ namespace Mibelix.Banco.Exe
             {
                 // Unlike ZeigeDaten, this view initialises its own grid mode and shows only open
                 // invoices (Status = 0) with fewer columns and no checkbox.
-                grd.Init(MibelixHierarchieGrid.eModus.Compact | MibelixHierarchieGrid.eModus.DeleteEnable | MibelixHierarchieGrid.eModus.AlternatingRowBackground);
+                grd.Init(MibelixHierarchieGrid.eModus.Start_Rechnungen);
                 if (KontoID != 0)
                 {
                     SQL = "SELECT * FROM Rechnungen R INNER JOIN Zahlungen Z ON R.ZahlID = Z.ID";

@@ -709,7 +709,7 @@ namespace Mibelix.Banco.Exe
 		/// With bZusatz the link goes to rsOrig, which must then be non-null. Otherwise an existing
 		/// UmbID blocks a second counter-booking.
 		/// </summary>
-		public static void DoUmbuchung(int KontoID, RecordSet rsUms, bool bZusatz, RecordSet rsOrig = null)
+		public static void DoUmbuchung(int KontoID, RecordSet rsUms, bool bZusatz = false, RecordSet rsOrig = null)
 		{
 			try
 			{

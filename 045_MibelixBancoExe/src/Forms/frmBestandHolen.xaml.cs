@@ -258,7 +258,7 @@ namespace Mibelix.Banco.Exe.Forms
         {
         }
 
-        public static void HoleDA(bool Edit, int ID)
+        public static void HoleDA(bool Edit, int ID = 0)
         {
             frmBestandHolen frm = new frmBestandHolen();
             frm.EditModus = Edit;
@@ -267,7 +267,7 @@ namespace Mibelix.Banco.Exe.Forms
             frm.ShowDialog();
         }
 
-        public static void HoleTU(bool Edit, int ID)
+        public static void HoleTU(bool Edit, int ID = 0)
         {
             frmBestandHolen frm = new frmBestandHolen();
             frm.EditModus = Edit;

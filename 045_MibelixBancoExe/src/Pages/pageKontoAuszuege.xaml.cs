@@ -312,7 +312,7 @@ namespace Mibelix.Banco.Exe.Pages
 			mrsDaten.Open("SELECT * FROM Auszüge WHERE KontoID = " + User.AktivKontoId + " ORDER BY Jahr, AuszugsNummer", User.Db);
 
 
-			grdDaten.Init(MibelixHierarchieGrid.eModus.Select);	
+			grdDaten.Init(MibelixHierarchieGrid.eModus.Kontoauszug);	
 			grdDaten.Clear();
 			grdDaten.Rows = 0;
 			

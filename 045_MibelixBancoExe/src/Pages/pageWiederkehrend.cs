@@ -129,9 +129,9 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void Init()
         {
-            grdDaten.Init(MibelixDataGrid.eModus.multipayDaten);
-            grdDetails.Init(MibelixDataGrid.eModus.multipayDetails);
-            grdSumme.Init(MibelixDataGrid.eModus.multipaySumme);
+            grdDaten.Init(MibelixDataGrid.eModus.MultiPay);
+            grdDetails.Init(MibelixDataGrid.eModus.MultiPay_Historie);
+            grdSumme.Init(MibelixDataGrid.eModus.MultiPay_Summe);
 
             FillToolBar();
 

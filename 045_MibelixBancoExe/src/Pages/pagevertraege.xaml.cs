@@ -53,7 +53,7 @@ namespace Mibelix.Banco.Exe.Pages
       tbUnten.Add("_Export nach VVW", "export", "export", "Die Verträge nach MIBELIX-VVW exportieren");
       tbUnten.AddPopup("_Mehr ...", "zusatz", "Klicken Sie hier für weitere Funktionen");
 
-      grdDaten.Init(MibelixDataGrid.eModus.NummerTextKontrollkästchenGinV);
+      grdDaten.Init(MibelixDataGrid.eModus.Vertraege);
 
       mlArt = clsVertragsart.ArtItems();
       dtBuchung.DisplayDate = DateTime.Now;

@@ -217,7 +217,7 @@ namespace Mibelix.Syleno.Exe.Pages
 
             int row = 0;
             RecordSet rs = new RecordSet("SELECT * FROM Zahlungsverkehr WHERE KontoID = " + User.AktivKontoId.ToString(), User.Db);
-            grdDaten.Init(MibelixDataGrid.eModus.DefaultCells);
+            grdDaten.Init(MibelixDataGrid.eModus.Zahlungsverkehr);
             grdDaten.Clear();
             grdDaten.Rows = 0;
             // Rows are filled only when State() returns 1. Otherwise the grid stays empty, and the

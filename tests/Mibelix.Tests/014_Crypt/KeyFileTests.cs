@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using Mibelix.Banco.Crypt;
+using Mibelix.Banco.Hbci;
+using Mibelix.Banco.Misc;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    /// <summary>
+    /// Sicherheitsdatei (014): anlegen, mit PIN lesen, PIN ändern, Bankschlüssel aus HIISA
+    /// übernehmen und eine mit dem Chiffrierschlüssel verschlüsselte Antwort entschlüsseln.
+    /// </summary>
+    public class KeyFileTests : IDisposable
+    {
+        private static readonly Encoding Iso = Encoding.GetEncoding("iso-8859-1");
+        private readonly string mDir = Path.Combine(Path.GetTempPath(), "mibelix014_" + Guid.NewGuid().ToString("N"));
+
+        public KeyFileTests()
+        {
+            Directory.CreateDirectory(mDir);
+            Mibelix.Banco.Crypt.Global.gsPathAppData = mDir + Path.DirectorySeparatorChar;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(mDir, true); } catch { }
+        }
+
+        private MibelixSecMed NeueDatei(string datei, string pin)
+        {
+            MibelixSecMed sec = new MibelixSecMed();
+            sec.User.SecVersion = eVersion.v32;
+            sec.User.MediumPIN = pin;
+            sec.User.Benutzerkennung = "KUNDE1";
+            sec.User.DiskFileName = datei;
+            sec.User.KeyLen = 1024;
+            sec.User.BLZ = "12345678";
+            Assert.True(sec.Disk.NewDisk(false), sec.Error.ErrorAsString);
+            return sec;
+        }
+
+        private static MibelixSecMed Lese(string datei, string pin)
+        {
+            MibelixSecMed sec = new MibelixSecMed();
+            sec.User.DiskFileName = datei;
+            sec.User.MediumPIN = pin;
+            sec.Disk.ReadDisk();
+            return sec;
+        }
+
+        [Fact]
+        public void NeueDatei_LesenNurMitRichtigerPin_PinAenderung()
+        {
+            string datei = Path.Combine(mDir, "neu.key");
+            MibelixSecMed neu = NeueDatei(datei, "123456");
+            Assert.Equal(eDiskFormat.MIBELIX1716, neu.Disk.GetDiskFormat(datei));
+            Assert.False(neu.Disk.NewDisk(false));   // vorhandene Datei wird nicht ersetzt
+
+            MibelixSecMed gelesen = Lese(datei, "123456");
+            Assert.True(gelesen.Disk.Geladen);
+            Assert.Equal("KUNDE1", gelesen.User.Benutzerkennung);
+            Assert.Equal("12345678", gelesen.User.BLZ);
+            Assert.Equal(neu.secMedium.UserSign.PublicKey, gelesen.secMedium.UserSign.PublicKey);
+            Assert.Equal(1024, gelesen.secMedium.UserCrypt.Laenge);
+
+            MibelixSecMed falsch = Lese(datei, "654321");
+            Assert.False(falsch.Disk.Geladen);
+            Assert.Equal(Mibelix.Banco.Chipcard.MibelixError.KEY_DECRYPTERROR, falsch.Disk.Errorcode);
+
+            Assert.True(gelesen.Disk.ChangePIN("999999"));
+            Assert.False(Lese(datei, "123456").Disk.Geladen);
+            Assert.True(Lese(datei, "999999").Disk.Geladen);
+        }
+
+        [Fact]
+        public void Bankschluessel_UndVerschluesselteAntwort()
+        {
+            string datei = Path.Combine(mDir, "bank.key");
+            MibelixSecMed sec = NeueDatei(datei, "123456");
+
+            // HIISA mit dem öffentlichen Chiffrierschlüssel der Bank (2048 Bit)
+            byte[] bankModulus;
+            using (RSACryptoServiceProvider bank = new RSACryptoServiceProvider(2048))
+            {
+                bank.PersistKeyInCsp = false;
+                bankModulus = bank.ExportParameters(false).Modulus;
+            }
+            string hiisa = "HNHBK:1:3+000000000100+300+DLG1+1'" +
+                "HIISA:3:3:4+2+124+280:12345678:KUNDE1:V:1:1+5:2:10:@" + bankModulus.Length + "@" + Iso.GetString(bankModulus) + ":12:@3@" + Iso.GetString(new byte[] { 1, 0, 1 }) + ":13'" +
+                "HNHBS:4:1+1'";
+            Assert.Equal(2048, sec.Disk.LengthBankKeys(new MibelixNachrichtBase(hiisa)));
+            Assert.Equal(2048, sec.WriteBankKeys(new MibelixNachrichtBase(hiisa)));
+            Assert.Equal(bankModulus, Lese(datei, "123456").secMedium.BankCrypt.PublicKey);
+
+            // Antwort: Sitzungsschlüssel (2-Key-Triple-DES) mit dem Chiffrierschlüssel des Benutzers, Daten CBC mit IV 0
+            byte[] sitzung = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 };
+            byte[] schluessel;
+            using (RSACryptoServiceProvider user = new RSACryptoServiceProvider())
+            {
+                user.PersistKeyInCsp = false;
+                user.ImportParameters(new RSAParameters { Modulus = sec.secMedium.UserCrypt.PublicKey, Exponent = sec.secMedium.UserCrypt.Exponent });
+                schluessel = user.Encrypt(sitzung, false);
+            }
+            string inhalt = "HIRMG:3:2+0010::Nachricht entgegengenommen.'";
+            byte[] klar = Iso.GetBytes(inhalt);
+            int fuell = 8 - klar.Length % 8;
+            byte[] aufgefuellt = new byte[klar.Length + fuell];
+            Array.Copy(klar, aufgefuellt, klar.Length);
+            aufgefuellt[aufgefuellt.Length - 1] = (byte)fuell;
+            byte[] chiffrat;
+            using (TripleDES des = TripleDES.Create())
+            {
+                des.Mode = CipherMode.CBC;
+                des.Padding = PaddingMode.None;
+                using (ICryptoTransform t = des.CreateEncryptor(sitzung, new byte[8]))
+                    chiffrat = t.TransformFinalBlock(aufgefuellt, 0, aufgefuellt.Length);
+            }
+            string antwort = "HNHBK:1:3+000000000200+300+DLG1+2'" +
+                "HNVSK:998:3+PKA:998+4+1+1::0+1:20240101:120000+2:2:13:@" + schluessel.Length + "@" + Iso.GetString(schluessel) + ":5:1+280:12345678:KUNDE1:V:1:1+0'" +
+                "HNVSD:999:1+@" + chiffrat.Length + "@" + Iso.GetString(chiffrat) + "'" +
+                "HNHBS:5:1+2'";
+
+            MibelixSecMed empfang = new MibelixSecMed();
+            empfang.User.DiskFileName = datei;
+            empfang.User.MediumPIN = "123456";
+            MibelixNachrichtBase nachricht = new MibelixCrypt(empfang).Decrypt(Iso.GetBytes(antwort));
+            Assert.NotNull(nachricht);
+            Assert.Contains("Nachricht entgegengenommen", nachricht.ToString());
+            Assert.DoesNotContain("HNVSD", nachricht.ToString());
+        }
+    }
+}

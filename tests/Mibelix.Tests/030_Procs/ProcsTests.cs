@@ -1,0 +1,57 @@
+using System;
+using Mibelix.Banco.Procs;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    // 030 Procs: Beträge (Datenbank-Text "1234,56" / Anzeige "1.234,56"), HBCI-Datum, Bank-Logo nach BLZ.
+    public class ProcsTests
+    {
+        [Fact]
+        public void BetraegeLesenUndSchreiben()
+        {
+            Assert.Equal(1234.56, MibelixProcs.BetragWert("1.234,56"), 6);
+            Assert.Equal(-12.5, MibelixProcs.BetragWert("-12.5"), 6);   // ohne Komma: Punkt ist Dezimalzeichen
+            Assert.Equal(0, MibelixProcs.BetragWert("abc"));
+            Assert.Equal("-1234,50", MibelixProcs.Betrag2String(-1234.5));
+            Assert.Equal("1234,50", MibelixProcs.FormatBetrag("1.234,5"));
+            Assert.Equal("", MibelixProcs.FormatBetrag(" "));
+            Assert.Equal("1.234.567,89", MibelixProcs.FormatBetragOut(1234567.891));
+            Assert.Equal("-0,125", MibelixProcs.FormatBetragOut("-0,125", 3));
+            Assert.Equal(12, MibelixProcs.StringToInt("12 Monate"));
+            Assert.Equal(0, MibelixProcs.StringToInt("x1"));
+        }
+
+        [Fact]
+        public void HbciDatumUndZeit()
+        {
+            Assert.Equal("20240229", MibelixProcs.ConvDate2Hbci(new DateTime(2024, 2, 29)));
+            Assert.Equal(new DateTime(2024, 2, 29), MibelixProcs.ConvHbci2Date("20240229123000"));
+            Assert.Equal(DateTime.MinValue, MibelixProcs.ConvHbci2Date("20240230"));
+            Assert.Equal(DateTime.MinValue, MibelixProcs.ConvHbci2Date(""));
+            Assert.Equal("29.02.2024", MibelixProcs.ConvHbci2DateString("20240229"));
+            Assert.Equal("", MibelixProcs.ConvHbci2DateString("2024"));
+            Assert.Equal("20240201", MibelixProcs.ConvDateString2Hbci("1.2.2024"));
+            Assert.Equal("", MibelixProcs.ConvDateString2Hbci("kein Datum"));
+            Assert.Equal(7, MibelixProcs.HbciDayOfWeek("20240303"));    // Sonntag
+            Assert.Equal(1, MibelixProcs.HbciDayOfWeek("20240304"));    // Montag
+            Assert.Equal("09:30", MibelixProcs.ConvTime2String("093015"));
+            Assert.Equal("", MibelixProcs.ConvTime2String("9"));
+        }
+
+        [Fact]
+        public void BankLogoNachBlz()
+        {
+            MibelixKonten konten = new MibelixKonten();
+            Assert.Equal("Hypovereinsbank", konten.BankIconByBLZ("12030000", "70020270"));  // Zugangs-BLZ zuerst
+            Assert.Equal("DKB", konten.BankIconByBLZ("12030000", ""));
+            Assert.Equal("SEB", konten.BankIconByBLZ("25010111", ""));
+            Assert.Equal("Postbank", konten.BankIconByBLZ("10010010", ""));
+            Assert.Equal("Hypovereinsbank", konten.BankIconByBLZ("76020070", ""));
+            Assert.Equal("", konten.BankIconByBLZ("76020090", ""));
+            Assert.Equal("Sparkasse", konten.BankIconByBLZ("37050198", ""));
+            Assert.Equal("", konten.BankIconByBLZ("1234", ""));
+            Assert.Equal("Deutsche Bank", konten.MapKontoIcons("Deutsche Bk"));
+        }
+    }
+}
