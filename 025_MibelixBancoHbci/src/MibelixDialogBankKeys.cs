@@ -8,9 +8,9 @@ namespace Mibelix.Banco.Hbci
     /// Anonymer Dialog zum Abruf der öffentlichen Bankschlüssel (HKISA). Anders als
     /// MibelixDialogBankKeysLength werden die Schlüssel aus der Antwort (HIISA) in das
     /// Sicherheitsmedium des Zugangs geschrieben (MibelixResponse, WriteBankKeys); das Medium
-    /// steht danach in SecMed.
+    /// steht danach in SecMed. Die Nachricht (Send) ist die von MibelixDialogBankKeysLength.
     /// </summary>
-    public class MibelixDialogBankKeys : MibelixDialogBankKeysBase
+    public class MibelixDialogBankKeys : MibelixDialogBankKeysLength
     {
         public MibelixDialogBankKeys(MibelixZugang ZugangsDaten)
             : base(MibelixDialogTyp.BankKeys, ZugangsDaten)
@@ -35,38 +35,6 @@ namespace Mibelix.Banco.Hbci
             secMed.User.SecVersion = MibelixMisc.SecModus2EVersion(zugang.Modus);
             secMed.User.KeyLen = zugang.KeyLen;
             return secMed;
-        }
-
-        /// <summary>
-        /// Meldet sich anonym mit Platzhalter-Kundenkennung und Kundensystem-ID 0 an und fordert
-        /// die Bankschlüssel an; BPD- und UPD-Version 0.
-        /// </summary>
-        public void Send()
-        {
-            AuftragAktuell = new MibelixHbciAuftrag();
-            MibelixNachricht nachricht = new MibelixNachrichtDatei(SendData, Bpd);
-            nachricht.Zugang = Zugang;
-            MibelixSegment heIDP = new MibelixSegment("HKIDN", Bpd);
-            heIDP.SetValue(Elements.ID_PARTNER, SubElements.ZKA_LAND_CODE, "280");
-            heIDP.SetValue(Elements.ID_PARTNER, SubElements.ZKA_ID_NUMMER, Zugang.BLZ);
-            heIDP.SetValue(Elements.KUNDEN_ID, "9999999999");
-            heIDP.SetValue(Elements.KUNDENSYSTEM_STATUS, "0");
-            heIDP.SetValue(Elements.KUNDENSYSTEM_ID, "0");
-            nachricht.Segmente.Add(heIDP);
-            MibelixSegment heVVB = new MibelixSegment("HKVVB", Bpd);
-            heVVB.SetValue(Elements.BPD_VERSION, 0);
-            heVVB.SetValue(Elements.UPD_VERSION, 0);
-            heVVB.SetValue(Elements.DIALOGSPRACHE_DES_KUNDEN, 1);
-            heVVB.SetValue(Elements.ID_DES_KUNDENPRODUKTS, Zugang.Produktkennung);
-            heVVB.SetValue(Elements.VERSION_DES_KUNDENPRODUKTS, Globals.Produktversion);
-            nachricht.Segmente.Add(heVVB);
-            AddHKISA_Anonym(nachricht);
-            // Auftrag anlegen
-            MibelixHbciAuftrag auftrag = new MibelixHbciAuftrag();
-            auftrag.AuftragsNachricht = nachricht;
-            auftrag.Text = "Bankschlüssel abrufen";
-            m_Auftraege.Add(auftrag);
-            StartSend();
         }
     }
 }

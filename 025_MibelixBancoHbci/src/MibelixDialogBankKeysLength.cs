@@ -13,6 +13,12 @@ namespace Mibelix.Banco.Hbci
 		{
 		}
 
+		// MibelixDialogBankKeys schickt dieselbe Nachricht mit eigenem Dialogtyp
+		protected MibelixDialogBankKeysLength(MibelixDialogTyp typ, MibelixZugang ZugangsDaten)
+			: base(typ, ZugangsDaten)
+		{
+		}
+
 		/// <summary>
 		/// Signs on anonymously with a placeholder customer ID and system ID 0. BPD and UPD version
 		/// 0 asks the bank for its current parameter data.
@@ -41,7 +47,7 @@ namespace Mibelix.Banco.Hbci
 			// Auftrag anlegen
 			MibelixHbciAuftrag auftrag = new MibelixHbciAuftrag();
 			auftrag.AuftragsNachricht = nachricht;
-			auftrag.Text = "Bankschlüssel abrufen - Länge bestimmen";
+			auftrag.Text = DialogTyp == MibelixDialogTyp.BankKeysLength ? "Bankschlüssel abrufen - Länge bestimmen" : "Bankschlüssel abrufen";
 			m_Auftraege.Add(auftrag);
 			StartSend();
 		}

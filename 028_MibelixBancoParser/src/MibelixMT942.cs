@@ -724,7 +724,7 @@ namespace Mibelix.Banco.Parser
         /// example "+" in "SVWZ+". It splits the joined purpose text at each keyword and assigns
         /// the parts to their fields.
         /// </summary>
-        private void CheckSEPAVWZ(MibelixUmsatz ums)
+        internal void CheckSEPAVWZ(MibelixUmsatz ums)
         {
             string sVwz = ums.VWZ.GetAll(' ');
             string kennung = "";

@@ -327,100 +327,11 @@ namespace Mibelix.Banco.Parser
 
         /// <summary>
         /// Zerlegt den Verwendungszweck nach SEPA-Schlüsseln (EREF+, MREF+, CRED+, SVWZ+, IBAN+,
-        /// BIC+ ...). Das Zeichen nach dem ersten gefundenen Schlüssel gilt als Trenner. IBAN, BIC
-        /// und Name werden nur gesetzt, wenn sie leer sind; andere vierstellige Schlüssel kommen
-        /// als "KEY:Text" + DB_SPLIT nach SEPADaten. Ohne Schlüssel bleibt der Text eine Zeile.
+        /// BIC+ ...); die Arbeit macht MibelixMT942.CheckSEPAVWZ.
         /// </summary>
         public static void CheckSEPAVWZ(MibelixUmsatz ums)
         {
-            string sVwz = ums.VWZ.GetAll(' ');
-            string[] sSchluessel = { "SVWZ", "EREF", "IBAN", "KREF", "ABWA", "ABWE", "CRED", "MREF", "BNAM" };
-            int p = -1;
-            foreach (string k in sSchluessel)
-            {
-                p = sVwz.IndexOf(k);
-                if (p >= 0 && p + 4 < sVwz.Length) break;
-                p = -1;
-            }
-            if (p < 0)
-            {
-                sVwz = sVwz.Replace("Referenz NOTPROVIDED", "");
-                sVwz = sVwz.Replace("Verwendungszweck", "");
-                ums.VWZ = new MibelixHbciText(sVwz);
-                return;
-            }
-
-            string kennung = sVwz.Substring(p + 4, 1);
-            MibelixHbciText clsVWZ = new MibelixHbciText();
-            MibelixHbciText clsHBCI = new MibelixHbciText(sVwz);
-            foreach (string k in new[] { "IBAN", "BIC", "TAN1", "BNAM", "SVWZ", "EREF", "KREF", "MREF", "CRED", "PURP", "MDAT", "SQTP", "DDAT", "ABWA", "ABWE" })
-                SplitSEPA(clsHBCI, k + kennung);
-
-            for (int i = 0; i < clsHBCI.Count; i++)
-            {
-                string sLine = clsHBCI.GetText(i);
-                int k = sLine.IndexOf(kennung);
-                if (k > 2 && k < 5)
-                {
-                    string sKennung = sLine.Substring(0, k);
-                    string sText = sLine.Substring(k + 1);
-                    switch (sKennung)
-                    {
-                        case "IBAN":
-                            if (string.IsNullOrEmpty(ums.GegenKonto.IBAN)) ums.GegenKonto.IBAN = sText.Replace(" ", "");
-                            break;
-                        case "BIC":
-                            if (string.IsNullOrEmpty(ums.GegenKonto.BIC)) ums.GegenKonto.BIC = sText.Replace(" ", "");
-                            break;
-                        case "BNAM":
-                            if (string.IsNullOrEmpty(ums.Name.GetFirst())) ums.Name.SetText(0, sText);
-                            break;
-                        case "SVWZ":
-                            clsVWZ.Add(sText);
-                            break;
-                        case "EREF":
-                            ums.EndToEndID = sText;
-                            break;
-                        case "MREF":
-                            ums.MandatsRef = sText;
-                            break;
-                        case "CRED":
-                            ums.GlaubigerID = sText;
-                            break;
-                        case "KREF":
-                            ums.Ref = sText;
-                            break;
-                        default:
-                            if (sKennung.Length == 4) ums.SEPADaten += sKennung + ":" + sText + DB_SPLIT.ToString();
-                            else clsVWZ.Add(sText);
-                            break;
-                    }
-                }
-                else
-                {
-                    clsVWZ.Add(sLine);
-                }
-            }
-            ums.VWZ = clsVWZ;
-        }
-
-        /// <summary>
-        /// Trennt den ersten Teil, der sKennung nach seinem Anfang enthält, ab dem Schlüssel als
-        /// neuen letzten Eintrag ab (das Leerzeichen davor fällt weg).
-        /// </summary>
-        private static void SplitSEPA(MibelixHbciText sHBCI, string sKennung)
-        {
-            for (int num = 0; num < sHBCI.Count; num++)
-            {
-                string sLine = sHBCI.GetText(num);
-                int k = sLine.IndexOf(sKennung);
-                if (k > 0)
-                {
-                    sHBCI.Add(sLine.Substring(k));
-                    sHBCI.SetText(num, sLine.Substring(0, k - 1));
-                    return;
-                }
-            }
+            new MibelixMT942().CheckSEPAVWZ(ums);
         }
         #endregion
 

@@ -115,7 +115,7 @@ namespace Mibelix.Banco.Send
     /// <summary>Spalte Typ der Tabelle Daten.</summary>
     internal enum DatenArt
     {
-        Kim = 50
+        Kim = Mibelix.Banco.Option.BanCoKonstanten.DAT_TYP_KIM
     }
     #endregion
 }

@@ -233,6 +233,18 @@ namespace Mibelix.Banco.Exe
                 case "Datensicherung": DoBackup(eModus.Manuell); break;
                 case "Datenrücksicherung": DoBackup(eModus.Restore); break;
                 case "Rechnerumzug": DoBackup(eModus.Umzug_Backup); break;
+                case "Archivieren":
+                    Mibelix.Banco.Archiv.MibelixArchiv arch = new Mibelix.Banco.Archiv.MibelixArchiv(User.Db, User.Konten, User.DbPath, BralaLia.GetSetting(BralaLia.mibelixSettings.PathBackup), !User.Db.IsSQLite()) { Owner = this };
+                    arch.ShowDialog();
+                    if (arch.Result != "" && arch.Result != "comp")
+                    {
+                        User.Logout(false);
+                        User.Archiv = true;
+                        User.ArchivPfad = arch.Result;
+                        mainMenu.Archiv = true;
+                        User.InitArchiv(ribbon);
+                    }
+                    break;
                 case "SQL Server":
                 case "SQL Export": new frmSqlConvert { Owner = this }.ShowDialog(); break;
                 case "Beenden": Close(); break;

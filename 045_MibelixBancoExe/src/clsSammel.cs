@@ -1374,7 +1374,7 @@ namespace Mibelix.Banco.Exe
             }
             if (Turnus == 0) return Erstmals;
             DateTime d = Erstmals;
-            for (int n = 1; d.Date < Von.Date && n < 100000; n++) d = Termin(Erstmals, Turnus, n);
+            for (int n = 1; d.Date < Von.Date && n < 100000; n++) d = Mibelix.Banco.Sammellauf.Berechnung.Weiter(Erstmals, Turnus, n);
             return d;
         }
 
@@ -1384,18 +1384,6 @@ namespace Mibelix.Banco.Exe
             DateTime d = GetNextTermin(Erstmals, Turnus, Von, false);
             if (!bDateOK || d.Date < Von.Date || d.Date > Letztmals.Date) return DateTime.MinValue;
             return d;
-        }
-
-        private static DateTime Termin(DateTime Erstmals, int Turnus, int n)
-        {
-            switch (Turnus)
-            {
-                case 13: return Erstmals.AddDays(28 * n);
-                case 26: return Erstmals.AddDays(14 * n);
-                case 52: return Erstmals.AddDays(7 * n);
-            }
-            if (Turnus < 0) return Erstmals.AddDays(-7 * Turnus * n);
-            return Erstmals.AddMonths(Turnus * n);
         }
 
         /// <summary>
