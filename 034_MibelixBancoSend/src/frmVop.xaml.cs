@@ -29,8 +29,8 @@ namespace Mibelix.Banco.Send
         private MibelixPaymentStatus mPs;
         private bool mOptOut = false;
 
-        private Uri uriPlus = new Uri(@"pack://application:,,,/MibelixParser10;component/Images/plus.gif", UriKind.Absolute);
-        private Uri uriMinus = new Uri(@"pack://application:,,,/MibelixParser10;component/Images/minus.gif", UriKind.Absolute);
+        private Uri uriPlus = new Uri(@"pack://application:,,,/MIBELIXBanCo10;component/Images/plus.gif", UriKind.Absolute);
+        private Uri uriMinus = new Uri(@"pack://application:,,,/MIBELIXBanCo10;component/Images/minus.gif", UriKind.Absolute);
 
         public frmVop(MibelixPaymentStatus paymentStatus, bool vopOptOut)
         {

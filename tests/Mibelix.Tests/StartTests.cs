@@ -26,6 +26,11 @@ namespace Mibelix.Tests
             Assert.Contains("images/splashscreen.png", namen);
             Assert.Contains("app.baml", namen);
             Assert.Contains("mainwindow.baml", namen);
+            // Ressourcen, die der Code über /MIBELIXBanCo10;component/... lädt (früher AldaTra, GalbeTra, MibelixParser10)
+            Assert.Contains("resources/mibelixbancostyles.baml", namen);
+            Assert.Contains("forms/frmebicszusatz.baml", namen);
+            Assert.Contains("images/plus.gif", namen);
+            Assert.Contains("resources/left.png", namen);
         }
     }
 }
