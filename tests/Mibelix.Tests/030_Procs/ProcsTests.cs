@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Mibelix.Banco.Procs;
 using Xunit;
 
@@ -52,6 +53,35 @@ namespace Mibelix.Tests
             Assert.Equal("Sparkasse", konten.BankIconByBLZ("37050198", ""));
             Assert.Equal("", konten.BankIconByBLZ("1234", ""));
             Assert.Equal("Deutsche Bank", konten.MapKontoIcons("Deutsche Bk"));
+        }
+    
+        [Fact]
+        public void KategorienbaumFiltern()
+        {
+            KategorieDaten wurzel = new KategorieDaten { ID = 0, Name = "" };
+            KategorieDaten wohnen = new KategorieDaten { ID = 1, Name = "Wohnen", Aktiv = true };
+            KategorieDaten miete = new KategorieDaten { ID = 2, Name = "Miete", ParentID = 1, Aktiv = true, HasBeenUsed = true };
+            KategorieDaten gehalt = new KategorieDaten { ID = 3, Name = "Gehalt", Aktiv = true, Einnahme = true };
+            KategorieDaten alt = new KategorieDaten { ID = 4, Name = "Altes", Aktiv = false, Einnahme = true };
+            wohnen.Childs.Add(miete);
+            wurzel.Childs.AddRange(new[] { wohnen, gehalt, alt });
+
+            List<KategorieDaten> treffer = new List<KategorieDaten>();
+            wurzel.Filter(new MibelixKatFilter { NurAktive = true, EinAus = MibelixKatFilter.eEinAus.Einnahmen }, treffer);
+            Assert.Equal(new[] { 3 }, treffer.ConvertAll(k => k.ID).ToArray());
+            treffer.Clear();
+            wurzel.Filter(new MibelixKatFilter { SuchText = "ie" }, treffer);
+            Assert.Equal(new[] { 2 }, treffer.ConvertAll(k => k.ID).ToArray());
+
+            // unbenutzt: nur Kategorien ohne benutzten Nachfahren; ein benutztes Kind markiert den Vater
+            List<KategorieDaten> unbenutzt = new List<KategorieDaten>();
+            foreach (KategorieDaten k in wurzel.Childs) k.FilterUsedKats(unbenutzt);
+            Assert.Equal(new[] { 3, 4 }, unbenutzt.ConvertAll(k => k.ID).ToArray());
+            Assert.True(wohnen.HasBeenUsed);
+
+            wurzel.Sort();
+            Assert.Equal("Altes", wurzel.Childs[0].Name);
+            Assert.Equal(4, wurzel.IdByName("Altes", 0));
         }
     }
 }
