@@ -8,6 +8,7 @@ namespace Mibelix.Banco.Comm
 	{
 		CheckState = 0,
 		Zustimmung = 1,
-		Widerruf = 2
+		Widerruf = 2,
+		Status = CheckState
 	}
 }
