@@ -1,4 +1,5 @@
 using Mibelix.Banco.Comm;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using System;
 using System.IO;

@@ -1,7 +1,8 @@
 #region Using Directives
 
 using Mibelix;
-using ConvertTo.Hilf;
+using Mibelix.Banco.Option;
+using ConvertTo7;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -1131,7 +1132,7 @@ namespace ConvertTo
 
         private Boolean GetFlag(string iniFile, string section, string key, Boolean standard = false)
         {
-            string val = Hilf.clsINIFile.ReadIniValue(iniFile, section, key);
+            string val = clsINIFile.ReadIniValue(iniFile, section, key);
 
             // Only the exact strings "1" and "0" are recognised. An empty, missing or other value
             // gives the supplied default, so each flag keeps the default chosen at its call site.
@@ -1151,7 +1152,7 @@ namespace ConvertTo
 
         private string GetPath(BanCoTyp old, string iniFile, string section, string key)
         {
-            string value = Hilf.clsINIFile.ReadIniValue(iniFile, section, key);
+            string value = clsINIFile.ReadIniValue(iniFile, section, key);
 
             // Missing keys give an empty path rather than null, so the serializer always receives
             // a string.
@@ -1192,7 +1193,7 @@ namespace ConvertTo
         {
             if(dock != null)
             {
-                string str = Hilf.clsINIFile.ReadIniValue(iniFile, "DockBar",key);
+                string str = clsINIFile.ReadIniValue(iniFile, "DockBar",key);
                 if (!string.IsNullOrEmpty(str))
                 {
                     string[] values = str.Split(':');
