@@ -789,8 +789,17 @@ namespace Mibelix.Banco.Db
                     // counts as opened.
                     if (ex.Message.IndexOf("file is encrypted or is not a database") > -1)
                     {
-                        mbPassword = true;
-                        return;
+                        // An unencrypted template (FixData\*.new, *.ai10) gets the key here on its
+                        // first open: opened without a password, it is rekeyed with the key.
+                        consql.Close();
+                        sb.Password = "";
+                        consql = new SQLiteConnection(sb.ConnectionString);
+                        consql.Open();
+                        if (password == "" || !ChangePassword(password))
+                        {
+                            mbPassword = true;
+                            return;
+                        }
                     }
                 }
                 mbPassEmpty = password == "";

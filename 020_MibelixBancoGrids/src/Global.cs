@@ -135,7 +135,7 @@ namespace Mibelix.Banco.Grids
         public const string BGT_SOLL_IST_NULL = "null";
 
         /// <summary>
-        /// Each call opens a new serializer on Options.aop10. The user-data setting is joined
+        /// Each call opens a new serializer on Options.aop10 in FixData. The setting is joined
         /// directly to the file name, so it must end with a path separator. A missing file, a
         /// missing key or an exception each shows a message box and returns null.
         /// </summary>
@@ -143,7 +143,7 @@ namespace Mibelix.Banco.Grids
         {
             try
             {
-                string spath = BralaLia.GetSetting(mibelixSettings.mibelix_UserData) + "Options.aop10";
+                string spath = BralaLia.GetSetting(mibelixSettings.BankOFolder) + "Options.aop10";
 
                 if (File.Exists(spath))
                 {

@@ -325,9 +325,9 @@ namespace Mibelix.Banco.Grids
         {
             try
             {
-                // The default file lives in the XML settings folder; the setting value is used as
-                // a prefix, so it must end with a path separator.
-                string flnm = BralaLia.GetSetting(BralaLia.mibelixSettings.mibelix_XmlSettings) + @"Options.aop10";
+                // The default file lives in FixData; the setting value is used as a prefix, so it
+                // must end with a path separator.
+                string flnm = BralaLia.GetSetting(BralaLia.mibelixSettings.BankOFolder) + @"Options.aop10";
                 if (System.IO.File.Exists(flnm))
                 {
                     MibelixSerializer grSer = new MibelixSerializer(flnm);

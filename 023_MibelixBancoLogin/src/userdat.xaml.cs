@@ -125,12 +125,12 @@ namespace Mibelix.Banco.Login
         }
 
         /// <summary>
-        /// Creates the database by copying the empty template from the data path, then sets the
+        /// Creates the database by copying the empty template from FixData, then sets the
         /// password; the user is registered only if setting the password succeeds.
         /// </summary>
         private void NeueDatenbank() {
-            string path = GetSetting(mibelixSettings.DataPath);
-            // The data path setting is concatenated directly, so it has to end with a directory
+            string path = GetSetting(mibelixSettings.VorlagenPfad);
+            // The template path setting is concatenated directly, so it has to end with a directory
             // separator.
             string empty = path + "HbLeer10.new";
 

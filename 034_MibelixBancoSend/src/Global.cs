@@ -400,9 +400,9 @@ namespace Mibelix.Banco.Send
         // hier manche Institute beschrieben sind (Sparda).
         string line;
         bool bFound = false;
-        // The data path setting is joined by plain concatenation, so it has to end with a path
+        // The template path setting is joined by plain concatenation, so it has to end with a path
         // separator.
-        string asDataFile = BralaLia.GetSetting(BralaLia.mibelixSettings.DataPath) + "HbciData.ini";
+        string asDataFile = BralaLia.GetSetting(BralaLia.mibelixSettings.VorlagenPfad) + "HbciData.ini";
 
         if (File.Exists(asDataFile))
         {
