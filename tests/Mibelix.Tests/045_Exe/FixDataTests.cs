@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Serialize;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    /// <summary>
+    /// FixData beside the program. The templates are opened through the program's Connection as
+    /// DbTests does (the Linux SQLite.Interop can't set a password, so the key-on-first-open path
+    /// of Connection.OpenSQLite runs only on Windows). CurrentUser names a WPF type
+    /// (GridColumn.WidthUnit), so Options.aop10 is checked for the keys the code asks for.
+    /// </summary>
+    public class FixDataTests
+    {
+        static readonly string FixData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData");
+
+        static Connection OpenCopy(string name, string path)
+        {
+            File.Copy(Path.Combine(FixData, name), path, true);
+            var sql = new SQLiteConnection("Data Source=" + path);
+            sql.Open();
+            return new Connection(sql);
+        }
+
+        static RecordSet Load(string sql, Connection db)
+        {
+            var rs = new RecordSet();
+            typeof(RecordSet).GetMethod("OpenSQLite", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rs, new object[] { sql, db });
+            return rs;
+        }
+
+        /// <summary>
+        /// Names and values of MibelixGridBase.eModus read from the exe's metadata (Mono can't load
+        /// the enum: its declaring type is a WPF UserControl).
+        /// </summary>
+        static Dictionary<string, int> ModusValues()
+        {
+            using (var pe = new PEReader(File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MIBELIXBanCo10.exe"))))
+            {
+                MetadataReader md = pe.GetMetadataReader();
+                TypeDefinition modus = md.TypeDefinitions.Select(md.GetTypeDefinition).Single(t => md.GetString(t.Name) == "eModus"
+                    && !t.GetDeclaringType().IsNil && md.GetString(md.GetTypeDefinition(t.GetDeclaringType()).Name) == "MibelixGridBase");
+                var values = new Dictionary<string, int>();
+                foreach (FieldDefinition f in modus.GetFields().Select(md.GetFieldDefinition))
+                    if (!f.GetDefaultValue().IsNil)
+                        values[md.GetString(f.Name)] = md.GetBlobReader(md.GetConstant(f.GetDefaultValue()).Value).ReadInt32();
+                return values;
+            }
+        }
+
+        [Fact]
+        public void HbLeer10_OpensWithVersion1000_AndTakesTheStartPathQueries()
+        {
+            string path = Path.GetTempFileName();
+            Connection db = OpenCopy("HbLeer10.new", path);
+            try
+            {
+                RecordSet rs = Load("SELECT * FROM Optionen", db);
+                Assert.Equal(1, rs.RecordCount);
+                Assert.Equal(1000, rs.GetLong("Version"));
+                Assert.Equal("", rs.GetValue("Passwort"));
+                Assert.Equal(0, rs.GetLong("RegelVersion"));
+                foreach (string sql in new[] {
+                    "SELECT * FROM Daten WHERE Typ = 21", "SELECT * FROM Benutzer", "SELECT * FROM Konten ORDER BY Nr", "SELECT * FROM BankDaten",
+                    "SELECT * FROM Kategorien ORDER BY Parent", "SELECT * FROM Regeln ORDER BY Nr", "SELECT * from Kostenstellen", "SELECT * FROM Farben",
+                    "SELECT Typ, KontoID FROM Aufträge where Typ = 1", "SELECT Lesestatus, KontoID FROM Umsätze where LeseStatus <> 0",
+                    "SELECT Flags, KontoID FROM Auszüge where Flags = 1", "SELECT Kennung, Turnus, KontoID FROM Sammelaufträge where Kennung = 'HKSUB'",
+                    "SELECT * FROM SammelEinzel WHERE SammelID = 1", "SELECT * FROM Bestand WHERE Typ = 14", "SELECT * FROM DepotVerlauf" })
+                    Assert.Equal(0, Load(sql, db).RecordCount);
+
+                // clsRegeln.AddKat: the code sets the ID itself and leaves columns unset (NULL)
+                rs = Load("SELECT * FROM Kategorien", db);
+                rs.AddNew();
+                rs.SetLong("ID", 50);
+                rs.SetValue("Kategorie", "Miete");
+                rs.Update();
+                rs = Load("SELECT * FROM Kategorien", db);
+                Assert.Equal(50, rs.GetLong("ID"));
+                Assert.Equal(0, rs.GetLong("Parent"));
+                Assert.False(rs.GetBool("Einnahmen"));
+            }
+            finally { db.Close(); File.Delete(path); }
+        }
+
+        [Fact]
+        public void Userdat10_HoldsAnEmptyUserList()
+        {
+            string path = Path.GetTempFileName();
+            Connection db = OpenCopy("Userdat10.new", path);
+            try
+            {
+                RecordSet rs = Load("SELECT * FROM UserDaten", db);
+                Assert.Equal(0, rs.RecordCount);
+                rs.AddNew();
+                rs.SetLong("UserID", 7);
+                rs.SetValue("Name", "Hans");
+                rs.SetBool("Aktiv", true);
+                rs.Update();
+                rs = Load("SELECT * FROM UserDaten WHERE Aktiv = 1", db);
+                Assert.Equal(7, rs.GetLong("UserID"));
+                Assert.Equal("", rs.GetValue("Pfad"));
+            }
+            finally { db.Close(); File.Delete(path); }
+        }
+
+        [Fact]
+        public void AllUsers_Deserializes()
+        {
+            AllUsers all;
+            using (var r = new StreamReader(Path.Combine(FixData, "AllUsers.au10")))
+                all = (AllUsers)new XmlSerializer(typeof(AllUsers)).Deserialize(r);
+            Assert.False(all.Flag.UpdateBeimBeenden);
+            Assert.Equal("", all.Setting.PathUserData);
+            Assert.Empty(all.Readers.Reader);
+        }
+
+        [Fact]
+        public void Options_HoldsTheDockPagesAndGridKeysTheCodeAsksFor()
+        {
+            XElement opt = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root;
+            Assert.Equal("Standard", (string)opt.Element("Option").Element("Setting").Element("Layout"));
+            Func<string, string[]> bars = page => opt.Element("DockBars").Elements("DockPage").Single(p => (string)p.Element("Key") == page)
+                .Element("PageDockBars").Elements("DockBar").Select(b => (string)b.Element("Key")).ToArray();
+            Assert.Equal(2, bars("MainMenu").Length);
+            Assert.Equal(new[] { "Konten", "Grafik", "Zahlung", "Daten1", "Daten2", "Hinweise" }, bars("Uebersicht"));
+            Assert.Contains("header", bars("Auswertung"));
+            Assert.Contains("daten", bars("Vertraege"));
+            Assert.Contains("zahl", bars("Wiederkehrend"));
+
+            // eModus names share values, so eModus.X.ToString() may give any name of X's value
+            var tables = opt.Element("Grid").Element("Tables").Elements("GridTable").ToDictionary(t => (string)t.Element("Key"));
+            foreach (string key in new[] { "Umsätze2", "Kontoauszug2", "Konto_Übersicht" })
+                Assert.True(tables.ContainsKey(key), key);
+            var used = new[] { "Bestand1", "Bestand2", "Bestand3", "Bestand4", "Terminplaner1", "Terminplaner2", "UmsEingang", "UmsAkt", "UmsZahlung",
+                "UmsNeuLes", "UmsNeuStart", "EmpfaengerFav", "EmpfaengerZ", "GridVertikal", "SammelEinzel", "UmsatzVorschau", "UmsatzVorschauStart",
+                "eRechnung", "Start_Rechnungen", "SplitBuchung", "Split_Ums", "Kontenmedien", "Regeln", "FilterKat", "nurRegeln", "SammelSplitten",
+                "SammelSplittenEinzel", "Rueck_Sammel", "Rueck_SammelUms", "Rueck_SammelEinzel", "RechteUser", "Sendebericht", "ReadOnly", "Sammelbestand",
+                "Vertraege", "Freistell", "MultiPay", "MultiPay_Historie", "MultiPay_Summe", "debitCredit", "querydata", "Konto", "ebDepot", "ebDepotDetails",
+                "ebDepotSums", "Popup", "popUpChg", "popUp", "Auftragslisten", "ZahlungenListe", "Übersicht", "StartSeiteAlteAufträge", "StartSeiteNeueAufträge",
+                "EtikettenHinzufügen", "Zahlungsverkehr", "ebicsProtokoll", "Readonly_Selection_MultiCell", "Konto_Gruppen", "Chipkarte", "Datei", "Haushalt",
+                "UnkatUmsaetze", "BudgetVorschau", "EmpfEdit", "ZahlEdit", "SendKontoNeu", "SendBestandLast", "SendListe", "SendTANMedien", "VopErgebnis",
+                "Truncate", "Depotorderbuch", "DepotorderbuchDetails", "Bauspar", "details", "Kategorien" };
+            Dictionary<string, int> modus = ModusValues();
+            foreach (string name in used)
+                foreach (string alias in modus.Keys.Where(n => modus[n] == modus[name]))
+                    Assert.True(tables.ContainsKey(alias), name + " = " + alias);
+            // pageSuche: Details | popUp | popUpChg, and it reads the table of a hit from "Tabelle"
+            int suche = modus["Details"] | modus["popUp"] | modus["popUpChg"];
+            foreach (string alias in modus.Keys.Where(n => modus[n] == suche))
+                Assert.Contains("Tabelle", tables[alias].Element("Columns").Elements("GridColumn").Select(c => (string)c.Element("Name")));
+        }
+    }
+}
