@@ -758,6 +758,12 @@ namespace Mibelix.Banco.Db
         {
             try
             {
+                // An unencrypted template (FixData\*.new, *.ai10: plain SQLite header) opened with a
+                // key is opened without one and encrypted with the key (rekey) on this first open.
+                byte[] head = new byte[16];
+                if (password != "" && File.Exists(db))
+                    using (FileStream fs = File.OpenRead(db)) fs.Read(head, 0, 16);
+                bool bPlain = System.Text.Encoding.ASCII.GetString(head) == "SQLite format 3\0";
                 // A UNC path such as \\server\share gets a third leading backslash before it
                 // reaches the SQLite connection string. Without it the share path is not resolved.
                 if (db.Substring(0, 2) == "\\\\")
@@ -765,13 +771,14 @@ namespace Mibelix.Banco.Db
                 SQLiteConnectionStringBuilder sb = new SQLiteConnectionStringBuilder();
                 sb.DataSource = db;
                 sb.Version = 3;
-                sb.Password = password;
+                sb.Password = bPlain ? "" : password;
                 // WAL journal mode is set on every SQLite open, so readers and a writer can work
                 // on the file at the same time. It leaves -wal and -shm files next to the
                 // database.
                 sb.JournalMode = SQLiteJournalModeEnum.Wal;
                 consql = new SQLiteConnection(sb.ConnectionString);
                 consql.Open();
+                if (bPlain) ChangePassword(password);
                 try
                 {
                     using (SQLiteCommand test = new SQLiteCommand("SELECT * from Kostenstellen", consql))
@@ -789,17 +796,8 @@ namespace Mibelix.Banco.Db
                     // counts as opened.
                     if (ex.Message.IndexOf("file is encrypted or is not a database") > -1)
                     {
-                        // An unencrypted template (FixData\*.new, *.ai10) gets the key here on its
-                        // first open: opened without a password, it is rekeyed with the key.
-                        consql.Close();
-                        sb.Password = "";
-                        consql = new SQLiteConnection(sb.ConnectionString);
-                        consql.Open();
-                        if (password == "" || !ChangePassword(password))
-                        {
-                            mbPassword = true;
-                            return;
-                        }
+                        mbPassword = true;
+                        return;
                     }
                 }
                 mbPassEmpty = password == "";
