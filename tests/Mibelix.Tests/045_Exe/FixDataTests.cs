@@ -136,6 +136,12 @@ namespace Mibelix.Tests
             Assert.Contains("header", bars("Auswertung"));
             Assert.Contains("daten", bars("Vertraege"));
             Assert.Contains("zahl", bars("Wiederkehrend"));
+            // the Key of every MibelixDock/MibelixStartSeite (a missing page makes DockBars return null)
+            foreach (string page in new[] { "Auftraege", "Depot", "DepotKauf", "DepotOrderbuch", "EmpfListe", "Freistell", "Handy", "Kategorien",
+                "Kontenverwaltung", "Kontoauszuege", "Kundenmeldung", "PlanEingang", "Planung", "Rechnungen", "RegelSplit", "Sammel", "SammelBestand",
+                "SammelRuecklastschrift", "SammelSplitten", "Suche", "Template", "UebersichtEigeneVorlage", "Umsaetze", "Umsatzvorschau", "UmsNeue",
+                "Zahlung", "Zahlungsverkehr", "Zugaenge" })
+                Assert.NotNull(bars(page));
 
             // eModus names share values, so eModus.X.ToString() may give any name of X's value
             var tables = opt.Element("Grid").Element("Tables").Elements("GridTable").ToDictionary(t => (string)t.Element("Key"));
