@@ -53,6 +53,8 @@ namespace Mibelix.Banco.DockControls
 
             LoadLayout(false);
             SaveControls(sp as StackPanel);
+            // steht das StackPanel in der Seite als Inhalt des Docks, hat es das Grid ersetzt
+            Content = mDock;
             AddControlsToItems();
             CreateGrid();
 
@@ -64,6 +66,8 @@ namespace Mibelix.Banco.DockControls
             
             LoadLayout(false);
             SaveControls(sp as StackPanel);
+            // steht das StackPanel in der Seite als Inhalt des Docks, hat es das Grid ersetzt
+            Content = mDock;
             SaveControlsHeader(spHeader);
             AddControlsToItems();
             CreateGrid();

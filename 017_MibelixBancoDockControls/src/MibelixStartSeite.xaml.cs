@@ -79,6 +79,8 @@ namespace Mibelix.Banco.DockControls
         {
             LoadLayout(true);
             SaveControls(sp);
+            // steht das StackPanel in der Seite als Inhalt, hat es das Grid ersetzt
+            Content = mDock;
             AddControlsToItems();
             CreateGrid();
             LoadFinished = true;

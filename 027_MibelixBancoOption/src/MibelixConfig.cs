@@ -32,7 +32,7 @@ namespace Mibelix.Banco.Option {
 
             // Which backing store is read depends on the numeric order of the enum members.
             // Members from OptTANSize through PathUserData are machine-wide settings, and members
-            // after StartSeite are per-user settings. Reordering or inserting enum members changes
+            // from StartSeite on are per-user settings. Reordering or inserting enum members changes
             // which store is consulted.
             if ((sett >= mibelixSettings.OptTANSize) && (sett <= mibelixSettings.PathUserData)) {
                 // Before SetSerialize has run, settings in these ranges read as an empty string
@@ -40,7 +40,7 @@ namespace Mibelix.Banco.Option {
                 if (mSerialise == null) return "";
                 aSet = mSerialise.AllUsers.Setting;
 
-            } else if (sett > mibelixSettings.StartSeite) {
+            } else if (sett >= mibelixSettings.StartSeite) {
                 if (mSerialise == null) return "";
                 curSet = mSerialise.CurUser.Option.Setting;
             }

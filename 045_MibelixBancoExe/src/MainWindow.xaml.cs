@@ -4,13 +4,18 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using Mibelix.Banco.Backup;
+using Mibelix.Banco.Budgetlauf;
+using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Classes;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Exe.Pages;
 using Mibelix.Banco.Export;
+using Mibelix.Banco.Grids;
 using Mibelix.Banco.Import;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Procs;
+using Mibelix.Banco.SQLConvert;
 using Mibelix.Banco.WpfControls;
 
 namespace Mibelix.Banco.Exe
@@ -34,10 +39,12 @@ namespace Mibelix.Banco.Exe
         {
             InitializeComponent();
             ribbon.Click += ribbon_Click;
+            ribbon.Popup += ribbon_Popup;
             mainMenu.Click += mainMenu_Click;
             ktoListe.KontoChanged += ktoListe_KontoChanged;
             ktoListe.DoubleClick += ktoListe_DoubleClick;
             ktoListe.KontoAdd += ktoListe_KontoAdd;
+            ktoListe.MenuClick += ktoListe_MenuClick;
             // jede Eingabe setzt die Sperrzeit zurück
             PreviewMouseDown += (s, e) => clsTimer.Reset();
             PreviewKeyDown += (s, e) => clsTimer.Reset();
@@ -51,6 +58,7 @@ namespace Mibelix.Banco.Exe
             Global.MainWin = this;
             Global.Comm = new Mibelix.Banco.Comm.MibelixComm();
             Global.Init();
+            clsUpdate.StartCheckAutoUpdate();
             ribbon.Init(Global.Images);
             if (!User.Init(ribbon, mainDock, spDock, (int)colLeft.Width.Value))
             {
@@ -59,6 +67,9 @@ namespace Mibelix.Banco.Exe
                 Close();
                 return;
             }
+            // Lizenz beim Start: Assistent bei abgelaufener Testzeit oder Sperre, danach Freischaltung neu lesen
+            Global.Comm.ShowWizard(true);
+            BralaLia.IsAllowed(BralaLia.mibelixFunctions.Null);
             mInitOK = true;
         }
 
@@ -66,11 +77,13 @@ namespace Mibelix.Banco.Exe
         {
             // ohne erfolgreiche Anmeldung gibt es nichts abzuarbeiten
             if (!mInitOK) return;
+            if (!CloseSilently) clsSend.AutoAbruf(true);
             if (!Global.Programmende(CloseSilently))
             {
                 CloseSilently = false;
                 e.Cancel = true;
             }
+            else if (!CloseSilently) clsUpdate.UpdateCheck(true);
         }
 
         /// <summary>
@@ -151,6 +164,8 @@ namespace Mibelix.Banco.Exe
                 case BralaLia.mibelixPages.Zugaenge: seite = new pageZugaenge(); break;
                 case BralaLia.mibelixPages.Nachrichten:
                 case BralaLia.mibelixPages.Kundenmeldung: seite = new pageKundenmeldung(); break;
+                case BralaLia.mibelixPages.Ruecklastschriften: pageSammelauftraege.Ruecklastschriften(); return;
+                case BralaLia.mibelixPages.Budgetplanung: new MibelixBudgetlauf(User.Db, User.Konten, User.Kategorien, false) { Owner = this }.ShowDialog(); return;
                 case BralaLia.mibelixPages.KIM: clsHbSubs.zeigeKIM(); return;
                 case BralaLia.mibelixPages.InfosVonMibelix: Global.Comm.ShowInfos(); return;
                 default:
@@ -164,6 +179,16 @@ namespace Mibelix.Banco.Exe
         public void NavigateToPage(MibelixPageBase page)
         {
             if (page == null || page == Global.CurrentPage) return;
+            // direkt erzeugte Seiten (clsPages.ZahlungEdit, SammelEdit, ...) tragen ihre Seite wie im enum-Overload
+            if (page.Page == BralaLia.mibelixPages.None)
+            {
+                if (page is pageZahlung) page.Page = BralaLia.mibelixPages.Zahlung;
+                else if (page is pageSammelauftraege) page.Page = BralaLia.mibelixPages.Sammel;
+                else if (page is pageHandy) page.Page = BralaLia.mibelixPages.Handy;
+                else if (page is pageDepotKauf) page.Page = BralaLia.mibelixPages.DepotKauf;
+                else if (page is pageDepotOrderBuch) page.Page = BralaLia.mibelixPages.DepotOrderbuch;
+                else if (page is pageKundenmeldung) page.Page = BralaLia.mibelixPages.Kundenmeldung;
+            }
             if (Global.CurrentPage != null)
             {
                 // die Seite darf das Verlassen verweigern (z.B. ungespeicherte Daten)
@@ -186,6 +211,8 @@ namespace Mibelix.Banco.Exe
         private void ZeigeSeite(MibelixPageBase page)
         {
             Global.CurrentPage = page;
+            page.KontoGewechselt -= Seite_KontoGewechselt;
+            page.KontoGewechselt += Seite_KontoGewechselt;
             fraMain.Content = page;
             mainMenu.Page = page.Page;
             RefreshKonten(true);
@@ -220,8 +247,8 @@ namespace Mibelix.Banco.Exe
             {
                 case "Zurück": Zurueck(); break;
                 case "Drucken": if (Global.CurrentPage != null) Global.CurrentPage.Drucken(); break;
-                case "Konten abrufen": clsSend.HbDoSend(false, false, true); break;
-                case "Senden": clsSend.HbDoSend(true); break;
+                case "Konten abrufen": clsGVs.AlleAktualisieren(true, -1); break;
+                case "Senden": clsSend.HbDoSend(false); break;
                 case "Überweisung": NavigateToPage(BralaLia.mibelixPages.Zahlung); break;
                 case "Dauerauftrag": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Dauer); break;
                 case "Terminüberweisung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Termin); break;
@@ -229,24 +256,16 @@ namespace Mibelix.Banco.Exe
                 case "Umbuchung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Umbuch); break;
                 case "Auslandsüberweisung": clsPages.NavigateToZahlPage(User.AktivKontoId, MibelixZahlform.MibelixZahlModus.Ausland); break;
                 case "Export": new MibelixExport(User.Db) { Owner = this }.ShowDialog(); break;
+                case "Sofort-Export": new MibelixExport(eExportParams.sofort, User.Db); break;
+                case "Sammelüberweisung": pageSammelauftraege.SammelEdit(User.AktivKontoId, 0, 1); break;
+                case "Sammellastschrift": pageSammelauftraege.SammelEdit(User.AktivKontoId, 0, 2); break;
                 case "Import": DoImport(""); break;
                 case "Datensicherung": DoBackup(eModus.Manuell); break;
                 case "Datenrücksicherung": DoBackup(eModus.Restore); break;
                 case "Rechnerumzug": DoBackup(eModus.Umzug_Backup); break;
-                case "Archivieren":
-                    Mibelix.Banco.Archiv.MibelixArchiv arch = new Mibelix.Banco.Archiv.MibelixArchiv(User.Db, User.Konten, User.DbPath, BralaLia.GetSetting(BralaLia.mibelixSettings.PathBackup), !User.Db.IsSQLite()) { Owner = this };
-                    arch.ShowDialog();
-                    if (arch.Result != "" && arch.Result != "comp")
-                    {
-                        User.Logout(false);
-                        User.Archiv = true;
-                        User.ArchivPfad = arch.Result;
-                        mainMenu.Archiv = true;
-                        User.InitArchiv(ribbon);
-                    }
-                    break;
+                case "Archivieren": DoArchiv(); break;
                 case "SQL Server":
-                case "SQL Export": new frmSqlConvert { Owner = this }.ShowDialog(); break;
+                case "SQL Export": DoSqlConvert(); break;
                 case "Beenden": Close(); break;
                 case "Neues Konto": clsHbSubs.NeuesKontoNeueBank(); break;
                 case "Kartenleser": clsChipcard.Einrichten(); break;
@@ -259,8 +278,17 @@ namespace Mibelix.Banco.Exe
                 case "Neuer Benutzer": User.Add(ribbon); break;
                 case "Benutzer bearbeiten": User.Edit(); break;
                 case "Benutzer löschen": User.Delete(); break;
-                case "Rechte": new frmRechte { Owner = this }.ShowDialog(); break;
-                case "Optionen": if (BralaLia.ShowOptions()) RefreshLayout(true); break;
+                case "Rechte": frmRechte.DoRechteVerwaltung(); break;
+                case "Optionen":
+                    if (BralaLia.ShowOptions())
+                    {
+                        RefreshLayout(true);
+                        // neue Sperrzeit (SperrenNach) gilt sofort
+                        clsTimer.Stop();
+                        clsTimer.Init();
+                        clsTimer.Start();
+                    }
+                    break;
                 case "Layout": clsForms.ShowLayout(); break;
                 case "Taschenrechner": Global.Taschenrechner(); break;
                 case "Freischaltung": clsComm.StartWizard(); break;
@@ -311,6 +339,69 @@ namespace Mibelix.Banco.Exe
         {
             User.SetzeAktivesKonto(NewKontoId);
             if (Global.CurrentPage != null) Global.CurrentPage.KontoChanged();
+        }
+
+        /// <summary>
+        /// Eine Seite hat selbst ein anderes Konto gewählt: Kontenliste und Seite folgen (über ktoListe.KontoChanged)
+        /// </summary>
+        private void Seite_KontoGewechselt(int NewKontoId)
+        {
+            ktoListe.KontoID = NewKontoId;
+        }
+
+        /// <summary>
+        /// Rechtsklick auf "Konten abrufen": alle, markierte Konten oder eine Gruppe abrufen (wie die Kontenübersicht)
+        /// </summary>
+        private void ribbon_Popup(string key)
+        {
+            if (key != "Konten abrufen") return;
+            AddPopupItem("Alle Konten abrufen", () => clsGVs.AlleAktualisieren(true, -1));
+            AddPopupItem("Markierte Konten abrufen", () => clsGVs.MarkierteKontenAktualisieren(true, -1));
+            KontoGruppen.Fill(User.Db);
+            foreach (var gruppe in KontoGruppen.Gruppen)
+            {
+                int id = gruppe.ID;
+                if (id > 0 && User.Konten.Items.Exists(k => k.Gruppe == id))
+                    AddPopupItem("Gruppe " + gruppe.Name + " abrufen", () => clsGVs.AlleAktualisieren(false, id));
+            }
+        }
+
+        private void AddPopupItem(string text, Action aktion)
+        {
+            System.Windows.Controls.MenuItem mi = new System.Windows.Controls.MenuItem { Header = text };
+            mi.Click += (s, e) => aktion();
+            ribbon.ContextMenu.Items.Add(mi);
+        }
+
+        /// <summary>
+        /// Kontextmenü einer Kachel der Kontenliste (MibelixKontoInfo)
+        /// </summary>
+        private void ktoListe_MenuClick(string key, int kontoId)
+        {
+            switch (key)
+            {
+                case "Abruf":
+                case "ReadKonto": clsGVs.AktualisiereKontoById(kontoId, true); break;
+                case "ReadAll": clsGVs.AlleAktualisieren(true, -1); break;
+                case "AuszugReadKonto":
+                case "AuszugReadAll":
+                    int nr = clsDb.FindLastID("Aufträge") + 1;
+                    RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", User.Db);
+                    foreach (KontoDaten k in User.Konten.Items)
+                    {
+                        if (key == "AuszugReadKonto" ? k.KontoID == kontoId
+                            : k.IsOnlineKonto && (clsGVs.HbGVErlaubt("HKEKA", false, k.KontoID) || clsGVs.HbGVErlaubt("HKEKP", false, k.KontoID)))
+                            clsGVs.AddGV_AuszugAbruf(rs, k.KontoID, ref nr, 0, "", 0, false);
+                    }
+                    rs.Update();
+                    rs.Close();
+                    clsGVs.HbAuftragNeu(true);
+                    break;
+                case "Kontenverwaltung":
+                    if (kontoId > 0) User.SetzeAktivesKonto(kontoId);
+                    NavigateToPage(BralaLia.mibelixPages.Kontenverwaltung);
+                    break;
+            }
         }
 
         private void ktoListe_DoubleClick(int NewKontoId)
@@ -429,8 +520,51 @@ namespace Mibelix.Banco.Exe
         public void DoBackup(eModus Modus)
         {
             MibelixBackup bk = new MibelixBackup(Modus, ref User.Db);
+            // bei abgebrochener Anmeldung schließt sich der Assistent schon im Konstruktor
+            if (Mibelix.Banco.Backup.Global.gfrmBackup != bk) return;
             bk.Owner = this;
             bk.ShowDialog();
+            // die Sicherung schließt die Datenbank und öffnet sie beim Schließen neu (bk.DB)
+            User.Db = bk.DB;
+            if (Modus == eModus.Restore) User.InitArchiv(ribbon);
+        }
+
+        /// <summary>
+        /// Archiv-Assistent; der Sicherungspfad wird wie in 005 MibelixBackup.SetPaths ergänzt
+        /// </summary>
+        public void DoArchiv()
+        {
+            if (!BralaLia.IsAllowed(BralaLia.mibelixFunctions.aArchiv, true)) return;
+            string pfad = BralaLia.GetSetting(BralaLia.mibelixSettings.PathBackup);
+            if (String.IsNullOrEmpty(pfad))
+            {
+                pfad = Global.PathAppData + @"Backup\";
+                if (!System.IO.Directory.Exists(pfad)) pfad = Global.PathAppData;
+            }
+            else pfad = BralaLia.GetFullPath(pfad).TrimEnd('\\') + @"\";
+            Mibelix.Banco.Archiv.MibelixArchiv arch = new Mibelix.Banco.Archiv.MibelixArchiv(User.Db, User.Konten, User.DbPath, pfad, !User.Db.IsSQLite()) { Owner = this };
+            arch.ShowDialog();
+            if (arch.Result != "" && arch.Result != "comp")
+            {
+                User.Logout(false);
+                User.Archiv = true;
+                User.ArchivPfad = arch.Result;
+                mainMenu.Archiv = true;
+                User.InitArchiv(ribbon);
+            }
+        }
+
+        /// <summary>
+        /// SQL-Server: Hinweise und Sicherung (frmSqlConvert), dann der Konvertierungs-Assistent (049)
+        /// </summary>
+        public void DoSqlConvert()
+        {
+            if (!BralaLia.IsAllowed(BralaLia.mibelixFunctions.FktSQLServer, true)) return;
+            frmSqlConvert form = new frmSqlConvert { Owner = this };
+            form.ShowDialog();
+            if (form.Result == MessageBoxResult.Cancel) return;
+            if (form.MakeBackup) DoBackup(eModus.Manuell);
+            new MibelixSQLConvert(User.Db, "") { Owner = this }.ShowDialog();
         }
 
         public void DoImport(string sOption)

@@ -178,17 +178,16 @@ namespace Mibelix.Banco.Exe
         }
 
         /// <summary>
-        /// Start-up fetch. Art 0 means off, 1 means all accounts, any other positive value means
-        /// marked accounts. Turnus 0 fetches at every start; otherwise it fetches at most once per
-        /// day.
+        /// Automatischer Abruf wie in frmAutoAbruf eingestellt: AUTOABRUF_ABRUFART 0 = kein Abruf,
+        /// sonst Abruf aller Konten; AUTOABRUF_WANN 0 = beim Programmstart, 1 = beim Programmende.
+        /// Der Dialog erscheint beim Start beim ersten Mal und solange AutoAbrufAnzeigen gesetzt ist.
         /// </summary>
-        public static bool AutoAbruf()
+        public static bool AutoAbruf(bool bProgrammende = false)
         {
             bool bOnlineAccess = false;
             bool bShowFrm = false;
             bool bDoSend = false;
             int turnus;
-            string sDate;
             bool bRet = false;
             bool bSilent = false;
 
@@ -208,69 +207,42 @@ namespace Mibelix.Banco.Exe
                     }
                     if (bOnlineAccess)
                     {
-                        int art = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufArt));
-                        bool bAutoAbrufShow = BralaLia.GetFlag(BralaLia.mibelixFlags.AutoAbrufShow);
-                        sDate = BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufDatum);
-                        turnus = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufTurnus));
-                        if (turnus == 0)
-                        {
-                            bShowFrm = BralaLia.GetFlag(BralaLia.mibelixFlags.AutoAbrufChanged);
-                        }
-                        else
-                        {
-                            // Dates are compared as HBCI strings, so ordinal order must match date
-                            // order; a stored date earlier than today means no fetch has run today
-                            // yet.
-                            if (String.Compare(sDate, MibelixProcs.TodayHbci()) < 0) bShowFrm = BralaLia.GetFlag(BralaLia.mibelixFlags.AutoAbrufChanged);
-                        }
+                        int art = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AUTOABRUF_ABRUFART));
+                        bool bFirstShown = BralaLia.GetFlag(BralaLia.mibelixFlags.AutoAbrufFirstShown);
+                        turnus = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AUTOABRUF_WANN));
+                        bShowFrm = !bProgrammende && BralaLia.GetFlag(BralaLia.mibelixFlags.AutoAbrufAnzeigen);
                         Log.Add("AutoAbruf: Show=" + bShowFrm.ToString());
-                        // The dialog is also forced on the very first run, while AutoAbrufShow is
-                        // still unset.
-                        if (bShowFrm || !bAutoAbrufShow)
+                        // The dialog is also forced on the very first start, while AutoAbrufFirstShown
+                        // is still unset.
+                        if (bShowFrm || (!bProgrammende && !bFirstShown))
                         {
                             User.StartProgress(0);
                             frmAutoAbruf f = new frmAutoAbruf();
                             f.Owner = Global.MainWin;
                             f.ShowDialog();
 
-                            if (!bAutoAbrufShow) BralaLia.SetFlag(BralaLia.mibelixFlags.AutoAbrufShow, true);
+                            if (!bFirstShown) BralaLia.SetFlag(BralaLia.mibelixFlags.AutoAbrufFirstShown, true);
                             if (f.Result)
                             {
                                 // Reloaded because the dialog may have changed the settings;
                                 // cancelling the dialog turns fetching off for this start only.
-                                art = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufArt));
-                                turnus = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufTurnus));
+                                art = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AUTOABRUF_ABRUFART));
+                                turnus = MibelixProcs.StringToInt(BralaLia.GetSetting(BralaLia.mibelixSettings.AUTOABRUF_WANN));
                             }
                             else art = 0;
                         }
-                        Log.Add("AutoAbruf: Art=" + art.ToString() + " / Turnus=" + turnus.ToString());
+                        Log.Add("AutoAbruf: Art=" + art.ToString() + " / Wann=" + turnus.ToString());
                         if (art > 0)
                         {
-                            if (turnus == 0)
-                            {
-                                bDoSend = true;
-                            }
-                            else
-                            {
-                                sDate = BralaLia.GetSetting(BralaLia.mibelixSettings.AutoAbrufDatum);
-                                if (String.Compare(sDate, MibelixProcs.TodayHbci()) < 0) bDoSend = true;
-                            }
+                            bDoSend = turnus == (bProgrammende ? 1 : 0);
                             if (bDoSend)
                             {
                                 Log.Add("AutoAbruf durchführen");
-                                // The date is stored before fetching, so a failed fetch is not
-                                // retried on the same day.
+                                // The date of the last automatic fetch is stored before fetching.
                                 BralaLia.SetSetting(BralaLia.mibelixSettings.AutoAbrufDatum, MibelixProcs.TodayHbci());
                                 bSilent = false;
                                 User.StartProgress(0);
-                                if (art == 1)
-                                {
-                                    clsGVs.AlleAktualisieren(bSilent);
-                                }
-                                else
-                                {
-                                    clsGVs.MarkierteKontenAktualisieren(bSilent);
-                                }
+                                clsGVs.AlleAktualisieren(bSilent);
                                 bRet = true;
                             }
                         }

@@ -73,8 +73,7 @@ namespace Mibelix.Banco.Exe
 
         public static bool UpdateCheck(bool Programmende)
         {
-            // Precondition: StartCheckAutoUpdate or ShowUpdate must have set mUpdate first, or
-            // this line fails.
+            // mUpdate is set at the start by StartCheckAutoUpdate (MainWindow.Window_Loaded).
             Log.Add("AutoUpdateExists = " + mUpdate.AutoUpdateExists.ToString());
             // Prüfung auf Updates
             string Blz = "";

@@ -2060,7 +2060,7 @@ namespace Mibelix.Banco.Exe.Pages
             }
         }
 
-        void Ruecklastschriften()
+        internal static void Ruecklastschriften()
         {
             try
             {
