@@ -118,11 +118,18 @@ namespace Mibelix.Banco.Option
 
         /// <summary>
         /// Flags of zero or less (None) have no setting, so the option stays hidden for them.
+        /// MsgBox_DefButton2 (negative) makes No, or Cancel, the default button.
         /// </summary>
         private void SetFlag(BralaLia.mibelixFlags flag)
         {
             optFlag.Flag = flag;
             if (flag > 0) optFlag.Visibility = Visibility.Visible;
+            else if (flag < 0 && flag == BralaLia.mibelixFlags.MsgBox_DefButton2)
+            {
+                cmdOk.IsDefault = cmdYes.IsDefault = false;
+                if (cmdNo.Visibility == Visibility.Visible) cmdNo.IsDefault = true;
+                else cmdCancel.IsDefault = true;
+            }
         }
 
         #endregion
