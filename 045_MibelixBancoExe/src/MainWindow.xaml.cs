@@ -357,6 +357,8 @@ namespace Mibelix.Banco.Exe
             if (key != "Konten abrufen") return;
             AddPopupItem("Alle Konten abrufen", () => clsGVs.AlleAktualisieren(true, -1));
             AddPopupItem("Markierte Konten abrufen", () => clsGVs.MarkierteKontenAktualisieren(true, -1));
+            // Gruppen wie in der Kontenübersicht nur bei gruppierter Anzeige
+            if (!BralaLia.Flag.KontenGruppieren) return;
             KontoGruppen.Fill(User.Db);
             foreach (var gruppe in KontoGruppen.Gruppen)
             {
