@@ -528,6 +528,7 @@ namespace Mibelix.Banco.Exe
             bk.ShowDialog();
             // die Sicherung schließt die Datenbank und öffnet sie beim Schließen neu (bk.DB)
             User.Db = bk.DB;
+            // nach der Rücksicherung den Benutzer mit der zurückgesicherten Datenbank neu einrichten (wie ArchivClose)
             if (Modus == eModus.Restore) User.InitArchiv(ribbon);
         }
 
