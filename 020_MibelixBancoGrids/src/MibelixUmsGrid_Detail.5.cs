@@ -116,6 +116,84 @@ namespace Mibelix.Banco.Grids
         }
 
         /// <summary>
+        /// Tasten des Grids: die Strg-Kürzel des Kontextmenüs (ShowPopup) unter denselben
+        /// Bedingungen auf Popup_Clicked, Tippen in der Kategoriespalte öffnet die Kategorie-Auswahl,
+        /// Hoch/Runter beim Bearbeiten der Notiz merkt sich aGrid_CellEditEnding.
+        /// </summary>
+        private void aGrid_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (mbEdit)
+            {
+                mKeyDown = e.Key == Key.Down;
+                mKeyUp = e.Key == Key.Up;
+                return;
+            }
+            if (DoPreviewKeyDown(sender, e))
+            {
+                e.Handled = true;
+                return;
+            }
+            MibelixUmsatz ums = aGrid.SelectedItem as MibelixUmsatz;
+            if (ums == null || ums.IsEmpty)
+                return;
+
+            bool bEins = !mbArchiv && aGrid.SelectedItems.Count < 2;
+            string key = "";
+            if (e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) || e.KeyboardDevice.IsKeyDown(Key.RightCtrl))
+            {
+                int iZiffer;
+                switch (e.Key)
+                {
+                    case Key.Oem7:          // Ä der deutschen Tastatur
+                        if (bEins) key = "Details";
+                        break;
+                    case Key.L:
+                        key = "Löschen";
+                        break;
+                    case Key.Z:
+                        if (bEins) key = "zahlung";
+                        break;
+                    case Key.S:
+                        if (!mbArchiv && !bEins && BralaLia.IsAllowed(BralaLia.mibelixFunctions.rauUmsZahlung)) key = "sammelzahlung";
+                        break;
+                    case Key.G:
+                        if (mbUmsReadManual) key = ums.IsRead == (int)MibelixEStatic.LeseStatus.gelesen ? "unread" : "read";
+                        break;
+                    case Key.W:
+                    case Key.E:
+                        if (BralaLia.IsAllowed(BralaLia.mibelixFunctions.rauUmsExp)) key = e.Key == Key.W ? "clipboard" : "export";
+                        break;
+                    default:
+                        // Strg+0 ohne Markierung, Strg+n die n-te Farbe wie in AddColorItems.
+                        if (!int.TryParse(GetKey(e.Key), out iZiffer))
+                            break;
+                        if (iZiffer == 0)
+                            key = "mark_0";
+                        else if (BralaLia.IsAllowed(BralaLia.mibelixFunctions.admExpSetup))
+                        {
+                            if (iZiffer <= Global.gFarben.Typ(1).Count)
+                                key = "mark_" + Global.gFarben.Typ(1).Farbe(iZiffer - 1).Ref.ToString();
+                        }
+                        else if (iZiffer <= 3)
+                            key = "mark_" + (iZiffer + 3).ToString();
+                        break;
+                }
+            }
+            else if (!Keyboard.Modifiers.HasFlag(ModifierKeys.Alt) && GetKey(e.Key).Length == 1
+                     && aGrid.CurrentColumn != null && aGrid.CurrentColumn.Header != null && aGrid.CurrentColumn.Header.ToString() == "Kategorie"
+                     && ums.KatName != "(Splitbuchung)" && aGrid.SelectedItems.Count == 1)
+            {
+                // Der Buchstabe kommt danach als Texteingabe im Feld der Kategorie-Auswahl an.
+                KatZuweisen(false);
+                return;
+            }
+            if (key == "")
+                return;
+            e.Handled = true;
+            Popup_Clicked(key);
+        }
+
+        /// <summary>
         /// Klick auf den Kopf der ersten Spalte: klappt die Details aller Zeilen auf bzw. zu.
         /// e ist null, wenn der Aufruf aus dem Code kommt (mehrzeilige Darstellung).
         /// </summary>

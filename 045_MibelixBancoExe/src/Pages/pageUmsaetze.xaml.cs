@@ -357,6 +357,8 @@ namespace Mibelix.Banco.Exe.Pages
 
                         // Account ID 0 asks the grid for the bookings of all accounts.
                         if (User.AlleKonten) konto = 0;
+                        // The grid offers the direct-debit objection by the account's bank parameters.
+                        Mibelix.Banco.Grids.Global.BPD.Load(kto.BLZ_Bank, kto.HBCIVersion, Global.PathAppData, false, true);
                         grdUms.Fill(konto, cboZeitraum, User.Db, !bArchiv, User.Kategorien);
 
                         if (User.AlleKonten)
@@ -493,6 +495,7 @@ namespace Mibelix.Banco.Exe.Pages
                 case "Holen":
                     frmBestandHolen.HoleUmsätze(false);
                     break;
+                case "hklsw":
                 case "hkdsw":
                     pLastschriftWiderspruch();
                     break;
