@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Procs;
+using Mibelix.Banco.WpfControls;
 
 namespace Mibelix.Banco.Sammellauf
 {
@@ -88,7 +89,7 @@ namespace Mibelix.Banco.Sammellauf
                     if (Global.gModus != Global.eModus.modSammel || iSammel == 0)
                     {
                         if (Global.IDs.Count > 1) sName += "_" + GetSequenzName(iTopf);
-                        iSammel = NeuerSammel(sName, sKennung, iKonto, Termin);
+                        iSammel = NeuerSammel(sName, sKennung, iKonto, Termin, GetSequenzName(iTopf));
                     }
                     Double dSumme = 0;
                     foreach (Int32 ID in Global.IDs[iTopf])
@@ -120,7 +121,11 @@ namespace Mibelix.Banco.Sammellauf
             }
         }
 
-        private static Int32 NeuerSammel(String sName, String sKennung, Int32 iKonto, DateTime Termin)
+        /// <summary>
+        /// Kopf wie frmSammelNeu (Typ 16); eine Lastschrift bekommt die Gläubiger-ID des Kontos und
+        /// die Sequenz ihres Topfs.
+        /// </summary>
+        private static Int32 NeuerSammel(String sName, String sKennung, Int32 iKonto, DateTime Termin, String sSequenz)
         {
             Int32 ID = Global.gDB.GetMax("ID", "SammelAufträge") + 1;
             using (RecordSet rs = new RecordSet("Select * from SammelAufträge where ID = 0", Global.gDB))
@@ -137,6 +142,14 @@ namespace Mibelix.Banco.Sammellauf
                 rs.SetValue("Währung", "EUR");
                 rs.SetLong("Anzahl", 0);
                 rs.SetValue("Betrag", "0,00");
+                rs.SetLong("Typ", 16);
+                if (sKennung == "HKDME")
+                {
+                    clsGlaeubigerID gid = new clsGlaeubigerID();
+                    gid.Load(Global.gDB);
+                    rs.SetValue("GläubigerID", gid.GetIDByKonto(iKonto));
+                    rs.SetValue("Sequenz", sSequenz);
+                }
                 rs.Update();
             }
             return ID;
@@ -146,7 +159,7 @@ namespace Mibelix.Banco.Sammellauf
         private static Double SaveEinzel(Int32 ZahlID, Int32 iSammel, String sKennung, DateTime Termin, bool bAsSent)
         {
             Double dBetrag = 0;
-            using (RecordSet rsZ = new RecordSet("SELECT Z.*, E.Name AS EName, E.KontoNummer AS EKonto, E.Bankleitzahl AS EBLZ FROM Zahlungen Z INNER JOIN Empfänger E ON E.ID = Z.EmpfID WHERE Z.ID = " + ZahlID.ToString(), Global.gDB))
+            using (RecordSet rsZ = new RecordSet("SELECT Z.*, E.Name AS EName, E.KontoNummer AS EKonto, E.Bankleitzahl AS EBLZ, E.MandatsRef AS EMandatsref FROM Zahlungen Z INNER JOIN Empfänger E ON E.ID = Z.EmpfID WHERE Z.ID = " + ZahlID.ToString(), Global.gDB))
             {
                 rsZ.MoveFirst();
                 if (rsZ.EOF) return 0;
@@ -167,6 +180,7 @@ namespace Mibelix.Banco.Sammellauf
                     rsN.SetLong("Kategorie", rsZ.GetLong("Kategorie"));
                     rsN.SetValue("zusatz", "");
                     rsN.SetValue("EndToEndId", rsZ.GetValue("EndToEndId"));
+                    rsN.SetValue("Mandatsref", rsZ.GetValue("EMandatsref"));
                     rsN.Update();
                 }
                 if (bAsSent)

@@ -177,7 +177,7 @@ namespace Mibelix.Banco.QR
         }
 
         /// <summary>
-        /// Bilddatei: QR-Code darin lesen. PDF: die JPEG-Bilder aller Seiten der Reihe nach lesen.
+        /// Bilddatei: QR-Code darin lesen. PDF: die Bilder aller Seiten der Reihe nach lesen.
         /// </summary>
         public static MibelixQRDaten LeseQRAusDatei(string datei)
         {
@@ -215,12 +215,96 @@ namespace Mibelix.Banco.QR
                 foreach (PdfName key in xobj.Keys)
                 {
                     PrStream s = PdfReader.GetPdfObject(xobj.Get(key)) as PrStream;
-                    if (s != null && PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)) && PdfName.Dctdecode.Equals(s.GetAsName(PdfName.Filter)))
+                    if (s == null || !PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)))
+                        continue;
+                    // JPEG (DCT) ist selbst eine Bilddatei; Flate/LZW/unkomprimiert sind Rohpixel.
+                    // JPEG 2000 und CCITT kann System.Drawing nicht lesen.
+                    PdfObject filter = PdfReader.GetPdfObject(s.Get(PdfName.Filter));
+                    if (PdfName.Dctdecode.Equals(filter))
                         liste.Add(PdfReader.GetStreamBytesRaw(s));
+                    else if (filter == null || PdfName.Flatedecode.Equals(filter) || PdfName.Lzwdecode.Equals(filter))
+                    {
+                        try { liste.Add(PdfRohbild(s)); }
+                        catch { /* Farbraum, den das Lesen nicht kennt: nächstes Bild */ }
+                    }
                 }
             }
             reader.Close();
             return liste;
+        }
+
+        /// <summary>
+        /// Rohpixel eines PDF-Bildes (Grau, RGB, CMYK, ICC, indiziert; 1 bis 8 Bit, auch Bildmaske)
+        /// als PNG in Graustufen, was für den QR-Code genügt.
+        /// </summary>
+        private static byte[] PdfRohbild(PrStream s)
+        {
+            int w = s.GetAsNumber(PdfName.Width).IntValue, h = s.GetAsNumber(PdfName.Height).IntValue;
+            bool bMaske = s.GetAsBoolean(PdfName.Imagemask)?.BooleanValue == true;
+            int bpc = bMaske ? 1 : (s.GetAsNumber(PdfName.Bitspercomponent)?.IntValue ?? 8);
+            PdfObject cs = PdfReader.GetPdfObject(s.Get(PdfName.Colorspace));
+            byte[] palette = null;
+            int n = bMaske ? 1 : Komponenten(cs), nPalette = 0;
+            if (cs is PdfArray && PdfName.Indexed.Equals(((PdfArray)cs).GetAsName(0)))
+            {
+                nPalette = Komponenten(PdfReader.GetPdfObject(((PdfArray)cs).GetDirectObject(1)));
+                PdfObject lookup = PdfReader.GetPdfObject(((PdfArray)cs).GetDirectObject(3));
+                palette = lookup is PrStream ? PdfReader.GetStreamBytes((PrStream)lookup) : ((PdfString)lookup).GetBytes();
+                n = 1;
+            }
+            PdfArray decode = s.GetAsArray(PdfName.Decode);
+            bool bInvers = decode != null && decode.GetAsNumber(0)?.FloatValue > 0;
+            byte[] daten = PdfReader.GetStreamBytes(s);
+            int zeile = (w * n * bpc + 7) / 8, max = (1 << bpc) - 1;
+            using (Bitmap bmp = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                var bd = bmp.LockBits(new Rectangle(0, 0, w, h), System.Drawing.Imaging.ImageLockMode.WriteOnly, bmp.PixelFormat);
+                byte[] pixel = new byte[bd.Stride * h];
+                for (int y = 0; y < h; y++)
+                    for (int x = 0; x < w; x++)
+                    {
+                        int[] c = new int[n];
+                        for (int k = 0; k < n; k++)
+                        {
+                            int bit = (x * n + k) * bpc, b = y * zeile + bit / 8;
+                            int v = b < daten.Length ? (daten[b] >> (8 - bpc - bit % 8)) & max : 0;
+                            c[k] = bInvers ? max - v : v;
+                        }
+                        int grau;
+                        if (palette != null)
+                        {
+                            int p = c[0] * nPalette;
+                            grau = p + nPalette <= palette.Length ? (nPalette >= 3 ? (palette[p] + palette[p + 1] + palette[p + 2]) / 3 : palette[p]) : 255;
+                            if (nPalette == 4) grau = Math.Max(0, 255 - grau - palette[p + 3]);
+                        }
+                        else
+                        {
+                            grau = (n >= 3 ? (c[0] + c[1] + c[2]) / 3 : c[0]) * 255 / max;
+                            if (n == 4) grau = Math.Max(0, 255 - grau - c[3] * 255 / max);
+                        }
+                        int o = y * bd.Stride + x * 3;
+                        pixel[o] = pixel[o + 1] = pixel[o + 2] = (byte)grau;
+                    }
+                System.Runtime.InteropServices.Marshal.Copy(pixel, 0, bd.Scan0, pixel.Length);
+                bmp.UnlockBits(bd);
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    return ms.ToArray();
+                }
+            }
+        }
+
+        /// <summary>Farbkomponenten je Pixel eines Farbraums (ICC: /N, sonst Grau).</summary>
+        private static int Komponenten(PdfObject cs)
+        {
+            if (PdfName.Devicergb.Equals(cs) || PdfName.Calrgb.Equals(cs)) return 3;
+            if (PdfName.Devicecmyk.Equals(cs)) return 4;
+            PdfArray a = cs as PdfArray;
+            if (a != null && PdfName.Iccbased.Equals(a.GetAsName(0)))
+                return ((PrStream)PdfReader.GetPdfObject(a.GetDirectObject(1))).GetAsNumber(PdfName.N).IntValue;
+            if (a != null && PdfName.Calrgb.Equals(a.GetAsName(0))) return 3;
+            return 1;
         }
 
         /// <summary>

@@ -27,8 +27,8 @@ namespace Mibelix.Banco.Exe
             DoImportRegeln(s, bSilent);
         }
         /// <summary>
-        /// A version header such as "#VER=12" is read from the sixth character onward, and it is
-        /// only read when the file has at least two lines. Without the header the version stays 0.
+        /// A version header such as "#VER=12" is read after "#VER=", and it is only read when the
+        /// file has at least two lines. Without the header the version stays 0.
         /// </summary>
         public static void DoImportRegeln(string sDatei, bool bSilent)
         {
@@ -42,7 +42,7 @@ namespace Mibelix.Banco.Exe
             if (lines.Length > 1)
                 if (lines[0].StartsWith("#VER="))
                 {
-                    string s = lines[0].Substring(6);
+                    string s = lines[0].Substring(5);
                     nVerNeu = MibelixProcs.StringToInt(s);
                 }
             ImportKatUndRegeln(lines, false, bSilent, nVerNeu);
@@ -69,9 +69,9 @@ namespace Mibelix.Banco.Exe
             long nDBStand;
             MibelixProgress progress;
             double dbProgr = 0;
-            // Index 0 holds the version header, so reading starts at line 1. A file with fewer
-            // than two lines would fail on the index below.
-            int i = 1;
+            // Index 0 holds the version header if there is one (an export starts with "#Begin_Kat"),
+            // so reading starts at line 1 or 0.
+            int i = sLines[0].StartsWith("#VER=") ? 1 : 0;
             bool toAdd = false;
 
             RecordSet rsOption = new RecordSet("SELECT * FROM Optionen", User.Db);
@@ -135,6 +135,7 @@ namespace Mibelix.Banco.Exe
                                     cKat.SuchWorte = cKat.ID.ToString();
                                     cKat.ID = clsDb.FindLastID("Kategorien") + 1;
                                     oldNewKat2.Add(cKat.ID);
+                                    iCount2++;
                                     AddKat(rs, cKat);
                                     nCount += 1;
                                     DoRegelLog(" Move Kat1 " + oldNewKats[oldNewKats.Count - 1] + " to " + cKat.ID + " " + cKat.Name);
@@ -144,7 +145,7 @@ namespace Mibelix.Banco.Exe
                             {
                                 if (iCount2 > 0)
                                 {
-                                    for (int k = 1, loopTo = iCount2; k <= loopTo; k++)
+                                    for (int k = 0, loopTo = iCount2; k < loopTo; k++)
                                     {
                                         if (oldNewKat2[k] == cKat.ID)
                                         {
@@ -152,6 +153,7 @@ namespace Mibelix.Banco.Exe
                                             cKat.SuchWorte = cKat.ID.ToString();
                                             cKat.ID = clsDb.FindLastID("Kategorien") + 1;
                                             oldNewKat2.Add(cKat.ID);
+                                            iCount2++;
                                             DoRegelLog(" Move Kat2 " + oldNewKats[oldNewKats.Count - 1] + " to " + cKat.ID + " " + cKat.Name);
                                             break;
                                         }
@@ -227,7 +229,7 @@ namespace Mibelix.Banco.Exe
                                 // unchanged.
                                 if (RegelTyp == 0)
                                 {
-                                    for (int k = 1, loopTo1 = iCount2; k <= loopTo1; k++)
+                                    for (int k = 0, loopTo1 = iCount2; k < loopTo1; k++)
                                     {
                                         if (oldNewKats[k] == RegelKatID)
                                         {
@@ -290,6 +292,7 @@ namespace Mibelix.Banco.Exe
                                             User.Kategorien.Fill(User.Db);
                                             nCount += 1;
                                             oldNewKat2.Add(RegelKatID);
+                                            iCount2++;
                                             DoRegelLog(" Kat add 2: " + cKat.ID + "  " + cKat.Name, false);
                                             toAdd = true;
                                         }
