@@ -63,9 +63,7 @@ namespace Mibelix.Banco.Parser
                     XDocument xDoc = new XDocument();
 
 
-                    // XDocument.Load reads mXML as a file path or URI rather than as markup,
-                    // unlike the version 2 branch, which calls Parse on the same field.
-                    xDoc = XDocument.Load(mXML);
+                    xDoc = XDocument.Parse(mXML);
                     // Descendants walks the whole tree in document order, so every matching
                     // element is handled, nested ones included. A later section with the same
                     // local name overwrites what an earlier one set.

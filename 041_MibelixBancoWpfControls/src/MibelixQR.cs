@@ -73,28 +73,27 @@ namespace Mibelix.Banco.QR
         }
 
         /// <summary>
-        /// Liest Zahlungsdaten aus einer ZUGFeRD/Factur-X-Rechnung (CII-XML): Verkäufer, IBAN, BIC,
-        /// fälliger Betrag, Währung, Zahlungsreferenz (sonst Rechnungsnummer); null ohne IBAN.
+        /// Liest Zahlungsdaten aus einer ZUGFeRD-Rechnung mit 028 DalleTro, die Version nach dem
+        /// Wurzelelement: CrossIndustryDocument 1.0, CrossIndustryInvoice 2.x/Factur-X. Empfänger,
+        /// IBAN, BIC, Betrag, Währung, Zahlungsreferenz, Verwendungszweck; null ohne IBAN.
         /// </summary>
         public static MibelixQRDaten FromZugferd(string xml)
         {
-            XDocument doc = XDocument.Parse(xml);
-            Func<string, XElement> erstes = n => doc.Descendants().FirstOrDefault(e => e.Name.LocalName == n);
-            Func<XElement, string, string> unter = (p, n) => p == null ? "" : (p.Descendants().FirstOrDefault(e => e.Name.LocalName == n)?.Value ?? "").Trim();
+            string wurzel = XDocument.Parse(xml).Root.Name.LocalName;
+            int version = wurzel == "CrossIndustryDocument" ? 1 : wurzel == "CrossIndustryInvoice" ? 2 : 0;
+            Mibelix.Banco.Parser.MibelixAuftrag a = new Mibelix.Banco.Parser.DalleTro(xml, version).ZahlDaten;
+            if (a == null || string.IsNullOrEmpty(a.GegenKonto.IBAN)) return null;
             MibelixQRDaten d = new MibelixQRDaten();
-            d.Empfaenger = unter(erstes("SellerTradeParty"), "Name");
-            d.IBAN = unter(erstes("PayeePartyCreditorFinancialAccount"), "IBANID").Replace(" ", "");
-            d.BIC = unter(erstes("PayeeSpecifiedCreditorFinancialInstitution"), "BICID");
-            string waehrung = (erstes("InvoiceCurrencyCode")?.Value ?? "").Trim();
-            if (waehrung != "") d.Waehrung = waehrung;
+            d.Empfaenger = a.Empfaenger.Trim();
+            d.IBAN = a.GegenKonto.IBAN.Replace(" ", "").Trim();
+            d.BIC = (a.GegenKonto.BIC ?? "").Trim();
+            if (!string.IsNullOrEmpty(a.Betrag.Waehrung)) d.Waehrung = a.Betrag.Waehrung.Trim();
             double wert;
-            if (double.TryParse((erstes("DuePayableAmount")?.Value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out wert))
+            if (double.TryParse((a.Betrag.Wert ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out wert))
                 d.Betrag = MibelixProcs.Betrag2String(wert);
-            string nummer = unter(erstes("ExchangedDocument"), "ID");
-            d.Referenz = (erstes("PaymentReference")?.Value ?? "").Trim();
-            if (d.Referenz == "") d.Referenz = nummer;
-            d.VWZ = nummer != "" ? "Rechnung " + nummer : "";
-            return string.IsNullOrEmpty(d.IBAN) ? null : d;
+            d.Referenz = a.EndToEndID.Trim();
+            d.VWZ = a.Verwendungszweck;
+            return d;
         }
     }
 
@@ -325,7 +324,7 @@ namespace Mibelix.Banco.QR
                     PrStream s = spec == null ? null : PdfReader.GetPdfObject(spec.GetAsDict(new PdfName("EF"))?.Get(PdfName.F)) as PrStream;
                     if (s == null) continue;
                     string xml = Encoding.UTF8.GetString(PdfReader.GetStreamBytes(s)).TrimStart('\uFEFF');
-                    if (xml.Contains("CrossIndustryInvoice"))
+                    if (xml.Contains("CrossIndustryInvoice") || xml.Contains("CrossIndustryDocument"))
                         return MibelixQRDaten.FromZugferd(xml);
                 }
                 return null;
