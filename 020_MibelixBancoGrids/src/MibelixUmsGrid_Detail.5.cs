@@ -117,17 +117,16 @@ namespace Mibelix.Banco.Grids
 
         /// <summary>
         /// Tasten des Grids: die Strg-Kürzel des Kontextmenüs (ShowPopup) unter denselben
-        /// Bedingungen auf Popup_Clicked, Tippen in der Kategoriespalte öffnet die Kategorie-Auswahl,
-        /// Hoch/Runter beim Bearbeiten der Notiz merkt sich aGrid_CellEditEnding.
+        /// Bedingungen auf Popup_Clicked, Tippen in der Kategoriespalte öffnet die Kategorie-Auswahl.
+        /// Hoch/Runter als letzte Taste lässt aGrid_CellEditEnding die Notiz in der neuen Zeile
+        /// weiter bearbeiten; während einer Bearbeitung gehören die Tasten dem Textfeld.
         /// </summary>
         private void aGrid_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (mbEdit)
-            {
-                mKeyDown = e.Key == Key.Down;
-                mKeyUp = e.Key == Key.Up;
+            mKeyDown = e.Key == Key.Down;
+            mKeyUp = e.Key == Key.Up;
+            if (mbEdit || e.OriginalSource is TextBox)
                 return;
-            }
             if (DoPreviewKeyDown(sender, e))
             {
                 e.Handled = true;
