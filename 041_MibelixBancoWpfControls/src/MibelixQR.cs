@@ -216,16 +216,19 @@ namespace Mibelix.Banco.QR
                     PrStream s = PdfReader.GetPdfObject(xobj.Get(key)) as PrStream;
                     if (s == null || !PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)))
                         continue;
-                    // JPEG (DCT) ist selbst eine Bilddatei; Flate/LZW/unkomprimiert sind Rohpixel.
-                    // JPEG 2000 und CCITT kann System.Drawing nicht lesen.
+                    // JPEG (DCT) ist selbst eine Bilddatei; Flate/LZW/unkomprimiert und Fax (CCITT)
+                    // sind Rohpixel. JPEG 2000 kann System.Drawing nicht lesen.
                     PdfObject filter = PdfReader.GetPdfObject(s.Get(PdfName.Filter));
-                    if (PdfName.Dctdecode.Equals(filter))
-                        liste.Add(PdfReader.GetStreamBytesRaw(s));
-                    else if (filter == null || PdfName.Flatedecode.Equals(filter) || PdfName.Lzwdecode.Equals(filter))
+                    try
                     {
-                        try { liste.Add(PdfRohbild(s)); }
-                        catch { /* Farbraum, den das Lesen nicht kennt: nächstes Bild */ }
+                        if (PdfName.Dctdecode.Equals(filter))
+                            liste.Add(PdfReader.GetStreamBytesRaw(s));
+                        else if (filter == null || PdfName.Flatedecode.Equals(filter) || PdfName.Lzwdecode.Equals(filter))
+                            liste.Add(PdfRohbild(s, PdfReader.GetStreamBytes(s)));
+                        else if (PdfName.Ccittfaxdecode.Equals(filter))
+                            liste.Add(PdfRohbild(s, PdfFax(s)));
                     }
+                    catch { /* Bild, das das Lesen nicht kennt: nächstes */ }
                 }
             }
             reader.Close();
@@ -236,7 +239,7 @@ namespace Mibelix.Banco.QR
         /// Rohpixel eines PDF-Bildes (Grau, RGB, CMYK, ICC, indiziert; 1 bis 8 Bit, auch Bildmaske)
         /// als PNG in Graustufen, was für den QR-Code genügt.
         /// </summary>
-        private static byte[] PdfRohbild(PrStream s)
+        private static byte[] PdfRohbild(PrStream s, byte[] daten)
         {
             int w = s.GetAsNumber(PdfName.Width).IntValue, h = s.GetAsNumber(PdfName.Height).IntValue;
             bool bMaske = s.GetAsBoolean(PdfName.Imagemask)?.BooleanValue == true;
@@ -253,7 +256,6 @@ namespace Mibelix.Banco.QR
             }
             PdfArray decode = s.GetAsArray(PdfName.Decode);
             bool bInvers = decode != null && decode.GetAsNumber(0)?.FloatValue > 0;
-            byte[] daten = PdfReader.GetStreamBytes(s);
             int zeile = (w * n * bpc + 7) / 8, max = (1 << bpc) - 1;
             using (Bitmap bmp = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
             {
@@ -292,6 +294,25 @@ namespace Mibelix.Banco.QR
                     return ms.ToArray();
                 }
             }
+        }
+
+        /// <summary>
+        /// Fax-Bild (CCITT Gruppe 3/4 nach /K) als 1-Bit-Rohpixel, 0 = schwarz wie ohne /BlackIs1.
+        /// </summary>
+        private static byte[] PdfFax(PrStream s)
+        {
+            int w = s.GetAsNumber(PdfName.Width).IntValue, h = s.GetAsNumber(PdfName.Height).IntValue;
+            PdfDictionary p = s.GetAsDict(PdfName.Decodeparms);
+            int k = p?.GetAsNumber(PdfName.K)?.IntValue ?? 0;
+            byte[] roh = PdfReader.GetStreamBytesRaw(s), daten = new byte[(w + 7) / 8 * h];
+            var fax = new iTextSharp.text.pdf.codec.TiffFaxDecoder(1, w, h);
+            if (k < 0) fax.DecodeT6(daten, roh, 0, h, 0);
+            else if (k == 0) fax.Decode1D(daten, roh, 0, h);
+            else fax.Decode2D(daten, roh, 0, h, 0);
+            // Der Decoder liefert 1 = schwarz.
+            if (p?.GetAsBoolean(PdfName.Blackis1)?.BooleanValue != true)
+                for (int i = 0; i < daten.Length; i++) daten[i] = (byte)~daten[i];
+            return daten;
         }
 
         /// <summary>Farbkomponenten je Pixel eines Farbraums (ICC: /N, sonst Grau).</summary>
