@@ -73,28 +73,27 @@ namespace Mibelix.Banco.QR
         }
 
         /// <summary>
-        /// Liest Zahlungsdaten aus einer ZUGFeRD/Factur-X-Rechnung (CII-XML): Verkäufer, IBAN, BIC,
-        /// fälliger Betrag, Währung, Zahlungsreferenz (sonst Rechnungsnummer); null ohne IBAN.
+        /// Liest Zahlungsdaten aus einer ZUGFeRD-Rechnung mit 028 DalleTro, die Version nach dem
+        /// Wurzelelement: CrossIndustryDocument 1.0, CrossIndustryInvoice 2.x/Factur-X. Empfänger,
+        /// IBAN, BIC, Betrag, Währung, Zahlungsreferenz, Verwendungszweck; null ohne IBAN.
         /// </summary>
         public static MibelixQRDaten FromZugferd(string xml)
         {
-            XDocument doc = XDocument.Parse(xml);
-            Func<string, XElement> erstes = n => doc.Descendants().FirstOrDefault(e => e.Name.LocalName == n);
-            Func<XElement, string, string> unter = (p, n) => p == null ? "" : (p.Descendants().FirstOrDefault(e => e.Name.LocalName == n)?.Value ?? "").Trim();
+            string wurzel = XDocument.Parse(xml).Root.Name.LocalName;
+            int version = wurzel == "CrossIndustryDocument" ? 1 : wurzel == "CrossIndustryInvoice" ? 2 : 0;
+            Mibelix.Banco.Parser.MibelixAuftrag a = new Mibelix.Banco.Parser.DalleTro(xml, version).ZahlDaten;
+            if (a == null || string.IsNullOrEmpty(a.GegenKonto.IBAN)) return null;
             MibelixQRDaten d = new MibelixQRDaten();
-            d.Empfaenger = unter(erstes("SellerTradeParty"), "Name");
-            d.IBAN = unter(erstes("PayeePartyCreditorFinancialAccount"), "IBANID").Replace(" ", "");
-            d.BIC = unter(erstes("PayeeSpecifiedCreditorFinancialInstitution"), "BICID");
-            string waehrung = (erstes("InvoiceCurrencyCode")?.Value ?? "").Trim();
-            if (waehrung != "") d.Waehrung = waehrung;
+            d.Empfaenger = a.Empfaenger.Trim();
+            d.IBAN = a.GegenKonto.IBAN.Replace(" ", "").Trim();
+            d.BIC = (a.GegenKonto.BIC ?? "").Trim();
+            if (!string.IsNullOrEmpty(a.Betrag.Waehrung)) d.Waehrung = a.Betrag.Waehrung.Trim();
             double wert;
-            if (double.TryParse((erstes("DuePayableAmount")?.Value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out wert))
+            if (double.TryParse((a.Betrag.Wert ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out wert))
                 d.Betrag = MibelixProcs.Betrag2String(wert);
-            string nummer = unter(erstes("ExchangedDocument"), "ID");
-            d.Referenz = (erstes("PaymentReference")?.Value ?? "").Trim();
-            if (d.Referenz == "") d.Referenz = nummer;
-            d.VWZ = nummer != "" ? "Rechnung " + nummer : "";
-            return string.IsNullOrEmpty(d.IBAN) ? null : d;
+            d.Referenz = a.EndToEndID.Trim();
+            d.VWZ = a.Verwendungszweck;
+            return d;
         }
     }
 
@@ -177,7 +176,7 @@ namespace Mibelix.Banco.QR
         }
 
         /// <summary>
-        /// Bilddatei: QR-Code darin lesen. PDF: die JPEG-Bilder aller Seiten der Reihe nach lesen.
+        /// Bilddatei: QR-Code darin lesen. PDF: die Bilder aller Seiten der Reihe nach lesen.
         /// </summary>
         public static MibelixQRDaten LeseQRAusDatei(string datei)
         {
@@ -215,12 +214,117 @@ namespace Mibelix.Banco.QR
                 foreach (PdfName key in xobj.Keys)
                 {
                     PrStream s = PdfReader.GetPdfObject(xobj.Get(key)) as PrStream;
-                    if (s != null && PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)) && PdfName.Dctdecode.Equals(s.GetAsName(PdfName.Filter)))
-                        liste.Add(PdfReader.GetStreamBytesRaw(s));
+                    if (s == null || !PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)))
+                        continue;
+                    // JPEG (DCT) ist selbst eine Bilddatei; Flate/LZW/unkomprimiert und Fax (CCITT)
+                    // sind Rohpixel. JPEG 2000 kann System.Drawing nicht lesen.
+                    PdfObject filter = PdfReader.GetPdfObject(s.Get(PdfName.Filter));
+                    try
+                    {
+                        if (PdfName.Dctdecode.Equals(filter))
+                            liste.Add(PdfReader.GetStreamBytesRaw(s));
+                        else if (filter == null || PdfName.Flatedecode.Equals(filter) || PdfName.Lzwdecode.Equals(filter))
+                            liste.Add(PdfRohbild(s, PdfReader.GetStreamBytes(s)));
+                        else if (PdfName.Ccittfaxdecode.Equals(filter))
+                            liste.Add(PdfRohbild(s, PdfFax(s)));
+                    }
+                    catch { /* Bild, das das Lesen nicht kennt: nächstes */ }
                 }
             }
             reader.Close();
             return liste;
+        }
+
+        /// <summary>
+        /// Rohpixel eines PDF-Bildes (Grau, RGB, CMYK, ICC, indiziert; 1 bis 8 Bit, auch Bildmaske)
+        /// als PNG in Graustufen, was für den QR-Code genügt.
+        /// </summary>
+        private static byte[] PdfRohbild(PrStream s, byte[] daten)
+        {
+            int w = s.GetAsNumber(PdfName.Width).IntValue, h = s.GetAsNumber(PdfName.Height).IntValue;
+            bool bMaske = s.GetAsBoolean(PdfName.Imagemask)?.BooleanValue == true;
+            int bpc = bMaske ? 1 : (s.GetAsNumber(PdfName.Bitspercomponent)?.IntValue ?? 8);
+            PdfObject cs = PdfReader.GetPdfObject(s.Get(PdfName.Colorspace));
+            byte[] palette = null;
+            int n = bMaske ? 1 : Komponenten(cs), nPalette = 0;
+            if (cs is PdfArray && PdfName.Indexed.Equals(((PdfArray)cs).GetAsName(0)))
+            {
+                nPalette = Komponenten(PdfReader.GetPdfObject(((PdfArray)cs).GetDirectObject(1)));
+                PdfObject lookup = PdfReader.GetPdfObject(((PdfArray)cs).GetDirectObject(3));
+                palette = lookup is PrStream ? PdfReader.GetStreamBytes((PrStream)lookup) : ((PdfString)lookup).GetBytes();
+                n = 1;
+            }
+            PdfArray decode = s.GetAsArray(PdfName.Decode);
+            bool bInvers = decode != null && decode.GetAsNumber(0)?.FloatValue > 0;
+            int zeile = (w * n * bpc + 7) / 8, max = (1 << bpc) - 1;
+            using (Bitmap bmp = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                var bd = bmp.LockBits(new Rectangle(0, 0, w, h), System.Drawing.Imaging.ImageLockMode.WriteOnly, bmp.PixelFormat);
+                byte[] pixel = new byte[bd.Stride * h];
+                for (int y = 0; y < h; y++)
+                    for (int x = 0; x < w; x++)
+                    {
+                        int[] c = new int[n];
+                        for (int k = 0; k < n; k++)
+                        {
+                            int bit = (x * n + k) * bpc, b = y * zeile + bit / 8;
+                            int v = b < daten.Length ? (daten[b] >> (8 - bpc - bit % 8)) & max : 0;
+                            c[k] = bInvers ? max - v : v;
+                        }
+                        int grau;
+                        if (palette != null)
+                        {
+                            int p = c[0] * nPalette;
+                            grau = p + nPalette <= palette.Length ? (nPalette >= 3 ? (palette[p] + palette[p + 1] + palette[p + 2]) / 3 : palette[p]) : 255;
+                            if (nPalette == 4) grau = Math.Max(0, 255 - grau - palette[p + 3]);
+                        }
+                        else
+                        {
+                            grau = (n >= 3 ? (c[0] + c[1] + c[2]) / 3 : c[0]) * 255 / max;
+                            if (n == 4) grau = Math.Max(0, 255 - grau - c[3] * 255 / max);
+                        }
+                        int o = y * bd.Stride + x * 3;
+                        pixel[o] = pixel[o + 1] = pixel[o + 2] = (byte)grau;
+                    }
+                System.Runtime.InteropServices.Marshal.Copy(pixel, 0, bd.Scan0, pixel.Length);
+                bmp.UnlockBits(bd);
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    return ms.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fax-Bild (CCITT Gruppe 3/4 nach /K) als 1-Bit-Rohpixel, 0 = schwarz wie ohne /BlackIs1.
+        /// </summary>
+        private static byte[] PdfFax(PrStream s)
+        {
+            int w = s.GetAsNumber(PdfName.Width).IntValue, h = s.GetAsNumber(PdfName.Height).IntValue;
+            PdfDictionary p = s.GetAsDict(PdfName.Decodeparms);
+            int k = p?.GetAsNumber(PdfName.K)?.IntValue ?? 0;
+            byte[] roh = PdfReader.GetStreamBytesRaw(s), daten = new byte[(w + 7) / 8 * h];
+            var fax = new iTextSharp.text.pdf.codec.TiffFaxDecoder(1, w, h);
+            if (k < 0) fax.DecodeT6(daten, roh, 0, h, 0);
+            else if (k == 0) fax.Decode1D(daten, roh, 0, h);
+            else fax.Decode2D(daten, roh, 0, h, 0);
+            // Der Decoder liefert 1 = schwarz.
+            if (p?.GetAsBoolean(PdfName.Blackis1)?.BooleanValue != true)
+                for (int i = 0; i < daten.Length; i++) daten[i] = (byte)~daten[i];
+            return daten;
+        }
+
+        /// <summary>Farbkomponenten je Pixel eines Farbraums (ICC: /N, sonst Grau).</summary>
+        private static int Komponenten(PdfObject cs)
+        {
+            if (PdfName.Devicergb.Equals(cs) || PdfName.Calrgb.Equals(cs)) return 3;
+            if (PdfName.Devicecmyk.Equals(cs)) return 4;
+            PdfArray a = cs as PdfArray;
+            if (a != null && PdfName.Iccbased.Equals(a.GetAsName(0)))
+                return ((PrStream)PdfReader.GetPdfObject(a.GetDirectObject(1))).GetAsNumber(PdfName.N).IntValue;
+            if (a != null && PdfName.Calrgb.Equals(a.GetAsName(0))) return 3;
+            return 1;
         }
 
         /// <summary>
@@ -241,7 +345,7 @@ namespace Mibelix.Banco.QR
                     PrStream s = spec == null ? null : PdfReader.GetPdfObject(spec.GetAsDict(new PdfName("EF"))?.Get(PdfName.F)) as PrStream;
                     if (s == null) continue;
                     string xml = Encoding.UTF8.GetString(PdfReader.GetStreamBytes(s)).TrimStart('\uFEFF');
-                    if (xml.Contains("CrossIndustryInvoice"))
+                    if (xml.Contains("CrossIndustryInvoice") || xml.Contains("CrossIndustryDocument"))
                         return MibelixQRDaten.FromZugferd(xml);
                 }
                 return null;
