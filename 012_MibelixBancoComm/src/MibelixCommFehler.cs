@@ -111,7 +111,7 @@ namespace Mibelix.Banco.Comm
       RegPlus = RegBasis,             // Stand wird an den Server gemeldet
       RegNetto = RegBasis,            // Lizenz-Hinweise zu Arbeitsplätzen
       RegZahl = RegBasis,             // darunter: noch nicht bezahlt/freigeschaltet
-      SingleUser = RegEasy,
+      SingleUser = RegSpezial,        // Ausland, Konten und Benutzer: ab Spezial (Global.FunctionText)
       Standard = RegSpezial,
       Premium = RegProfi,
       SingleUserPremium = RegProfi,
@@ -124,6 +124,7 @@ namespace Mibelix.Banco.Comm
       UserBasic = 6,                  // Benutzer ohne Konten-Grundfunktionen
       Kostenlos = 9,                  // kostenlose Version, unter der Basis-Version
       Removed = -2,                   // Test-Version entfernt
+      UpdateVersion = 7,              // Update-Lizenz (clsFreischalt), vom Server nicht geliefert
 
       // weitere Namen aus dem Hauptprogramm für dieselben Zustände
       Begin = NotStarted,             // Anfangszustand: Assistent statt Lizenzanzeige

@@ -726,7 +726,9 @@ namespace Mibelix.Banco.Option
             // weitere Namen der Aufrufer für bestehende Einträge
             // Meldungs-Optionen ohne Einstellung (MsgBox ohne Merk-Flag)
             DoNotSendToHbLog = None, ImportantMessage = None, UserAction = None, WriteOnlyToLog = None,
-            MsgBox_DefButton1 = None, MsgBox_DefButton2 = None, UmsatzNormal = None,
+            UmsatzNormal = None,
+            // Vorgabe-Schaltfläche der MsgBox (kein Flag, daher unter 0: die Merk-Option bleibt verborgen)
+            MsgBox_DefButton1 = -1, MsgBox_DefButton2 = -2,
             AuszgSaveInDB = AuszugInDB,
             AuszugSubDir = AuszgUseSubDir,
             AutoAbrufAnzeigen = AutoAbrufShow,

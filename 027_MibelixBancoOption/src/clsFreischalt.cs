@@ -69,7 +69,6 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.Auswertung:
             case BralaLia.mibelixFunctions.AutoAbruf:
             case BralaLia.mibelixFunctions.DepotShow:
-            case BralaLia.mibelixFunctions.ExpSpezial:
             case BralaLia.mibelixFunctions.Handy:
             case BralaLia.mibelixFunctions.KontenFull:
             case BralaLia.mibelixFunctions.Kontoauszug:
@@ -88,6 +87,9 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.ZahlEchtzeit:
             case BralaLia.mibelixFunctions.ZahlQRExport:
             case BralaLia.mibelixFunctions.Kreditkartenabrechnungen:
+            case BralaLia.mibelixFunctions.EPay:
+            case BralaLia.mibelixFunctions.KontenOffl:
+            case BralaLia.mibelixFunctions.OnlTermin:
               return true;
           }
         }
@@ -106,6 +108,7 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.DruckAuszug:
             case BralaLia.mibelixFunctions.EmpfSkonto:
             case BralaLia.mibelixFunctions.ExpAuswCSV:
+            case BralaLia.mibelixFunctions.ExpSpezial:   // ExportAdvanced: ab Profi (Global.FunctionText)
             case BralaLia.mibelixFunctions.ExpAZV:
             case BralaLia.mibelixFunctions.ExpTANListe:
             case BralaLia.mibelixFunctions.ExpQIF_OFX:
@@ -172,6 +175,25 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.OCRPDF:
             case BralaLia.mibelixFunctions.Dafue:
             case BralaLia.mibelixFunctions.GPZImport:
+            // ab Business (Global.FunctionText; ohne eigenen Eintrag dort: dessen Vorgabe Business)
+            case BralaLia.mibelixFunctions.SQLServer:
+            case BralaLia.mibelixFunctions.ZahlZUGFeRD:
+            case BralaLia.mibelixFunctions.Rechte:
+            case BralaLia.mibelixFunctions.Kostenstellen:
+            case BralaLia.mibelixFunctions.PlanEingang:
+            case BralaLia.mibelixFunctions.Rechnungen:
+            case BralaLia.mibelixFunctions.Wiederkehrend:
+            case BralaLia.mibelixFunctions.GlaeubigerID:
+            case BralaLia.mibelixFunctions.KontenGruppen:
+            case BralaLia.mibelixFunctions.SammelEchtzeit:
+            case BralaLia.mibelixFunctions.ZahlRechnungen:
+            case BralaLia.mibelixFunctions.PrintAll:
+            case BralaLia.mibelixFunctions.ExportCamt:
+            case BralaLia.mibelixFunctions.ExportDatev:
+            case BralaLia.mibelixFunctions.ImportAutoOrdner:
+            case BralaLia.mibelixFunctions.ImportOpos:
+            case BralaLia.mibelixFunctions.UmsShowFull:
+            case BralaLia.mibelixFunctions.Zahlungsverkehr:
               return true;
 
           }
@@ -202,7 +224,7 @@ namespace Mibelix.Banco.Option
         }
 
         //--------------- Update
-        if (RegState == mibelixCommState.Basis)
+        if (RegState == mibelixCommState.UpdateVersion)
         {
           switch (Funct)
           {
