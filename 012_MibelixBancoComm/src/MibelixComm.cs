@@ -601,10 +601,6 @@ namespace Mibelix.Banco.Comm
                 }
                 mLicFile.SaveUser(true, true);
             }
-            if (Modus == mibelixCommModus.CheckNew)
-            {
-                SendAKNEW();
-            }
         }
 
         private void VerarbeiteAIDAT(MibelixSegment seg)

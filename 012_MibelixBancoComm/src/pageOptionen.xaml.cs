@@ -18,6 +18,7 @@ namespace Mibelix.Banco.Comm
         private UserDaten mUser = null;
         private double mBasisPreis = 0;
         private bool mNurZukauf = false;
+        private string mGesetzterPreis = null;                  // von Plausi in KaufPreis geschriebene Summe
 
         public pageOptionen(Wizard wiz, UserDaten user)
         {
@@ -34,7 +35,9 @@ namespace Mibelix.Banco.Comm
         public override bool OnLoad()
         {
             mNurZukauf = Global.Mode == WizMode.Lizenzen || Global.Mode == WizMode.BuyEBICS;
-            mBasisPreis = mNurZukauf ? 0 : MibelixProcs.BetragWert(mUser.KaufPreis);
+            // Zurück und wieder vor: KaufPreis trägt dann schon die Summe aus Plausi, die Grundlage bleibt
+            if (mNurZukauf || mUser.KaufPreis != mGesetzterPreis)
+                mBasisPreis = mNurZukauf ? 0 : MibelixProcs.BetragWert(mUser.KaufPreis);
             int plaetze = mUser.KaufPlaetze;
             if (Global.Mode == WizMode.Lizenzen)
             {
@@ -62,6 +65,7 @@ namespace Mibelix.Banco.Comm
             mUser.KaufPlaetze = plaetze;
             mUser.KaufModule = chkEbics.IsChecked == true ? 1 : 0;
             mUser.KaufPreis = MibelixProcs.Betrag2String(Preis(plaetze, mUser.KaufModule));
+            mGesetzterPreis = mUser.KaufPreis;
             return true;
         }
 

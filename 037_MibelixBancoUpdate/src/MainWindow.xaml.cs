@@ -47,14 +47,15 @@ namespace Mibelix.Banco.Update
 
                 mUpdate = new clsUpdate();
                 mUpdate.CommBlz = blz;
+                // Init vor AddPage: AddPage lädt die erste Seite sofort (Start.OnLoad braucht mWiz/mUpdate)
+                tabStart.Init(this, mUpdate);
+                tabDaten.Init(mUpdate);
+                tabDownload.Init(this, mUpdate);
+
                 Log.Add("AddPages");
                 wiz.AddPage("Willkommen", tabStart);
                 wiz.AddPage("Details", tabDaten);
                 wiz.AddPage("Download", tabDownload);
-
-                tabStart.Init(this, mUpdate);
-                tabDaten.Init(mUpdate);
-                tabDownload.Init(this, mUpdate);
 
                 Log.Add("MainWindow loaded");
             }
