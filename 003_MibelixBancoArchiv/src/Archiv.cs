@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Secure;
 
@@ -13,7 +14,9 @@ namespace Mibelix.Banco.Archiv
     /// Global.gDateiname: die Tabellen Umsätze, UmsZusatz und OffeneUmsätze mit allen Spalten und
     /// je Konto eine Inhaltszeile in Daten (Typ 99), die die Archivliste zeigt. Mit gSichern wird
     /// die Datenbank vorher nach gDBName + ".bka9" kopiert, mit gEntfern werden die archivierten
-    /// Umsätze danach aus der Datenbank gelöscht.
+    /// Umsätze danach aus der Datenbank gelöscht. Ein neues Archiv entsteht wie eine neue Datenbank
+    /// aus der leeren Vorlage und bekommt Konten, Institute und Kategorien, damit es sich als
+    /// Datenbank laden lässt.
     /// </summary>
     public static class Archiv
     {
@@ -45,11 +48,11 @@ namespace Mibelix.Banco.Archiv
                     ShowProgress("Datenbank sichern");
                     File.Copy(Global.gDBName, Global.gDBName + ".bka9", true);
                 }
-                string sPasswort = (bNeu && Global.gUsePassword > 1) ? Global.gPassword : "";
-                if (!bNeu)
-                    arch = clsSecure.OpenConnection(Global.gDateiname);
-                else
-                    arch = sPasswort != "" ? new Connection(Global.gDateiname, sPasswort) : new Connection(Global.gDateiname);
+                if (bNeu)
+                    File.Copy(BralaLia.GetSetting(BralaLia.mibelixSettings.PathFixData) + BanCoKonstanten.DB_LEER, Global.gDateiname);
+                arch = clsSecure.OpenConnection(Global.gDateiname);
+                if (bNeu)
+                    PasswortSetzen(arch);
 
                 string sDate = MibelixProcs.ConvDate2Hbci(Global.gDatumBis);
                 Dictionary<string, List<int>> archiviert = new Dictionary<string, List<int>>();
@@ -61,6 +64,11 @@ namespace Mibelix.Banco.Archiv
                     foreach (int iKonto in Global.gKontoIDs)
                         archiviert[sTabelle].AddRange(KopiereUmsaetze(arch, sTabelle, iKonto, sDate));
                 }
+
+                // Konten, Institute und Kategorien: zum Laden des Archivs als Datenbank
+                KopiereTabelle(arch, "Konten", Global.gKontoIDs);
+                KopiereTabelle(arch, "BankDaten", Global.gBankIDs);
+                KopiereTabelle(arch, "Kategorien", null);
 
                 // Inhalt des Archivs: eine Zeile je Konto
                 TabelleAnlegen(arch, "Daten");
@@ -147,21 +155,81 @@ namespace Mibelix.Banco.Archiv
                     }
                     lst.Add(rsQ.GetLong("ID"));
                     if (ids.Add(rsQ.GetValue("ID")))
-                    {
-                        rsZ.AddNew();
-                        foreach (DataColumn col in cols)
-                        {
-                            if (col.DataType == typeof(string))
-                                rsZ.SetValue(col.ColumnName, rsQ.GetValue(col.ColumnName));
-                            else
-                                rsZ.SetLong(col.ColumnName, rsQ.GetLong(col.ColumnName));
-                        }
-                    }
+                        KopiereZeile(rsQ, rsZ, cols);
                     rsQ.MoveNext();
                 }
                 rsZ.Update();
             }
             return lst;
+        }
+
+        private static void KopiereZeile(RecordSet rsQ, RecordSet rsZ, DataColumnCollection cols)
+        {
+            rsZ.AddNew();
+            foreach (DataColumn col in cols)
+            {
+                if (col.DataType == typeof(string))
+                    rsZ.SetValue(col.ColumnName, rsQ.GetValue(col.ColumnName));
+                else
+                    rsZ.SetLong(col.ColumnName, rsQ.GetLong(col.ColumnName));
+            }
+        }
+
+        /// <summary>
+        /// Kopiert die Zeilen mit den IDs lstIDs (null: alle) mit allen Spalten; Zeilen, deren ID
+        /// schon im Archiv steht, werden übersprungen.
+        /// </summary>
+        private static void KopiereTabelle(Connection arch, string sTabelle, List<int> lstIDs)
+        {
+            TabelleAnlegen(arch, sTabelle);
+            HashSet<string> ids = new HashSet<string>();
+            using (RecordSet rsA = new RecordSet("Select ID from " + sTabelle, arch))
+            {
+                rsA.MoveFirst();
+                while (!rsA.EOF)
+                {
+                    ids.Add(rsA.GetValue("ID"));
+                    rsA.MoveNext();
+                }
+            }
+            using (RecordSet rsQ = new RecordSet("Select * from " + sTabelle, Global.gDB))
+            using (RecordSet rsZ = new RecordSet("Select * from " + sTabelle + " where ID = 0", arch))
+            {
+                DataColumnCollection cols = rsQ.DataSource().Columns;
+                rsQ.MoveFirst();
+                while (!rsQ.EOF)
+                {
+                    if ((lstIDs == null || lstIDs.Contains(rsQ.GetLong("ID"))) && ids.Add(rsQ.GetValue("ID")))
+                        KopiereZeile(rsQ, rsZ, cols);
+                    rsQ.MoveNext();
+                }
+                rsZ.Update();
+            }
+        }
+
+        /// <summary>
+        /// Passwort des neuen Archivs wie bei einer neuen Datenbank (Optionen.Passwort) mit dem
+        /// Schlüssel der Datenbank, damit deren verschlüsselte Felder lesbar bleiben: 1 keins,
+        /// 2 das bisherige der Datenbank, 3 das eingegebene.
+        /// </summary>
+        private static void PasswortSetzen(Connection arch)
+        {
+            string sAlt = "";
+            using (RecordSet rsDb = new RecordSet("SELECT * FROM Optionen", Global.gDB))
+            {
+                if (rsDb.RecordCount > 0) sAlt = rsDb.GetValue("Passwort");
+            }
+            using (RecordSet rs = new RecordSet("SELECT * FROM Optionen", arch))
+            {
+                if (rs.RecordCount < 1) return;
+                string sKey = (!string.IsNullOrEmpty(sAlt) && sAlt != "HASH") ? clsSecure.acExtractKey(sAlt) : "";
+                if (string.IsNullOrEmpty(sKey)) sKey = clsSecure.acGetUniqueKey();
+                if (Global.gUsePassword == 2 && !string.IsNullOrEmpty(sAlt))
+                    rs.SetValue("Passwort", sAlt);
+                else
+                    rs.SetValue("Passwort", clsSecure.acCombinePwdAndKey(Global.gUsePassword == 3 ? Global.gPassword : "", sKey));
+                rs.Update();
+            }
         }
 
         /// <summary>

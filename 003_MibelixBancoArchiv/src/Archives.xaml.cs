@@ -41,8 +41,7 @@ namespace Mibelix.Banco.Archiv {
 
         /// <summary>
         /// Returns false with no archive selected, so the wizard stays on this page. Otherwise it
-        /// stores the chosen path in gResult, saves its folder as the default archive path and
-        /// closes the wizard form.
+        /// stores the chosen path in gResult and saves its folder as the default archive path.
         /// </summary>
         public override Boolean Plausi() {
             if (lstArchiv.SelectedIndex < 0)
@@ -62,7 +61,7 @@ namespace Mibelix.Banco.Archiv {
                         BralaLia.Serializer.CurUser.Option.Setting.ExPathArchiv =
                             Path.GetDirectoryName(Global.gfrm.d.txtDatei.Text) + "\\";
                 }
-                Global.gfrm.Close();
+                // Letzte Seite: der Assistent meldet danach Fertig, MibelixArchiv schließt dann das Fenster
                 return true;
             }
         }

@@ -56,7 +56,7 @@ namespace Mibelix.Banco.Archiv
         /// <summary>Stellt die Seiten nach dem Start für den gewählten Modus zusammen.</summary>
         public void SetArchive()
         {
-            wiz.RemoveAllPagesAfter("Start");
+            wiz.RemoveAllButFirstPage();
             if (Global.gModus == Global.eModus.Mod_LoadArchive)
             {
                 wiz.AddPage("Archive", a, "Laden");

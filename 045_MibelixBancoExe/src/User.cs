@@ -142,6 +142,7 @@ namespace Mibelix.Banco.Exe
             try
             {
                 Global.MainWin.rowDemoDaten.Height = new System.Windows.GridLength(0);   //DemoDaten ausblenden
+                Global.MainWin.rowArchivClose.Height = new System.Windows.GridLength(Archiv ? 30 : 0);   //Archiv-Hinweis ein-/ausblenden
                 return pInitUser(ribbon, false, false);
             }
             catch (Exception ex)
