@@ -11,9 +11,10 @@ using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.Import
 {
     /// <summary>
-    /// Vorschau der gelesenen Daten. Für Empfänger, Mandatsreferenzen und Kategorien ist sie die
-    /// letzte Seite vor dem Ergebnis ("Übernehmen") und schreibt die Daten; Umsätze und Zahlungen
-    /// übernimmt die Optionsseite.
+    /// Vorschau der gelesenen Daten. Für Empfänger, Mandatsreferenzen, Kategorien, offene Posten,
+    /// Depotbestände und -umsätze und Auslandsüberweisungen ist sie die letzte Seite vor dem
+    /// Ergebnis ("Übernehmen") und schreibt die Daten; Umsätze und Zahlungen übernimmt die
+    /// Optionsseite.
     /// </summary>
     public partial class Vorschau : MibelixWizardPage
     {
@@ -37,7 +38,7 @@ namespace Mibelix.Banco.Import
         public override bool Plausi()
         {
             if (Global.gImport == Global.eImport.Umsätze || Global.gImport == Global.eImport.Zahlung) return true;
-            Write();
+            Write(true);
             return true;
         }
         #endregion
@@ -81,9 +82,12 @@ namespace Mibelix.Banco.Import
 
         #region Schreiben
         /// <summary>
-        /// Schreibt Empfänger, Mandatsreferenzen und Kategorien; das Ergebnis steht in Global.gsInfo.
+        /// Schreibt Empfänger, Mandatsreferenzen, Kategorien, offene Posten (als geplante Zahlungen),
+        /// Depotbestände, Depotumsätze (ins Orderbuch) und die Auslandsüberweisung (als Auftrag); das
+        /// Ergebnis steht in Global.gsInfo. bFragen: im Assistenten (beim Depot wird gefragt, ob die
+        /// vorhandenen Bestände gelöscht werden), sonst gespeicherter Import ohne Dialog.
         /// </summary>
-        public void Write()
+        public void Write(bool bFragen = false)
         {
             try
             {
@@ -103,6 +107,35 @@ namespace Mibelix.Banco.Import
                         foreach (MibelixKategorieDaten k in Global.gKategorie) kat.Add(k);
                         iAnz = kat.WriteToDB(Global.gDB);
                         Global.gsInfo = iAnz.ToString() + " Kategorien wurden übernommen.";
+                        break;
+                    case Global.eImport.OPOS:
+                        iAnz = WriteOPOS(Global.gfrmImport.k.GetKontoID("", ""));
+                        Global.gsInfo = iAnz.ToString() + " offene Posten wurden in die geplanten Zahlungen übernommen.";
+                        break;
+                    case Global.eImport.Depot:
+                        int iOption = 1;
+                        if (bFragen)
+                        {
+                            frmDepot frm = new frmDepot { Owner = Global.gfrmImport, Label = "Wie sollen die Depotbestände übernommen werden?" };
+                            if (frm.ShowDialog() != true)
+                            {
+                                Global.gsInfo = "Es wurden keine Depotbestände übernommen.";
+                                Global.gResult = 0;
+                                return;
+                            }
+                            iOption = frm.Option;
+                        }
+                        iAnz = WriteDepot(Global.gfrmImport.k.GetKontoID("", ""), iOption == 0);
+                        Global.gsInfo = iAnz.ToString() + " Depotbestände wurden übernommen.";
+                        break;
+                    case Global.eImport.DepotUms:
+                        iAnz = WriteDepotUms(Global.gfrmImport.k.GetKontoID("", ""));
+                        Global.gsInfo = iAnz.ToString() + " Depotumsätze wurden in das Orderbuch übernommen.";
+                        break;
+                    case Global.eImport.Ausland:
+                        iAnz = WriteAusland();
+                        Global.gsInfo = iAnz > 0 ? "Die Auslandsüberweisung wurde in die Auftragsliste übernommen."
+                                                 : "Die Auslandsüberweisung konnte keinem Konto zugeordnet werden.";
                         break;
                     default:
                         return;
@@ -180,6 +213,156 @@ namespace Mibelix.Banco.Import
                 }
             }
             return iAnz;
+        }
+
+        /// <summary>
+        /// Offene Posten als geplante Zahlungen (Tabelle Bestand, wie pagePlanung sie anlegt):
+        /// Forderungen als Zahlungseingang (Typ 32), negative Beträge als Zahlung (Typ 40), fällig
+        /// am Fälligkeitsdatum, Abgleich über Betrag und Name.
+        /// </summary>
+        private int WriteOPOS(int iKontoID)
+        {
+            if (iKontoID <= 0) return 0;
+            int iAnz = 0;
+            RecordSet rs = new RecordSet("Select * from Bestand where ID = 0", Global.gDB);
+            int newID = Global.GetMax("ID", "Bestand", true);
+            foreach (OPOS o in Global.gOPOS)
+            {
+                double dBetrag = MibelixProcs.BetragWert(o.Betrag);
+                string sTermin = HbciDatum(string.IsNullOrEmpty(o.Faellig) ? o.Datum : o.Faellig);
+                rs.AddNew();
+                rs.SetLong("ID", newID++);
+                rs.SetLong("Typ", dBetrag < 0 ? 40 : 32);
+                rs.SetLong("KontoID", iKontoID);
+                rs.SetValue("Name", o.Name);
+                rs.SetValue("Betrag", MibelixProcs.FormatBetrag(o.Betrag));
+                rs.SetValue("Währung", string.IsNullOrEmpty(o.Währung) ? "EUR" : o.Währung);
+                rs.SetValue("Vwz", o.VWZ.AsString);
+                rs.SetValue("Notiz", string.IsNullOrEmpty(o.BelegNr) ? "" : "Beleg " + o.BelegNr);
+                rs.SetLong("Kategorie", 0);
+                rs.SetValue("TextSchl", "");
+                rs.SetValue("Abgleich", ":BET_GEN:NAM:");
+                rs.SetLong("Turnus", 0);
+                rs.SetValue("ZeitEinheit", "");
+                rs.SetValue("Erstmals", sTermin);
+                rs.SetValue("AusfDatum", sTermin);
+                rs.SetLong("AbgleichTage", 0);
+                rs.SetLong("AbgleichKonto", 0);
+                iAnz++;
+            }
+            if (iAnz > 0) rs.Update();
+            rs.Close();
+            return iAnz;
+        }
+
+        /// <summary>
+        /// Depotbestände in die Tabelle Depot des Depotkontos (Spalten wie die Depotseiten sie
+        /// lesen); bLoeschen: vorhandene Bestände des Kontos vorher löschen (frmDepot).
+        /// </summary>
+        private int WriteDepot(int iKontoID, bool bLoeschen)
+        {
+            if (iKontoID <= 0) return 0;
+            if (bLoeschen) Global.gDB.Execute("DELETE FROM Depot WHERE KontoID = " + iKontoID.ToString());
+            int iAnz = 0;
+            RecordSet rs = new RecordSet("Select * from Depot where ID = 0", Global.gDB);
+            int newID = Global.GetMax("ID", "Depot", true);
+            foreach (Depot d in Global.gDepot)
+            {
+                rs.AddNew();
+                rs.SetLong("ID", newID++);
+                rs.SetLong("Typ", 0);
+                rs.SetLong("Nr", 1);
+                rs.SetLong("KontoID", iKontoID);
+                rs.SetValue("wpName", d.WPName);
+                rs.SetValue("wkn", d.WKN);
+                rs.SetValue("isin", d.ISIN);
+                rs.SetValue("Anzahl", d.Anzahl);
+                rs.SetValue("kurspreis", d.Kurs);
+                rs.SetValue("Kaufpreis", d.KaufKurs);
+                rs.SetValue("Kaufdatum", HbciDatum(d.KaufDatum));
+                rs.SetValue("KursDatum", d.Datum);
+                rs.SetValue("KursZeit", d.Uhrzeit);
+                rs.SetValue("KursBoerse", d.Boerse);
+                rs.SetValue("Waehrung", d.Einheit == "%" ? "%" : d.Währung);
+                rs.SetValue("KursWaehrung", d.Währung);
+                rs.SetValue("Saldo", d.Saldo);
+                iAnz++;
+            }
+            if (iAnz > 0) rs.Update();
+            rs.Close();
+            return iAnz;
+        }
+
+        /// <summary>Depotumsätze als ausgeführte Orders (Status 6) in das Orderbuch (Tabelle DepotOrder).</summary>
+        private int WriteDepotUms(int iKontoID)
+        {
+            if (iKontoID <= 0) return 0;
+            int iAnz = 0;
+            RecordSet rs = new RecordSet("Select * from DepotOrder where ID = 0", Global.gDB);
+            int newID = Global.GetMax("ID", "DepotOrder", true);
+            foreach (Depot d in Global.gDepot)
+            {
+                rs.AddNew();
+                rs.SetLong("ID", newID++);
+                rs.SetLong("KontoID", iKontoID);
+                rs.SetValue("Datum", d.Datum);
+                rs.SetValue("Zeit", d.Uhrzeit);
+                rs.SetValue("Menge", d.Anzahl);
+                rs.SetValue("Einheit", d.Einheit);
+                rs.SetBool("Kauf", (d.Art ?? "").IndexOf("verkauf", StringComparison.OrdinalIgnoreCase) < 0);
+                rs.SetValue("wpName", d.WPName);
+                rs.SetValue("wkn", d.WKN);
+                rs.SetValue("isin", d.ISIN);
+                rs.SetValue("Kaufpreis", d.Kurs);
+                rs.SetValue("Waehrung", d.Währung);
+                rs.SetValue("Boerse", d.Boerse);
+                rs.SetValue("Ordernummer", d.OrderNr);
+                rs.SetLong("status", 6);
+                iAnz++;
+            }
+            if (iAnz > 0) rs.Update();
+            rs.Close();
+            return iAnz;
+        }
+
+        /// <summary>
+        /// Die Auslandsüberweisung als offener Auftrag wie aus dem Zahlungsformular (045
+        /// clsGVs.AuslandAuftragErstellen): DTAZV als HKAUB, XML als HKAUP, der Auftrag im Memo.
+        /// Das Konto kommt von der Kontoseite (automatisch aus IBAN/BIC des Auftraggebers).
+        /// </summary>
+        private int WriteAusland()
+        {
+            MibelixDTAZVDaten d = Global.gDTAZVData;
+            if (d == null) return 0;
+            int iKontoID = Global.gfrmImport.k.GetKontoID(d.Konto.BIC ?? "", d.Konto.IBAN ?? "");
+            if (iKontoID <= 0) return 0;
+            bool bXML = Global.gFormat == Global.eFormat.XML;
+            RecordSet rs = new RecordSet("Select * from Aufträge where ID = 0", Global.gDB);
+            rs.AddNew();
+            rs.SetLong("ID", Global.GetMax("ID", "Aufträge", true));
+            rs.SetValue("Kennung", bXML ? "HKAUP" : "HKAUB");
+            rs.SetLong("KontoID", iKontoID);
+            rs.SetValue("Memo", bXML ? new MibelixHKAUP(d).GenerateXML() : new MibelixDTAZV(d).DTAZV);
+            rs.SetValue("Betrag", d.Betrag.Wert);
+            rs.SetValue("Währung", d.Betrag.Waehrung);
+            rs.SetValue("Name", d.Empfaenger.Name);
+            rs.SetValue("BankLand", "");
+            rs.SetValue("EmpfBLZ", d.GegenKonto.BIC);
+            rs.SetValue("EmpfKonto", d.GegenKonto.IBAN);
+            rs.SetValue("Vwz", d.VWZ.GetAll('\t').Trim());
+            rs.SetValue("Datum", MibelixProcs.TodayHbci());
+            rs.SetValue("Zeit", MibelixProcs.NowHbci());
+            rs.Update();
+            rs.Close();
+            return 1;
+        }
+
+        /// <summary>Datum der Datei als HBCI-Datum ("yyyyMMdd" bleibt, "tt.mm.jjjj" wird umgewandelt).</summary>
+        private static string HbciDatum(string sDatum)
+        {
+            if (string.IsNullOrEmpty(sDatum)) return "";
+            sDatum = sDatum.Trim();
+            return (sDatum.Length == 8 && sDatum.All(char.IsDigit)) ? sDatum : MibelixProcs.ConvDateString2Hbci(sDatum);
         }
         #endregion
     }
