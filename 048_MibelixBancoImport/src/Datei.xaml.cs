@@ -254,7 +254,7 @@ namespace Mibelix.Banco.Import
 
         #region Utilities
 
-        private string mFiles = "";
+        internal string mFiles = "";          // Dateien des Imports, mehrere mit "§" getrennt (Vorschau: XML durchreichen)
 
         public bool FilesExist()
         {

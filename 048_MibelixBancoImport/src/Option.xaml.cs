@@ -95,7 +95,12 @@ namespace Mibelix.Banco.Import
                             MessageBox.Show("Bitte wählen Sie ein Ausführungsdatum in der Zukunft.", Global.gName, MessageBoxButton.OK, MessageBoxImage.Warning);
                             return false;
                         }
-                        int iAnz = WriteAuftraege(iKontoID);
+                        if (Global.gOptions.XMLPassThrough)
+                        {
+                            Global.gfrmImport.v.Write();
+                            return true;
+                        }
+                        int iAnz = WriteAuftraege();
                         Global.gResult = iAnz > 0 ? 1 : 0;
                         Global.gsInfo = iAnz.ToString() + " Aufträge wurden in die Auftragsliste übernommen.";
                         return true;
@@ -111,54 +116,191 @@ namespace Mibelix.Banco.Import
         }
 
         /// <summary>
-        /// Schreibt jede gelesene Zahlung als offenen Einzelauftrag in die Tabelle Aufträge: Liste 0
-        /// Überweisungen (HKCCS, terminiert HKCSE), Liste 1 Lastschriften (HKDSE, Firmen HKBSE).
+        /// Schreibt die gelesenen Zahlungen (Liste 0 Überweisungen, Liste 1 Lastschriften; mit
+        /// "Lastschriften" gelten auch die Zahlungen der Liste 0 als Lastschriften). Mit
+        /// "Sammelauftrag" als Sammelaufträge je Konto und Art (Lastschriften je Sequenz), mit
+        /// "In den Auftragsbestand" als manuelle terminierte Aufträge bzw. Daueraufträge (Bestand),
+        /// sonst als offene Einzelaufträge in Aufträge (HKCCS, terminiert HKCSE; HKDSE, Firmen
+        /// HKBSE, mit Mandat, Datum und Sequenz). Das Konto kommt von der Kontoseite.
         /// </summary>
-        private int WriteAuftraege(int iKontoID)
+        private int WriteAuftraege()
         {
             if (Global.gAuftraege == null) return 0;
+            bool bSammel = rbSammel.IsChecked == true;
+            bool bBestand = rbBestand.IsChecked == true;
+            bool bAlleLast = rbGut.IsChecked == false;
+            string sTabelle = bSammel ? "SammelEinzel" : (bBestand ? "Bestand" : "Aufträge");
             int iAnz = 0;
-            RecordSet rs = new RecordSet("Select * from Aufträge where ID = 0", Global.gDB);
-            int newID = Global.GetMax("ID", "Aufträge", true);
+            Dictionary<string, int> koepfe = new Dictionary<string, int>();
+            RecordSet rs = new RecordSet("Select * from " + sTabelle + " where ID = 0", Global.gDB);
+            int newID = Global.GetMax("ID", sTabelle, true);
             for (int k = 0; k < Global.gAuftraege.Length && k < 2; k++)
             {
                 if (Global.gAuftraege[k] == null) continue;
                 foreach (MibelixAuftrag auf in Global.gAuftraege[k])
                 {
-                    bool bLast = (k == 1);
-                    string sAusf = "";
-                    if (rbDate.IsChecked == true && dtAm.SelectedDate != null) sAusf = MibelixProcs.ConvDate2Hbci(dtAm.SelectedDate.Value);
-                    else if (rbFile.IsChecked == true) sAusf = auf.AusfDatum;
-                    if (sAusf != null && sAusf.CompareTo(MibelixProcs.TodayHbci()) <= 0) sAusf = "";
-
+                    bool bLast = (k == 1) || bAlleLast;
+                    int iKontoID = Global.gfrmImport.k.GetKontoID(auf.Konto.BIC ?? "", auf.Konto.IBAN ?? "");
+                    string sAusf = AusfDatum(auf);
                     rs.AddNew();
                     rs.SetLong("ID", newID++);
-                    rs.SetLong("KontoID", iKontoID);
-                    if (bLast) rs.SetValue("Kennung", cbTyp.SelectedIndex == 1 ? "HKBSE" : "HKDSE");
-                    else rs.SetValue("Kennung", string.IsNullOrEmpty(sAusf) ? "HKCCS" : "HKCSE");
-                    if (!string.IsNullOrEmpty(sAusf)) rs.SetValue("AusfDatum", sAusf);
                     rs.SetValue("Name", auf.Empfaenger ?? auf.Name ?? "");
                     rs.SetValue("Betrag", auf.Betrag != null ? MibelixProcs.FormatBetrag(auf.Betrag.Wert) : "");
                     rs.SetValue("Währung", auf.Betrag != null && !string.IsNullOrEmpty(auf.Betrag.Waehrung) ? auf.Betrag.Waehrung : "EUR");
                     rs.SetValue("Vwz", auf.Verwendungszweck ?? "");
-                    rs.SetValue("EmpfKonto", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
-                    rs.SetValue("EmpfBLZ", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
                     rs.SetValue("TextSchl", auf.TextSchl ?? "");
                     rs.SetValue("EndToEndId", auf.EndToEndID ?? "");
                     rs.SetValue("Notiz", auf.Notiz ?? "");
-                    if (bLast)
-                    {
-                        rs.SetValue("MandatsRef", auf.Mandatsref ?? "");
-                        rs.SetValue("GläubigerID", auf.GläubigerID ?? "");
-                    }
-                    rs.SetValue("Datum", MibelixProcs.TodayHbci());
-                    rs.SetValue("Zeit", MibelixProcs.NowHbci());
+                    if (bSammel)
+                        SetSammelEinzel(rs, auf, bLast, iKontoID, sAusf, koepfe);
+                    else if (bBestand)
+                        SetBestand(rs, auf, bLast, iKontoID, sAusf);
+                    else
+                        SetEinzel(rs, auf, bLast, iKontoID, sAusf);
                     iAnz++;
                 }
             }
             if (iAnz > 0) rs.Update();
             rs.Close();
+            foreach (int iSammel in koepfe.Values) UpdateSammel(iSammel);
             return iAnz;
+        }
+
+        /// <summary>Ausführungsdatum nach der Auswahl; heute oder früher: sofort ("").</summary>
+        private string AusfDatum(MibelixAuftrag auf)
+        {
+            string sAusf = "";
+            if (rbDate.IsChecked == true && dtAm.SelectedDate != null) sAusf = MibelixProcs.ConvDate2Hbci(dtAm.SelectedDate.Value);
+            else if (rbFile.IsChecked == true) sAusf = auf.AusfDatum ?? "";
+            if (sAusf.CompareTo(MibelixProcs.TodayHbci()) <= 0) sAusf = "";
+            return sAusf;
+        }
+
+        /// <summary>Mandat wie das Zahlungsformular es speichert: Referenz, Datum, Sequenz (Vorgabe RCUR).</summary>
+        private static string Mandat(MibelixAuftrag auf, bool bSequenz)
+        {
+            string s = (auf.Mandatsref ?? "") + "\t" + (auf.DtOfSgntr ?? "");
+            if (bSequenz) s += "\t" + (string.IsNullOrEmpty(auf.SequenceTyp) ? "RCUR" : auf.SequenceTyp);
+            return s;
+        }
+
+        private void SetEinzel(RecordSet rs, MibelixAuftrag auf, bool bLast, int iKontoID, string sAusf)
+        {
+            rs.SetLong("KontoID", iKontoID);
+            if (bLast) rs.SetValue("Kennung", cbTyp.SelectedIndex == 1 ? "HKBSE" : "HKDSE");
+            else rs.SetValue("Kennung", string.IsNullOrEmpty(sAusf) ? "HKCCS" : "HKCSE");
+            if (!string.IsNullOrEmpty(sAusf)) rs.SetValue("AusfDatum", sAusf);
+            rs.SetValue("EmpfKonto", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
+            rs.SetValue("EmpfBLZ", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
+            if (bLast)
+            {
+                rs.SetValue("MandatsRef", Mandat(auf, true));
+                rs.SetValue("GläubigerID", auf.GläubigerID ?? "");
+            }
+            rs.SetValue("Datum", MibelixProcs.TodayHbci());
+            rs.SetValue("Zeit", MibelixProcs.NowHbci());
+        }
+
+        /// <summary>
+        /// Manueller Auftrag im Bestand wie 045 clsZahlung.ZahlManuellAuftrag (Status 8): mit
+        /// Turnus der Datei Dauerauftrag (12) bzw. Dauerlastschrift (14), sonst terminiert (13/15).
+        /// </summary>
+        private void SetBestand(RecordSet rs, MibelixAuftrag auf, bool bLast, int iKontoID, string sAusf)
+        {
+            int iTurnus = MibelixProcs.StringToInt(auf.Turnus);
+            string sErst = !string.IsNullOrEmpty(auf.ErstmalsAusf) ? auf.ErstmalsAusf : sAusf;
+            rs.SetLong("Status", 8);
+            rs.SetLong("KontoID", iKontoID);
+            rs.SetValue("EmpfKonto", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
+            rs.SetValue("EmpfBLZ", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
+            rs.SetLong("Kategorie", auf.Kategorie);
+            if (bLast)
+            {
+                rs.SetValue("Memo", (auf.GläubigerID ?? "") + "\t" + Mandat(auf, true));
+                rs.SetValue("Kennung", cbTyp.SelectedIndex == 1 ? "HKBSE" : "HKDSE");
+            }
+            rs.SetLong("Typ", (int)(iTurnus == 0 ? (bLast ? MibelixProcs.BestandTyp.HKDSE : MibelixProcs.BestandTyp.HKCSE)
+                                                 : (bLast ? MibelixProcs.BestandTyp.HKDDE : MibelixProcs.BestandTyp.HKCDE)));
+            rs.SetValue("AusfDatum", iTurnus == 0 ? sAusf : sErst);
+            rs.SetValue("Erstmals", iTurnus == 0 ? "" : sErst);
+            rs.SetValue("Letztmals", iTurnus == 0 ? "" : auf.LetztmalsAusf ?? "");
+            rs.SetValue("ZeitEinheit", iTurnus == 0 ? "" : (iTurnus > 0 ? "M" : "W"));
+            rs.SetLong("Turnus", Math.Abs(iTurnus));
+        }
+
+        /// <summary>
+        /// Einzelauftrag eines Sammelauftrags; der Sammelauftrag (je Konto, Art und bei
+        /// Lastschriften Sequenz) wird beim ersten Auftrag angelegt.
+        /// </summary>
+        private void SetSammelEinzel(RecordSet rs, MibelixAuftrag auf, bool bLast, int iKontoID, string sAusf, Dictionary<string, int> koepfe)
+        {
+            string sKennung = bLast ? (cbTyp.SelectedIndex == 1 ? "HKBME" : "HKDME") : "HKCCM";
+            string sSequenz = bLast ? (string.IsNullOrEmpty(auf.SequenceTyp) ? "RCUR" : auf.SequenceTyp) : "";
+            string sKey = iKontoID.ToString() + "\t" + sKennung + "\t" + sSequenz;
+            int iSammel;
+            if (!koepfe.TryGetValue(sKey, out iSammel))
+            {
+                iSammel = NeuerSammel(iKontoID, sKennung, sSequenz, bLast ? auf.GläubigerID ?? "" : "", sAusf);
+                koepfe.Add(sKey, iSammel);
+            }
+            rs.SetLong("SammelID", iSammel);
+            rs.SetValue("Kennung", sKennung);
+            rs.SetValue("Konto_Empf", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
+            rs.SetValue("BLZ_Empf", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
+            rs.SetLong("Kategorie", auf.Kategorie);
+            if (bLast) rs.SetValue("Mandatsref", Mandat(auf, false));
+        }
+
+        private int NeuerSammel(int iKontoID, string sKennung, string sSequenz, string sGID, string sAusf)
+        {
+            int ID = Global.GetMax("ID", "Sammelaufträge", true);
+            using (RecordSet rs = new RecordSet("Select * from Sammelaufträge where ID = 0", Global.gDB))
+            {
+                rs.AddNew();
+                rs.SetLong("ID", ID);
+                rs.SetLong("KontoID", iKontoID);
+                rs.SetLong("Status", 0);
+                rs.SetLong("Typ", 16);
+                rs.SetValue("Kennung", sKennung);
+                rs.SetValue("Name", "Import " + System.IO.Path.GetFileNameWithoutExtension(Global.gDateiname ?? "") + (sSequenz != "" ? " " + sSequenz : ""));
+                rs.SetLong("Anzahl", 0);
+                rs.SetValue("Betrag", "0,00");
+                rs.SetValue("Währung", "EUR");
+                rs.SetValue("AusfDatum", sAusf);
+                rs.SetLong("Turnus", 0);
+                rs.SetLong("Flags", 0);
+                rs.SetValue("RefNr", "");
+                rs.SetValue("GläubigerID", sGID);
+                rs.SetValue("Sequenz", sSequenz);
+                rs.SetValue("Datum", MibelixProcs.TodayHbci());
+                rs.SetValue("Zeit", MibelixProcs.NowHbci());
+                rs.Update();
+            }
+            return ID;
+        }
+
+        /// <summary>Anzahl und Summe des Sammelauftrags aus seinen Einzelaufträgen.</summary>
+        private void UpdateSammel(int iSammel)
+        {
+            int iAnzahl = 0;
+            double dSumme = 0;
+            using (RecordSet rsE = new RecordSet("SELECT * FROM SammelEinzel WHERE SammelID = " + iSammel.ToString(), Global.gDB))
+            {
+                rsE.MoveFirst();
+                while (!rsE.EOF)
+                {
+                    dSumme += MibelixProcs.BetragWert(rsE.GetValue("Betrag"));
+                    iAnzahl++;
+                    rsE.MoveNext();
+                }
+            }
+            using (RecordSet rs = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = " + iSammel.ToString(), Global.gDB))
+            {
+                if (rs.EOF) return;
+                rs.SetLong("Anzahl", iAnzahl);
+                rs.SetValue("Betrag", MibelixProcs.Betrag2String(dSumme));
+                rs.Update();
+            }
         }
         #endregion
     }

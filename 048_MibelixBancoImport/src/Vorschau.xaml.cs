@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Db;
@@ -83,7 +85,8 @@ namespace Mibelix.Banco.Import
         #region Schreiben
         /// <summary>
         /// Schreibt Empfänger, Mandatsreferenzen, Kategorien, offene Posten (als geplante Zahlungen),
-        /// Depotbestände, Depotumsätze (ins Orderbuch) und die Auslandsüberweisung (als Auftrag); das
+        /// Depotbestände, Depotumsätze (ins Orderbuch), die Auslandsüberweisung (als Auftrag) und
+        /// durchgereichte XML-Zahlungsdateien (als Sammelauftrag); das
         /// Ergebnis steht in Global.gsInfo. bFragen: im Assistenten (beim Depot wird gefragt, ob die
         /// vorhandenen Bestände gelöscht werden), sonst gespeicherter Import ohne Dialog.
         /// </summary>
@@ -131,6 +134,11 @@ namespace Mibelix.Banco.Import
                     case Global.eImport.DepotUms:
                         iAnz = WriteDepotUms(Global.gfrmImport.k.GetKontoID("", ""));
                         Global.gsInfo = iAnz.ToString() + " Depotumsätze wurden in das Orderbuch übernommen.";
+                        break;
+                    case Global.eImport.Zahlung:
+                        if (!Global.gOptions.XMLPassThrough) return;
+                        iAnz = WriteXMLDurch();
+                        Global.gsInfo = iAnz.ToString() + " XML-Dateien wurden unverändert als Sammelaufträge in die Auftragsliste übernommen.";
                         break;
                     case Global.eImport.Ausland:
                         iAnz = WriteAusland();
@@ -355,6 +363,45 @@ namespace Mibelix.Banco.Import
             rs.Update();
             rs.Close();
             return 1;
+        }
+
+        /// <summary>
+        /// XML durchreichen: jede Datei unverändert als Sammelauftrag zum direkten Senden (Aufträge
+        /// mit SendDirekt, wie 034 clsSammel.SammelSepaSendDirekt ihn liest: das XML im Memo, das
+        /// pain-Format in AuftragsID, die Anzahl in Turnus).
+        /// </summary>
+        private int WriteXMLDurch()
+        {
+            int iAnz = 0;
+            RecordSet rs = new RecordSet("Select * from Aufträge where ID = 0", Global.gDB);
+            int newID = Global.GetMax("ID", "Aufträge", true);
+            foreach (string sFile in Global.gfrmImport.d.mFiles.Split('§'))
+            {
+                if (sFile == "" || !File.Exists(sFile)) continue;
+                string sXML = File.ReadAllText(sFile);
+                MibelixSepa sepa = new MibelixSepa();
+                sepa.Parse(sXML, false);
+                bool bLast = sepa.Auftraege[1].Count > 0;
+                List<MibelixAuftrag> lst = sepa.Auftraege[bLast ? 1 : 0];
+                if (lst.Count == 0) continue;
+                rs.AddNew();
+                rs.SetLong("ID", newID++);
+                rs.SetLong("KontoID", Global.gfrmImport.k.GetKontoID(lst[0].Konto.BIC ?? "", lst[0].Konto.IBAN ?? ""));
+                rs.SetValue("Kennung", bLast ? (Global.gfrmImport.o.cbTyp.SelectedIndex == 1 ? "HKBME" : "HKDME") : "HKCCM");
+                rs.SetLong("SendDirekt", 1);
+                rs.SetValue("Memo", sXML);
+                rs.SetValue("AuftragsID", Regex.Match(sXML, @"pain\.\d{3}\.\d{3}\.\d{2}").Value);
+                rs.SetValue("Name", Path.GetFileName(sFile));
+                rs.SetValue("Betrag", MibelixProcs.Betrag2String(lst.Sum(a => MibelixProcs.BetragWert(a.Betrag.Wert))));
+                rs.SetValue("Währung", "EUR");
+                rs.SetLong("Turnus", lst.Count);
+                rs.SetValue("Datum", MibelixProcs.TodayHbci());
+                rs.SetValue("Zeit", MibelixProcs.NowHbci());
+                iAnz++;
+            }
+            if (iAnz > 0) rs.Update();
+            rs.Close();
+            return iAnz;
         }
 
         /// <summary>Datum der Datei als HBCI-Datum ("yyyyMMdd" bleibt, "tt.mm.jjjj" wird umgewandelt).</summary>
