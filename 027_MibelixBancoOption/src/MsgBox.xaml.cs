@@ -123,11 +123,6 @@ namespace Mibelix.Banco.Option
         {
             optFlag.Flag = flag;
             if (flag > 0) optFlag.Visibility = Visibility.Visible;
-            if (flag == BralaLia.mibelixFlags.MsgBox_DefButton2 && cmdNo.Visibility == Visibility.Visible)
-            {
-                cmdYes.IsDefault = false;
-                cmdNo.IsDefault = true;
-            }
         }
 
         #endregion
