@@ -90,6 +90,9 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.EPay:
             case BralaLia.mibelixFunctions.KontenOffl:
             case BralaLia.mibelixFunctions.OnlTermin:
+            case BralaLia.mibelixFunctions.LastTermin:
+            case BralaLia.mibelixFunctions.Suchfunktion:
+            case BralaLia.mibelixFunctions.UmsDruckAbsteigend:
               return true;
           }
         }
@@ -99,7 +102,6 @@ namespace Mibelix.Banco.Option
         {
           switch (Funct)
           {
-            case BralaLia.mibelixFunctions.LastTermin:
             case BralaLia.mibelixFunctions.Vertraege:
             case BralaLia.mibelixFunctions.Archiv:
             case BralaLia.mibelixFunctions.Baufi:
@@ -194,6 +196,9 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.ImportOpos:
             case BralaLia.mibelixFunctions.UmsShowFull:
             case BralaLia.mibelixFunctions.Zahlungsverkehr:
+            case BralaLia.mibelixFunctions.SammelRueck:
+            case BralaLia.mibelixFunctions.SammelSuche:
+            case BralaLia.mibelixFunctions.ZahlDateiFreigabe:
               return true;
 
           }
