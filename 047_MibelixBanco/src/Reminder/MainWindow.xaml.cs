@@ -2,7 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using System.Reflection;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Wizard;
@@ -106,7 +107,8 @@ namespace Mibelix.Banco.Reminder
 
     private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
     {
-      if (mReminder.RunInTray)
+      // After CloseAll (Beenden, CloseOrTray) mReminder is null and the window closes.
+      if (mReminder != null && mReminder.RunInTray)
       {
         // With RunInTray set, closing is cancelled and the window only stays hidden.
         e.Cancel = true;
@@ -200,7 +202,7 @@ namespace Mibelix.Banco.Reminder
       mbErneut = erneut;
       ShowInTaskbar = false;
       this.Visibility = Visibility.Hidden;
-      tbTray.ShowBalloonTip("Der MIBELIX-BanCo Reminder läuft im Hintergrund", Text, BalloonIcon.Info);
+      tbTray.ShowNotification("Der MIBELIX-BanCo Reminder läuft im Hintergrund", Text, NotificationIcon.Info);
     }
 
     public void FromTray()

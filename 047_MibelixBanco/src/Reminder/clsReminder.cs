@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Procs;
+using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Reminder
 {
@@ -306,7 +307,7 @@ namespace Mibelix.Banco.Reminder
           if (IsUsbVersion)
             mRemindPath = USBRemindPath;
           else
-            mRemindPath = Mibelix.Banco.Option.BralaLia.GetSetting(Mibelix.Banco.Option.BralaLia.mibelixSettings.mibelixProgPath);
+            mRemindPath = Mibelix.Banco.Option.BralaLia.GetSetting(Mibelix.Banco.Option.BralaLia.mibelixSettings.PathAppData);
         }
 
         // The trailing backslash lets file names be appended directly.
@@ -335,7 +336,7 @@ namespace Mibelix.Banco.Reminder
     {
       // The "" default applies only when the value is missing. If the key itself is missing,
       // Registry.GetValue returns null.
-      return (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MIBELIX AG\MIBELIX-BanCo8\Path", key, "");
+      return (string)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\MIBELIX AG\MIBELIX-BanCo10", key, "");
     }
 
     private string USBRemindPath

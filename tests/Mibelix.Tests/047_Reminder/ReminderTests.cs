@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using Mibelix.Banco.Option;
+using Mibelix.Banco.Procs;
+using Mibelix.Banco.Reminder;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    public class ReminderTests
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+
+        /// <summary>
+        /// 045 clsManuell.MakeEntry writes the lines, clsReminder.ReadRemindDat splits them into due
+        /// orders and preview. clsReminder's constructor names MessageBox (Mono can't JIT it): its
+        /// fields are set as the constructor would, with the folder the reader looks in.
+        /// </summary>
+        [Fact]
+        public void ReadRemindDat_liest_die_Zeilen_des_Hauptprogramms()
+        {
+            Assembly exe = typeof(BralaLia).Assembly;
+            Type user = exe.GetType("Mibelix.Banco.Exe.User");
+            user.GetProperty("UserId").SetValue(null, 3);
+            user.GetProperty("UserName").SetValue(null, "Anna");
+            MethodInfo make = exe.GetType("Mibelix.Banco.Exe.clsManuell").GetMethod("MakeEntry", Any);
+            string faellig = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)), "B", 17L, 5L });
+            string spaeter = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(3)), "S", 4L, 0L });
+
+            var rem = (clsReminder)FormatterServices.GetUninitializedObject(typeof(clsReminder));
+            string dir = Path.Combine(Path.GetTempPath(), "remind_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            typeof(clsReminder).GetField("mRemindPath", Any).SetValue(rem, dir);
+            typeof(clsReminder).GetField("mFaellig", Any).SetValue(rem, new List<clsAuftragsDaten>());
+            typeof(clsReminder).GetField("mVorschau", Any).SetValue(rem, new List<clsAuftragsDaten>());
+            typeof(clsReminder).GetField("mVorlauf", Any).SetValue(rem, 2);
+            string datei = rem.RemindPath + "Remind.dat";
+            try
+            {
+                File.WriteAllLines(datei, new[] { spaeter, "H;kaputt", faellig });
+                Assert.True(rem.ReadRemindDat(false));
+                clsAuftragsDaten f = Assert.Single(rem.FaelligeAuftraege);
+                Assert.Equal(new object[] { 17, "B", 5, 3, "Anna", DateTime.Today.AddDays(2) },
+                             new object[] { f.AuftrID, f.Typ, f.SubTyp, f.UserId, f.Username, f.Datum });
+                Assert.Equal(1, rem.ShowFaelligCount);
+                clsAuftragsDaten v = Assert.Single(rem.Vorschau);
+                Assert.Equal(new object[] { 4, "S", 0 }, new object[] { v.AuftrID, v.Typ, v.SubTyp });
+            }
+            finally
+            {
+                File.Delete(datei);
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
