@@ -44,7 +44,11 @@ namespace Mibelix.Banco.Send
             TanSync = TanGenSync,
             SendBankParams = Parameter,
             Sync = Synchronisierung,
-            AnonParams = BPDAnonymHolen
+            AnonParams = BPDAnonymHolen,
+            // Namen des HBCI-Administrators (021): Synchronisierung, Konten (UPD) holen, PIN ändern
+            mibelixSyncAdmin = Synchronisierung,
+            mibelixGetRequestKonten = Parameter,
+            mibelixChangePIN = PinAenderung
         }
 
         /// <summary>

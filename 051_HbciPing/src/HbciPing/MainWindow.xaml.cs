@@ -1,7 +1,8 @@
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using HbciPingWpf.de.syrinor.services;
+using Mibelix.Banco.Hbci.Einr;
+using Mibelix.Banco.Hbci.Einr.de.syrinor.services;
 using System;
 using System.IO;
 using System.Windows;
@@ -390,7 +391,8 @@ namespace HbciPing
 
         private void LnkSuche_Click(object sender, RoutedEventArgs e)
         {
-            frmSuche frm = new frmSuche();
+            // 022's Suche; ohne BLZ-Datenbank sucht sie nur online.
+            frmSuche frm = new frmSuche(null);
             frm.ShowDialog();
             if (frm.Result)
             {

@@ -1,5 +1,3 @@
-using MibelixDB;
-using ElveRen;
 using System;
 using System.Linq;
 using System.Net.Sockets;

@@ -1,14 +1,10 @@
 using Mibelix;
-using Mibelix.Banco.CamtLog;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Hbci.Einr;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Secure;
 using Mibelix.Banco.Send;
-using Mibelix.Banco.Validierung;
-using Mibelix.Banco.WpfTools;
-using MibelixProcs;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,6 +3,8 @@ namespace HbciPingWpf.de.syrinor.services {
     using System.Web.Services.Protocols;
     using System;
     using System.Xml.Serialization;
+    // Ein Proxy für beide Programme: Bankinfo-Dienst, Searchmode und Ergebnisse aus 022.
+    using Mibelix.Banco.Hbci.Einr.de.syrinor.services;
     
     
     /// <remarks/>
@@ -16,23 +18,4 @@ namespace HbciPingWpf.de.syrinor.services {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
     public delegate void GetZugangsdatenCompletedEventHandler(object sender, GetZugangsdatenCompletedEventArgs e);
-    
-    /// <remarks/>
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/")]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
-    [System.SerializableAttribute()]
-    public enum Searchmode {
-        
-        /// <remarks/>
-        eAllFields,
-        
-        /// <remarks/>
-        eBlz,
-        
-        /// <remarks/>
-        eBezeichnung,
-        
-        /// <remarks/>
-        eOrt,
-    }
 }
