@@ -155,9 +155,13 @@ namespace Mibelix.Banco.QR
                         if (rechnung != null && ZahlDaten == null)
                             MessageBox.Show("In der Datei wurden keine Zahlungsdaten einer E-Rechnung gefunden.", "E-Rechnung");
                         break;
+                    case eModus.Apps:
+                        // Kopplung der App per QR-Code (031 QRWiz) mit einer neuen Installations-GUID
+                        new Mibelix.Banco.QRWiz.MibelixQRApp(Guid.NewGuid().ToString()).ShowDialog();
+                        break;
                     default:
-                        // Kamera und App-Übernahme brauchen ein Gerät bzw. den Dienst, die hier nicht da sind.
-                        MessageBox.Show(modus == eModus.Scan ? "Es wurde keine Kamera gefunden." : "Die Übernahme aus der App ist nicht verfügbar.", "QR-Code");
+                        // Die Kamera ist ein Gerät, das hier nicht da ist.
+                        MessageBox.Show("Es wurde keine Kamera gefunden.", "QR-Code");
                         break;
                 }
             }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Wizard;
-using Mibelix.Banco.Pages;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 using Microsoft.Win32;
@@ -19,7 +18,6 @@ using ZXing.Common;
 using System.Drawing.Imaging;
 using System.Net.Cache;
 using System.Windows.Threading;
-using Mibelix.Banco.Private;
 using ZXing.QrCode.Internal;
 
 namespace Mibelix.Banco.QRWiz

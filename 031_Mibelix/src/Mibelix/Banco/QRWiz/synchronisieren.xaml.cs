@@ -5,7 +5,6 @@ using System.Windows.Input;
 
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Wizard;
-using Mibelix.Banco.Pages;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
 using Microsoft.Win32;
@@ -23,7 +22,6 @@ using System.Drawing.Imaging;
 using System.Net.Cache;
 using System.Windows.Threading;
 using System.Web.Services;
-using Mibelix.Banco.Private;
 using System.Windows.Forms;
 using Messagebox = System.Windows.MessageBox;
 
@@ -116,7 +114,7 @@ namespace Mibelix.Banco.QRWiz
 
             // The Weiter button stays disabled, so the wizard only moves on through WeiterClick
             // after a successful check.
-            Global.frm.wiz.EnableButton(MibelixWizard.Button.weiter, false);
+            Global.frm.wiz.EnableButton(MibelixWizardButton.NEXT, false);
 
             Seconds = 5;
             Global.dTimer.Start();

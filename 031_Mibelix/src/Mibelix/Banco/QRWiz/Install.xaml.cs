@@ -1,0 +1,31 @@
+using System.Windows.Controls;
+using Mibelix.Banco.Wizard;
+
+namespace Mibelix.Banco.QRWiz
+{
+    /// <summary>
+    /// Seite des QR-Assistenten: Hinweis zur Installation der App.
+    /// </summary>
+    public partial class Install : MibelixWizardPage
+    {
+        public Install()
+        {
+            InitializeComponent();
+        }
+
+        public Grid GetGrid()
+        {
+            return grd;
+        }
+
+        public override bool OnLoad()
+        {
+            return true;
+        }
+
+        public override bool Plausi()
+        {
+            return true;
+        }
+    }
+}
