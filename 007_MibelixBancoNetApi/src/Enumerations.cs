@@ -155,9 +155,19 @@ namespace Mibelix.Banco.NetApi
         /// </summary>
         Bauspar = 0x80,
         /// <summary>
+        /// Typ-Bit 0x100 (im Hauptprogramm Spar-, Tagesgeld-, Festgeldkonto), online abrufbar
+        /// </summary>
+        k5 = 0x100,
+        /// <summary>
         /// alle Kontotypen
         /// </summary>
-        Alle = 0xFFFFFF
+        Alle = 0xFFFFFF,
+        // Namen der NetApi-Demo (024) für dieselben Typen
+        Mibelix_KT_Online = Normal,
+        Mibelix_KT_Offline = Offline,
+        Mibelix_KT_Depot = Depot,
+        Mibelix_KT_OfflineDepot = DepotOffline,
+        Mibelix_KT_PayPal = PayPal
     }
     /// <summary>
     /// Error occured at...
@@ -184,7 +194,9 @@ namespace Mibelix.Banco.NetApi
         Ueberweisung,
         BasisLast,
         FirmenLast,
-        Cor1Last
+        Cor1Last,
+        // Name der NetApi-Demo (024): Sammel-Lastschrift
+        EinzugSammel = BasisLast
     }
 
     public enum eStatus
@@ -198,7 +210,34 @@ namespace Mibelix.Banco.NetApi
         Sent = 3,
         Error = 4,
         Warning = 5,
-        Success = 6
+        Success = 6,
+        /// <summary>
+        /// Spalte Status der Tabelle Aufträge für neue Aufträge: 0 = sendebereit, was MibelixSend.SendX sendet
+        /// </summary>
+        NeuAbruf = 0,
+        // Namen der NetApi-Demo (024) für dieselben Zustände
+        Mibelix_Auftr_BereitZumSenden = Ready,
+        Mibelix_Auftr_NichtGesendet = Unsent,
+        Mibelix_Auftr_GesendetKeineRueckantwort = Sent,
+        Mibelix_Auftr_Fehlerrueckmeldung = Error,
+        Mibelix_Auftr_Warnungrueckmeldung = Warning,
+        Mibelix_Auftr_Erfolgreich = Success
+    }
+
+    /// <summary>
+    /// Spalte Typ der Tabelle Aufträge (wie im Hauptprogramm): 0 = offener Auftrag
+    /// </summary>
+    internal enum mibelixAuftrsTyp
+    {
+        Request = 0
+    }
+
+    /// <summary>
+    /// Spalte Typ der Tabelle OffeneUmsätze (wie im Hauptprogramm): 1 = ungebuchter Umsatz
+    /// </summary>
+    internal enum mibelixOffeneUmsatzTyp
+    {
+        Ungebucht = 1
     }
     /// <summary>
     /// Überweisungstypen

@@ -27,10 +27,10 @@ namespace Mibelix.Banco.NetApi
         /// </summary>
         public static bool OpenDB()
         {
-            if (Db == null || Db.State() != Mibelix.Banco.Db.States.Open) {
+            if (Db == null || Db.State() != (int)Mibelix.Banco.Db.mibelixDbConnState.Open) {
                 Db = Mibelix.Banco.Secure.clsSecure.OpenConnection(DbPfad);
             }
-            if (Db.State() == Mibelix.Banco.Db.States.Open)
+            if (Db.State() == (int)Mibelix.Banco.Db.mibelixDbConnState.Open)
                 return true;
 
             Error.SetLastError(ErrCodes.OpenDatabase, "");

@@ -1,6 +1,7 @@
 using System.Windows;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Parser;
 using System.Windows.Forms;
 
 
@@ -73,7 +74,7 @@ namespace Mibelix.Banco.NetApi
                     }
                 }
                 RecordSet rsUmsatz = new RecordSet(Select, Global.Db);
-                if (rsUmsatz.State() == Mibelix.Banco.Db.States.Open) {
+                if (rsUmsatz.State() == (int)Mibelix.Banco.Db.mibelixDbConnState.Open) {
                     rsUmsatz.MoveFirst();
                     while (!rsUmsatz.EOF) {
                         AddUms(rsUmsatz, KontoID);
@@ -119,7 +120,7 @@ namespace Mibelix.Banco.NetApi
                 RecordSet rsUmsatz = new RecordSet("SELECT * FROM Umsätze " +
                                                       "WHERE KontoID = " + KontoID + " " +
                                                       "ORDER BY BuchungsID", Global.Db);
-                if (rsUmsatz.State() == Mibelix.Banco.Db.States.Open) {
+                if (rsUmsatz.State() == (int)Mibelix.Banco.Db.mibelixDbConnState.Open) {
                     rsUmsatz.MoveLast();
                     while (!rsUmsatz.BOF) {
                         AddUms(rsUmsatz, KontoID);
@@ -151,7 +152,7 @@ namespace Mibelix.Banco.NetApi
                                                       "WHERE KontoID = " + KontoID + " " +
                                                       "AND Typ = " + (int)mibelixOffeneUmsatzTyp.Ungebucht + " " +
                                                       "ORDER BY ID", Global.Db);
-                            if (rsUmsatz.State() == Mibelix.Banco.Db.States.Open) {
+                            if (rsUmsatz.State() == (int)Mibelix.Banco.Db.mibelixDbConnState.Open) {
                                 rsUmsatz.MoveLast();
                                 while (!rsUmsatz.BOF) {
                                     AddUms(rsUmsatz, KontoID);

@@ -1,5 +1,4 @@
 using System;
-using Mibelix.Banco.Admin;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
