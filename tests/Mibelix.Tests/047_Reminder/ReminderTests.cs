@@ -15,9 +15,55 @@ namespace Mibelix.Tests
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
         /// <summary>
+        /// clsReminder's constructor names MessageBox (Mono can't JIT it): its fields are set as the
+        /// constructor would, with a temporary folder as the folder the reader looks in.
+        /// </summary>
+        static clsReminder NeuerReminder()
+        {
+            var rem = (clsReminder)FormatterServices.GetUninitializedObject(typeof(clsReminder));
+            string dir = Path.Combine(Path.GetTempPath(), "remind_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            typeof(clsReminder).GetField("mRemindPath", Any).SetValue(rem, dir);
+            typeof(clsReminder).GetField("mFaellig", Any).SetValue(rem, new List<clsAuftragsDaten>());
+            typeof(clsReminder).GetField("mVorschau", Any).SetValue(rem, new List<clsAuftragsDaten>());
+            typeof(clsReminder).GetField("mVorlauf", Any).SetValue(rem, 2);
+            return rem;
+        }
+
+        /// <summary>
+        /// Nach DoNotRemind zählen beim nächsten Lesen nur fällige Aufträge mit späterem Datum für
+        /// das Popup; die Liste der fälligen Aufträge bleibt vollständig.
+        /// </summary>
+        [Fact]
+        public void DoNotRemind_zaehlt_nur_spaeter_faellige()
+        {
+            clsReminder rem = NeuerReminder();
+            string datei = rem.RemindPath + "Remind.dat";
+            string heute = MibelixProcs.ConvDate2Hbci(DateTime.Today);
+            try
+            {
+                File.WriteAllLines(datei, new[] { "H;" + heute + ";1;B;5;1;Anna" });
+                rem.ReadRemindDat(false);
+                Assert.Equal(1, rem.ShowFaelligCount);
+                rem.DoNotRemind();
+                rem.ReadRemindDat(false);
+                Assert.Equal(0, rem.ShowFaelligCount);
+                Assert.Single(rem.FaelligeAuftraege);
+                File.AppendAllLines(datei, new[] { "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(1)) + ";1;B;6;1;Anna" });
+                rem.ReadRemindDat(false);
+                Assert.Equal(1, rem.ShowFaelligCount);
+                Assert.Equal(2, rem.FaelligeAuftraege.Count);
+            }
+            finally
+            {
+                File.Delete(datei);
+                Directory.Delete(rem.RemindPath.TrimEnd('\\'), true);
+            }
+        }
+
+        /// <summary>
         /// 045 clsManuell.MakeEntry writes the lines, clsReminder.ReadRemindDat splits them into due
-        /// orders and preview. clsReminder's constructor names MessageBox (Mono can't JIT it): its
-        /// fields are set as the constructor would, with the folder the reader looks in.
+        /// orders and preview.
         /// </summary>
         [Fact]
         public void ReadRemindDat_liest_die_Zeilen_des_Hauptprogramms()
@@ -30,13 +76,7 @@ namespace Mibelix.Tests
             string faellig = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)), "B", 17L, 5L });
             string spaeter = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(3)), "S", 4L, 0L });
 
-            var rem = (clsReminder)FormatterServices.GetUninitializedObject(typeof(clsReminder));
-            string dir = Path.Combine(Path.GetTempPath(), "remind_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            typeof(clsReminder).GetField("mRemindPath", Any).SetValue(rem, dir);
-            typeof(clsReminder).GetField("mFaellig", Any).SetValue(rem, new List<clsAuftragsDaten>());
-            typeof(clsReminder).GetField("mVorschau", Any).SetValue(rem, new List<clsAuftragsDaten>());
-            typeof(clsReminder).GetField("mVorlauf", Any).SetValue(rem, 2);
+            clsReminder rem = NeuerReminder();
             string datei = rem.RemindPath + "Remind.dat";
             try
             {
@@ -52,7 +92,7 @@ namespace Mibelix.Tests
             finally
             {
                 File.Delete(datei);
-                Directory.Delete(dir, true);
+                Directory.Delete(rem.RemindPath.TrimEnd('\\'), true);
             }
         }
     }
