@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Reminder;
 using Xunit;
@@ -62,19 +61,15 @@ namespace Mibelix.Tests
         }
 
         /// <summary>
-        /// 045 clsManuell.MakeEntry writes the lines, clsReminder.ReadRemindDat splits them into due
-        /// orders and preview.
+        /// Zeilen im Format von 045 clsManuell.MakeEntry (H;Datum;UserId;Art;ID;Typ;UserName); dessen
+        /// Log.Add nennt BralaLia, das Mono nicht laden kann, daher stehen sie hier ausgeschrieben.
+        /// ReadRemindDat teilt sie in fällige Aufträge und Vorschau.
         /// </summary>
         [Fact]
         public void ReadRemindDat_liest_die_Zeilen_des_Hauptprogramms()
         {
-            Assembly exe = typeof(BralaLia).Assembly;
-            Type user = exe.GetType("Mibelix.Banco.Exe.User");
-            user.GetProperty("UserId").SetValue(null, 3);
-            user.GetProperty("UserName").SetValue(null, "Anna");
-            MethodInfo make = exe.GetType("Mibelix.Banco.Exe.clsManuell").GetMethod("MakeEntry", Any);
-            string faellig = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)), "B", 17L, 5L });
-            string spaeter = (string)make.Invoke(null, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(3)), "S", 4L, 0L });
+            string faellig = "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)) + ";3;B;17;5;Anna";
+            string spaeter = "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(3)) + ";3;S;4;0;Anna";
 
             clsReminder rem = NeuerReminder();
             string datei = rem.RemindPath + "Remind.dat";
