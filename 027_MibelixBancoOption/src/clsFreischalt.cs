@@ -199,6 +199,7 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.SammelRueck:
             case BralaLia.mibelixFunctions.SammelSuche:
             case BralaLia.mibelixFunctions.ZahlDateiFreigabe:
+            case BralaLia.mibelixFunctions.ActiveX:
               return true;
 
           }
