@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Wizard;
+using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Hbci.Einr
 {
@@ -46,6 +47,9 @@ namespace Mibelix.Banco.Hbci.Einr
             else if (optChipkarte.IsChecked == true) Global.Verfahren = Global.einrTyp.Chipkarte;
             else if (optNeueDatei.IsChecked == true) Global.Verfahren = Global.einrTyp.NeueDatei;
             else if (optAlteDatei.IsChecked == true) Global.Verfahren = Global.einrTyp.AlteDatei;
+            // Medium und Modus zum Verfahren; Chipkarte und Datei setzen den Modus auf der Seite "Medium"
+            Global.Medium = Global.Verfahren == Global.einrTyp.PinTan ? HbMedium.NONE : Global.Verfahren == Global.einrTyp.Chipkarte ? HbMedium.CHIP : HbMedium.DISK;
+            Global.Modus = Global.Verfahren == Global.einrTyp.PinTan ? HbSecModus.HBCI_PIN_TAN : HbSecModus.RDH;
             if (mWiz != null)
                 mWiz.SetMediumVisible(Global.Verfahren == Global.einrTyp.PinTan ? Visibility.Collapsed : Visibility.Visible);
         }

@@ -80,7 +80,7 @@ namespace Mibelix.Banco.Procs
         {
             get
             {
-                return KontoTyp == mibelixKontoTyp.Normal || KontoTyp == mibelixKontoTyp.Depot || KontoTyp == mibelixKontoTyp.PayPal || KontoTyp == mibelixKontoTyp.Bauspar;
+                return KontoTyp == mibelixKontoTyp.Normal || KontoTyp == mibelixKontoTyp.Depot || KontoTyp == mibelixKontoTyp.PayPal || KontoTyp == mibelixKontoTyp.Bauspar || KontoTyp == mibelixKontoTyp.MibelixKtGiroUndDepot;
             }
         }
 

@@ -441,6 +441,7 @@ namespace Mibelix.Banco.Exe
                 // The form may keep the type from an earlier call, so it is reset to Unknown.
                 frm.KontoTyp = mibelixKontoTyp.Unknown; // alten Typ löschen
                 frm.BankId = BankID;
+                frmKontoNeu.Result = frmKontoNeu.eResult.Cancel;
                 frm.ShowDialog();
                 clsPages.Refresh(Option.BralaLia.mibelixPages.Start);
 
@@ -515,6 +516,7 @@ namespace Mibelix.Banco.Exe
             {
             frmKontoNeu frm = new frmKontoNeu();
             frm.KontoTyp = KontoTyp;
+            frmKontoNeu.Result = frmKontoNeu.eResult.Cancel;
             frm.ShowDialog();
             switch (frmKontoNeu.Result)
                 {

@@ -54,6 +54,24 @@ namespace Mibelix.Banco.Exe.Forms
             wiz.AddPage("Start", tabStart);
         }
 
+        /// <summary>
+        /// Neues Konto an einem Zugang (BankId) oder Offline-Konto eines Typs (KontoTyp): der Wizard beginnt auf deren Seite
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (BankId != 0)
+            {
+                wiz.WeiterClick();
+                tabOnline.optHbci.IsChecked = true;
+            }
+            else if (KontoTyp != mibelixKontoTyp.Unknown)
+            {
+                tabStart.rbOffline.IsChecked = true;
+                wiz.WeiterClick();
+                if (KontoTyp == mibelixKontoTyp.Rechnung) tabOfflineTyp.rbRechnung.IsChecked = true;
+            }
+        }
+
         private void wiz_BtnCloseClicked(object sender, EventArgs e)
         {
             CloseAll();

@@ -133,8 +133,8 @@ namespace Mibelix.Banco.Exe.Forms
                 rs.Close();
             }
             BausparParseInfos(s);
-            // Each call adds pages again, so a Refresh after the constructor's call can show the
-            // sub-account pages twice.
+            // Die Seiten eines früheren Aufrufs entfernen, damit ein Refresh sie nicht doppelt anzeigt
+            wiz.RemoveAllButFirstPage();
             if (mSpar != null)
             {
                 tabSpar = new BausparSpar(mSpar);

@@ -52,7 +52,7 @@ namespace Mibelix.Banco.Exe.Tabs
             {
                 tbTitel.Text = "Bitte geben Sie die Daten des neuen Offline-Kontos ein.";
             }
-            else if (KontoTyp == mibelixKontoTyp.Depot)
+            else if (KontoTyp == mibelixKontoTyp.DepotOffline)
             {
                 tbTitel.Text = "Bitte geben Sie die Daten des neuen Offline-Depots ein.";
             }
@@ -120,7 +120,7 @@ namespace Mibelix.Banco.Exe.Tabs
                     // Any other KontoTyp leaves kpbez empty. Both the stored product name and the
                     // message text then lack the type.
                     if (KontoTyp == mibelixKontoTyp.KontoOffline) kpbez = "Offline-Konto";
-                    else if (KontoTyp == mibelixKontoTyp.Depot) kpbez = "Offline-Depot";
+                    else if (KontoTyp == mibelixKontoTyp.DepotOffline) kpbez = "Offline-Depot";
                     else if (KontoTyp == mibelixKontoTyp.KontoRechnung) kpbez = "Rechnungs-Konto";
 
                     rs.SetValue("Kontoproduktbezeichnung", kpbez);

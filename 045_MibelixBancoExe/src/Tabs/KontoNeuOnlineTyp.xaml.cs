@@ -54,7 +54,9 @@ namespace Mibelix.Banco.Exe.Tabs
                 // then turns that into an error message.
                 if (optHbci.IsChecked.Value)
                 {
-                    Forms.frmKontoNeu.Result = Forms.frmKontoNeu.eResult.HbciEinr;
+                    // An einem vorhandenen Zugang holt KontoOnline dessen Konten, sonst wird ein Zugang eingerichtet
+                    Forms.frmKontoNeu frm = Window.GetWindow(Wizard) as Forms.frmKontoNeu;
+                    Forms.frmKontoNeu.Result = frm != null && frm.BankId != 0 ? Forms.frmKontoNeu.eResult.KontoOnline : Forms.frmKontoNeu.eResult.HbciEinr;
                     return true;
                 }
                 else if (optEbcis.IsChecked.Value)
@@ -256,7 +258,7 @@ namespace Mibelix.Banco.Exe.Tabs
             if (this.Wizard != null)
             {
                 this.Wizard.RemoveAllPagesAfter(1);
-                Forms.frmKontoNeu.tabOffline.KontoTyp = Banco.Procs.mibelixKontoTyp.Depot;
+                Forms.frmKontoNeu.tabOffline.KontoTyp = Banco.Procs.mibelixKontoTyp.DepotOffline;
                 this.Wizard.AddPage("Daten des Offline-Kontos", Forms.frmKontoNeu.tabOffline, "");
             }
         }
