@@ -126,9 +126,10 @@ namespace Mibelix.Banco.Send
                 case AdminModus.BankSchluesselAbruf:
                     Result = SendGetBankKeys(Bank);
                     break;
-                // BausparDetails, PinSperren, PinSperreAufheben and Profilwechsel send nothing
-                // here. Result stays false.
+                // Profilwechsel sends nothing here. Result stays false.
                 case AdminModus.BausparDetails:
+                    KontoDaten konto = Global.Konten == null ? null : Global.Konten.ItemByID(Global.Konten.AktivKontoID);
+                    Result = konto != null && SendAuftrag(Bank, clsFillAuftrag.MakeAuftrag(konto), "DKBKU");
                     break;
                 case AdminModus.BPDAnonymHolen:
                     SendAnonym(Bank, true);
@@ -140,7 +141,11 @@ namespace Mibelix.Banco.Send
                     Result = SendPinAenderung(Bank);
                     break;
                 case AdminModus.PinSperren:
+                    Result = SendAuftrag(Bank, new MibelixHbciAuftrag(), "HKPSP");
+                    break;
                 case AdminModus.PinSperreAufheben:
+                    Result = SendAuftrag(Bank, new MibelixHbciAuftrag(), "HKPSA");
+                    break;
                 case AdminModus.Profilwechsel:
                     break;
                 case AdminModus.Protokoll:
@@ -165,11 +170,6 @@ namespace Mibelix.Banco.Send
                     break;
             }
 
-            // PinSperren sends no dialog in the switch above, so only the action label is set.
-            if (Modus == AdminModus.PinSperren)
-            {
-                Log.Aktion("PIN sperren");
-            }
 
             // Persists the send log before the send window is closed, so the log is saved even
             // when no window exists.
@@ -456,6 +456,47 @@ namespace Mibelix.Banco.Send
                 }
             }
 
+            return false;
+        }
+
+        /// <summary>
+        /// Sendet einen einzelnen Auftrag im Standard-Dialog: PIN sperren (HKPSP), PIN entsperren
+        /// (HKPSA) ohne weitere Daten, die Bauspar-Übersicht (DKBKU) zum Konto des Auftrags.
+        /// </summary>
+        private static bool SendAuftrag(clsBank Bank, MibelixHbciAuftrag auftrag, string kennung)
+        {
+            string sText = HbciSegmente.GetSegmentText(kennung);
+            Log.Titel = sText;
+            Log.Aktion(sText);
+
+            Log.Add("DoHbciAdmin: " + kennung);
+            MibelixZugang zugang = new MibelixZugang();
+            if (clsDb.HbSetZugangByID(zugang, Bank, true))
+            {
+                MibelixDialogStandard Dlg = new MibelixDialogStandard(zugang);
+                auftrag.Kennung = kennung;
+                // ohne Konto besteht das Segment nur aus dem Kopf
+                if (kennung != "DKBKU") auftrag.AuftragsSegment = new MibelixSegment(kennung, Dlg.Bpd);
+                Dlg.Auftraege.Add(auftrag);
+                AddEvents(Dlg);
+                if (Dlg.Init())
+                {
+                    Dlg.Send();
+                    Log.Add(kennung + ": Dlg.Status = " + Dlg.Status.ToString());
+                    ClearEvents(Dlg);
+                    if (Dlg.Status > MibelixHbciStatus.eError)
+                    {
+                        MessageBox.Show(sText + " wurde erfolgreich durchgeführt.", sText, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        return true;
+                    }
+                    else if (Dlg.Status == MibelixHbciStatus.eError)
+                    {
+                        Dlg.Error.Show("Fehler bei " + sText + ":");
+                    }
+                    return false;
+                }
+                ClearEvents(Dlg);
+            }
             return false;
         }
 

@@ -354,6 +354,7 @@ namespace Mibelix.Banco.Send
           // Forces the admin operation to the PIN-change segment before the connection window
           // opens.
           MibelixHbciAdmin.AdminGV = "HKPAE";
+          MibelixHbciAdmin.Modus = MibelixHbciAdmin.AdminModus.PinAenderung;
           Global.ShowNewConnWin(Global.eSendModus.HbciAdmin, false);
         }
       }

@@ -73,6 +73,7 @@ namespace Mibelix.Banco.Send
                         if (Mibelix.Banco.Option.BralaLia.MsgBox("Für diesen Zugang ist eine PIN-Änderung nötig. Möchten Sie diese nun durchführen?", "PIN-Änderung", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
                         {
                             MibelixHbciAdmin.AdminGV = "HKPAE";
+                            MibelixHbciAdmin.Modus = MibelixHbciAdmin.AdminModus.PinAenderung;
                             MibelixHbciAdmin.DoHbciAdmin();
                         }
                     }

@@ -1956,6 +1956,7 @@ namespace Mibelix.Banco.Exe
             {
                 if (clsSend.SendInit())
                 {
+                    Mibelix.Banco.Send.MibelixHbciAdmin.Modus = Mibelix.Banco.Send.MibelixHbciAdmin.AdminModus.BausparDetails;
                     if (clsSend.Send.HbciAdmin("DKBKU", BankID,User.Db, User.Konten,Global.Comm, Global.MainWin))
                     {
                         BralaLia.MsgBox("Auftrag erfolgreich durchgeführt");

@@ -117,13 +117,13 @@ namespace Mibelix.Banco.Exe
                 }
             switch (Kennung)
                 {
-                // HKPSA and HKPSP set only a question and leave Modus at Unknown, so they always
-                // end in the "cannot be sent" message below.
                 case "HKPSA":
                     sFrage = "Ihre PIN online entsperren?";
+                    Modus = MibelixHbciAdmin.AdminModus.PinSperreAufheben;
                     break;
                 case "HKPSP":
                     sFrage = "Ihre PIN online sperren?";
+                    Modus = MibelixHbciAdmin.AdminModus.PinSperren;
                     break;
                 case "HKSSP":
                     sFrage = "Ihre Schlüssel online sperren?";

@@ -179,6 +179,7 @@ namespace Mibelix.Banco.Exe.Pages {
                 GridDaten obj = new GridDaten();
                 obj.BankID = rs.GetLong("ID");
                 obj.Modus = (Procs.HbSecModus)rs.GetLong("SicherheitsModus");
+                obj.Medium = (Procs.HbMedium)rs.GetLong("Sicherheitsmedium");
 
                 // An EBICS access with no stored bank key is not yet activated. NeedSync makes the
                 // context menu offer only the first synchronisation instead of the regular EBICS
@@ -310,6 +311,8 @@ namespace Mibelix.Banco.Exe.Pages {
                     menu.AddMenu("Synchronisierung", "sync");
                     menu.AddSeparator();
                     menu.AddMenu("Online-Zugang aktualisieren", "param");
+                    menu.AddSeparator();
+                    menu.AddMenu("PIN ändern", "pinchange");
                     menu.AddSeparator();
 
                     // Switching to a new chip card is offered only for chip-card media.
