@@ -137,6 +137,78 @@ namespace Mibelix.Banco.Crypt
 			}
 		}
 
+		/// <summary>
+		/// Signatur RSASSA-PSS (PKCS#1 v2.1) über SHA-256 der Daten: MGF1 mit SHA-256, 32 Byte
+		/// Salt. Die RSA-Klasse des .NET Framework kennt PSS nicht, daher die Kodierung hier und die
+		/// RSA-Operation mit dem privaten Exponenten wie in SitzungsSchluessel.
+		/// </summary>
+		internal static byte[] SignierePss(byte[] daten, string privateKeyXml)
+		{
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+			using (SHA256 sha = SHA256.Create())
+			{
+				rsa.PersistKeyInCsp = false;
+				rsa.FromXmlString(privateKeyXml);
+				RSAParameters p = rsa.ExportParameters(true);
+				int emBits = new tKey { PublicKey = p.Modulus }.Laenge - 1;
+				int emLen = (emBits + 7) / 8;
+				byte[] salt = new byte[32];
+				using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+					rng.GetBytes(salt);
+				byte[] m = new byte[8 + 32 + 32];
+				Array.Copy(sha.ComputeHash(daten), 0, m, 8, 32);
+				Array.Copy(salt, 0, m, 40, 32);
+				byte[] h = sha.ComputeHash(m);
+				byte[] em = new byte[emLen];
+				int dbLen = emLen - 33;
+				em[dbLen - 33] = 1;
+				Array.Copy(salt, 0, em, dbLen - 32, 32);
+				byte[] maske = Mgf1(h, dbLen, sha);
+				for (int i = 0; i < dbLen; i++) em[i] ^= maske[i];
+				em[0] &= (byte)(0xFF >> (8 * emLen - emBits));
+				Array.Copy(h, 0, em, dbLen, 32);
+				em[emLen - 1] = 0xBC;
+				byte[] le = BigInteger.ModPow(Zahl(em), Zahl(p.D), Zahl(p.Modulus)).ToByteArray();
+				byte[] s = new byte[p.Modulus.Length];
+				for (int i = 0; i < s.Length && i < le.Length; i++) s[s.Length - 1 - i] = le[i];
+				return s;
+			}
+		}
+
+		/// <summary>Maskenfunktion MGF1: Hash(seed || Zähler) aneinandergereiht.</summary>
+		internal static byte[] Mgf1(byte[] seed, int laenge, HashAlgorithm hash)
+		{
+			byte[] maske = new byte[laenge];
+			byte[] eingabe = new byte[seed.Length + 4];
+			Array.Copy(seed, eingabe, seed.Length);
+			for (int zaehler = 0, pos = 0; pos < laenge; zaehler++)
+			{
+				eingabe[seed.Length] = (byte)(zaehler >> 24);
+				eingabe[seed.Length + 1] = (byte)(zaehler >> 16);
+				eingabe[seed.Length + 2] = (byte)(zaehler >> 8);
+				eingabe[seed.Length + 3] = (byte)zaehler;
+				byte[] block = hash.ComputeHash(eingabe);
+				for (int i = 0; i < block.Length && pos < laenge; i++) maske[pos++] = block[i];
+			}
+			return maske;
+		}
+
+		/// <summary>
+		/// Gegenstück zu Symmetrisch: CBC mit IV = 0, aufgefüllt mit Nullen, letztes Byte = Anzahl
+		/// der Füllbytes; 16-Byte-Schlüssel 2-Key-Triple-DES, 32 Byte AES-256.
+		/// </summary>
+		internal static byte[] Verschluessele(byte[] key, byte[] daten)
+		{
+			SymmetricAlgorithm alg = key.Length == 32 ? (SymmetricAlgorithm)Aes.Create() : TripleDES.Create();
+			using (alg)
+			{
+				alg.Mode = CipherMode.CBC;
+				alg.Padding = PaddingMode.ANSIX923;
+				using (ICryptoTransform t = alg.CreateEncryptor(key, new byte[alg.BlockSize / 8]))
+					return t.TransformFinalBlock(daten, 0, daten.Length);
+			}
+		}
+
 		/// <summary>Big-endian ohne Vorzeichen -> BigInteger.</summary>
 		private static BigInteger Zahl(byte[] be)
 		{

@@ -376,7 +376,16 @@ namespace Mibelix.Banco.Hbci
             SendData.NachrichtenNr++;
             if (nachricht.SendData == null)
                 nachricht.SendData = SendData;
+            // Schlüsseldatei: signiert und verschlüsselt wird mit dem Medium des Dialogs, das auch die Antwort entschlüsselt
+            MibelixNachrichtDatei datei = nachricht as MibelixNachrichtDatei;
+            if (datei != null && datei.SecMed == null && Zugang != null && !Zugang.IsPinTan && Zugang.Medium == Mibelix.Banco.Procs.HbMedium.DISK)
+            {
+                if (SecMed == null) SecMed = MibelixDialogBankKeys.SecMedZumZugang(Zugang);
+                datei.SecMed = SecMed;
+            }
             byte[] daten = nachricht.GetBytes();
+            if (datei != null && datei.SecMed != null && Zugang.Benutzerkennung != "")
+                HbciConfigFile.SetSignaturID(Zugang.BLZ, Zugang.Benutzerkennung, Zugang.SignaturID);
             Log.AddSend("Nachricht " + SendData.NachrichtenNr.ToString() + " (" + auftr.Text + ")", nachricht.NachrichtText);
             byte[] antwort = Uebertrage(daten);
             if (antwort == null)

@@ -154,6 +154,20 @@ namespace Mibelix.Banco.Hbci
         {
             return DateTime.Now.ToString("yyyyMMdd") + ":" + DateTime.Now.ToString("HHmmss");
         }
+
+        /// <summary>
+        /// Anonymer Dialog (Kunden-ID 9999999999): ohne Signatur und Verschlüsselung.
+        /// </summary>
+        protected bool IstAnonym
+        {
+            get
+            {
+                foreach (MibelixSegment seg in Segmente)
+                    if (seg.Kennung == "HKIDN" && seg.GetValue(Elements.Kundenid) == "9999999999")
+                        return true;
+                return false;
+            }
+        }
     }
     #endregion
 
@@ -181,20 +195,6 @@ namespace Mibelix.Banco.Hbci
             {
                 string verf = Zugang == null ? "" : Zugang.TANVerfahren;
                 return string.IsNullOrEmpty(verf) ? "999" : verf;
-            }
-        }
-
-        /// <summary>
-        /// Anonymer Dialog (Kunden-ID 9999999999): ohne Signatur und Verschlüsselung.
-        /// </summary>
-        private bool IstAnonym
-        {
-            get
-            {
-                foreach (MibelixSegment seg in Segmente)
-                    if (seg.Kennung == "HKIDN" && seg.GetValue(Elements.Kundenid) == "9999999999")
-                        return true;
-                return false;
             }
         }
 
@@ -237,12 +237,22 @@ namespace Mibelix.Banco.Hbci
     #region MibelixNachrichtDatei
     /// <summary>
     /// Nachricht für Sicherheitsdatei und Chipkarte (HBCI-RDH/DDV). Ohne Zugang (anonymer Dialog,
-    /// Abruf der Bankschlüssel) gehen die Segmente unsigniert zwischen Kopf und Abschluss.
-    /// Signatur und Verschlüsselung mit dem Sicherheitsmedium sind hier nicht enthalten: die
-    /// Segmente werden ebenso unsigniert gesendet.
+    /// Abruf der Bankschlüssel) gehen die Segmente unsigniert zwischen Kopf und Abschluss. Mit
+    /// der Sicherheitsdatei (SecMed) werden sie mit dem Signierschlüssel des Benutzers signiert
+    /// (HNSHK/HNSHA: SHA-256, RSASSA-PSS) und, wenn der Chiffrierschlüssel der Bank vorliegt,
+    /// verschlüsselt (HNVSK/HNVSD: Sitzungsschlüssel 2-Key-Triple-DES, bei RAH AES-256, CBC mit
+    /// IV = 0, mit dem öffentlichen Schlüssel der Bank nach PKCS#1 verschlüsselt). Chipkarten
+    /// haben kein SecMed: ihre Segmente gehen unsigniert.
     /// </summary>
     public class MibelixNachrichtDatei : MibelixNachricht
     {
+        private static readonly Random Zufall = new Random();
+
+        /// <summary>
+        /// Sicherheitsdatei mit den Schlüsseln; der Dialog setzt sie vor dem Senden.
+        /// </summary>
+        public Crypt.MibelixSecMed SecMed { get; set; }
+
         public MibelixNachrichtDatei(MibelixZugang zugang, MibelixSendData sendData, MibelixBPD bpd)
             : base(zugang, sendData, bpd)
         {
@@ -255,11 +265,51 @@ namespace Mibelix.Banco.Hbci
 
         protected override string Inhalt(out int nrAbschluss)
         {
-            nrAbschluss = Nummeriere(2);
-            StringBuilder sb = new StringBuilder();
+            if (Zugang == null || SecMed == null || IstAnonym || !SecMed.Disk.SicherGeladen())
+            {
+                nrAbschluss = Nummeriere(2);
+                StringBuilder sb = new StringBuilder();
+                foreach (MibelixSegment seg in Segmente)
+                    sb.Append(seg.ToString());
+                return sb.ToString();
+            }
+            Crypt.tKey sign = SecMed.secMedium.UserSign;
+            Crypt.tKey bank = SecMed.secMedium.BankCrypt;
+            string profil = Zugang.Verfahren.Replace('-', ':');
+            string blz = Esc(Zugang.BLZ);
+            string benutzer = Esc(string.IsNullOrEmpty(Zugang.Benutzerkennung) ? Zugang.KundenID : Zugang.Benutzerkennung);
+            string ksid = Esc(string.IsNullOrEmpty(Zugang.KundenSystemID) ? "0" : Zugang.KundenSystemID);
+            string kontrollRef = Zufall.Next(1000000, 9999999).ToString();
+
+            int nrNach = Nummeriere(3);
+            StringBuilder signiert = new StringBuilder();
+            signiert.Append("HNSHK:2:4+" + profil + "+1+" + kontrollRef + "+1+1+1::" + ksid + "+" + Zugang.SignaturID.ToString() + "+1:" + Jetzt()
+                + "+1:3:1+6:10:19+280:" + blz + ":" + benutzer + ":S:" + sign.Nummer.ToString() + ":" + sign.Version.ToString() + "'");
             foreach (MibelixSegment seg in Segmente)
-                sb.Append(seg.ToString());
-            return sb.ToString();
+                signiert.Append(seg.ToString());
+            byte[] signatur = Crypt.MibelixCrypt.SignierePss(HbciEncoding.GetBytes(signiert.ToString()), sign.PrivateKey);
+            signiert.Append("HNSHA:" + nrNach.ToString() + ":2+" + kontrollRef + "++@" + signatur.Length.ToString() + "@" + HbciEncoding.GetString(signatur) + "'");
+            Zugang.SignaturID++;
+            nrAbschluss = nrNach + 1;
+            if (bank.PublicKey == null)
+                return signiert.ToString();
+
+            bool aes = profil.StartsWith("RAH");
+            byte[] sitzung = new byte[aes ? 32 : 16];
+            using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                rng.GetBytes(sitzung);
+            byte[] daten = Crypt.MibelixCrypt.Verschluessele(sitzung, HbciEncoding.GetBytes(signiert.ToString()));
+            byte[] schluessel;
+            using (System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider())
+            {
+                rsa.PersistKeyInCsp = false;
+                rsa.ImportParameters(new System.Security.Cryptography.RSAParameters { Modulus = bank.PublicKey, Exponent = bank.Exponent ?? new byte[] { 1, 0, 1 } });
+                schluessel = rsa.Encrypt(sitzung, false);
+            }
+            string vsk = "HNVSK:998:3+" + profil + "+4+1+1::" + ksid + "+1:" + Jetzt() + "+2:2:" + (aes ? "14" : "13") + ":@" + schluessel.Length.ToString() + "@"
+                + HbciEncoding.GetString(schluessel) + ":6:1+280:" + blz + ":" + benutzer + ":V:" + bank.Nummer.ToString() + ":" + bank.Version.ToString() + "+0'";
+            string vsd = "HNVSD:999:1+@" + daten.Length.ToString() + "@" + HbciEncoding.GetString(daten) + "'";
+            return vsk + vsd;
         }
     }
     #endregion

@@ -83,5 +83,16 @@ namespace Mibelix.Tests
             Assert.Equal("Altes", wurzel.Childs[0].Name);
             Assert.Equal(4, wurzel.IdByName("Altes", 0));
         }
+
+        [Fact]
+        public void IsOnlineKonto_FuerDieAngelegtenKontotypen()
+        {
+            // online: Giro (1), Depot (4), Konto mit Depot (5, Erststart clsParams), PayPal, Bauspar
+            foreach (int typ in new[] { 1, 4, 5, 0x40, 0x80 })
+                Assert.True(new KontoDaten { KontoTyp = (mibelixKontoTyp)typ }.IsOnlineKonto, typ.ToString());
+            // offline: Offline-Konto, Offline-Depot, Rechnungs-Konto
+            foreach (int typ in new[] { 2, 8, 0x20 })
+                Assert.False(new KontoDaten { KontoTyp = (mibelixKontoTyp)typ }.IsOnlineKonto, typ.ToString());
+        }
     }
 }
