@@ -453,8 +453,7 @@ namespace Mibelix.Banco.Exe
                         break;
 
                     case frmKontoNeu.eResult.KontoOnline:
-                        // PinTanOnline accounts fetch parameters. Other modes pass "Sync0", which
-                        // HbciAdmin does not handle, so they get its "cannot be sent" message.
+                        // PinTanOnline accounts fetch parameters, other modes synchronise the access.
                         if (User.Konten.ItemByID(User.AktivKontoId).SecModus == HbSecModus.PinTanOnline)
                             clsHbciAdmin.HbciAdmin("Param", User.Konten.ItemByID(User.AktivKontoId).BankID);
                         else

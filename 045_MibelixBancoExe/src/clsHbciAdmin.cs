@@ -142,6 +142,7 @@ namespace Mibelix.Banco.Exe
                     Modus = MibelixHbciAdmin.AdminModus.SendBankParams;
                     break;
                 case "Sync":
+                case "Sync0":
                     sFrage = "Ihren Zugang synchronisieren?";
                     Modus = MibelixHbciAdmin.AdminModus.Sync;
                     break;
@@ -150,7 +151,7 @@ namespace Mibelix.Banco.Exe
                     Modus = MibelixHbciAdmin.AdminModus.AnonParams;
                     break;
                 }
-            // Any Kennung without a case, such as "Sync0", also lands here and returns false.
+            // Any Kennung without a case also lands here and returns false.
             if (Modus == MibelixHbciAdmin.AdminModus.Unknown)
                 {
                 MessageBox.Show("Dieser Auftrag " + Kennung + " kann nicht versendet werden.", "HbciAdmin");
