@@ -384,7 +384,7 @@ namespace Mibelix.Banco.Hbci
                 datei.SecMed = SecMed;
             }
             byte[] daten = nachricht.GetBytes();
-            if (datei != null && datei.SecMed != null && Zugang.Benutzerkennung != "")
+            if (datei != null && datei.SecMed != null && Zugang != null && !string.IsNullOrEmpty(Zugang.Benutzerkennung))
                 HbciConfigFile.SetSignaturID(Zugang.BLZ, Zugang.Benutzerkennung, Zugang.SignaturID);
             Log.AddSend("Nachricht " + SendData.NachrichtenNr.ToString() + " (" + auftr.Text + ")", nachricht.NachrichtText);
             byte[] antwort = Uebertrage(daten);

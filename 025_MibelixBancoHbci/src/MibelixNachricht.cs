@@ -280,10 +280,12 @@ namespace Mibelix.Banco.Hbci
             string benutzer = Esc(string.IsNullOrEmpty(Zugang.Benutzerkennung) ? Zugang.KundenID : Zugang.Benutzerkennung);
             string ksid = Esc(string.IsNullOrEmpty(Zugang.KundenSystemID) ? "0" : Zugang.KundenSystemID);
             string kontrollRef = Zufall.Next(1000000, 9999999).ToString();
+            bool aes = profil.StartsWith("RAH");
 
             int nrNach = Nummeriere(3);
             StringBuilder signiert = new StringBuilder();
-            signiert.Append("HNSHK:2:4+" + profil + "+1+" + kontrollRef + "+1+1+1::" + ksid + "+" + Zugang.SignaturID.ToString() + "+1:" + Jetzt()
+            // Sicherheitsfunktion 1 (Non-Repudiation of Origin) bei RDH, 2 (Authentisierung) bei RAH
+            signiert.Append("HNSHK:2:4+" + profil + (aes ? "+2+" : "+1+") + kontrollRef + "+1+1+1::" + ksid + "+" + Zugang.SignaturID.ToString() + "+1:" + Jetzt()
                 + "+1:3:1+6:10:19+280:" + blz + ":" + benutzer + ":S:" + sign.Nummer.ToString() + ":" + sign.Version.ToString() + "'");
             foreach (MibelixSegment seg in Segmente)
                 signiert.Append(seg.ToString());
@@ -294,7 +296,6 @@ namespace Mibelix.Banco.Hbci
             if (bank.PublicKey == null)
                 return signiert.ToString();
 
-            bool aes = profil.StartsWith("RAH");
             byte[] sitzung = new byte[aes ? 32 : 16];
             using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                 rng.GetBytes(sitzung);
