@@ -376,9 +376,11 @@ namespace Mibelix.Banco.Hbci
             SendData.NachrichtenNr++;
             if (nachricht.SendData == null)
                 nachricht.SendData = SendData;
-            // Schlüsseldatei: signiert und verschlüsselt wird mit dem Medium des Dialogs, das auch die Antwort entschlüsselt
+            // Schlüsseldatei: signiert und verschlüsselt wird mit dem Medium des Dialogs, das auch die Antwort
+            // entschlüsselt; die anonymen Dialoge (Bankparameter, Bankschlüssel) bleiben unsigniert
             MibelixNachrichtDatei datei = nachricht as MibelixNachrichtDatei;
-            if (datei != null && datei.SecMed == null && Zugang != null && !Zugang.IsPinTan && Zugang.Medium == Mibelix.Banco.Procs.HbMedium.DISK)
+            if (datei != null && datei.SecMed == null && Zugang != null && !Zugang.IsPinTan && Zugang.Medium == Mibelix.Banco.Procs.HbMedium.DISK
+                && DialogTyp != MibelixDialogTyp.Anonym && DialogTyp != MibelixDialogTyp.BankKeys && DialogTyp != MibelixDialogTyp.BankKeysLength)
             {
                 if (SecMed == null) SecMed = MibelixDialogBankKeys.SecMedZumZugang(Zugang);
                 datei.SecMed = SecMed;
