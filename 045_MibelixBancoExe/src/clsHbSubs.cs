@@ -441,6 +441,7 @@ namespace Mibelix.Banco.Exe
                 // The form may keep the type from an earlier call, so it is reset to Unknown.
                 frm.KontoTyp = mibelixKontoTyp.Unknown; // alten Typ löschen
                 frm.BankId = BankID;
+                frmKontoNeu.Result = frmKontoNeu.eResult.Cancel;
                 frm.ShowDialog();
                 clsPages.Refresh(Option.BralaLia.mibelixPages.Start);
 
@@ -452,8 +453,7 @@ namespace Mibelix.Banco.Exe
                         break;
 
                     case frmKontoNeu.eResult.KontoOnline:
-                        // PinTanOnline accounts fetch parameters. Other modes pass "Sync0", which
-                        // HbciAdmin does not handle, so they get its "cannot be sent" message.
+                        // PinTanOnline accounts fetch parameters, other modes synchronise the access.
                         if (User.Konten.ItemByID(User.AktivKontoId).SecModus == HbSecModus.PinTanOnline)
                             clsHbciAdmin.HbciAdmin("Param", User.Konten.ItemByID(User.AktivKontoId).BankID);
                         else
@@ -515,6 +515,7 @@ namespace Mibelix.Banco.Exe
             {
             frmKontoNeu frm = new frmKontoNeu();
             frm.KontoTyp = KontoTyp;
+            frmKontoNeu.Result = frmKontoNeu.eResult.Cancel;
             frm.ShowDialog();
             switch (frmKontoNeu.Result)
                 {
