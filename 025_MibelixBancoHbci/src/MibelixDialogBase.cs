@@ -403,7 +403,7 @@ namespace Mibelix.Banco.Hbci
             catch (Exception e)
             {
                 Log.Error("Uebertrage", e.Message);
-                Error.AddError("Verbindungsfehler: " + e.Message, 9999);
+                Error.AddError("Verbindungsfehler: " + e.Message, 19999);
                 if (SocketFehler != null)
                     SocketFehler("Uebertrage", e.Message);
                 return null;

@@ -224,8 +224,9 @@ namespace Mibelix.Banco.Option {
                     return curSet.ImOFXFile;
                 case mibelixSettings.InstallDatum:
                     return curSet.InstallDatum;
+                // Datenordner des Web-Scrapings; leer heißt Benutzerordner (wie PdfPath).
                 case mibelixSettings.ssc_BearbeiterTaMa:
-                    return curSet.SscBearbeiter;
+                    return string.IsNullOrWhiteSpace(curSet.SscBearbeiter) ? mPath.CurUser : curSet.SscBearbeiter;
                 // Wie PdfPath: leer heißt Benutzerordner, Ergebnis immer als voller Pfad.
                 case mibelixSettings.GutLas_Path:
                     string sammel = curSet.SammellaufPfad;

@@ -1,3 +1,5 @@
+using Mibelix.Banco.Option;
+
 namespace Mibelix.Banco.Send
 {
     // Werte der Datenbankspalten, die das Senden schreibt und liest. Die Zahlen folgen den
@@ -26,10 +28,10 @@ namespace Mibelix.Banco.Send
     /// </summary>
     internal enum StatusArt
     {
-        Entwurf = 0,
-        Fehlerfrei = 1,
-        OKmitFehler = 2,
-        Fehler = 3
+        Entwurf = BanCoKonstanten.AUFT_STATUS_OK,
+        Fehlerfrei = BanCoKonstanten.AUFT_STATUS_SUCCESS,
+        OKmitFehler = BanCoKonstanten.AUFT_STATUS_WARN,
+        Fehler = BanCoKonstanten.AUFT_STATUS_ERROR
     }
 
     /// <summary>Bits der Spalte Flags der Tabelle Aufträge (Bit 1 wertet der Sendebericht aus).</summary>
