@@ -345,7 +345,25 @@ namespace Mibelix.Banco.Hbci
                 nachricht = null;
                 if (mAbbruch || mBeendet || SendData.DialogEnde)
                     return;
-                if (auftr.HasTanToSend && auftr.TanSegment != null && !string.IsNullOrEmpty(auftr.TAN))
+                int vpp = auftr.AuftragsNachricht == null ? -1 : auftr.AuftragsNachricht.Segmente.FindIndex(s => s.Kennung == "HKVPP");
+                if (vpp >= 0 && auftr.VopStatus == MibelixHbciAuftrag.eVopStatus.Polling)
+                {
+                    // Ergebnis der Empfängerüberprüfung noch offen: mit der Polling-ID erneut fragen
+                    auftr.VopStatus = MibelixHbciAuftrag.eVopStatus.Keine;
+                    auftr.AuftragsNachricht.Segmente[vpp].SetBinaryValue(Elements.PollingId, auftr.VopPollingID);
+                    nachricht = auftr.AuftragsNachricht;
+                    nachricht.TAN = "";
+                }
+                else if (vpp >= 0 && auftr.VopStatus == MibelixHbciAuftrag.eVopStatus.Confirmed)
+                {
+                    // Vom Benutzer bestätigt: der Auftrag geht mit HKVPA und der VOP-ID statt HKVPP erneut
+                    MibelixSegment vpa = new MibelixSegment("HKVPA", Bpd);
+                    vpa.SetBinaryValue(Elements.VOPId, auftr.PaymentStatus == null ? "" : auftr.PaymentStatus.VOPID);
+                    auftr.AuftragsNachricht.Segmente[vpp] = vpa;
+                    nachricht = auftr.AuftragsNachricht;
+                    nachricht.TAN = "";
+                }
+                else if (auftr.HasTanToSend && auftr.TanSegment != null && !string.IsNullOrEmpty(auftr.TAN))
                 {
                     // HKTAN Prozess 2 mit der eingegebenen TAN
                     nachricht = NeueNachricht();

@@ -165,6 +165,13 @@ namespace Mibelix.Banco.Hbci
 					nachricht = new MibelixNachrichtPinTan(zugang, sendData, bpd);
 				else
 					nachricht = new MibelixNachrichtDatei(zugang, sendData, bpd);
+				// Empfängerüberprüfung (VOP): vor jedem Auftrag, den die BPD als VOP-pflichtig nennen, HKVPP
+				if (bpd.IsVopActive && Array.IndexOf(bpd.VopAuftraege.Split(','), AuftragsSegment.Kennung) >= 0)
+				{
+					MibelixSegment vpp = new MibelixSegment("HKVPP", bpd);
+					vpp.SetValue(Elements.Container, bpd.GetValue("HIVPPS", Elements.Parameter, SubElements.Container));
+					nachricht.Segmente.Add(vpp);
+				}
 				nachricht.Segmente.Add(AuftragsSegment);
 
 				// Verlangt die Bank eine TAN, ist es eine Transaktion; bei PIN/TAN kommt HKTAN dazu.

@@ -91,9 +91,12 @@ namespace Mibelix.Banco.Parser
             try
             {
                 if (string.IsNullOrEmpty(sCAMT)) return false;
-                XDocument xDoc = XDocument.Parse(clsGlobal.DecodeText(sCAMT));
-                foreach (XElement stmt in xDoc.Descendants().Where(e => e.Name.LocalName == "Stmt" || e.Name.LocalName == "Rpt" || e.Name.LocalName == "Ntfctn"))
-                    ParseAuszug(stmt);
+                foreach (string sDoc in Dokumente(sCAMT))
+                {
+                    XDocument xDoc = XDocument.Parse(clsGlobal.DecodeText(sDoc));
+                    foreach (XElement stmt in xDoc.Descendants().Where(e => e.Name.LocalName == "Stmt" || e.Name.LocalName == "Rpt" || e.Name.LocalName == "Ntfctn"))
+                        ParseAuszug(stmt);
+                }
                 Logger.WriteLog("MibelixCAMT: " + m_Umsaetze.Count.ToString() + " Umsätze");
                 return true;
             }
@@ -102,6 +105,25 @@ namespace Mibelix.Banco.Parser
                 Logger.WriteLog("MibelixCAMT Parse: " + ex.ToString());
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Eine Bankantwort kann mehrere camt-Dokumente hintereinander enthalten (je Dokument der
+        /// Antwortsegmente eins): jedes beginnt mit seiner XML-Deklaration bzw. mit Document.
+        /// </summary>
+        private static List<string> Dokumente(string sCAMT)
+        {
+            List<string> liste = new List<string>();
+            string marke = sCAMT.Contains("<?xml") ? "<?xml" : "<Document";
+            int start = sCAMT.IndexOf(marke, StringComparison.Ordinal);
+            while (start >= 0)
+            {
+                int naechstes = sCAMT.IndexOf(marke, start + marke.Length, StringComparison.Ordinal);
+                liste.Add(sCAMT.Substring(start, (naechstes < 0 ? sCAMT.Length : naechstes) - start));
+                start = naechstes;
+            }
+            if (liste.Count == 0) liste.Add(sCAMT);
+            return liste;
         }
 
         private void ParseAuszug(XElement stmt)

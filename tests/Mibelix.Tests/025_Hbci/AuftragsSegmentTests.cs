@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Mibelix.Banco.Hbci;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    // Auftrags- und Antwortsegmente über die Syntax aus 033 (HKCCS, HKVPP, HKWPD/HIWPD) und ein
+    // BPD-Parameter aus gespeicherten BPD.
+    public class AuftragsSegmentTests : IDisposable
+    {
+        private readonly string mDir = Path.Combine(Path.GetTempPath(), "segtest_" + Guid.NewGuid().ToString("N"));
+        private const string URN = "urn?:iso?:std?:iso?:20022?:tech?:xsd?:";
+
+        public AuftragsSegmentTests() { Directory.CreateDirectory(mDir); }
+        public void Dispose() { Directory.Delete(mDir, true); }
+
+        private MibelixBPD LadeBpd(string segmente)
+        {
+            File.WriteAllText(Path.Combine(mDir, "BPD_10020030_300.bpd"), "HIBPA:5:3:3+78+280:10020030+Testbank+0+1+300+0'" + segmente, Encoding.GetEncoding("iso-8859-1"));
+            MibelixBPD bpd = new MibelixBPD();
+            Assert.True(bpd.Load("10020030", 300, mDir));
+            return bpd;
+        }
+
+        [Fact]
+        public void Hkccs_KontoUndPainXml_MitHkvppVorDemAuftrag()
+        {
+            MibelixBPD bpd = LadeBpd("HIPINS:8:1:3+1+1+0+5:20:6:Benutzer ID:Kunden ID:HKCCS:N'"
+                + "HIVPPS:9:1:3+1+1+0+1000:J:V:N:N:" + URN + "pain.002.001.10:HKCCS'");
+            string xml = "<?xml version=\"1.0\"?><Document>a+b:c'd</Document>";
+            MibelixSegment ccs = new MibelixSegment("HKCCS", bpd);
+            ccs.SetValue(Elements.Kontoverbindung, SubElements.IBAN, "DE02120300000000202051");
+            ccs.SetValue(Elements.Kontoverbindung, SubElements.BIC, "BYLADEM1001");
+            ccs.SetValue(Elements.SCXML, "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09");
+            ccs.SetBinaryValue(Elements.SCCCM, xml);
+            string text = ccs.ToString();
+            Assert.Equal("HKCCS:0:1+DE02120300000000202051:BYLADEM1001+" + URN + "pain.001.001.09+@" + xml.Length + "@" + xml + "'", text);
+
+            MibelixSegment gelesen = new MibelixSegment(text, true);
+            Assert.Equal("BYLADEM1001", gelesen.GetValue(Elements.Kontoverbindung, SubElements.BIC));
+            Assert.Equal(xml, gelesen.GetBinaryString(Elements.SCCCM));
+
+            // Die BPD nennen HKCCS als VOP-pflichtig: HKVPP mit dem Payment-Status-Report-Format davor
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCS", AuftragsSegment = ccs };
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", Benutzerkennung = "kunde1", KundenID = "kunde1", PIN = "geheim", TANVerfahren = "942" };
+            Assert.True(auftr.GeneriereAuftragsSegment(bpd, new MibelixSendData(), zugang, null));
+            Assert.Equal(new[] { "HKVPP", "HKCCS" }, auftr.AuftragsNachricht.Segmente.Select(s => s.Kennung));
+            Assert.Equal("HKVPP:0:1+" + URN + "pain.002.001.10'", auftr.AuftragsNachricht.Segmente[0].ToString());
+        }
+
+        [Fact]
+        public void Hkwpd_DepotUndHiwpdMitMt535()
+        {
+            MibelixSegment wpd = new MibelixSegment("HKWPD", 6);
+            wpd.SetValue(Elements.Depot, SubElements.DepotNr, "7654321");
+            wpd.SetValue(Elements.Depot, SubElements.BLZ, "10020030");
+            wpd.SetValue(Elements.Depot, SubElements.LaenderKennz, "280");
+            Assert.Equal("HKWPD:0:6+7654321::280:10020030'", wpd.ToString());
+
+            // Antwort: die Depotaufstellung (MT535) kommt binär und wird unter MT535 gelesen
+            string mt535 = ":16R:GENL:\r\n:20C::SEME//1'+";
+            MibelixSegment hiwpd = new MibelixSegment("HIWPD:4:6:3+@" + mt535.Length + "@" + mt535 + "'", true);
+            Assert.Equal(mt535, hiwpd.GetBinaryString(Elements.MT535));
+        }
+
+        [Fact]
+        public void Bpd_QuittungBenoetigtAusHiekas()
+        {
+            MibelixBPD bpd = LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'");
+            Assert.Equal("J", bpd.GetValue("HIEKAS", Elements.AbruftKontoinformationenParameter, SubElements.QuittungBenötigt));
+            Assert.Equal("1", bpd.GetValue("HKEKA", Elements.Parameter, SubElements.FormatKontoauszug));
+        }
+    }
+}
