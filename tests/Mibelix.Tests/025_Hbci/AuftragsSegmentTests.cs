@@ -73,5 +73,22 @@ namespace Mibelix.Tests
             Assert.Equal("J", bpd.GetValue("HIEKAS", Elements.AbruftKontoinformationenParameter, SubElements.QuittungBenötigt));
             Assert.Equal("1", bpd.GetValue("HKEKA", Elements.Parameter, SubElements.FormatKontoauszug));
         }
+
+        private class TestDialog : MibelixDialogBase
+        {
+            public TestDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang, false) { }
+            public override void ResponseReceived(byte[] data, string msg, MibelixHbciAuftrag auftr) { }
+            public byte[] Sende(byte[] daten) { return Uebertrage(daten); }
+        }
+
+        [Fact]
+        public void Verbindungsfehler_Code19999()
+        {
+            // Kein Server auf diesem Rechner unter Port 9: 034 bietet bei 19999 Wiederholung bzw. BPD-URL an
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", TANVerfahren = "942", URL = "http://127.0.0.1:9/" };
+            TestDialog dlg = new TestDialog(zugang);
+            Assert.Null(dlg.Sende(new byte[] { 1 }));
+            Assert.Equal(19999, dlg.Error.MaxErrorCode);
+        }
     }
 }
