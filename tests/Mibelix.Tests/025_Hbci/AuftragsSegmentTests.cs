@@ -81,6 +81,50 @@ namespace Mibelix.Tests
             public byte[] Sende(byte[] daten) { return Uebertrage(daten); }
         }
 
+        // Bank für die VOP-Folge: 1. Antwort Polling-ID, 2. Ergebnis (vom Benutzer bestätigt), 3. ausgeführt
+        private class VopDialog : MibelixDialogBase
+        {
+            public readonly System.Collections.Generic.List<string> Gesendet = new System.Collections.Generic.List<string>();
+            public VopDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang, false) { }
+            protected override byte[] Uebertrage(byte[] daten)
+            {
+                Gesendet.Add(Encoding.GetEncoding("iso-8859-1").GetString(daten));
+                return new byte[] { 1 };
+            }
+            public override void ResponseReceived(byte[] data, string msg, MibelixHbciAuftrag auftr)
+            {
+                if (Gesendet.Count == 1) { auftr.VopPollingID = "P1"; auftr.VopStatus = MibelixHbciAuftrag.eVopStatus.Polling; }
+                else if (Gesendet.Count == 2) { auftr.PaymentStatus = Ergebnis("V1"); auftr.VopStatus = MibelixHbciAuftrag.eVopStatus.Confirmed; }
+                else auftr.Status = MibelixHbciStatus.Success;
+            }
+            public void Senden() { StartSend(); }
+
+            // Der Konstruktor ruft Logger.CheckIfLog (BralaLia, unter Mono nicht ladbar)
+            private static Mibelix.Banco.Parser.MibelixPaymentStatus Ergebnis(string vopId)
+            {
+                var ps = (Mibelix.Banco.Parser.MibelixPaymentStatus)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Mibelix.Banco.Parser.MibelixPaymentStatus));
+                ps.VOPID = vopId;
+                return ps;
+            }
+        }
+
+        [Fact]
+        public void Vop_PollingUndBestaetigungSendenHkvpa()
+        {
+            MibelixBPD bpd = LadeBpd("HIVPPS:9:1:3+1+1+0+1000:J:V:N:N:" + URN + "pain.002.001.10:HKCCS'");
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", Benutzerkennung = "kunde1", KundenID = "kunde1", PIN = "geheim", TANVerfahren = "942", KundenSystemID = "SYS1" };
+            VopDialog dlg = new VopDialog(zugang);
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCS", AuftragsSegment = new MibelixSegment("HKCCS", 1) };
+            Assert.True(auftr.GeneriereAuftragsSegment(bpd, dlg.SendData, zugang, null));
+            dlg.Auftraege.Add(auftr);
+            dlg.Senden();
+
+            Assert.Equal(3, dlg.Gesendet.Count);
+            Assert.Contains("'HKVPP:3:1+" + URN + "pain.002.001.10'HKCCS:4:1'", dlg.Gesendet[0]);
+            Assert.Contains("'HKVPP:3:1+" + URN + "pain.002.001.10+@2@P1'HKCCS:4:1'", dlg.Gesendet[1]);
+            Assert.Contains("'HKVPA:3:1+@2@V1'HKCCS:4:1'", dlg.Gesendet[2]);
+        }
+
         [Fact]
         public void Verbindungsfehler_Code19999()
         {
