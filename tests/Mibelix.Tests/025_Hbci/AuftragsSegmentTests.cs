@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Mibelix.Banco.Hbci;
+using Xunit;
+
+namespace Mibelix.Tests
+{
+    // Auftrags- und Antwortsegmente über die Syntax aus 033 (HKCCS, HKVPP, HKWPD/HIWPD) und ein
+    // BPD-Parameter aus gespeicherten BPD.
+    public class AuftragsSegmentTests : IDisposable
+    {
+        private readonly string mDir = Path.Combine(Path.GetTempPath(), "segtest_" + Guid.NewGuid().ToString("N"));
+        private const string URN = "urn?:iso?:std?:iso?:20022?:tech?:xsd?:";
+
+        public AuftragsSegmentTests() { Directory.CreateDirectory(mDir); }
+        public void Dispose() { Directory.Delete(mDir, true); }
+
+        private MibelixBPD LadeBpd(string segmente)
+        {
+            File.WriteAllText(Path.Combine(mDir, "BPD_10020030_300.bpd"), "HIBPA:5:3:3+78+280:10020030+Testbank+0+1+300+0'" + segmente, Encoding.GetEncoding("iso-8859-1"));
+            MibelixBPD bpd = new MibelixBPD();
+            Assert.True(bpd.Load("10020030", 300, mDir));
+            return bpd;
+        }
+
+        [Fact]
+        public void Hkccs_KontoUndPainXml_MitHkvppVorDemAuftrag()
+        {
+            MibelixBPD bpd = LadeBpd("HIPINS:8:1:3+1+1+0+5:20:6:Benutzer ID:Kunden ID:HKCCS:N'"
+                + "HIVPPS:9:1:3+1+1+0+1000:J:V:N:N:" + URN + "pain.002.001.10:HKCCS'");
+            string xml = "<?xml version=\"1.0\"?><Document>a+b:c'd</Document>";
+            MibelixSegment ccs = new MibelixSegment("HKCCS", bpd);
+            ccs.SetValue(Elements.Kontoverbindung, SubElements.IBAN, "DE02120300000000202051");
+            ccs.SetValue(Elements.Kontoverbindung, SubElements.BIC, "BYLADEM1001");
+            ccs.SetValue(Elements.SCXML, "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09");
+            ccs.SetBinaryValue(Elements.SCCCM, xml);
+            string text = ccs.ToString();
+            Assert.Equal("HKCCS:0:1+DE02120300000000202051:BYLADEM1001+" + URN + "pain.001.001.09+@" + xml.Length + "@" + xml + "'", text);
+
+            MibelixSegment gelesen = new MibelixSegment(text, true);
+            Assert.Equal("BYLADEM1001", gelesen.GetValue(Elements.Kontoverbindung, SubElements.BIC));
+            Assert.Equal(xml, gelesen.GetBinaryString(Elements.SCCCM));
+
+            // Die BPD nennen HKCCS als VOP-pflichtig: HKVPP mit dem Payment-Status-Report-Format davor
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCS", AuftragsSegment = ccs };
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", Benutzerkennung = "kunde1", KundenID = "kunde1", PIN = "geheim", TANVerfahren = "942" };
+            Assert.True(auftr.GeneriereAuftragsSegment(bpd, new MibelixSendData(), zugang, null));
+            Assert.Equal(new[] { "HKVPP", "HKCCS" }, auftr.AuftragsNachricht.Segmente.Select(s => s.Kennung));
+            Assert.Equal("HKVPP:0:1+" + URN + "pain.002.001.10'", auftr.AuftragsNachricht.Segmente[0].ToString());
+        }
+
+        [Fact]
+        public void Hkwpd_DepotUndHiwpdMitMt535()
+        {
+            MibelixSegment wpd = new MibelixSegment("HKWPD", 6);
+            wpd.SetValue(Elements.Depot, SubElements.DepotNr, "7654321");
+            wpd.SetValue(Elements.Depot, SubElements.BLZ, "10020030");
+            wpd.SetValue(Elements.Depot, SubElements.LaenderKennz, "280");
+            Assert.Equal("HKWPD:0:6+7654321::280:10020030'", wpd.ToString());
+
+            // Antwort: die Depotaufstellung (MT535) kommt binär und wird unter MT535 gelesen
+            string mt535 = ":16R:GENL:\r\n:20C::SEME//1'+";
+            MibelixSegment hiwpd = new MibelixSegment("HIWPD:4:6:3+@" + mt535.Length + "@" + mt535 + "'", true);
+            Assert.Equal(mt535, hiwpd.GetBinaryString(Elements.MT535));
+        }
+
+        [Fact]
+        public void Bpd_QuittungBenoetigtAusHiekas()
+        {
+            MibelixBPD bpd = LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'");
+            Assert.Equal("J", bpd.GetValue("HIEKAS", Elements.AbruftKontoinformationenParameter, SubElements.QuittungBenötigt));
+            Assert.Equal("1", bpd.GetValue("HKEKA", Elements.Parameter, SubElements.FormatKontoauszug));
+        }
+
+        private class TestDialog : MibelixDialogBase
+        {
+            public TestDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang, false) { }
+            public override void ResponseReceived(byte[] data, string msg, MibelixHbciAuftrag auftr) { }
+            public byte[] Sende(byte[] daten) { return Uebertrage(daten); }
+        }
+
+        // Bank für die VOP-Folge: 1. Antwort Polling-ID, 2. Ergebnis (vom Benutzer bestätigt), 3. ausgeführt
+        private class VopDialog : MibelixDialogBase
+        {
+            public readonly System.Collections.Generic.List<string> Gesendet = new System.Collections.Generic.List<string>();
+            public VopDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang, false) { }
+            protected override byte[] Uebertrage(byte[] daten)
+            {
+                Gesendet.Add(Encoding.GetEncoding("iso-8859-1").GetString(daten));
+                return new byte[] { 1 };
+            }
+            public override void ResponseReceived(byte[] data, string msg, MibelixHbciAuftrag auftr)
+            {
+                if (Gesendet.Count == 1) { auftr.VopPollingID = "P1"; auftr.VopStatus = MibelixHbciAuftrag.eVopStatus.Polling; }
+                else if (Gesendet.Count == 2) { auftr.PaymentStatus = Ergebnis("V1"); auftr.VopStatus = MibelixHbciAuftrag.eVopStatus.Confirmed; }
+                else auftr.Status = MibelixHbciStatus.Success;
+            }
+            public void Senden() { StartSend(); }
+
+            // Der Konstruktor ruft Logger.CheckIfLog (BralaLia, unter Mono nicht ladbar)
+            private static Mibelix.Banco.Parser.MibelixPaymentStatus Ergebnis(string vopId)
+            {
+                var ps = (Mibelix.Banco.Parser.MibelixPaymentStatus)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Mibelix.Banco.Parser.MibelixPaymentStatus));
+                ps.VOPID = vopId;
+                return ps;
+            }
+        }
+
+        [Fact]
+        public void Vop_PollingUndBestaetigungSendenHkvpa()
+        {
+            MibelixBPD bpd = LadeBpd("HIVPPS:9:1:3+1+1+0+1000:J:V:N:N:" + URN + "pain.002.001.10:HKCCS'");
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", Benutzerkennung = "kunde1", KundenID = "kunde1", PIN = "geheim", TANVerfahren = "942", KundenSystemID = "SYS1" };
+            VopDialog dlg = new VopDialog(zugang);
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCS", AuftragsSegment = new MibelixSegment("HKCCS", 1) };
+            Assert.True(auftr.GeneriereAuftragsSegment(bpd, dlg.SendData, zugang, null));
+            dlg.Auftraege.Add(auftr);
+            dlg.Senden();
+
+            Assert.Equal(3, dlg.Gesendet.Count);
+            Assert.Contains("'HKVPP:3:1+" + URN + "pain.002.001.10'HKCCS:4:1'", dlg.Gesendet[0]);
+            Assert.Contains("'HKVPP:3:1+" + URN + "pain.002.001.10+@2@P1'HKCCS:4:1'", dlg.Gesendet[1]);
+            Assert.Contains("'HKVPA:3:1+@2@V1'HKCCS:4:1'", dlg.Gesendet[2]);
+        }
+
+        [Fact]
+        public void Verbindungsfehler_Code19999()
+        {
+            // Kein Server auf diesem Rechner unter Port 9: 034 bietet bei 19999 Wiederholung bzw. BPD-URL an
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", TANVerfahren = "942", URL = "http://127.0.0.1:9/" };
+            TestDialog dlg = new TestDialog(zugang);
+            Assert.Null(dlg.Sende(new byte[] { 1 }));
+            Assert.Equal(19999, dlg.Error.MaxErrorCode);
+        }
+    }
+}
