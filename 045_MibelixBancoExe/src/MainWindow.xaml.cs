@@ -165,7 +165,7 @@ namespace Mibelix.Banco.Exe
                 case BralaLia.mibelixPages.Nachrichten:
                 case BralaLia.mibelixPages.Kundenmeldung: seite = new pageKundenmeldung(); break;
                 case BralaLia.mibelixPages.Ruecklastschriften: pageSammelauftraege.Ruecklastschriften(); return;
-                case BralaLia.mibelixPages.Budgetplanung: new MibelixBudgetlauf(User.Db, User.Konten, User.Kategorien, false) { Owner = this }.ShowDialog(); return;
+                case BralaLia.mibelixPages.Budgetplanung: DoBudgetplanung(); return;
                 case BralaLia.mibelixPages.KIM: clsHbSubs.zeigeKIM(); return;
                 case BralaLia.mibelixPages.InfosVonMibelix: Global.Comm.ShowInfos(); return;
                 default:
@@ -530,6 +530,20 @@ namespace Mibelix.Banco.Exe
             User.Db = bk.DB;
             // nach der Rücksicherung den Benutzer mit der zurückgesicherten Datenbank neu einrichten (wie ArchivClose)
             if (Modus == eModus.Restore) User.InitArchiv(ribbon);
+        }
+
+        /// <summary>
+        /// Budgetplanung: Budgets aus den Umsätzen ermitteln (008 Budgetlauf) oder ein Budget von Hand anlegen
+        /// </summary>
+        public void DoBudgetplanung()
+        {
+            frmBudgetQuestion frage = new frmBudgetQuestion("Wie soll das Budget geplant werden?");
+            frage.rbOption1.Content = "Budgets aus den bisherigen Umsätzen ermitteln (Budgetlauf)";
+            frage.rbOption2.Content = "Neues Budget anlegen";
+            frage.rbOption1.IsChecked = true;
+            if (frage.ShowDialog() != true) return;
+            if (frage.Option == 0) new MibelixBudgetlauf(User.Db, User.Konten, User.Kategorien, false) { Owner = this }.ShowDialog();
+            else new frmBudgetNeu().ShowDialog();
         }
 
         /// <summary>
