@@ -528,8 +528,10 @@ namespace Mibelix.Banco.Exe
             bk.ShowDialog();
             // die Sicherung schließt die Datenbank und öffnet sie beim Schließen neu (bk.DB)
             User.Db = bk.DB;
-            // nach der Rücksicherung den Benutzer mit der zurückgesicherten Datenbank neu einrichten (wie ArchivClose)
-            if (Modus == eModus.Restore) User.InitArchiv(ribbon);
+            // nach der Rücksicherung (der Assistent kann die Art wechseln) den Benutzer mit der zurückgesicherten
+            // Datenbank neu einrichten (wie ArchivClose)
+            eModus art = Mibelix.Banco.Backup.Global.gModus;
+            if (art == eModus.Restore || art == eModus.Umzug_Restore || art == eModus.Restore_Start) User.InitArchiv(ribbon);
         }
 
         /// <summary>
