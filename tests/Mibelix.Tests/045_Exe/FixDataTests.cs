@@ -88,6 +88,16 @@ namespace Mibelix.Tests
                 Assert.Equal(50, rs.GetLong("ID"));
                 Assert.Equal(0, rs.GetLong("Parent"));
                 Assert.False(rs.GetBool("Einnahmen"));
+
+                // SetValue throws on a column the table lacks: the balance answer (034 clsResult.ResultSAL),
+                // the demo accounts (DemoDaten.GiroKonto) and the depot order parser (028 Depot) write these
+                foreach (string[] tc in new[] { new[] { "Konten", "SaldoVorgemerkt", "Kreditlinie", "BetragVerfügbar", "DAStand", "TUStand" },
+                    new[] { "DepotOrder", "LimitArt", "LimitMenge", "LimitStatus" } })
+                {
+                    rs = Load("SELECT * FROM " + tc[0], db);
+                    rs.AddNew();
+                    foreach (string col in tc.Skip(1)) rs.SetValue(col, "1");
+                }
             }
             finally { db.Close(); File.Delete(path); }
         }
