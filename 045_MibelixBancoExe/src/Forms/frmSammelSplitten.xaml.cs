@@ -181,7 +181,7 @@ namespace Mibelix.Banco.Exe.Forms
 				else
 					grdDaten.SetText(cnt, "Ausführungs-Datum", rs.GetValue("AusfDatum"));
 				grdDaten.SetText(cnt, "Turnus",				rs.GetLong("Turnus").ToString());
-				grdDaten.SetText(cnt, "Gläubiger-ID",		rs.GetValue("Gläubiger-ID"));
+				grdDaten.SetText(cnt, "Gläubiger-ID",		rs.GetValue("GläubigerID"));
 				grdDaten.SetText(cnt, "Sequenz",			rs.GetValue("Sequenz"));
 				grdDaten.SetRowData(cnt, rs.GetLong("ID"));
 				cnt++;
