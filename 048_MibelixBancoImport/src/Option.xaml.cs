@@ -162,7 +162,7 @@ namespace Mibelix.Banco.Import
             }
             if (iAnz > 0) rs.Update();
             rs.Close();
-            foreach (int iSammel in koepfe.Values) UpdateSammel(iSammel);
+            foreach (int iSammel in koepfe.Values) Mibelix.Banco.Exe.clsSammel.UpdateSammelDetails(iSammel);
             return iAnz;
         }
 
@@ -279,29 +279,6 @@ namespace Mibelix.Banco.Import
             return ID;
         }
 
-        /// <summary>Anzahl und Summe des Sammelauftrags aus seinen Einzelaufträgen.</summary>
-        private void UpdateSammel(int iSammel)
-        {
-            int iAnzahl = 0;
-            double dSumme = 0;
-            using (RecordSet rsE = new RecordSet("SELECT * FROM SammelEinzel WHERE SammelID = " + iSammel.ToString(), Global.gDB))
-            {
-                rsE.MoveFirst();
-                while (!rsE.EOF)
-                {
-                    dSumme += MibelixProcs.BetragWert(rsE.GetValue("Betrag"));
-                    iAnzahl++;
-                    rsE.MoveNext();
-                }
-            }
-            using (RecordSet rs = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = " + iSammel.ToString(), Global.gDB))
-            {
-                if (rs.EOF) return;
-                rs.SetLong("Anzahl", iAnzahl);
-                rs.SetValue("Betrag", MibelixProcs.Betrag2String(dSumme));
-                rs.Update();
-            }
-        }
         #endregion
     }
 }
