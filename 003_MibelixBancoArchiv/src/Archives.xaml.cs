@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Archiv {
                         BralaLia.Serializer.CurUser.Option.Setting.ExPathArchiv =
                             Path.GetDirectoryName(Global.gfrm.d.txtDatei.Text) + "\\";
                 }
-                // Letzte Seite: der Assistent meldet danach Fertig, MibelixArchiv schließt dann das Fenster
+                // Last page: the wizard then reports Finish, and MibelixArchiv closes the window.
                 return true;
             }
         }

@@ -53,7 +53,7 @@ namespace Mibelix.Banco.DockControls
 
             LoadLayout(false);
             SaveControls(sp as StackPanel);
-            // steht das StackPanel in der Seite als Inhalt des Docks, hat es das Grid ersetzt
+            // A StackPanel given in the page as the dock's content has replaced the grid.
             Content = mDock;
             AddControlsToItems();
             CreateGrid();
@@ -66,7 +66,7 @@ namespace Mibelix.Banco.DockControls
             
             LoadLayout(false);
             SaveControls(sp as StackPanel);
-            // steht das StackPanel in der Seite als Inhalt des Docks, hat es das Grid ersetzt
+            // A StackPanel given in the page as the dock's content has replaced the grid.
             Content = mDock;
             SaveControlsHeader(spHeader);
             AddControlsToItems();

@@ -79,7 +79,7 @@ namespace Mibelix.Banco.DockControls
         {
             LoadLayout(true);
             SaveControls(sp);
-            // steht das StackPanel in der Seite als Inhalt, hat es das Grid ersetzt
+            // A StackPanel given in the page as the content has replaced the grid.
             Content = mDock;
             AddControlsToItems();
             CreateGrid();

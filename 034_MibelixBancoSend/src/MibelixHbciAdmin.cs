@@ -464,8 +464,8 @@ namespace Mibelix.Banco.Send
         }
 
         /// <summary>
-        /// Sendet einen einzelnen Auftrag im Standard-Dialog: PIN sperren (HKPSP), PIN entsperren
-        /// (HKPSA) ohne weitere Daten, die Bauspar-Übersicht (DKBKU) zum Konto des Auftrags.
+        /// Sends a single order in a standard dialog: PIN lock (HKPSP) and PIN unlock (HKPSA) without
+        /// further data, the Bauspar overview (DKBKU) for the order's account.
         /// </summary>
         private static bool SendAuftrag(clsBank Bank, MibelixHbciAuftrag auftrag, string kennung)
         {

@@ -47,7 +47,7 @@ namespace Mibelix.Banco.Update
 
                 mUpdate = new clsUpdate();
                 mUpdate.CommBlz = blz;
-                // Init vor AddPage: AddPage lädt die erste Seite sofort (Start.OnLoad braucht mWiz/mUpdate)
+                // Init before AddPage: AddPage loads the first page at once (Start.OnLoad needs mWiz/mUpdate).
                 tabStart.Init(this, mUpdate);
                 tabDaten.Init(mUpdate);
                 tabDownload.Init(this, mUpdate);

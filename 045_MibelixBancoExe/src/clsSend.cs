@@ -178,9 +178,9 @@ namespace Mibelix.Banco.Exe
         }
 
         /// <summary>
-        /// Automatischer Abruf wie in frmAutoAbruf eingestellt: AUTOABRUF_ABRUFART 0 = kein Abruf,
-        /// sonst Abruf aller Konten; AUTOABRUF_WANN 0 = beim Programmstart, 1 = beim Programmende.
-        /// Der Dialog erscheint beim Start beim ersten Mal und solange AutoAbrufAnzeigen gesetzt ist.
+        /// Automatic fetch as set in frmAutoAbruf: AUTOABRUF_ABRUFART 0 means off, anything else
+        /// fetches all accounts; AUTOABRUF_WANN 0 fetches at program start, 1 at program end. At
+        /// start the dialog shows the first time and while AutoAbrufAnzeigen is set.
         /// </summary>
         public static bool AutoAbruf(bool bProgrammende = false)
         {

@@ -55,7 +55,7 @@ namespace Mibelix.Banco.Exe.Forms
         }
 
         /// <summary>
-        /// Neues Konto an einem Zugang (BankId) oder Offline-Konto eines Typs (KontoTyp): der Wizard beginnt auf deren Seite
+        /// A new account at an access (BankId) or an offline account of a type (KontoTyp): the wizard starts on its page.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

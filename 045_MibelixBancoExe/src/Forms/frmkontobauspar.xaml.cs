@@ -133,7 +133,7 @@ namespace Mibelix.Banco.Exe.Forms
                 rs.Close();
             }
             BausparParseInfos(s);
-            // Die Seiten eines früheren Aufrufs entfernen, damit ein Refresh sie nicht doppelt anzeigt
+            // The pages of an earlier call are removed, so a Refresh does not show them twice.
             wiz.RemoveAllButFirstPage();
             if (mSpar != null)
             {

@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Exe.Tabs
                 // then turns that into an error message.
                 if (optHbci.IsChecked.Value)
                 {
-                    // An einem vorhandenen Zugang holt KontoOnline dessen Konten, sonst wird ein Zugang eingerichtet
+                    // At an existing access KontoOnline fetches its accounts; otherwise a new access is set up.
                     Forms.frmKontoNeu frm = Window.GetWindow(Wizard) as Forms.frmKontoNeu;
                     Forms.frmKontoNeu.Result = frm != null && frm.BankId != 0 ? Forms.frmKontoNeu.eResult.KontoOnline : Forms.frmKontoNeu.eResult.HbciEinr;
                     return true;

@@ -391,7 +391,7 @@ namespace HbciPing
 
         private void LnkSuche_Click(object sender, RoutedEventArgs e)
         {
-            // 022's Suche; ohne BLZ-Datenbank sucht sie nur online.
+            // 022's search; without a bank-code database it searches online only.
             frmSuche frm = new frmSuche(null);
             frm.ShowDialog();
             if (frm.Result)

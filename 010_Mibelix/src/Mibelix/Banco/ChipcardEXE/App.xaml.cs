@@ -15,7 +15,7 @@ namespace Mibelix.Banco.ChipcardEXE
 			int UserID_INT = 0;
 			// A missing or non-numeric argument leaves the ID at 0.
 			Int32.TryParse(UserID , out UserID_INT);
-			// Ohne Argument (so startet es das Hauptprogramm) öffnet MainWindow() die Chipkarten-Verwaltung.
+			// Without an argument (as the main program starts it) MainWindow() opens the chip-card management.
 			MainWindow window = e.Args.Length == 0 ? new MainWindow() : new MainWindow(UserID_INT);
 		}
 	}
