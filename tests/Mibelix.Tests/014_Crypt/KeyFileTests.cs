@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Numerics;
 using System.Security.Cryptography;
 using System.Text;
 using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Misc;
+using Mibelix.Banco.Procs;
 using Xunit;
 
 namespace Mibelix.Tests
@@ -130,6 +133,100 @@ namespace Mibelix.Tests
             Assert.NotNull(nachricht);
             Assert.Contains("Nachricht entgegengenommen", nachricht.ToString());
             Assert.DoesNotContain("HNVSD", nachricht.ToString());
+        }
+
+        /// <summary>Binärwert @n@... direkt hinter dem ersten Vorkommen von 'vor'.</summary>
+        private static byte[] Binaer(string text, string vor)
+        {
+            int p = text.IndexOf(vor) + vor.Length + 1;
+            int q = text.IndexOf('@', p);
+            int n = int.Parse(text.Substring(p, q - p));
+            return Iso.GetBytes(text.Substring(q + 1, n));
+        }
+
+        private static BigInteger Zahl(byte[] be)
+        {
+            return new BigInteger(Enumerable.Reverse(be).Concat(new byte[] { 0 }).ToArray());
+        }
+
+        /// <summary>
+        /// Nachricht einer Schlüsseldatei (025 MibelixNachrichtDatei mit diesem Medium): die Bank
+        /// entschlüsselt den Sitzungsschlüssel mit ihrem privaten Schlüssel und damit die Nutzdaten und
+        /// prüft die PSS-Signatur mit dem öffentlichen Signierschlüssel des Benutzers.
+        /// </summary>
+        [Fact]
+        public void Nachricht_SigniertUndVerschluesselt_BankPrueftUndEntschluesselt()
+        {
+            string datei = Path.Combine(mDir, "rdh10.key");
+            MibelixSecMed sec = NeueDatei(datei, "123456");
+
+            using (RSACryptoServiceProvider bank = new RSACryptoServiceProvider(2048))
+            {
+                bank.PersistKeyInCsp = false;
+                byte[] mod = bank.ExportParameters(false).Modulus;
+                string hiisa = "HNHBK:1:3+000000000100+300+DLG1+1'" +
+                    "HIISA:3:3:4+2+124+280:12345678:KUNDE1:V:1:1+5:2:10:@" + mod.Length + "@" + Iso.GetString(mod) + ":12:@3@" + Iso.GetString(new byte[] { 1, 0, 1 }) + ":13'" +
+                    "HNHBS:4:1+1'";
+                Assert.Equal(2048, sec.WriteBankKeys(new MibelixNachrichtBase(hiisa)));
+
+                MibelixSecMed medium = new MibelixSecMed();
+                medium.User.DiskFileName = datei;
+                medium.User.MediumPIN = "123456";
+                MibelixZugang zugang = new MibelixZugang() { BLZ = "12345678", Benutzerkennung = "KUNDE1", KundenID = "KUNDE1", KundenSystemID = "SYS1",
+                    Modus = HbSecModus.RDH_10, Medium = HbMedium.DISK, SignaturID = 7 };
+                MibelixNachrichtDatei msg = new MibelixNachrichtDatei(zugang, new MibelixSendData() { DialogID = "D1", NachrichtenNr = 2 }, null) { SecMed = medium };
+                MibelixSegment syn = new MibelixSegment("HKSYN", 3);
+                syn.SetValue(Elements.Synchronisierungsmodus, "2");
+                msg.Segmente.Add(syn);
+                byte[] daten = msg.GetBytes();
+                string text = Iso.GetString(daten);
+
+                Assert.StartsWith("HNHBK:1:3+" + daten.Length.ToString("D12") + "+300+D1+2'HNVSK:998:3+RDH:10+4+1+1::SYS1+1:", text);
+                Assert.Contains(":6:1+280:12345678:KUNDE1:V:1:1+0'HNVSD:999:1+@", text);
+                Assert.EndsWith("'HNHBS:5:1+2'", text);
+                Assert.DoesNotContain("HKSYN", text);
+                Assert.Equal(8, zugang.SignaturID);
+
+                // Bank: Sitzungsschlüssel (PKCS#1) und Nutzdaten (2-Key-Triple-DES, CBC, IV 0)
+                byte[] sitzung = bank.Decrypt(Binaer(text, "+2:2:13:"), false);
+                Assert.Equal(16, sitzung.Length);
+                byte[] chiffrat = Binaer(text, "HNVSD:999:1+");
+                byte[] klar;
+                using (TripleDES des = TripleDES.Create())
+                {
+                    des.Mode = CipherMode.CBC;
+                    des.Padding = PaddingMode.None;
+                    using (ICryptoTransform t = des.CreateDecryptor(sitzung, new byte[8]))
+                        klar = t.TransformFinalBlock(chiffrat, 0, chiffrat.Length);
+                }
+                string inhalt = Iso.GetString(klar, 0, klar.Length - klar[klar.Length - 1]);
+                Assert.StartsWith("HNSHK:2:4+RDH:10+1+", inhalt);
+                Assert.Contains("+1::SYS1+7+1:", inhalt);
+                Assert.Contains("+1:3:1+6:10:19+280:12345678:KUNDE1:S:1:1'HKSYN:3:3+2'HNSHA:4:2+", inhalt);
+
+                // Signatur: RSASSA-PSS mit SHA-256 über Signaturkopf und Nutzdaten
+                int hnsha = inhalt.IndexOf("HNSHA:");
+                byte[] signatur = Binaer(inhalt, "++");
+                byte[] n = sec.secMedium.UserSign.PublicKey;
+                byte[] le = BigInteger.ModPow(Zahl(signatur), Zahl(sec.secMedium.UserSign.Exponent), Zahl(n)).ToByteArray();
+                byte[] em = new byte[n.Length];
+                for (int i = 0; i < em.Length && i < le.Length; i++) em[em.Length - 1 - i] = le[i];
+                Assert.Equal(0xBC, em[em.Length - 1]);
+                using (SHA256 sha = SHA256.Create())
+                {
+                    int dbLen = em.Length - 33;
+                    byte[] h = em.Skip(dbLen).Take(32).ToArray();
+                    byte[] db = new byte[dbLen];
+                    for (int pos = 0, z = 0; pos < dbLen; z++)
+                        foreach (byte b in sha.ComputeHash(h.Concat(new byte[] { 0, 0, 0, (byte)z }).ToArray()))
+                            if (pos < dbLen) { db[pos] = (byte)(em[pos] ^ b); pos++; }
+                    db[0] &= 0x7F;
+                    Assert.True(db.Take(dbLen - 33).All(b => b == 0));
+                    Assert.Equal(1, db[dbLen - 33]);
+                    byte[] m = new byte[8].Concat(sha.ComputeHash(Iso.GetBytes(inhalt.Substring(0, hnsha)))).Concat(db.Skip(dbLen - 32)).ToArray();
+                    Assert.Equal(h, sha.ComputeHash(m));
+                }
+            }
         }
     }
 }

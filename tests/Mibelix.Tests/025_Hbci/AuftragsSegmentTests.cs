@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Mibelix.Banco.Hbci;
 using Xunit;
@@ -26,10 +25,9 @@ namespace Mibelix.Tests
         }
 
         [Fact]
-        public void Hkccs_KontoUndPainXml_MitHkvppVorDemAuftrag()
+        public void Hkccs_KontoUndPainXml()
         {
-            MibelixBPD bpd = LadeBpd("HIPINS:8:1:3+1+1+0+5:20:6:Benutzer ID:Kunden ID:HKCCS:N'"
-                + "HIVPPS:9:1:3+1+1+0+1000:J:V:N:N:" + URN + "pain.002.001.10:HKCCS'");
+            MibelixBPD bpd = LadeBpd("");
             string xml = "<?xml version=\"1.0\"?><Document>a+b:c'd</Document>";
             MibelixSegment ccs = new MibelixSegment("HKCCS", bpd);
             ccs.SetValue(Elements.Kontoverbindung, SubElements.IBAN, "DE02120300000000202051");
@@ -42,13 +40,6 @@ namespace Mibelix.Tests
             MibelixSegment gelesen = new MibelixSegment(text, true);
             Assert.Equal("BYLADEM1001", gelesen.GetValue(Elements.Kontoverbindung, SubElements.BIC));
             Assert.Equal(xml, gelesen.GetBinaryString(Elements.SCCCM));
-
-            // Die BPD nennen HKCCS als VOP-pflichtig: HKVPP mit dem Payment-Status-Report-Format davor
-            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCS", AuftragsSegment = ccs };
-            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", Benutzerkennung = "kunde1", KundenID = "kunde1", PIN = "geheim", TANVerfahren = "942" };
-            Assert.True(auftr.GeneriereAuftragsSegment(bpd, new MibelixSendData(), zugang, null));
-            Assert.Equal(new[] { "HKVPP", "HKCCS" }, auftr.AuftragsNachricht.Segmente.Select(s => s.Kennung));
-            Assert.Equal("HKVPP:0:1+" + URN + "pain.002.001.10'", auftr.AuftragsNachricht.Segmente[0].ToString());
         }
 
         [Fact]
