@@ -1,4 +1,3 @@
-using System.Windows.Controls;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.QRWiz
@@ -11,11 +10,6 @@ namespace Mibelix.Banco.QRWiz
         public Start()
         {
             InitializeComponent();
-        }
-
-        public Grid GetGrid()
-        {
-            return grd;
         }
 
         public override bool OnLoad()
