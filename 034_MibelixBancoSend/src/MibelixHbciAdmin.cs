@@ -132,7 +132,7 @@ namespace Mibelix.Banco.Send
                     break;
                 // Profilwechsel sends nothing here. Result stays false.
                 case AdminModus.BausparDetails:
-                    KontoDaten konto = Global.Konten == null ? null : Global.Konten.ItemByID(Global.Konten.AktivKontoID);
+                    KontoDaten konto = Global.Konten.ItemByID(Global.Konten.AktivKontoID);
                     Result = konto != null && SendAuftrag(Bank, clsFillAuftrag.MakeAuftrag(konto), "DKBKU");
                     break;
                 case AdminModus.BPDAnonymHolen:
