@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.NetApi
@@ -166,7 +167,8 @@ namespace Mibelix.Banco.NetApi
 
         /// <summary>
         /// Status und Rückmeldungen nach dem Senden aus der Tabelle Aufträge (Status wie 034
-        /// StatusArt: 1 fehlerfrei, 2 mit Warnung, 3 Fehler; sonst nicht gesendet).
+        /// StatusArt: AUFT_STATUS_SUCCESS fehlerfrei, _WARN mit Warnung, _ERROR Fehler; sonst
+        /// nicht gesendet).
         /// </summary>
         internal void SetResults()
         {
@@ -177,9 +179,9 @@ namespace Mibelix.Banco.NetApi
             {
                 switch (rs.GetLong("Status"))
                 {
-                    case 1: Status = eStatus.Success; break;
-                    case 2: Status = eStatus.Warning; break;
-                    case 3: Status = eStatus.Error; break;
+                    case BanCoKonstanten.AUFT_STATUS_SUCCESS: Status = eStatus.Success; break;
+                    case BanCoKonstanten.AUFT_STATUS_WARN: Status = eStatus.Warning; break;
+                    case BanCoKonstanten.AUFT_STATUS_ERROR: Status = eStatus.Error; break;
                     default: Status = eStatus.Unsent; break;
                 }
                 ReturnText = rs.GetValue("ErrText").Replace("\t", Environment.NewLine);
