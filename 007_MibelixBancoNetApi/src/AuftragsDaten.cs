@@ -1,8 +1,8 @@
 namespace Mibelix.Banco.NetApi
 {
     /// <summary>
-    /// Daten einer Zahlung (Einzelauftrag oder Einzelposten eines Sammelauftrags); Texte sind
-    /// anfangs leer, Beträge als Text mit Komma ("1,00"), Daten als HBCI-Text (JJJJMMTT).
+    /// Data of a payment (single order or item of a batch order); texts start empty, amounts are
+    /// text with a decimal comma ("1,00"), dates HBCI text (yyyyMMdd).
     /// </summary>
     public class AuftragsDaten
     {

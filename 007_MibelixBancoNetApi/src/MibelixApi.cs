@@ -4,8 +4,8 @@ using System.Reflection;
 namespace Mibelix.Banco.NetApi
 {
     /// <summary>
-    /// Einstieg der Schnittstelle: legt je Bereich ein Objekt an (Global) und gibt sie heraus.
-    /// Ablauf: SetLicenseKey, User.Login, dann Konten, Umsatz und Online.
+    /// Entry point of the interface: creates one object per area (Global) and hands them out.
+    /// Order of use: SetLicenseKey, User.Login, then Konten, Umsatz and Online.
     /// </summary>
     public class MibelixApi
     {
@@ -25,13 +25,13 @@ namespace Mibelix.Banco.NetApi
         public clsOnline Online => Global.Online;
 
         /// <summary>
-        /// Version der Schnittstelle
+        /// Version of the interface
         /// </summary>
         public string Version => Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         /// <summary>
-        /// Übergibt den Lizenzschlüssel; false (KeyInvalid), wenn der Lizenzstand des Hauptprogramms
-        /// die Schnittstelle nicht freigibt.
+        /// Takes the licence key; false (KeyInvalid) when the main program's licence state does not
+        /// unlock the interface.
         /// </summary>
         public bool SetLicenseKey(string Key)
         {
@@ -42,7 +42,7 @@ namespace Mibelix.Banco.NetApi
         }
 
         /// <summary>
-        /// Datum als HBCI-Text (JJJJMMTT)
+        /// Date as HBCI text (yyyyMMdd)
         /// </summary>
         public static string ConvDate2Hbci(DateTime Datum)
         {

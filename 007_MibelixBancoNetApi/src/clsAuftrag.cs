@@ -8,9 +8,9 @@ using Mibelix.Banco.Procs;
 namespace Mibelix.Banco.NetApi
 {
     /// <summary>
-    /// Ein Auftrag eines Sendelaufs (clsOnline.Add): Saldo- oder Umsatzabruf, Zahlung oder
-    /// Sammelauftrag. Er wird in die Tabelle Aufträge geschrieben (Status NeuAbruf), die
-    /// MibelixSend.SendX sendet; SetResults holt danach Status und Rückmeldungen der Bank.
+    /// One order of a send run (clsOnline.Add): balance or booking fetch, payment or batch order.
+    /// It is written to the table Aufträge (status NeuAbruf), which MibelixSend.SendX sends;
+    /// SetResults then reads the status and the bank's messages.
     /// </summary>
     public class clsAuftrag
     {
@@ -78,7 +78,7 @@ namespace Mibelix.Banco.NetApi
         }
 
         /// <summary>
-        /// Schreibt den Sammelauftrag (Sammelaufträge, SammelEinzel) und seinen Auftrag zum Senden.
+        /// Writes the batch order (Sammelaufträge, SammelEinzel) and its order to send.
         /// </summary>
         public bool WriteSammel(string Name)
         {
@@ -116,7 +116,7 @@ namespace Mibelix.Banco.NetApi
                 rsE.SetValue("Währung", d.Betrag.Waehrung);
                 rsE.SetValue("Vwz", d.Verwendungszweck);
                 rsE.SetValue("TextSchl", d.TextSchl);
-                // wie Global.AddZahlung: Mandatsref + Ausstelldatum + Sequenz
+                // as Global.AddZahlung: mandate reference + date of signature + sequence
                 rsE.SetValue("Mandatsref", d.Mandatsref + "\t" + d.AusstellDatum + "\t" + Sequenz);
                 rsE.SetValue("EndToEndId", d.EndToEndID);
                 rsE.Update();
@@ -142,7 +142,7 @@ namespace Mibelix.Banco.NetApi
             rsS.Update();
             rsS.Close();
 
-            // Auftrag zum Senden wie 045 clsSammel.AuftragEinfügen
+            // order to send as 045 clsSammel.AuftragEinfügen
             AuftragsID = Global.FindLastID("Aufträge") + 1;
             RecordSet rsA = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", Global.Db);
             rsA.AddNew();
@@ -166,9 +166,9 @@ namespace Mibelix.Banco.NetApi
         }
 
         /// <summary>
-        /// Status und Rückmeldungen nach dem Senden aus der Tabelle Aufträge (Status wie 034
-        /// StatusArt: AUFT_STATUS_SUCCESS fehlerfrei, _WARN mit Warnung, _ERROR Fehler; sonst
-        /// nicht gesendet).
+        /// Status and messages after sending, from the table Aufträge (status as 034 StatusArt:
+        /// AUFT_STATUS_SUCCESS without errors, _WARN with warnings, _ERROR failed; anything else
+        /// not sent).
         /// </summary>
         internal void SetResults()
         {

@@ -3,9 +3,9 @@ using Mibelix.Banco.Option;
 namespace Mibelix.Banco.NetApi
 {
     /// <summary>
-    /// Lizenzprüfung der Schnittstelle. Ob sie genutzt werden darf, entscheidet der Lizenzstand des
-    /// Hauptprogramms (Funktion ActiveX, die externe Schnittstelle); ohne diese Freigabe gilt kein
-    /// Schlüssel und jede Funktion wird abgewiesen.
+    /// Licence check of the interface. Whether it may be used is decided by the main program's
+    /// licence state (function ActiveX, the external interface); without that, no key is valid and
+    /// every function is refused.
     /// </summary>
     internal static class clsCheckSum
     {
@@ -28,7 +28,7 @@ namespace Mibelix.Banco.NetApi
         }
 
         /// <summary>
-        /// Version, für die die Lizenz gilt: die laufende Version des Hauptprogramms; ohne Lizenz leer.
+        /// Version the licence is valid for: the running version of the main program; empty without a licence.
         /// </summary>
         public static string RegVers
         {

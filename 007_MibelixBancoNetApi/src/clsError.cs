@@ -1,7 +1,7 @@
 namespace Mibelix.Banco.NetApi
 {
     /// <summary>
-    /// Letzter Fehler der Schnittstelle: Code und Text (mit Zusatz)
+    /// Last error of the interface: code and text (with its addition)
     /// </summary>
     public class clsError
     {

@@ -7,7 +7,7 @@ namespace ConvertTo7
     /// </summary>
     public partial class App : Application
     {
-        // Das Fenster der Konvertierung hat nur einen Konstruktor mit Parameter: StartupUri kann es nicht erzeugen.
+        // The conversion window has only a constructor with a parameter, so StartupUri cannot create it.
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             new ConvertTo.MainWindow(string.Join(" ", e.Args)).Show();

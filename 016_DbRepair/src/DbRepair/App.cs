@@ -4,7 +4,7 @@ using System.Windows;
 namespace DbRepair
 {
     /// <summary>
-    /// Start des Reparatur-Programms (die Quellen haben keine App.xaml): öffnet das Hauptfenster.
+    /// Start of the repair program (the sources have no App.xaml): opens the main window.
     /// </summary>
     static class App
     {

@@ -3,7 +3,7 @@ using System.Windows;
 namespace HbciAdmin
 {
     /// <summary>
-    /// Start des HBCI/FinTS-Administrators: öffnet Mibelix.Banco.Hbci.Admin.MainWindow.
+    /// Start of the HBCI/FinTS administrator: opens Mibelix.Banco.Hbci.Admin.MainWindow.
     /// </summary>
     public partial class App : Application
     {

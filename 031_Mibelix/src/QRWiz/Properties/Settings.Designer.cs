@@ -1,7 +1,7 @@
 namespace QRWiz.Properties {
 
     /// <summary>
-    /// Adresse des Kopplungsdienstes; in MIBELIXBanCo10.exe.config (applicationSettings) umstellbar.
+    /// Address of the pairing service; can be changed in MIBELIXBanCo10.exe.config (applicationSettings).
     /// </summary>
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {

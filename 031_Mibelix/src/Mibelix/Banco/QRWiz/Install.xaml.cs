@@ -3,7 +3,7 @@ using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.QRWiz
 {
     /// <summary>
-    /// Seite des QR-Assistenten: Hinweis zur Installation der App.
+    /// Page of the QR wizard: note on installing the app.
     /// </summary>
     public partial class Install : MibelixWizardPage
     {

@@ -3,7 +3,7 @@ using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.QRWiz
 {
     /// <summary>
-    /// Startseite des QR-Assistenten: erklärt die Kopplung.
+    /// Start page of the QR wizard: explains the pairing.
     /// </summary>
     public partial class Start : MibelixWizardPage
     {

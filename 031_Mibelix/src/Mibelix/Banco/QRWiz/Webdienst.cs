@@ -3,12 +3,12 @@ using QRWiz.de.alfcloud.www;
 namespace Mibelix.Banco.QRWiz
 {
     /// <summary>
-    /// Aufrufe des Kopplungsdienstes für den QR-Assistenten
+    /// Calls of the pairing service for the QR wizard
     /// </summary>
     public static class Webdienst
     {
         /// <summary>
-        /// True, sobald die App die GUID übernommen hat; Fehler des Dienstes gehen an den Aufrufer.
+        /// True once the app has taken the GUID; errors of the service go to the caller.
         /// </summary>
         public static bool IsSynchronised(string guid)
         {

@@ -5,9 +5,9 @@ using System.Web.Services.Protocols;
 namespace QRWiz.de.alfcloud.www
 {
     /// <summary>
-    /// SOAP-Client des Kopplungsdienstes (Cloud) der MIBELIX-BanCo App: meldet, ob die App die per
-    /// QR-Code gezeigte Installations-GUID übernommen hat. Die Adresse steht in den Einstellungen
-    /// (QRWiz.Properties.Settings), damit sie umgestellt werden kann.
+    /// SOAP client of the pairing service (cloud) of the MIBELIX-BanCo app: reports whether the app
+    /// has taken the installation GUID shown as QR code. The address is a setting
+    /// (QRWiz.Properties.Settings), so it can be changed.
     /// </summary>
     [WebServiceBinding(Name = "AppSynchServiceSoap", Namespace = AppSynchService.NS)]
     [DesignerCategory("code")]

@@ -3,8 +3,8 @@ using System.ComponentModel;
 
 namespace QRWiz.de.alfcloud.www
 {
-    // Ergebnisse der asynchronen Aufrufe des Kopplungsdienstes (CompletedEventHandlers.cs):
-    // results[0] ist der Rückgabewert des Dienstes.
+    // Results of the asynchronous calls of the pairing service (CompletedEventHandlers.cs):
+    // results[0] is the service's return value.
 
     public class isSynchronizedCompletedEventArgs : AsyncCompletedEventArgs
     {

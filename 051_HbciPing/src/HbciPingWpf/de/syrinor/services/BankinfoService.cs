@@ -3,7 +3,7 @@ namespace HbciPingWpf.de.syrinor.services {
     using System.Web.Services.Protocols;
     using System;
     using System.Xml.Serialization;
-    // Ein Proxy für beide Programme: Bankinfo-Dienst, Searchmode und Ergebnisse aus 022.
+    // One proxy for both programs: bank-info service, Searchmode and results from 022.
     using Mibelix.Banco.Hbci.Einr.de.syrinor.services;
     
     
