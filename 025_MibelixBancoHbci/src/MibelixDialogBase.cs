@@ -345,7 +345,7 @@ namespace Mibelix.Banco.Hbci
                 nachricht = null;
                 if (mAbbruch || mBeendet || SendData.DialogEnde)
                     return;
-                int vpp = auftr.AuftragsNachricht == null ? -1 : auftr.AuftragsNachricht.Segmente.FindIndex(s => s.Kennung == "HKVPP");
+                int vpp = auftr.AuftragsNachricht.Segmente.FindIndex(s => s.Kennung == "HKVPP");
                 if (vpp >= 0 && auftr.VopStatus == MibelixHbciAuftrag.eVopStatus.Polling)
                 {
                     // Ergebnis der Empfängerüberprüfung noch offen: mit der Polling-ID erneut fragen
@@ -358,7 +358,7 @@ namespace Mibelix.Banco.Hbci
                 {
                     // Vom Benutzer bestätigt: der Auftrag geht mit HKVPA und der VOP-ID statt HKVPP erneut
                     MibelixSegment vpa = new MibelixSegment("HKVPA", Bpd);
-                    vpa.SetBinaryValue(Elements.VOPId, auftr.PaymentStatus == null ? "" : auftr.PaymentStatus.VOPID);
+                    vpa.SetBinaryValue(Elements.VOPId, auftr.PaymentStatus.VOPID);
                     auftr.AuftragsNachricht.Segmente[vpp] = vpa;
                     nachricht = auftr.AuftragsNachricht;
                     nachricht.TAN = "";
