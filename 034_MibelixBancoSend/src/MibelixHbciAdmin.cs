@@ -132,7 +132,7 @@ namespace Mibelix.Banco.Send
                     break;
                 // Profilwechsel sends nothing here. Result stays false.
                 case AdminModus.BausparDetails:
-                    KontoDaten konto = Global.Konten == null ? null : Global.Konten.ItemByID(Global.Konten.AktivKontoID);
+                    KontoDaten konto = Global.Konten.ItemByID(Global.Konten.AktivKontoID);
                     Result = konto != null && SendAuftrag(Bank, clsFillAuftrag.MakeAuftrag(konto), "DKBKU");
                     break;
                 case AdminModus.BPDAnonymHolen:
@@ -464,8 +464,8 @@ namespace Mibelix.Banco.Send
         }
 
         /// <summary>
-        /// Sendet einen einzelnen Auftrag im Standard-Dialog: PIN sperren (HKPSP), PIN entsperren
-        /// (HKPSA) ohne weitere Daten, die Bauspar-Übersicht (DKBKU) zum Konto des Auftrags.
+        /// Sends a single order in a standard dialog: PIN lock (HKPSP) and PIN unlock (HKPSA) without
+        /// further data, the Bauspar overview (DKBKU) for the order's account.
         /// </summary>
         private static bool SendAuftrag(clsBank Bank, MibelixHbciAuftrag auftrag, string kennung)
         {

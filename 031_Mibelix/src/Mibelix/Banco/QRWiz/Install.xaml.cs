@@ -1,21 +1,15 @@
-using System.Windows.Controls;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.QRWiz
 {
     /// <summary>
-    /// Seite des QR-Assistenten: Hinweis zur Installation der App.
+    /// Page of the QR wizard: note on installing the app.
     /// </summary>
     public partial class Install : MibelixWizardPage
     {
         public Install()
         {
             InitializeComponent();
-        }
-
-        public Grid GetGrid()
-        {
-            return grd;
         }
 
         public override bool OnLoad()

@@ -1,21 +1,15 @@
-using System.Windows.Controls;
 using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.QRWiz
 {
     /// <summary>
-    /// Startseite des QR-Assistenten: erklärt die Kopplung.
+    /// Start page of the QR wizard: explains the pairing.
     /// </summary>
     public partial class Start : MibelixWizardPage
     {
         public Start()
         {
             InitializeComponent();
-        }
-
-        public Grid GetGrid()
-        {
-            return grd;
         }
 
         public override bool OnLoad()
