@@ -174,8 +174,8 @@ namespace Mibelix.Banco.NetApi
         {
             if (AuftragsID == 0)
                 return;
-            RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = " + AuftragsID, Global.Db);
-            if (!rs.EOF)
+            RecordSet rs = new RecordSet("SELECT ID, Status, ErrText FROM Aufträge", Global.Db);
+            if (rs.Find("ID", AuftragsID.ToString()))
             {
                 switch (rs.GetLong("Status"))
                 {

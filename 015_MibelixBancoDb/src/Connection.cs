@@ -466,6 +466,35 @@ namespace Mibelix.Banco.Db
             return true;
         }
 
+        /// <summary>
+        /// As Execute(SQL), with the values passed as parameters @p0, @p1, ... (Access binds them in
+        /// this order).
+        /// </summary>
+        public bool Execute(string SQL, params object[] Werte)
+        {
+            try
+            {
+                IDbConnection con = dbType == eDBType.Sqlite ? consql : dbType == eDBType.Access ? (IDbConnection)conado : conserver;
+                using (IDbCommand cmd = con.CreateCommand())
+                {
+                    cmd.CommandText = SQL;
+                    for (int i = 0; i < Werte.Length; i++)
+                    {
+                        IDbDataParameter par = cmd.CreateParameter();
+                        par.ParameterName = "@p" + i.ToString();
+                        par.Value = Werte[i];
+                        cmd.Parameters.Add(par);
+                    }
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Connection: Execute\r\n" + SQL + "\r\n\r\n" + ex.Message, ex);
+            }
+            return true;
+        }
+
         public bool ExecuteADO(string SQL)
         {
             // Each call runs in its own transaction, committed right after the statement. A

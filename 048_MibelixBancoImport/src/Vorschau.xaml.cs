@@ -270,7 +270,7 @@ namespace Mibelix.Banco.Import
         private int WriteDepot(int iKontoID, bool bLoeschen)
         {
             if (iKontoID <= 0) return 0;
-            if (bLoeschen) Global.gDB.Execute("DELETE FROM Depot WHERE KontoID = " + iKontoID.ToString());
+            if (bLoeschen) Global.gDB.Execute("DELETE FROM Depot WHERE KontoID = @p0", iKontoID);
             int iAnz = 0;
             RecordSet rs = new RecordSet("Select * from Depot where ID = 0", Global.gDB);
             int newID = Global.GetMax("ID", "Depot", true);
