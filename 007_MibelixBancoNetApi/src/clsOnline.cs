@@ -125,7 +125,8 @@ namespace Mibelix.Banco.NetApi
         }
 
         /// <summary>
-        /// Only Success, Warning and Error are mapped; any other stored status returns Empty.
+        /// The stored order status (BanCoKonstanten AUFT_STATUS_*) is mapped to Success, Warning and
+        /// Error; any other stored status returns Empty.
         /// </summary>
         public int GetStatus(int AuftragsID)
         {
@@ -135,13 +136,13 @@ namespace Mibelix.Banco.NetApi
             RecordSet rs = new RecordSet("select * from Aufträge where ID = " + AuftragsID, Global.Db);
             if (rs != null && !rs.EOF) {
                 switch (rs.GetLong("Status")) {
-                    case (int)eStatus.Success:
+                    case BanCoKonstanten.AUFT_STATUS_SUCCESS:
                         Status = eStatus.Success;
                         break;
-                    case (int)eStatus.Warning:
+                    case BanCoKonstanten.AUFT_STATUS_WARN:
                         Status = eStatus.Warning;
                         break;
-                    case (int)eStatus.Error:
+                    case BanCoKonstanten.AUFT_STATUS_ERROR:
                         Status = eStatus.Error;
                         break;
                 }
