@@ -86,7 +86,6 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.LBSBauspar:
             case BralaLia.mibelixFunctions.ZahlEchtzeit:
             case BralaLia.mibelixFunctions.ZahlQRExport:
-            case BralaLia.mibelixFunctions.Kreditkartenabrechnungen:
             case BralaLia.mibelixFunctions.EPay:
             case BralaLia.mibelixFunctions.KontenOffl:
             case BralaLia.mibelixFunctions.OnlTermin:
@@ -132,7 +131,6 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.ZahlOffSplit:
             case BralaLia.mibelixFunctions.ZahlQRCode:
             case BralaLia.mibelixFunctions.ZahlSkontoText:
-            case BralaLia.mibelixFunctions.GetKryptoUmsatz:
               return true;
           }
         }
@@ -200,6 +198,8 @@ namespace Mibelix.Banco.Option
             case BralaLia.mibelixFunctions.SammelSuche:
             case BralaLia.mibelixFunctions.ZahlDateiFreigabe:
             case BralaLia.mibelixFunctions.ActiveX:
+            case BralaLia.mibelixFunctions.Kreditkartenabrechnungen:
+            case BralaLia.mibelixFunctions.GetKryptoUmsatz:
               return true;
 
           }
