@@ -209,7 +209,7 @@ namespace Mibelix.Banco.Send
 
             string sATC, sTAN, sText;
             MibelixBPD bpd = new MibelixBPD();
-            bpd.Load(Bank.BLZ, Bank.HBCIVersion, BralaLia.GetSetting(BralaLia.mibelixSettings.BPD),false,false);
+            bpd.Load(Bank.BLZ, Bank.HBCIVersion, BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData),false,false);
             sText = HbciSegmente.GetSegmentText("HKTSY");
             Log.Aktion(sText);
 

@@ -453,11 +453,11 @@ namespace Mibelix.Banco.Exe
                         break;
 
                     case frmKontoNeu.eResult.KontoOnline:
-                        // PinTanOnline accounts fetch parameters, other modes synchronise the access.
-                        if (User.Konten.ItemByID(User.AktivKontoId).SecModus == HbSecModus.PinTanOnline)
-                            clsHbciAdmin.HbciAdmin("Param", User.Konten.ItemByID(User.AktivKontoId).BankID);
+                        // At the chosen access (BankID, rs): PIN/TAN fetches parameters, other modes synchronise the access.
+                        if ((HbSecModus)rs.GetLong("SicherheitsModus") == HbSecModus.PinTanOnline)
+                            clsHbciAdmin.HbciAdmin("Param", BankID);
                         else
-                            clsHbciAdmin.HbciAdmin("Sync0", User.Konten.ItemByID(User.AktivKontoId).BankID);
+                            clsHbciAdmin.HbciAdmin("Sync0", BankID);
 
                         break;
 

@@ -513,8 +513,7 @@ namespace Mibelix.Banco.Exe.Pages {
 
         #region Kontextmenü
         /// <summary>
-        /// Shared by the toolbar and the grid context menus; keys come from zeigePopup. "pinchange"
-        /// is handled here although zeigePopup adds no entry for it.
+        /// Shared by the toolbar and the grid context menus; keys come from zeigePopup.
         /// </summary>
         public void PopupClick(string Key) {
             switch(Key) {
