@@ -213,9 +213,8 @@ namespace Mibelix.Banco.Send
             sText = HbciSegmente.GetSegmentText("HKTSY");
             Log.Aktion(sText);
 
-            // A card number already held in TSYCardNr suppresses the prompt. It is not copied into
-            // the dialog, though, so KartenNummer then stays "".
-            if (TSYCardNr == "")
+            // A card number already held in TSYCardNr (chosen in the TAN media list) replaces the prompt.
+            if (string.IsNullOrEmpty(TSYCardNr))
             {
                 // Only the value "J" in the bank parameters asks for the number. Any other value,
                 // including an empty one, skips the prompt.
@@ -225,6 +224,7 @@ namespace Mibelix.Banco.Send
                     if (sGenName == "") return;
                 }
             }
+            else sGenName = TSYCardNr;
             if (bpd.GetValue("HKTSY", Elements.C07_SyncMode, SubElements.C04_FolgenummerBenoetigt) == "J")
             {
                 sGenFolgeNummer = BralaLia.InputBox(sText, "Bitte geben Sie die Karten-Folgenummer ein", false);
