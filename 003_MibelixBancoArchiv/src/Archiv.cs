@@ -92,7 +92,7 @@ namespace Mibelix.Banco.Archiv
                     ShowProgress("Archivierte Umsätze entfernen");
                     foreach (string sTabelle in TABELLEN)
                         foreach (int ID in archiviert[sTabelle])
-                            Global.gDB.Execute("DELETE FROM " + sTabelle + " WHERE ID = " + ID.ToString());
+                            Global.gDB.Execute("DELETE FROM " + sTabelle + " WHERE ID = @p0", ID);
                 }
                 ShowProgress("Archivierung beendet");
                 return true;
