@@ -583,7 +583,11 @@ namespace Mibelix.Banco.Exe
             form.ShowDialog();
             if (form.Result == MessageBoxResult.Cancel) return;
             if (form.MakeBackup) DoBackup(eModus.Manuell);
-            new MibelixSQLConvert(User.Db, "") { Owner = this }.ShowDialog();
+            // Master-Passwort der Datenbank (Passwort und Schlüssel, wie in Optionen): 019 schreibt es ins Ziel
+            // und verschlüsselt die Spalten mit dessen Schlüssel
+            string pwd;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Optionen", User.Db)) pwd = rs.GetValue("Passwort");
+            new MibelixSQLConvert(User.Db, pwd) { Owner = this }.ShowDialog();
         }
 
         public void DoImport(string sOption)
