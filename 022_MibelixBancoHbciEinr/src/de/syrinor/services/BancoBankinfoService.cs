@@ -22,8 +22,13 @@ namespace Mibelix.Banco.Hbci.Einr.de.syrinor.services {
 
         [SoapDocumentMethod(NS + "getBankinfo", RequestNamespace = NS, ResponseNamespace = NS, Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public BankinfoResponseObject getBankinfo(string key, Searchmode mode, string search) {
-            object[] results = this.Invoke("getBankinfo", new object[] { key, mode, search });
-            return ((BankinfoResponseObject)(results[0]));
+            // Dienst nicht erreichbar: null, dann sucht der Aufrufer lokal
+            try {
+                object[] results = this.Invoke("getBankinfo", new object[] { key, mode, search });
+                return ((BankinfoResponseObject)(results[0]));
+            } catch (Exception) {
+                return null;
+            }
         }
 
         [SoapDocumentMethod(NS + "getBankinfoMultiResult", RequestNamespace = NS, ResponseNamespace = NS, Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
