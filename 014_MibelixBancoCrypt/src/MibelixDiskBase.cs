@@ -6,6 +6,7 @@ using System.Text;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Misc;
+using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Crypt
 {
@@ -105,9 +106,15 @@ namespace Mibelix.Banco.Crypt
 			return eDiskFormat.unknown;
 		}
 
-		/// <summary>Formatkennung einer neuen Datei nach der Version des Verfahrens.</summary>
-		private static string Kennung(eVersion version)
+		/// <summary>
+		/// Formatkennung einer neuen Datei nach dem Sicherheitsmodus, wie clsDb.CheckDatei sie
+		/// liest (OS2 RDH-1, ALFOS2 RDH-2, MIBELIX1716 RDH-10, MIBELIX1720 RAH-10), sonst nach der
+		/// Version des Verfahrens.
+		/// </summary>
+		private static string Kennung(eVersion version, HbSecModus modus = HbSecModus.Undefined)
 		{
+			if (modus == HbSecModus.RDH) return "OS2";
+			if (modus == HbSecModus.RAH_10) return "MIBELIX1720";
 			switch (version)
 			{
 				case eVersion.v6: return "OS2";
@@ -151,7 +158,7 @@ namespace Mibelix.Banco.Crypt
 				mSec.UserKE = new tKey();
 				mSec.BankSign = new tKey();
 				mSec.BankCrypt = new tKey();
-				if (!Speichern(Kennung(mUser.SecVersion), mUser.DiskFileName)) return false;
+				if (!Speichern(Kennung(mUser.SecVersion, mUser.Modus), mUser.DiskFileName)) return false;
 				mGeladen = true;
 				return true;
 			}

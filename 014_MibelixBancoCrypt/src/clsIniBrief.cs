@@ -55,7 +55,7 @@ namespace Mibelix.Banco.Crypt
 
 		/// <summary>
 		/// Hashwert über Exponent und Modulus, beide links mit Nullen auf die Modulus-Länge
-		/// aufgefüllt: SHA-256 beim RDH-10-Format (v32), sonst RIPEMD-160.
+		/// aufgefüllt: SHA-256 bei RDH-10 und RAH-10 (v32), sonst RIPEMD-160.
 		/// </summary>
 		internal static byte[] Hashwert(tKey key, eVersion version)
 		{

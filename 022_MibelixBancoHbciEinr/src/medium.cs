@@ -253,6 +253,20 @@ namespace Mibelix.Banco.Hbci.Einr
 							Global.Modus = HbSecModus.Gemalto;
 							break;
 
+						// eigene Formate: Modus wie clsDb.CheckDatei
+						case eDiskFormat.OS2:
+							Global.Modus = HbSecModus.RDH1;
+							break;
+						case eDiskFormat.ALFOS2:
+							Global.Modus = HbSecModus.RDH2;
+							break;
+						case eDiskFormat.MIBELIX1716:
+							Global.Modus = HbSecModus.RDH10;
+							break;
+						case eDiskFormat.MIBELIX1720:
+							Global.Modus = HbSecModus.RAH10;
+							break;
+
 						// Any other value passes through without a mode change and is read as is.
 						case eDiskFormat.unknown:
 							BralaLia.MsgBox("Die Datei hat kein bekanntes Format!", "Datei", MessageBoxButton.OK, MessageBoxImage.Exclamation);

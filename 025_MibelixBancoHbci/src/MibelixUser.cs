@@ -26,6 +26,8 @@ namespace Mibelix.Banco.Hbci
         public eMedium Medium { get; set; } = eMedium.MChipcard;
         /// <summary>Version des Sicherheitsverfahrens bzw. der Schlüsseldatei</summary>
         public eVersion SecVersion { get; set; }
+        /// <summary>Sicherheitsmodus des Zugangs; bestimmt das Format einer neuen Schlüsseldatei</summary>
+        public Mibelix.Banco.Procs.HbSecModus Modus { get; set; } = Mibelix.Banco.Procs.HbSecModus.Undefined;
         /// <summary>Kartentyp der Chipkarte</summary>
         public int CardType { get; set; }
         /// <summary>Kartennummer der Chipkarte</summary>

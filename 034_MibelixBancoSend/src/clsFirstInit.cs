@@ -888,7 +888,7 @@ namespace Mibelix.Banco.Send
             {
                 newSecMed.User.SecVersion = eVersion.v13;
             }
-            else if (Zugang.Modus == HbSecModus.RDH_10e)
+            else if (Zugang.Modus == HbSecModus.RDH_10e || Zugang.Modus == HbSecModus.RAH_10)
             {
                 newSecMed.User.SecVersion = eVersion.v32;
             }
@@ -904,6 +904,7 @@ namespace Mibelix.Banco.Send
             newSecMed.User.MediumPIN = Zugang.PIN;
             newSecMed.User.Benutzerkennung = Zugang.Benutzerkennung;
             newSecMed.User.DiskFileName = Zugang.Sicherheitsdatei;
+            newSecMed.User.Modus = Zugang.Modus;
 
             newSecMed.User.KeyLen = Zugang.KeyLen;
             newSecMed.User.BLZ = Zugang.BLZ;

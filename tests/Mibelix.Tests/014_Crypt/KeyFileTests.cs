@@ -55,6 +55,28 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void NeueDatei_FormatWieCheckDateiZumModus()
+        {
+            Assert.Equal(eDiskFormat.OS2, NeueDatei(HbSecModus.RDH1));
+            Assert.Equal(eDiskFormat.ALFOS2, NeueDatei(HbSecModus.RDH2));
+            Assert.Equal(eDiskFormat.MIBELIX1716, NeueDatei(HbSecModus.RDH10));
+            Assert.Equal(eDiskFormat.MIBELIX1720, NeueDatei(HbSecModus.RAH10));
+        }
+
+        private eDiskFormat NeueDatei(HbSecModus modus)
+        {
+            string datei = Path.Combine(mDir, modus.ToString() + ".key");
+            MibelixSecMed sec = new MibelixSecMed();
+            sec.User.SecVersion = MibelixMisc.SecModus2EVersion(modus);
+            sec.User.Modus = modus;
+            sec.User.MediumPIN = "123456";
+            sec.User.DiskFileName = datei;
+            sec.User.KeyLen = 1024;
+            Assert.True(sec.Disk.NewDisk(false), sec.Error.ErrorAsString);
+            return sec.Disk.GetDiskFormat(datei);
+        }
+
+        [Fact]
         public void NeueDatei_LesenNurMitRichtigerPin_PinAenderung()
         {
             string datei = Path.Combine(mDir, "neu.key");
