@@ -443,6 +443,9 @@ namespace Mibelix.Banco.Send
 
                         if (Dlg.Status > MibelixHbciStatus.eError)
                         {
+                            // HbciChangeOnlinePin liest die neue PIN aus Zugang
+                            zugang.PIN = sNewPIN;
+                            Zugang = zugang;
                             return true;
                         }
                         else
