@@ -198,8 +198,7 @@ namespace Mibelix.Banco.Send
         /// <summary>
         /// Synchronises a TAN generator. The prompts run in a fixed order: card number, then
         /// sequence number, then ATC, then TAN. The bank parameters decide which prompts are
-        /// needed. An empty answer to any prompt cancels silently, before any access is loaded or
-        /// any dialog is built.
+        /// needed. An empty answer to any prompt cancels silently, before any dialog is built.
         /// </summary>
         private static void SendHKTSY(clsBank Bank)
         {
@@ -208,8 +207,11 @@ namespace Mibelix.Banco.Send
             Log.Add("DoHbciAdmin: HKTSY");
 
             string sATC, sTAN, sText;
+            // Die BPD gehören zu BLZ und FinTS-Version des Zugangs.
+            MibelixZugang zugang = new MibelixZugang();
+            bool bZugang = clsDb.HbSetZugangByID(zugang, Bank, true);
             MibelixBPD bpd = new MibelixBPD();
-            bpd.Load(Bank.BLZ, Bank.HBCIVersion, BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData),false,false);
+            bpd.Load(zugang.BLZ, zugang.HbciVersion, BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData),false,false);
             sText = HbciSegmente.GetSegmentText("HKTSY");
             Log.Aktion(sText);
 
@@ -236,8 +238,7 @@ namespace Mibelix.Banco.Send
             sTAN = BralaLia.InputBox(sText, "Bitte geben Sie die zugehörige TAN ein", false);
             if (sTAN == "") return;
 
-            MibelixZugang zugang = new MibelixZugang();
-            if (clsDb.HbSetZugangByID(zugang, Bank, true))
+            if (bZugang)
             {
                 MibelixDialogHKTSY Dlg = new MibelixDialogHKTSY(zugang);
                 Dlg.ATC = sATC;
