@@ -168,6 +168,9 @@ namespace Mibelix.Banco.Send
                     break;
                 case AdminModus.TanMedien:
                     SendHKTAB(Bank, null);
+                    // "Synchronisieren" in der Liste: Karte aus TSYCardNr, danach vergessen
+                    if (Modus == AdminModus.TanGenSync) SendHKTSY(Bank);
+                    TSYCardNr = null;
                     break;
                 case AdminModus.TanGenSync:
                     SendHKTSY(Bank);

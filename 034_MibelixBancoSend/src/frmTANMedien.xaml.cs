@@ -66,6 +66,7 @@ namespace Mibelix.Banco.Send {
 				BralaLia.MsgBox( "Kartennummer fehlt" );
 			else {
 				MibelixHbciAdmin.Modus = MibelixHbciAdmin.AdminModus.TanGenSync;
+				Close();
 			}
 		}
 		#endregion
