@@ -212,6 +212,9 @@ namespace Mibelix.Banco.Exe.Pages {
                 obj.KontoID = iKontoID;
                 obj.BankID = iBankID;
                 obj.KontoTyp = (mibelixKontoTyp)rsKonten.GetLong("KontoTyp");
+                // Modus und Medium des Zugangs (Zeile davor), damit das Kontextmenü dazu passt
+                GridDaten bank = grdDaten.GetRowDataAsObject(iBankID) as GridDaten;
+                if(bank != null) { obj.Modus = bank.Modus; obj.Medium = bank.Medium; }
                 // The account ID is negated so it cannot collide with a bank ID used as a key in
                 // the same grid.
                 grdDaten.SetRowData(Row, -iKontoID);
@@ -354,20 +357,18 @@ namespace Mibelix.Banco.Exe.Pages {
         }
         private void DoHBCIAdmin(string Kennung, bool bMsg = true) {
             int Row = grdDaten.SelectedRows[0];
-            // The selected key is passed as the bank ID. Keys above zero belong to bank rows, so
-            // account rows and placeholders, whose keys are negative, do nothing here.
-            if(Row > 0) if(clsHbciAdmin.HbciAdmin(Kennung, Row, bMsg)) {
+            // Bank and account rows act on their access; placeholders (negative BankID) do nothing.
+            var obj = grdDaten.GetRowDataAsObject(Row) as GridDaten;
+            if(obj != null && obj.BankID > 0) if(clsHbciAdmin.HbciAdmin(Kennung, obj.BankID, bMsg)) {
                     zeigeDaten();
                 }
         }
         private void HbciChangePIN() {
             int Row = grdDaten.SelectedRows[0];
-            // As above, only bank rows, which have positive keys, are handled.
-            if(Row > 0) {
-                var obj = grdDaten.GetRowDataAsObject(Row) as GridDaten;
-                if(obj != null) {
-                    clsHbciAdmin.HbciChangePIN(obj.BankID, obj.Modus);
-                }
+            // As above, bank and account rows act on their access.
+            var obj = grdDaten.GetRowDataAsObject(Row) as GridDaten;
+            if(obj != null && obj.BankID > 0) {
+                clsHbciAdmin.HbciChangePIN(obj.BankID, obj.Modus);
             }
         }
 
