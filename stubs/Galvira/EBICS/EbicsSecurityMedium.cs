@@ -1,7 +1,8 @@
 // Ersatz (Stub) für die Sicherheitsmedien des nicht erhältlichen Galvira-Kerns: IEbicsSecurityMedium,
 // IEbicsSecurityMediumClass2, EbicsSecurityMediumFile, EbicsSecurityMediumFileSMB, EbicsSecurityMediumError;
 // nur die von 018 (MibelixNet) aufgerufenen Member.
-// Schlüsseldatei (eigenes Format dieses Ersatzes): XML mit Salt und je Schlüssel (Usage) einem RSA-Schlüssel,
+// Schlüsseldatei (eigenes Format dieses Ersatzes, angelegt bzw. mit neuer PIN geschrieben von Save): XML mit Salt
+// und je Schlüssel (Usage) einem RSA-Schlüssel,
 // AES-256-CBC verschlüsselt mit einem aus der PIN abgeleiteten Schlüssel (PBKDF2, 10000 Runden); die
 // Formate "Datei" und "SMB" unterscheiden sich im Wurzelelement. Chipkarten/Leser (EbicsSecurityMediumDevice)
 // sind ein Gerät, das hier nicht zu haben ist: das Medium meldet "nicht verfügbar".
@@ -191,6 +192,67 @@ namespace Galvira.EBICS
          }
 
       return EbicsPubKeyInfo.FromParameters(aParameters);
+      }
+
+   /// <summary>Schreibt die Schlüssel des angemeldeten Mediums mit der PIN sPIN in die Datei sMediumID; ein Medium ohne
+   /// Schlüssel bekommt neue (RSA 2048: Signatur, Authentifikation, Verschlüsselung). Danach ist es ausgewählt und angemeldet.</summary>
+   internal void Save(string sMediumID, string sPIN)
+      {
+      if (_dictKeys.Count == 0)
+         {
+         foreach (string sUsage in new[] { USAGE_SIGNATURE, "Authentication", "Encryption" })
+            {
+            using (var aRsa = new RSACryptoServiceProvider(2048))
+               { _dictKeys[sUsage] = aRsa.ExportParameters(true); }
+            }
+         }
+
+      byte[] abSalt = new byte[16];
+      using (var aRandom = RandomNumberGenerator.Create())
+         { aRandom.GetBytes(abSalt); }
+
+      byte[] abKey;
+      using (var aDerive = new Rfc2898DeriveBytes(sPIN ?? "", abSalt, ITERATIONS))
+         { abKey = aDerive.GetBytes(32); }
+
+      var xmlFile = new XmlDocument();
+      XmlNode xmlRoot = xmlFile.AppendChild(xmlFile.CreateElement(RootName));
+      xmlRoot.AppendChild(xmlFile.CreateElement("Salt")).InnerText = Convert.ToBase64String(abSalt);
+      foreach (KeyValuePair<string, RSAParameters> aPair in _dictKeys)
+         {
+         string sKeyXml;
+         using (var aRsa = new RSACryptoServiceProvider())
+            {
+            aRsa.ImportParameters(aPair.Value);
+            sKeyXml = aRsa.ToXmlString(true);
+            }
+
+         var xmlKey = (XmlElement)xmlRoot.AppendChild(xmlFile.CreateElement("Key"));
+         xmlKey.SetAttribute("Usage", aPair.Key);
+         xmlKey.InnerText = Convert.ToBase64String(_Encrypt(abKey, Encoding.UTF8.GetBytes(sKeyXml)));
+         }
+
+      xmlFile.Save(sMediumID);
+      _xmlFile = xmlFile;
+      MediumID = sMediumID;
+      LastError = EbicsSecurityMediumError.None;
+      }
+
+   static byte[] _Encrypt(byte[] abKey, byte[] abData)
+      {
+      using (var aAes = Aes.Create())
+         {
+         aAes.Key = abKey;
+         aAes.GenerateIV();
+         using (ICryptoTransform aEncryptor = aAes.CreateEncryptor())
+            {
+            byte[] abCipher = aEncryptor.TransformFinalBlock(abData, 0, abData.Length);
+            byte[] abResult = new byte[16 + abCipher.Length];
+            aAes.IV.CopyTo(abResult, 0);
+            abCipher.CopyTo(abResult, 16);
+            return abResult;
+            }
+         }
       }
 
    /// <summary>Erste 16 Bytes: IV, danach AES-256-CBC (PKCS7).</summary>
