@@ -192,6 +192,13 @@ namespace Mibelix.Banco.Send
                        result = net.Sync(BankID);
                        break;
                    }
+
+               // Schlüssel-Länge erhöhen (HCS); MibelixNet.UpgradeKeys meldet selbst, result bleibt false.
+               case EbicsAdm.UkaReq:
+                   {
+                       net.UpgradeKeys(BankID);
+                       break;
+                   }
            }
            pAddEbicsLog(net.GetLog());
 
