@@ -65,7 +65,8 @@ namespace Mibelix.Banco.Login
                     MibelixComm cm = new MibelixComm();
                     string datum = rs.GetValue("RegDatum");
                     if (!string.IsNullOrEmpty(datum)) cm.Datum = datum;
-                    rs.SetValue("RegDatum", cm.Datum);
+                    datum = cm.Datum;       // leer, wenn die Lizenzdatei nicht gelesen wurde
+                    if (datum != "") rs.SetValue("RegDatum", datum);
                     if (cm.User.State >= mibelixCommState.RegBasis && !string.IsNullOrEmpty(cm.User.EMail))
                         rs.SetValue("RegMail", cm.User.EMail);
                     if (rs.GetLong("DbID") == 0)
