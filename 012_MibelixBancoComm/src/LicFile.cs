@@ -75,8 +75,13 @@ namespace Mibelix.Banco.Comm
                     UserLoaded = false;
                     return false;
                 }
-                User.LastDatum = MibelixProcs.TodayHbci();
                 UserLoaded = true;
+                // LastDatum ist der letzte Tag, an dem das Programm lief: er rückt nur vor
+                if (string.Compare(MibelixProcs.TodayHbci(), User.LastDatum) > 0)
+                {
+                    User.LastDatum = MibelixProcs.TodayHbci();
+                    SaveUser(true, false);
+                }
                 return true;
             }
             catch (Exception ex)
@@ -376,17 +381,19 @@ namespace Mibelix.Banco.Comm
         }
 
         /// <summary>
-        /// Verbleibende Tage einer Frist ab datum ("yyyyMMdd"); ein unlesbares Datum oder eines in
-        /// der Zukunft zählt als abgelaufen.
+        /// Verbleibende Tage einer Frist ab datum ("yyyyMMdd"), gezählt bis zum späteren von heute
+        /// und LastDatum; ein unlesbares Datum oder eines in der Zukunft zählt als abgelaufen.
         /// </summary>
-        private static int RestTage(string datum, int frist)
+        private int RestTage(string datum, int frist)
         {
             DateTime start = MibelixProcs.ConvHbci2Date(datum);
-            if (start == DateTime.MinValue || start > DateTime.Today)
+            DateTime heute = MibelixProcs.ConvHbci2Date(User.LastDatum);
+            if (heute < DateTime.Today) heute = DateTime.Today;
+            if (start == DateTime.MinValue || start > heute)
             {
                 return 0;
             }
-            int rest = frist - (int)(DateTime.Today - start).TotalDays;
+            int rest = frist - (int)(heute - start).TotalDays;
             return rest > 0 ? rest : 0;
         }
 
