@@ -533,7 +533,7 @@ namespace ConvertTo
                     BanCoNeu = new BanCoTyp();
                     GetSettingsAktuell(ref BanCoNeu);
                     BanCoNeu.UserDat = BanCoNeu.CurUser + "Userdat10.udb";
-                    BanCoNeu.LizFile = BanCoNeu.AllUser + "BanCo" + Version + ".dat";
+                    BanCoNeu.LizFile = BanCoNeu.FixDaten + BanCoKonstanten.LIZ_FILE;   // where 043 FirstInit creates it and 012 LicFile reads it
                 }
                 else
                 {
@@ -649,7 +649,7 @@ namespace ConvertTo
                         // version 10 is looked up here.
                         banco.UserDat = banco.CurUser + @"UserDat" + Version.ToString() + ".udb";
                         banco.FixDaten = banco.RootPath + @"Daten\";
-                        banco.LizFile = banco.AllUser + "BanCo" + Version.ToString() + ".dat";
+                        banco.LizFile = banco.RootPath + @"FixData\" + BanCoKonstanten.LIZ_FILE;   // version 10 keeps it in FixData
 
                         cboVersion.Items.Add(banco);
                     }
