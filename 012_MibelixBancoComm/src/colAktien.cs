@@ -359,7 +359,7 @@ namespace Mibelix.Banco.Comm
 
         private bool OpenKurseDb()
         {
-            string DbFile = BralaLia.GetSetting(BralaLia.mibelixSettings.DatenPfad) + "Kurse.ai10";
+            string DbFile = BralaLia.GetSetting(BralaLia.mibelixSettings.PathAllUser) + "Kurse.ai10";   // wie ConvertTo7 sie übernimmt
             if (!File.Exists(DbFile))
             {
                 string Vorlage = BralaLia.GetSetting(BralaLia.mibelixSettings.VorlagenPfad) + "Kurse.ai10";
