@@ -202,6 +202,8 @@ namespace Mibelix.Banco.Reminder
       mbErneut = erneut;
       ShowInTaskbar = false;
       this.Visibility = Visibility.Hidden;
+      // H.NotifyIcon creates the icon only on Loaded, and an automatic start never shows the window.
+      tbTray.ForceCreate(false);
       tbTray.ShowNotification("Der MIBELIX-BanCo Reminder läuft im Hintergrund", Text, NotificationIcon.Info);
     }
 
