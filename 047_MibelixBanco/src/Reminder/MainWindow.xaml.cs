@@ -110,8 +110,10 @@ namespace Mibelix.Banco.Reminder
       // After CloseAll (Beenden, CloseOrTray) mReminder is null and the window closes.
       if (mReminder != null && mReminder.RunInTray)
       {
-        // With RunInTray set, closing is cancelled and the window only stays hidden.
+        // With RunInTray set, closing is cancelled and the window goes to the tray, as with the
+        // wizard's close button.
         e.Cancel = true;
+        CloseOrTray();
       }
       else
       {
