@@ -226,11 +226,13 @@ namespace Mibelix.Banco.Reminder
             if (img != null)
             {
                 int nr = 0;
-                // Tag carries the bound Nr. A non-numeric tag or 0 removes nothing.
+                // Tag carries the bound ID. A non-numeric tag or 0 removes nothing.
                 int.TryParse(img.Tag.ToString(), out nr);
                 if (nr != 0) mReminder.RemoveAuftragAndWrite(nr);
-                // Rebinds so the view shows the reminder's current list.
+                // Rebinds so the view shows the reminder's current list; it is the same list object,
+                // refilled, so the view is refreshed too.
                 this.lvFaellig.ItemsSource = mReminder.FaelligeAuftraege;
+                this.lvFaellig.Items.Refresh();
             }
         }
     }
