@@ -195,7 +195,7 @@ namespace Mibelix.Banco.Reminder
       {
         return false;
       }
-      string[] lines = File.ReadAllLines(strFile, System.Text.Encoding.GetEncoding(1252));
+      string[] lines = File.ReadAllLines(strFile, System.Text.Encoding.UTF8);   // as 045 clsManuell and WriteRemindDat write it
       // Orders up to and including today plus Vorlauf are due, overdue ones too. Example: with
       // Vorlauf 2, an order dated two days ahead is due and one dated three days ahead goes to the
       // preview.

@@ -63,12 +63,12 @@ namespace Mibelix.Tests
         /// <summary>
         /// Zeilen im Format von 045 clsManuell.MakeEntry (H;Datum;UserId;Art;ID;Typ;UserName); dessen
         /// Log.Add nennt BralaLia, das Mono nicht laden kann, daher stehen sie hier ausgeschrieben.
-        /// ReadRemindDat teilt sie in fällige Aufträge und Vorschau.
+        /// ReadRemindDat teilt sie in fällige Aufträge und Vorschau und liest sie, wie 045 sie schreibt (UTF-8).
         /// </summary>
         [Fact]
         public void ReadRemindDat_liest_die_Zeilen_des_Hauptprogramms()
         {
-            string faellig = "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)) + ";3;B;17;5;Anna";
+            string faellig = "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(2)) + ";3;B;17;5;Jürgen Müller";
             string spaeter = "H;" + MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(3)) + ";3;S;4;0;Anna";
 
             clsReminder rem = NeuerReminder();
@@ -78,7 +78,7 @@ namespace Mibelix.Tests
                 File.WriteAllLines(datei, new[] { spaeter, "H;kaputt", faellig });
                 Assert.True(rem.ReadRemindDat(false));
                 clsAuftragsDaten f = Assert.Single(rem.FaelligeAuftraege);
-                Assert.Equal(new object[] { 17, "B", 5, 3, "Anna", DateTime.Today.AddDays(2) },
+                Assert.Equal(new object[] { 17, "B", 5, 3, "Jürgen Müller", DateTime.Today.AddDays(2) },
                              new object[] { f.AuftrID, f.Typ, f.SubTyp, f.UserId, f.Username, f.Datum });
                 Assert.Equal(1, rem.ShowFaelligCount);
                 clsAuftragsDaten v = Assert.Single(rem.Vorschau);
