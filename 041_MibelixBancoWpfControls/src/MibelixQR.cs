@@ -169,6 +169,9 @@ namespace Mibelix.Banco.QR
                 ZahlDaten = null;
                 MessageBox.Show(ex.Message, "QR-Code");
             }
+            // Mit einem Modus wird dieses Fenster nie gezeigt: schließen, sonst zählt es in
+            // Application.Windows und das Hauptprogramm endet nicht mit seinem letzten Fenster.
+            Close();
         }
         #endregion
 
