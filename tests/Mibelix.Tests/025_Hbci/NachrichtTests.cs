@@ -36,6 +36,18 @@ namespace Mibelix.Tests
             Assert.Equal("HKIDN:0:2+280:12345678+a?+b??c++1'", seg.ToString());
         }
 
+        private class InitDialog : MibelixDialogStandard
+        {
+            public InitDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang) { }
+            public MibelixSegment Hkidn() { AddDlgInit(); return Auftraege[0].AuftragsNachricht.GetSegment("HKIDN"); }
+        }
+
+        [Fact]
+        public void DialogInit_HkidnTraegtKundenId()
+        {
+            Assert.Equal("HKIDN:0:2+280:12345678+kunde1+SYS1+1'", new InitDialog(Zugang()).Hkidn().ToString());
+        }
+
         [Fact]
         public void PinTanNachricht_LaengeNummernUndPinTan()
         {
