@@ -250,7 +250,8 @@ namespace Mibelix.Banco.Parser
 
         /// <summary>
         /// Bereitet empfangenes XML zum Parsen vor: alles vor dem ersten '&lt;' (Bytefolgen-Marke,
-        /// HBCI-Längenangabe "@n@") und nach dem letzten '&gt;' fällt weg.
+        /// HBCI-Längenangabe "@n@") und nach dem letzten '&gt;' fällt weg. Als ISO-8859-1 gelesene
+        /// UTF-8-Bytes (camt, pain) werden als UTF-8 zurückgewandelt.
         /// </summary>
         public static string DecodeText(string sXML)
         {
@@ -258,7 +259,15 @@ namespace Mibelix.Banco.Parser
             int a = sXML.IndexOf('<');
             int e = sXML.LastIndexOf('>');
             if (a < 0 || e < a) return sXML;
-            return sXML.Substring(a, e - a + 1);
+            sXML = sXML.Substring(a, e - a + 1);
+            try
+            {
+                return new UTF8Encoding(false, true).GetString(Encoding.GetEncoding("iso-8859-1", EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetBytes(sXML));
+            }
+            catch (ArgumentException)
+            {
+                return sXML;
+            }
         }
 
         /// <summary>Entfernt Zeilenumbrüche und Einrückungen zwischen den XML-Elementen.</summary>
