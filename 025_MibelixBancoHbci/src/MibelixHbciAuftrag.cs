@@ -312,8 +312,17 @@ namespace Mibelix.Banco.Hbci
 				seg.SetValue(Elements.Depot, SubElements.DepotNr, daten.Konto.Nummer);
 				seg.SetValue(Elements.Depot, SubElements.BLZ, daten.Konto.BLZ);
 				seg.SetValue(Elements.Depot, SubElements.LaenderKennz, "280");
-				if (!string.IsNullOrEmpty(daten.AuftragsId))
+				// HKWPK/HKWSD: Art der Kennung (Turnus 1 = ISIN, 2 = WKN) und die Kennung selbst
+				if (Kennung == "HKWPK" || Kennung == "HKWSD")
+				{
+					seg.SetValue(Elements.Turnus, daten.Turnus);
+					seg.SetValue(Elements.Wertpapierreferenz, daten.AuftragsId);
+				}
+				else if (!string.IsNullOrEmpty(daten.AuftragsId))
 					seg.SetValue(Elements.AuftragsId, daten.AuftragsId);
+				// HKWPS: die Order (Memo der Streichung)
+				if (!string.IsNullOrEmpty(daten.Empfaenger))
+					seg.SetValue(Elements.Ordernummer, daten.Empfaenger);
 			}
 			else
 			{

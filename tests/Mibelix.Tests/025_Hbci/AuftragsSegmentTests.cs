@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Mibelix.Banco.Hbci;
+using Mibelix.Banco.Parser;
 using Xunit;
 
 namespace Mibelix.Tests
@@ -55,6 +56,29 @@ namespace Mibelix.Tests
             string mt535 = ":16R:GENL:\r\n:20C::SEME//1'+";
             MibelixSegment hiwpd = new MibelixSegment("HIWPD:4:6:3+@" + mt535.Length + "@" + mt535 + "'", true);
             Assert.Equal(mt535, hiwpd.GetBinaryString(Elements.MT535));
+        }
+
+        private static string Standardsegment(MibelixBPD bpd, string kennung, Action<MibelixAuftrag> daten)
+        {
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = kennung };
+            auftr.AuftragsDaten.Konto.Nummer = "7654321";
+            auftr.AuftragsDaten.Konto.BLZ = "10020030";
+            auftr.AuftragsDaten.Konto.IBAN = "DE02120300000000202051";
+            auftr.AuftragsDaten.Konto.BIC = "BYLADEM1001";
+            daten(auftr.AuftragsDaten);
+            Assert.True(auftr.GeneriereAuftragsSegment(bpd, new MibelixSendData(), new MibelixZugang() { BLZ = "10020030", TANVerfahren = "942" }, null));
+            return auftr.AuftragsSegment.ToString();
+        }
+
+        [Fact]
+        public void Standardsegmente_TragenWasDerAufruferSetzt()
+        {
+            MibelixBPD bpd = LadeBpd("");
+            Assert.Equal("HKWPK:0:7+7654321::280:10020030+2+840400'", Standardsegment(bpd, "HKWPK", d => { d.Turnus = "2"; d.AuftragsId = "840400"; }));
+            Assert.Equal("HKWPS:0:7+7654321::280:10020030+A1+O1'", Standardsegment(bpd, "HKWPS", d => { d.AuftragsId = "A1"; d.Empfaenger = "O1"; }));
+            Assert.Equal("DKBKU:0:7+DE02120300000000202051:BYLADEM1001'", Standardsegment(bpd, "DKBKU", d => { }));
+            Assert.Equal("HKCML:0:1+DE02120300000000202051:BYLADEM1001:7654321::280:10020030+A1+20260101+20261231+1+10,5:EUR'", Standardsegment(bpd, "HKCML",
+                d => { d.AuftragsId = "A1"; d.ErstmalsAusf = "20260101"; d.AusfDatum = "20261231"; d.Turnus = "1"; d.Betrag.Wert = "10,5"; d.Betrag.Waehrung = "EUR"; }));
         }
 
         [Fact]
