@@ -307,7 +307,7 @@ namespace Mibelix.Banco.Hbci
 
 			// Übrige Geschäftsvorfälle: Segment mit Auftraggeberkonto bzw. Depot
 			MibelixSegment seg = new MibelixSegment(Kennung, bpd);
-			if (Kennung.StartsWith("HKWP") || Kennung.StartsWith("HKWS"))
+			if (Kennung.StartsWith("HKWP") || Kennung.StartsWith("HKWS") || Kennung == "HKOAN")
 			{
 				seg.SetValue(Elements.Depot, SubElements.DepotNr, daten.Konto.Nummer);
 				seg.SetValue(Elements.Depot, SubElements.BLZ, daten.Konto.BLZ);

@@ -495,6 +495,7 @@ namespace Mibelix.Banco.Send
                                     break;
 
                                 case "HKWSO":
+                                case "HKOAN":
                                     
                                     objAuftrag = clsFillAuftrag.WSO(objKonto);
                                     break;
