@@ -133,7 +133,10 @@ namespace Mibelix.Banco.Send
                 // Profilwechsel sends nothing here. Result stays false.
                 case AdminModus.BausparDetails:
                     KontoDaten konto = Global.Konten.ItemByID(Global.Konten.AktivKontoID);
-                    Result = konto != null && SendAuftrag(Bank, clsFillAuftrag.MakeAuftrag(konto), "DKBKU");
+                    MibelixHbciAuftrag bku = konto != null ? clsFillAuftrag.MakeAuftrag(konto) : null;
+                    Result = bku != null && SendAuftrag(Bank, bku, "DKBKU");
+                    // die Antwort speichern, wo frmkontobauspar sie liest
+                    if (Result) clsResult.ResultBKU(bku, konto.KontoID, Global.Db);
                     break;
                 case AdminModus.BPDAnonymHolen:
                     SendAnonym(Bank, true);

@@ -634,6 +634,21 @@ namespace Mibelix.Banco.Send
 			}
 		}
 
+		/// <summary>
+		/// Bauspar-Übersicht (DKBKU): je Vertrag eine Zeile Art~Inhaber~Tarif~Bausparsumme~Kontosumme~Kontostand~Details~Umsätze,
+		/// mit Tab abgeschlossen, in Konten.KontoInfos (gelesen von frmkontobauspar).
+		/// </summary>
+		internal static void ResultBKU(MibelixHbciAuftrag auftr, int KontoID, Connection db)
+		{
+			string s = "";
+			foreach (MibelixSegment seg in auftr.AntwortSegmente)
+				s += seg.GetValue(Elements.Kontoart) + "~" + seg.GetValue(Elements.Vertragsinhaber) + "~" + seg.GetValue(Elements.Tarifname) + "~"
+					+ seg.GetValue(Elements.Bausparsumme) + "~" + seg.GetValue(Elements.Kontosumme) + "~" + seg.GetValue(Elements.AktuellerSaldo) + "~"
+					+ seg.GetValue(Elements.DetailsVorhanden) + "~" + seg.GetValue(Elements.UmsaetzeVorhanden) + "\t";
+			if (s != "")
+				db.Execute("UPDATE Konten SET KontoInfos = @p0 WHERE ID = @p1", s, KontoID);
+		}
+
 		static void ResultWSO(MibelixHbciAuftrag auftr, int KontoID)
 		{
 			if (auftr.AntwortSegmente.Count > 0)
