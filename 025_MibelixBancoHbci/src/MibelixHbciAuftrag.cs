@@ -307,13 +307,22 @@ namespace Mibelix.Banco.Hbci
 
 			// Übrige Geschäftsvorfälle: Segment mit Auftraggeberkonto bzw. Depot
 			MibelixSegment seg = new MibelixSegment(Kennung, bpd);
-			if (Kennung.StartsWith("HKWP") || Kennung.StartsWith("HKWS"))
+			if (Kennung.StartsWith("HKWP") || Kennung.StartsWith("HKWS") || Kennung == "HKOAN")
 			{
 				seg.SetValue(Elements.Depot, SubElements.DepotNr, daten.Konto.Nummer);
 				seg.SetValue(Elements.Depot, SubElements.BLZ, daten.Konto.BLZ);
 				seg.SetValue(Elements.Depot, SubElements.LaenderKennz, "280");
-				if (!string.IsNullOrEmpty(daten.AuftragsId))
+				// HKWPK/HKWSD: Art der Kennung (Turnus 1 = ISIN, 2 = WKN) und die Kennung selbst
+				if (Kennung == "HKWPK" || Kennung == "HKWSD")
+				{
+					seg.SetValue(Elements.Turnus, daten.Turnus);
+					seg.SetValue(Elements.Wertpapierreferenz, daten.AuftragsId);
+				}
+				else if (!string.IsNullOrEmpty(daten.AuftragsId))
 					seg.SetValue(Elements.AuftragsId, daten.AuftragsId);
+				// HKWPS: die Order (Memo der Streichung)
+				if (!string.IsNullOrEmpty(daten.Empfaenger))
+					seg.SetValue(Elements.Ordernummer, daten.Empfaenger);
 			}
 			else
 			{
