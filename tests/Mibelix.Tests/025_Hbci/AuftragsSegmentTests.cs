@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Mibelix.Banco.Hbci;
+using Mibelix.Banco.Hbci.Resources;
+using Mibelix.Banco.Parser;
 using Xunit;
 
 namespace Mibelix.Tests
@@ -40,6 +44,39 @@ namespace Mibelix.Tests
             MibelixSegment gelesen = new MibelixSegment(text, true);
             Assert.Equal("BYLADEM1001", gelesen.GetValue(Elements.Kontoverbindung, SubElements.BIC));
             Assert.Equal(xml, gelesen.GetBinaryString(Elements.SCCCM));
+        }
+
+        // Jedes Segment, das die Builder (GVs und der Standard in MibelixHbciAuftrag) erzeugen, hat eine
+        // Syntax, und in jeder ihrer Versionen steht jedes Element, das der Builder setzt.
+        [Fact]
+        public void Builder_JedesSegmentMitSeinenElementenInDerSyntax()
+        {
+            MibelixZugang zugang = new MibelixZugang() { BLZ = "10020030", TANVerfahren = "942" };
+            List<string> fehlt = new List<string>();
+            foreach (string k in ("DKBUM DKFAF DKKKS DKKKU HKAUB HKBAZ DKBAZ HKCAZ HKCDB HKCSB HKDBS HKDDB HKCMB HKBMB HKDMB HKDSW HKEKA HKEKP HKKAU HKKAZ HKKDM HKKKS HKKKU HKPPD HKSAL "
+                + "HKQTG HKUMB HKWPD HKWPO HKCCM HKCME HKBME HKDME HKDMC HKIPM HKCML HKBML HKDML HKCCS HKCSA HKCSE HKCSL HKCDE HKCDL HKCDN HKCUM HKIPD HKIPT HKIPZ "
+                + "HKDDE HKDDL HKDDN HKDSA HKDSE HKDSL HKDSC HKBSE HKBSL HKWPK HKWPS HKWPR HKWSD HKWSO HKAUP DKBKU").Split(' '))
+            {
+                Mibelix.Banco.Hbci.Xml.GVSyntax gv = Loader.LoadGV(k);
+                if (gv == null) { fehlt.Add(k + ": keine Syntax"); continue; }
+                foreach (int v in gv.SegmentVersions)
+                {
+                    MibelixBPD bpd = LadeBpd(k.Substring(0, 1) + "I" + k.Substring(2) + "S:4:" + v + ":3+1+1+0'");
+                    MibelixAuftrag d = new MibelixAuftrag() { Name = "Max", Empfaenger = "Eva", Verwendungszweck = "Miete", EndToEndID = "E1", TextSchl = "51",
+                        AuftragsId = "A1", AusfDatum = "20260115", AusfTag = "1", ZeitEinheit = "M", Turnus = "1", ErstmalsAusf = "20260101",
+                        LetztmalsAusf = "20261231", Mandatsref = "M1", DtOfSgntr = "20250101", GläubigerID = "DE98ZZZ09999999999" };
+                    foreach (MibelixKonto kto in new[] { d.Konto, d.GegenKonto })
+                    {
+                        kto.Nummer = "1234567"; kto.BLZ = "10020030"; kto.Unterkonto = "01"; kto.IBAN = "DE02100200300001234567"; kto.BIC = "TESTDEFFXXX"; kto.Waehrung = "EUR";
+                    }
+                    d.Betrag.Wert = "12,50"; d.Betrag.Waehrung = "EUR";
+                    MibelixHbciAuftrag a = new MibelixHbciAuftrag() { Kennung = k, AuftragsDaten = d, SepaXML = "<x/>", PainDesc = "p", VonDatum = "20260101", BisDatum = "20260131" };
+                    Log.Clear();
+                    Assert.True(a.GeneriereAuftragsSegment(bpd, new MibelixSendData(), zugang, null), k + ":" + v);
+                    fehlt.AddRange(Log.GetLog().Split('\n').Where(z => z.Contains("nicht in")).Select(z => z.Trim() + " (" + v + ")"));
+                }
+            }
+            Assert.True(fehlt.Count == 0, string.Join(Environment.NewLine, fehlt));
         }
 
         [Fact]
