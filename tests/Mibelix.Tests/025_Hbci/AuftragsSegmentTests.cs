@@ -153,6 +153,19 @@ namespace Mibelix.Tests
             Assert.Contains("'HKVPA:3:1+@2@V1'HKCCS:4:1'", dlg.Gesendet[2]);
         }
 
+        // Antworten, deren Syntax aus ihren Lesern abgeleitet ist: HIIPS (Status der Echtzeitüberweisung,
+        // MibelixResponse.WerteAusHIIPS) und das Datum der nächsten Ausführung im Dauerauftragsbestand (HICDB)
+        [Fact]
+        public void Antworten_LesenIhreFelderAusDerSyntax()
+        {
+            MibelixSegment ips = new MibelixSegment("HIIPS:3:1:3+AID7+7'", true);
+            Assert.Equal("AID7", ips.GetValue(Elements.AuftragsIdentifikationen));
+            Assert.Equal(7, ips.GetIntValue(Elements.ZahlungsDienstleisterSEPA));
+            MibelixSegment cdb = new MibelixSegment("HICDB:4:1:3+DE02100200300001234567:TESTDEFFXXX+p+@3@xml+A1+20260115:M:1:15+J+N'", true);
+            Assert.Equal("20260115", cdb.GetValue(Elements.received, SubElements.Datum));
+            Assert.Equal("N", cdb.GetValue(Elements.aenderbareFelderVorhanden));
+        }
+
         [Fact]
         public void Verbindungsfehler_Code19999()
         {
