@@ -76,7 +76,7 @@ namespace Mibelix.Tests
             AppDomain.CurrentDomain.ResourceResolve += h;
             try
             {
-                foreach (string k in new[] { "HKDDB", "HIDDB", "HKTLA", "HNSHK", "HKEND", "HIUPD", "HIWPOS", "DKPAE", "XYZ" })
+                foreach (string k in new[] { "HKWOH", "HIAUB", "HKTLA", "HNSHK", "HKEND", "HIUPD", "HIWOHS", "DKPAE", "XYZ" })
                     Assert.Null(Loader.LoadGV(k));
             }
             finally
@@ -85,9 +85,9 @@ namespace Mibelix.Tests
             }
             const string P = "Mibelix.Banco.Hbci.Resources.Syntax.";
             Assert.Equal(new[] {
-                P + "GVAus.HKDDB.xml", P + "GVEin.HIDDB.xml", P + "AdminAus.HKTLA.xml",
+                P + "GVAus.HKWOH.xml", P + "GVEin.HIAUB.xml", P + "AdminAus.HKTLA.xml",
                 P + "Allgemein.HNSHK.xml", P + "Allgemein.HKEND.xml", P + "Allgemein.HIUPD.xml",
-                P + "BPD.HIWPOS.xml", P + "GVAus.DKPAE.xml", P + "XYZ.xml" }, angefragt);
+                P + "BPD.HIWOHS.xml", P + "GVAus.DKPAE.xml", P + "XYZ.xml" }, angefragt);
             // HIVPP liegt in AdminEin, HIBPA und die Parametersegmente in BPD
             Assert.NotNull(Loader.LoadGV("HIVPP"));
             Assert.NotNull(Loader.LoadGV("HIBPA"));
