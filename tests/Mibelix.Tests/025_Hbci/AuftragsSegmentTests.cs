@@ -55,7 +55,7 @@ namespace Mibelix.Tests
             List<string> fehlt = new List<string>();
             foreach (string k in ("DKBUM DKFAF DKKKS DKKKU HKAUB HKBAZ DKBAZ HKCAZ HKCDB HKCSB HKDBS HKDDB HKCMB HKBMB HKDMB HKDSW HKEKA HKEKP HKKAU HKKAZ HKKDM HKKKS HKKKU HKPPD HKSAL "
                 + "HKQTG HKUMB HKWPD HKWPO HKCCM HKCME HKBME HKDME HKDMC HKIPM HKCML HKBML HKDML HKCCS HKCSA HKCSE HKCSL HKCDE HKCDL HKCDN HKCUM HKIPD HKIPT HKIPZ "
-                + "HKDDE HKDDL HKDDN HKDSA HKDSE HKDSL HKDSC HKBSE HKBSL HKWPK HKWPS HKWPR HKWSD HKWSO HKAUP DKBKU").Split(' '))
+                + "HKDDE HKDDL HKDDN HKDSA HKDSE HKDSL HKDSC HKBSE HKBSL HKWPK HKWPS HKWPR HKWSD HKWSO HKOAN HKAUP DKBKU").Split(' '))
             {
                 Mibelix.Banco.Hbci.Xml.GVSyntax gv = Loader.LoadGV(k);
                 if (gv == null) { fehlt.Add(k + ": keine Syntax"); continue; }
