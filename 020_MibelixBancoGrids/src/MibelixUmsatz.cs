@@ -144,7 +144,7 @@ namespace Mibelix.Banco.Grids
     /// <summary>
     /// Die Umsätze eines Grids (Ressource "umsaetze" von MibelixUmsGrid_Detail) und deren Druckliste.
     /// </summary>
-    public class Umsaetze : List<MibelixUmsatz>
+    public class Umsaetze : System.Collections.ObjectModel.ObservableCollection<MibelixUmsatz>
     {
     }
 
