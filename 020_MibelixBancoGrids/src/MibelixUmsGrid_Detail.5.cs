@@ -116,6 +116,20 @@ namespace Mibelix.Banco.Grids
         }
 
         /// <summary>
+        /// Beginn einer Bearbeitung (Notiz): Spalte, Umsatz und alter Text für aGrid_CellEditEnding.
+        /// </summary>
+        private void aGrid_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            editColumn = e.Column;
+            editUms = (MibelixUmsatz)e.Row.Item;
+            editCellInfo = new DataGridCellInfo(e.Row.Item, e.Column);
+            mEditTextOld = editUms.Notiz;
+            mEditRow = e.Row.GetIndex();
+            mEditCol = e.Column.DisplayIndex;
+            mbEdit = true;
+        }
+
+        /// <summary>
         /// Tasten des Grids: die Strg-Kürzel des Kontextmenüs (ShowPopup) unter denselben
         /// Bedingungen auf Popup_Clicked, Tippen in der Kategoriespalte öffnet die Kategorie-Auswahl.
         /// Hoch/Runter als letzte Taste lässt aGrid_CellEditEnding die Notiz in der neuen Zeile

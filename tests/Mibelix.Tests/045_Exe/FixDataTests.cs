@@ -175,5 +175,16 @@ namespace Mibelix.Tests
             foreach (string alias in modus.Keys.Where(n => modus[n] == suche))
                 Assert.Contains("Tabelle", tables[alias].Element("Columns").Elements("GridColumn").Select(c => (string)c.Element("Name")));
         }
+
+        [Fact]
+        public void Options_NotizIstBearbeitbarWoGridAfterEditSieSpeichert()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").ToList());
+            Dictionary<string, int> modus = ModusValues();
+            // Aufträge, Empfängerliste, Umsatzvorschau (MibelixDataGrid) und Umsatzliste (Umsätze2)
+            foreach (string key in modus.Keys.Where(n => new[] { "Übersicht", "EmpfEdit", "UmsatzVorschau" }.Any(u => modus[n] == modus[u])).Append("Umsätze2"))
+                Assert.True(new Mibelix.Banco.Grids.ColumnFlags((int)tables[key].Single(c => (string)c.Element("Name") == "Notiz").Element("Flag")).Edit, key);
+        }
     }
 }
