@@ -356,7 +356,7 @@ namespace Mibelix.Banco.Exe
             }
         }
         /// <summary>
-        /// The caller has to call Update on rs to store the new row. The RegelID value comes from
+        /// The new row is stored at once, so that clsDb.FindLastID sees it. The RegelID value comes from
         /// the number in SuchWorte.
         /// </summary>
         private static void AddKat(RecordSet rs, KategorieDaten cKat)
@@ -368,6 +368,7 @@ namespace Mibelix.Banco.Exe
             rs.SetValue("Kategorie", cKat.Name);
             rs.SetLong("Stand", cKat.AutoSuche);
             rs.SetLong("RegelID", MibelixProcs.StringToInt(cKat.SuchWorte));
+            rs.Update();
         }
         /// <summary>
         /// With bNew the log file is overwritten, otherwise the line is appended. Nothing is
