@@ -186,5 +186,16 @@ namespace Mibelix.Tests
             foreach (string key in modus.Keys.Where(n => new[] { "Übersicht", "EmpfEdit", "UmsatzVorschau" }.Any(u => modus[n] == modus[u])).Append("Umsätze2"))
                 Assert.True(new Mibelix.Banco.Grids.ColumnFlags((int)tables[key].Single(c => (string)c.Element("Name") == "Notiz").Element("Flag")).Edit, key);
         }
+
+        [Fact]
+        public void Options_OffeneAuftraegeHabenVorneDieStatusBildspalte()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").First());
+            Dictionary<string, int> modus = ModusValues();
+            // clsGridAuftrag.GridFillAuftr schreibt den Status in Spalte 0
+            foreach (string key in modus.Keys.Where(n => modus[n] == modus["Übersicht"] || modus[n] == modus["ZahlungenListe"]))
+                Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)tables[key].Element("Type")).Img, key);
+        }
     }
 }
