@@ -819,7 +819,7 @@ namespace Mibelix.Banco.Exe.Pages
         /// </summary>
         void Status()
             {
-            int i, intAuftrID;
+            int i, intAuftrID, intSammelID;
 
             if (grdDaten.SelectedRows.Count > 0)
                 {
@@ -836,13 +836,14 @@ namespace Mibelix.Banco.Exe.Pages
                                 // A part of a batch order is restored through CopySammel. A result
                                 // below 1 stops the whole loop, so the remaining selected orders
                                 // are not copied.
-                                if (mrsDaten.GetLong("SammelID") != 0)
+                                intSammelID = mrsDaten.GetLong("SammelID");
+                                if (intSammelID != 0)
                                     {
                                     // Wenn der alte Auftrag ein Teil eines Sammelauftrags ist,
                                     // dann kann man ihn nur wieder als Sammelauftrag her-
                                     // stellen, sonst ist die Die Kontrolle der Buchungs- 
                                     // berichtszeilen nicht richtig.
-                                    if (clsSammel.CopySammel(mrsDaten.GetLong("SammelID"), "", "") < 1) return;
+                                    if ((intSammelID = clsSammel.CopySammel(intSammelID, "", "")) < 1) return;
                                     }
                                 // ID = 0 yields an empty record set that serves only as the target
                                 // for AddNew.
@@ -874,7 +875,7 @@ namespace Mibelix.Banco.Exe.Pages
                                 rsNew.SetLong("AusfTag", mrsDaten.GetLong("AusfTag"));
                                 rsNew.SetValue("AuftragsID", mrsDaten.GetValue("AuftragsID"));
                                 rsNew.SetLong("KategorieID", mrsDaten.GetLong("KategorieID"));
-                                rsNew.SetLong("SammelID", mrsDaten.GetLong("SammelID"));
+                                rsNew.SetLong("SammelID", intSammelID);
                                 rsNew.SetLong("BestandID", mrsDaten.GetLong("BestandID"));
                                 rsNew.SetValue("Memo", mrsDaten.GetValue("Memo"));
                                 rsNew.SetValue("MandatsRef", mrsDaten.GetValue("MandatsRef"));
