@@ -197,5 +197,16 @@ namespace Mibelix.Tests
             foreach (string key in modus.Keys.Where(n => modus[n] == modus["Übersicht"] || modus[n] == modus["ZahlungenListe"]))
                 Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)tables[key].Element("Type")).Img, key);
         }
+
+        [Fact]
+        public void Options_SammelSplittenEinzel_SpaltenWieFrmSammelSplittenSieFuellt()
+        {
+            var cols = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .Single(t => (string)t.Element("Key") == "SammelSplittenEinzel").Element("Columns").Elements("GridColumn").ToList();
+            // grdDetails: 0 Haken, 1 Name, 2 IBAN, 3 BIC, 4 Kategorie, 5 Betrag, 6 Notiz, 7 Vwz
+            Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)cols[0].Element("Type")).CHK);
+            Assert.Equal("Betrag", (string)cols[5].Element("Name"));
+            Assert.Equal(8, cols.Count);
+        }
     }
 }
