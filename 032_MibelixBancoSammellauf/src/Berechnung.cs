@@ -176,6 +176,7 @@ namespace Mibelix.Banco.Sammellauf
                     rsN.SetValue("TextSchl", rsZ.GetValue("TextSchl"));
                     rsN.SetValue("Vwz", rsZ.GetValue("Vwz"));
                     rsN.SetLong("SammelID", iSammel);
+                    rsN.SetLong("ZahlID", ZahlID);
                     rsN.SetValue("Kennung", sKennung);
                     rsN.SetLong("Kategorie", rsZ.GetLong("Kategorie"));
                     rsN.SetValue("zusatz", "");
