@@ -37,11 +37,11 @@ namespace Mibelix.Banco.Exe.Forms
         }
 
         /// <summary>
-        /// Gewählter Turnus als gespeicherter Wert der Spalte Turnus.
+        /// Gewählter Turnus als gespeicherter Wert der Spalte Zahlungen.Turnus ("einmalig" = 0).
         /// </summary>
         public int Turnus
         {
-            get { return (int)clsSammel.GetTurnusAsLong(cboTurnus.SelectedIndex, true); }
+            get { return (int)clsSammel.GetTurnusAsLong(cboTurnus.SelectedIndex, false); }
         }
     }
 }
