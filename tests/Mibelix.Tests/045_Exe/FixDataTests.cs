@@ -89,6 +89,11 @@ namespace Mibelix.Tests
                 Assert.Equal(0, rs.GetLong("Parent"));
                 Assert.False(rs.GetBool("Einnahmen"));
 
+                // pageWiederkehrend.ZeigeZahlungZeile reads the payment's group as the second "Gruppe" of the join
+                db.Execute("INSERT INTO Empfänger (ID) VALUES (1)");
+                db.Execute("INSERT INTO Zahlungen (ID, EmpfID, Gruppe) VALUES (1, 1, 3)");
+                Assert.Equal(3, Load("SELECT * FROM Empfänger E INNER JOIN Zahlungen Z ON Z.EmpfID = E.ID", db).GetLong("Gruppe1"));
+
                 // SetValue throws on a column the table lacks: the balance answer (034 clsResult.ResultSAL),
                 // the demo accounts (DemoDaten.GiroKonto) and the depot order parser (028 Depot) write these
                 foreach (string[] tc in new[] { new[] { "Konten", "SaldoVorgemerkt", "Kreditlinie", "BetragVerfügbar", "DAStand", "TUStand" },
