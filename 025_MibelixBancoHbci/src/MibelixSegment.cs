@@ -333,10 +333,15 @@ namespace Mibelix.Banco.Hbci
             return index < el.SubElemente.Count ? el.SubElemente[index] : new MibelixSubElement("");
         }
 
+        /// <summary>
+        /// Wert des ganzen Elements; bei einer Datenelementgruppe alle Werte, getrennt durch ':'.
+        /// </summary>
         public string GetValue(Elements element)
         {
-            MibelixSubElement s = GetSub(element, null, 0);
-            return s == null ? "" : s.Value;
+            HbciSyntaxElement se = SyntaxElement(element);
+            if (se == null || se.ElementNumber < 1 || se.ElementNumber > mElemente.Count)
+                return "";
+            return string.Join(ElementBase.TRENNER_GD.ToString(), mElemente[se.ElementNumber - 1].SubElemente.Select(s => s.Value));
         }
 
         public string GetValue(Elements element, SubElements sub)

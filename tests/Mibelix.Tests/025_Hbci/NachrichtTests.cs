@@ -37,6 +37,14 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void GetValue_LiefertDieGanzeParametergruppe()
+        {
+            // pageHandy liest die HIPPDS-Parameter in Gruppen zu sieben Werten (Code:Name:...)
+            MibelixSegment seg = new MibelixSegment("HIPPDS:5:2:4+1+1+0+T1:Telekom::J:15,:50,::V1:Voda::N:::15,'", true);
+            Assert.Equal("T1:Telekom::J:15,:50,::V1:Voda::N:::15,", seg.GetValue(Elements.Hbci));
+        }
+
+        [Fact]
         public void PinTanNachricht_LaengeNummernUndPinTan()
         {
             MibelixSendData sd = new MibelixSendData() { DialogID = "D?1", NachrichtenNr = 2 };
