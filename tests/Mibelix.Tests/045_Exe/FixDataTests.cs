@@ -213,5 +213,16 @@ namespace Mibelix.Tests
             Assert.Equal("Betrag", (string)cols[5].Element("Name"));
             Assert.Equal(8, cols.Count);
         }
+
+        [Fact]
+        public void Options_KIM_HatSpalten_Fuer_Datum_Und_Titel()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").Count());
+            Dictionary<string, int> modus = ModusValues();
+            // frmKIM: Init(Truncate | Text), Spalte 0 Bank bzw. Datum, Spalte 1 Titel (danach folgt RowData)
+            foreach (string key in modus.Keys.Where(n => modus[n] == (modus["Truncate"] | modus["Text"])))
+                Assert.Equal(2, tables[key]);
+        }
     }
 }
