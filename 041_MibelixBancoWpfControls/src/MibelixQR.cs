@@ -212,12 +212,23 @@ namespace Mibelix.Banco.QR
             List<byte[]> liste = new List<byte[]>();
             PdfReader reader = new PdfReader(datei);
             for (int i = 1; i <= reader.NumberOfPages; i++)
-            {
-                PdfDictionary xobj = reader.GetPageN(i).GetAsDict(PdfName.Resources)?.GetAsDict(PdfName.Xobject);
-                if (xobj == null) continue;
+                PdfBilder(reader.GetPageN(i).GetAsDict(PdfName.Resources), liste, 0);
+            reader.Close();
+            return liste;
+        }
+
+        /// <summary>
+        /// Die Bilder der XObjects einer Ressourcen-Liste, auch die in Formularen (Form XObjects).
+        /// </summary>
+        private static void PdfBilder(PdfDictionary res, List<byte[]> liste, int tiefe)
+        {
+                PdfDictionary xobj = res?.GetAsDict(PdfName.Xobject);
+                if (xobj == null || tiefe > 10) return;
                 foreach (PdfName key in xobj.Keys)
                 {
                     PrStream s = PdfReader.GetPdfObject(xobj.Get(key)) as PrStream;
+                    if (s != null && PdfName.Form.Equals(s.GetAsName(PdfName.Subtype)))
+                        PdfBilder(s.GetAsDict(PdfName.Resources), liste, tiefe + 1);
                     if (s == null || !PdfName.Image.Equals(s.GetAsName(PdfName.Subtype)))
                         continue;
                     // JPEG (DCT) ist selbst eine Bilddatei; Flate/LZW/unkomprimiert und Fax (CCITT)
@@ -225,6 +236,8 @@ namespace Mibelix.Banco.QR
                     PdfObject filter = PdfReader.GetPdfObject(s.Get(PdfName.Filter));
                     try
                     {
+                        // Filterliste (z.B. [/ASCII85Decode /FlateDecode]): das Bild bestimmt der letzte
+                        if (filter is PdfArray a) filter = a.GetAsName(a.Size - 1);
                         if (PdfName.Dctdecode.Equals(filter))
                             liste.Add(PdfReader.GetStreamBytesRaw(s));
                         else if (filter == null || PdfName.Flatedecode.Equals(filter) || PdfName.Lzwdecode.Equals(filter))
@@ -234,9 +247,6 @@ namespace Mibelix.Banco.QR
                     }
                     catch { /* Bild, das das Lesen nicht kennt: nächstes */ }
                 }
-            }
-            reader.Close();
-            return liste;
         }
 
         /// <summary>
