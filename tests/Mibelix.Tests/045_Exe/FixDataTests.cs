@@ -89,6 +89,11 @@ namespace Mibelix.Tests
                 Assert.Equal(0, rs.GetLong("Parent"));
                 Assert.False(rs.GetBool("Einnahmen"));
 
+                // pageWiederkehrend.ZeigeZahlungZeile reads the payment's group as the second "Gruppe" of the join
+                db.Execute("INSERT INTO Empfänger (ID) VALUES (1)");
+                db.Execute("INSERT INTO Zahlungen (ID, EmpfID, Gruppe) VALUES (1, 1, 3)");
+                Assert.Equal(3, Load("SELECT * FROM Empfänger E INNER JOIN Zahlungen Z ON Z.EmpfID = E.ID", db).GetLong("Gruppe1"));
+
                 // SetValue throws on a column the table lacks: the balance answer (034 clsResult.ResultSAL),
                 // the demo accounts (DemoDaten.GiroKonto) and the depot order parser (028 Depot) write these
                 foreach (string[] tc in new[] { new[] { "Konten", "SaldoVorgemerkt", "Kreditlinie", "BetragVerfügbar", "DAStand", "TUStand" },
@@ -174,6 +179,50 @@ namespace Mibelix.Tests
             int suche = modus["Details"] | modus["popUp"] | modus["popUpChg"];
             foreach (string alias in modus.Keys.Where(n => modus[n] == suche))
                 Assert.Contains("Tabelle", tables[alias].Element("Columns").Elements("GridColumn").Select(c => (string)c.Element("Name")));
+        }
+
+        [Fact]
+        public void Options_NotizIstBearbeitbarWoGridAfterEditSieSpeichert()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").ToList());
+            Dictionary<string, int> modus = ModusValues();
+            // Aufträge, Empfängerliste, Umsatzvorschau (MibelixDataGrid) und Umsatzliste (Umsätze2)
+            foreach (string key in modus.Keys.Where(n => new[] { "Übersicht", "EmpfEdit", "UmsatzVorschau" }.Any(u => modus[n] == modus[u])).Append("Umsätze2"))
+                Assert.True(new Mibelix.Banco.Grids.ColumnFlags((int)tables[key].Single(c => (string)c.Element("Name") == "Notiz").Element("Flag")).Edit, key);
+        }
+
+        [Fact]
+        public void Options_OffeneAuftraegeHabenVorneDieStatusBildspalte()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").First());
+            Dictionary<string, int> modus = ModusValues();
+            // clsGridAuftrag.GridFillAuftr schreibt den Status in Spalte 0
+            foreach (string key in modus.Keys.Where(n => modus[n] == modus["Übersicht"] || modus[n] == modus["ZahlungenListe"]))
+                Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)tables[key].Element("Type")).Img, key);
+        }
+
+        [Fact]
+        public void Options_SammelSplittenEinzel_SpaltenWieFrmSammelSplittenSieFuellt()
+        {
+            var cols = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .Single(t => (string)t.Element("Key") == "SammelSplittenEinzel").Element("Columns").Elements("GridColumn").ToList();
+            // grdDetails: 0 Haken, 1 Name, 2 IBAN, 3 BIC, 4 Kategorie, 5 Betrag, 6 Notiz, 7 Vwz
+            Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)cols[0].Element("Type")).CHK);
+            Assert.Equal("Betrag", (string)cols[5].Element("Name"));
+            Assert.Equal(8, cols.Count);
+        }
+
+        [Fact]
+        public void Options_KIM_HatSpalten_Fuer_Datum_Und_Titel()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").Count());
+            Dictionary<string, int> modus = ModusValues();
+            // frmKIM: Init(Truncate | Text), Spalte 0 Bank bzw. Datum, Spalte 1 Titel (danach folgt RowData)
+            foreach (string key in modus.Keys.Where(n => modus[n] == (modus["Truncate"] | modus["Text"])))
+                Assert.Equal(2, tables[key]);
         }
     }
 }
