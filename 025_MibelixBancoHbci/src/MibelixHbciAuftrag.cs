@@ -321,7 +321,7 @@ namespace Mibelix.Banco.Hbci
 				else if (!string.IsNullOrEmpty(daten.AuftragsId))
 					seg.SetValue(Elements.AuftragsId, daten.AuftragsId);
 				// HKWPS: die Order (Memo der Streichung)
-				if (!string.IsNullOrEmpty(daten.Empfaenger))
+				if (Kennung == "HKWPS" && !string.IsNullOrEmpty(daten.Empfaenger))
 					seg.SetValue(Elements.Ordernummer, daten.Empfaenger);
 			}
 			else

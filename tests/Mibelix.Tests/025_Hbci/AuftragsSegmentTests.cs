@@ -61,9 +61,10 @@ namespace Mibelix.Tests
                 if (gv == null) { fehlt.Add(k + ": keine Syntax"); continue; }
                 foreach (int v in gv.SegmentVersions)
                 {
+                    // HKOAN: its caller (clsFillAuftrag.WSO) sets no order ID
                     MibelixBPD bpd = LadeBpd(k.Substring(0, 1) + "I" + k.Substring(2) + "S:4:" + v + ":3+1+1+0'");
                     MibelixAuftrag d = new MibelixAuftrag() { Name = "Max", Empfaenger = "Eva", Verwendungszweck = "Miete", EndToEndID = "E1", TextSchl = "51",
-                        AuftragsId = "A1", AusfDatum = "20260115", AusfTag = "1", ZeitEinheit = "M", Turnus = "1", ErstmalsAusf = "20260101",
+                        AuftragsId = k == "HKOAN" ? "" : "A1", AusfDatum = "20260115", AusfTag = "1", ZeitEinheit = "M", Turnus = "1", ErstmalsAusf = "20260101",
                         LetztmalsAusf = "20261231", Mandatsref = "M1", DtOfSgntr = "20250101", GläubigerID = "DE98ZZZ09999999999" };
                     foreach (MibelixKonto kto in new[] { d.Konto, d.GegenKonto })
                     {
