@@ -155,7 +155,7 @@ namespace Mibelix.Banco.Export
         {
             Umsatz = 0x1,
             Bank = 0x1,
-            Depot = 0x4,
+            Depot = 0xC,     // Online- und Offline-Depot
             Sparen = 0x80,
             Alle = 0xFFFFFF,
         }

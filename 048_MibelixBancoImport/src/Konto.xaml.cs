@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Import
         {
 
             mibelixKontoTyp r = mibelixKontoTyp.Konto;
-            if (bDepot) r = mibelixKontoTyp.Depot;
+            if (bDepot) r = mibelixKontoTyp.Depot | mibelixKontoTyp.DepotOffline;
             else r= mibelixKontoTyp.Konto | mibelixKontoTyp.Giro | mibelixKontoTyp.Festgeld | mibelixKontoTyp.Privat;
             cboKonto.Items.Clear();
             Global.gKonten.Anzeige(cboKonto, false, r, BralaLia.mibelixRights.einsehen);

@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Exe.Pages {
             grdSumme.IsEnabled = false;
 			
             grdDaten.Konten = User.Konten;
-			User.Konten.Anzeige(cboKonto, false, mibelixKontoTyp.Wertpapier);
+			User.Konten.Anzeige(cboKonto, false, mibelixKontoTyp.Wertpapier | mibelixKontoTyp.NonFints);
 			bKonten = cboKonto.Items.Count > 0;
 			if (bKonten) {
 				bool bFound = false;
@@ -804,7 +804,7 @@ namespace Mibelix.Banco.Exe.Pages {
 				ctMenu.AddSeparator();
 				ctMenu.AddMenu("Drucken", "druck", bErlaubt);
 			} else {
-                if (User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.DKK) ctMenu.AddMenu("Kaufen", "kaufen");
+                if (User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.DKK || User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.NonFints) ctMenu.AddMenu("Kaufen", "kaufen");
                 else {
 					// Other account types without a position get an empty menu of height 0 so
 					// nothing appears, yet the menu still replaces the previous one.
