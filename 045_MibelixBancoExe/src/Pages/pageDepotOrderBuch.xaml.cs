@@ -427,9 +427,9 @@ namespace Mibelix.Banco.Exe.Pages
           // AUCT marks the closing-price fixing; every other value is shown as variable trading.
           grdDetails.SetText( 5, 1, rs.GetValue("zusatz") == "AUCT" ? "Zum Kassakurs" : "Variable Handel" );
           grdDetails.SetText( 6, 1, rs.GetValue("Fon"));
-          // An order value of 1 marks an order booked offline; EnableTBButtons and ShowPopup
+          // A Flag of 1 marks an order booked offline; EnableTBButtons and ShowPopup
           // compare the text "Offline".
-          grdDetails.SetText( 7, 1, rs.GetLong("order") == 1 ? "Offline" : "Online" );
+          grdDetails.SetText( 7, 1, rs.GetLong("Flag") == 1 ? "Offline" : "Online" );
           grdDetails.SetText( 8, 1, rs.GetValue("AuftragsID"));
           grdDetails.SetText( 9, 1, rs.GetValue("Ordernummer"));
           grdDetails.SetText(10, 1, clsDepot.GetStatusAsText(rs.GetLong("status")));
