@@ -8,6 +8,14 @@ namespace Mibelix.Banco.Controls
     /// </summary>
     public class MibelixAuswButton : ToggleButton
     {
+        #region Events
+        /// <summary>
+        /// Meldet einen Klick mit dem Namen des Knopfs und seinem neuen Zustand.
+        /// </summary>
+        public delegate void AuswCheckedEventHandler(string Key, bool Checked);
+        public event AuswCheckedEventHandler AuswChecked;
+        #endregion
+
         #region Instance Management
         public MibelixAuswButton()
         {
@@ -18,6 +26,7 @@ namespace Mibelix.Banco.Controls
                 IsTabStop = true;
                 Checked += (s, e) => Refresh();
                 Unchecked += (s, e) => Refresh();
+                Click += (s, e) => AuswChecked?.Invoke(Name, IsChecked == true);
                 Refresh();
             }
             catch { }
