@@ -186,6 +186,8 @@ namespace Mibelix.Banco.Import
 
         private void SetEinzel(RecordSet rs, MibelixAuftrag auf, bool bLast, int iKontoID, string sAusf)
         {
+            rs.SetLong("Typ", 0);       // offener Auftrag, sendebereit
+            rs.SetLong("Status", 0);
             rs.SetLong("KontoID", iKontoID);
             if (bLast) rs.SetValue("Kennung", cbTyp.SelectedIndex == 1 ? "HKBSE" : "HKDSE");
             else rs.SetValue("Kennung", string.IsNullOrEmpty(sAusf) ? "HKCCS" : "HKCSE");

@@ -349,6 +349,8 @@ namespace Mibelix.Banco.Import
             rs.AddNew();
             rs.SetLong("ID", Global.GetMax("ID", "Aufträge", true));
             rs.SetValue("Kennung", bXML ? "HKAUP" : "HKAUB");
+            rs.SetLong("Typ", 0);       // offener Auftrag, sendebereit
+            rs.SetLong("Status", 0);
             rs.SetLong("KontoID", iKontoID);
             rs.SetValue("Memo", bXML ? new MibelixHKAUP(d).GenerateXML() : new MibelixDTAZV(d).DTAZV);
             rs.SetValue("Betrag", d.Betrag.Wert);
@@ -389,6 +391,8 @@ namespace Mibelix.Banco.Import
                 rs.SetLong("KontoID", Global.gfrmImport.k.GetKontoID(lst[0].Konto.BIC ?? "", lst[0].Konto.IBAN ?? ""));
                 rs.SetValue("Kennung", bLast ? (Global.gfrmImport.o.cbTyp.SelectedIndex == 1 ? "HKBME" : "HKDME") : "HKCCM");
                 rs.SetLong("SendDirekt", 1);
+                rs.SetLong("Typ", 0);   // offener Auftrag, sendebereit
+                rs.SetLong("Status", 0);
                 rs.SetValue("Memo", sXML);
                 rs.SetValue("AuftragsID", Regex.Match(sXML, @"pain\.\d{3}\.\d{3}\.\d{2}").Value);
                 rs.SetValue("Name", Path.GetFileName(sFile));
