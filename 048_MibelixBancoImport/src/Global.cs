@@ -111,7 +111,7 @@ namespace Mibelix.Banco.Import
 
             public void Clear()
             {
-                XMLPassThrough = XMLDelete = XMLCopy = Bestand = GutLast = Profil = Saldo = Sammel = false;
+                XMLPassThrough = XMLDelete = XMLCopy = Profil = Saldo = false;   // Sammel, GutLast, Bestand: Wahl der Optionsseite (Multipay, gespeicherter Import) bleibt
             }
         }
         #endregion
