@@ -85,7 +85,7 @@ namespace Mibelix.Banco.Import
             Global.gbGespImport = true;
             if (sOption == "auto")
             {
-                Init();
+                // Init ran already in InitialiseImport; a second one adds the pages again.
                 bRes = Import.DoAutoImport();
             }
             Close();            
