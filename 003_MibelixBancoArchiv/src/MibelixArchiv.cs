@@ -42,9 +42,10 @@ namespace Mibelix.Banco.Archiv
             Global.gfrm = this;
             wiz.BtnCloseClicked += new EventHandler(OnWizardCloseClick);
             wiz.BtnFinishClicked += new EventHandler(OnWizardFinishClick);
-            wiz.AddPage("Start", s, "");
+            // Vorgabe vor AddPage: Start.OnLoad stellt SQL-Server-Datenbanken auf "Archiv laden" um
             s.rbNewArchive.IsChecked = true;
             Global.gModus = Global.eModus.Mod_NewArchive;
+            wiz.AddPage("Start", s, "");
             SetArchive();
         }
 
