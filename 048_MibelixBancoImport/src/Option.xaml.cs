@@ -54,10 +54,13 @@ namespace Mibelix.Banco.Import
             if (dtAm.SelectedDate == null) dtAm.SelectedDate = DateTime.Today.AddDays(1);
         }
 
-        /// <summary>Zahlungen aus der Multipay-Datei: Sammel- und Gut/Last-Auswahl anbieten.</summary>
+        /// <summary>
+        /// Zahlungen aus der Multipay-Datei (Seite Wiederkehrende Zahlungen): Felder der Multipay-Liste
+        /// (dWKZ), Gut/Last-Auswahl anbieten.
+        /// </summary>
         public void SetMultipay()
         {
-            Global.gOptions.Sammel = true;
+            Global.gDaten = Global.eDaten.dWKZ;
             Global.gOptions.GutLast = true;
             ShowOptions();
         }
@@ -100,9 +103,9 @@ namespace Mibelix.Banco.Import
                             Global.gfrmImport.v.Write();
                             return true;
                         }
-                        int iAnz = WriteAuftraege();
+                        int iAnz = Global.gbMultiPay ? WriteMultipay() : WriteAuftraege();
                         Global.gResult = iAnz > 0 ? 1 : 0;
-                        Global.gsInfo = iAnz.ToString() + " Aufträge wurden in die Auftragsliste übernommen.";
+                        Global.gsInfo = iAnz.ToString() + (Global.gbMultiPay ? " wiederkehrende Zahlungen wurden übernommen." : " Aufträge wurden in die Auftragsliste übernommen.");
                         return true;
                 }
             }
@@ -163,6 +166,59 @@ namespace Mibelix.Banco.Import
             if (iAnz > 0) rs.Update();
             rs.Close();
             foreach (int iSammel in koepfe.Values) Mibelix.Banco.Exe.clsSammel.UpdateSammelDetails(iSammel);
+            return iAnz;
+        }
+
+        /// <summary>
+        /// Multipay: je Zahlung ein Empfänger und eine wiederkehrende Zahlung (Zahlungen, Typ 1
+        /// Gutschrift, 2 Lastschrift), wie pageWiederkehrend sie zeigt und anlegt.
+        /// </summary>
+        private int WriteMultipay()
+        {
+            if (Global.gAuftraege == null) return 0;
+            int iAnz = 0;
+            int iEmpfID = Global.GetMax("ID", "Empfänger", true);
+            int iZahlID = Global.GetMax("ID", "Zahlungen", true);
+            int iNr = Global.GetMax("Nr", "Zahlungen", true);
+            RecordSet rsE = new RecordSet("Select * from Empfänger where ID = 0", Global.gDB);
+            RecordSet rsZ = new RecordSet("Select * from Zahlungen where ID = 0", Global.gDB);
+            for (int k = 0; k < Global.gAuftraege.Length && k < 2; k++)
+            {
+                if (Global.gAuftraege[k] == null) continue;
+                foreach (MibelixAuftrag auf in Global.gAuftraege[k])
+                {
+                    rsE.AddNew();
+                    rsE.SetLong("ID", iEmpfID);
+                    rsE.SetLong("Typ", 2);
+                    rsE.SetValue("Name", auf.Empfaenger ?? "");
+                    rsE.SetValue("KontoNummer", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
+                    rsE.SetValue("Bankleitzahl", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
+                    rsE.SetLong("BankLand", 280);
+                    rsE.SetValue("BankName", auf.EmpfBankName ?? "");
+                    rsE.SetValue("BankOrt", auf.EmpfBankOrt ?? "");
+                    rsE.SetValue("Datum", MibelixProcs.TodayHbci());
+                    rsZ.AddNew();
+                    rsZ.SetLong("ID", iZahlID++);
+                    rsZ.SetLong("Nr", iNr++);
+                    rsZ.SetLong("EmpfID", iEmpfID++);
+                    rsZ.SetLong("KontoID", 0);
+                    rsZ.SetLong("Typ", (k == 1 || rbGut.IsChecked == false) ? 2 : 1);
+                    rsZ.SetLong("Flags", 0);
+                    rsZ.SetValue("Betrag", auf.Betrag != null ? MibelixProcs.FormatBetrag(auf.Betrag.Wert) : "");
+                    rsZ.SetValue("Währung", auf.Betrag != null && !string.IsNullOrEmpty(auf.Betrag.Waehrung) ? auf.Betrag.Waehrung : "EUR");
+                    rsZ.SetValue("Vwz", auf.Verwendungszweck ?? "");
+                    rsZ.SetValue("TextSchl", auf.TextSchl ?? "");
+                    rsZ.SetValue("Erstmals", auf.ErstmalsAusf ?? "");
+                    rsZ.SetValue("Letztmals", auf.LetztmalsAusf ?? "");
+                    rsZ.SetLong("Turnus", MibelixProcs.StringToInt(auf.Turnus));
+                    rsZ.SetValue("NextTermin", string.IsNullOrEmpty(auf.Faellig) ? auf.ErstmalsAusf ?? "" : auf.Faellig);
+                    rsZ.SetLong("Kategorie", auf.Kategorie);
+                    iAnz++;
+                }
+            }
+            if (iAnz > 0) { rsE.Update(); rsZ.Update(); }
+            rsE.Close();
+            rsZ.Close();
             return iAnz;
         }
 
