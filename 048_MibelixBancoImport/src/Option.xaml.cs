@@ -49,7 +49,7 @@ namespace Mibelix.Banco.Import
             spSammelEinz.Visibility = (bZlg && Global.gOptions.Sammel) ? Visibility.Visible : Visibility.Collapsed;
             spGutLast.Visibility = (bZlg && Global.gOptions.GutLast) ? Visibility.Visible : Visibility.Collapsed;
             spTyp.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
-            rbBestand.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
+            rbBestand.Visibility = (bZlg && !Global.gbMultiPay) ? Visibility.Visible : Visibility.Collapsed;
             spDate.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
             if (dtAm.SelectedDate == null) dtAm.SelectedDate = DateTime.Today.AddDays(1);
         }
