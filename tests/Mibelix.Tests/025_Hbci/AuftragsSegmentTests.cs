@@ -61,17 +61,18 @@ namespace Mibelix.Tests
                 if (gv == null) { fehlt.Add(k + ": keine Syntax"); continue; }
                 foreach (int v in gv.SegmentVersions)
                 {
-                    // HKOAN: its caller (clsFillAuftrag.WSO) sets no order ID
+                    // HKOAN (clsFillAuftrag.WSO) and DKBKU (admin send) get no order data from their callers
+                    bool ohneDaten = k == "HKOAN" || k == "DKBKU";
                     MibelixBPD bpd = LadeBpd(k.Substring(0, 1) + "I" + k.Substring(2) + "S:4:" + v + ":3+1+1+0'");
                     MibelixAuftrag d = new MibelixAuftrag() { Name = "Max", Empfaenger = "Eva", Verwendungszweck = "Miete", EndToEndID = "E1", TextSchl = "51",
-                        AuftragsId = k == "HKOAN" ? "" : "A1", AusfDatum = "20260115", AusfTag = "1", ZeitEinheit = "M", Turnus = "1", ErstmalsAusf = "20260101",
+                        AuftragsId = ohneDaten ? "" : "A1", AusfDatum = "20260115", AusfTag = "1", ZeitEinheit = "M", Turnus = "1", ErstmalsAusf = "20260101",
                         LetztmalsAusf = "20261231", Mandatsref = "M1", DtOfSgntr = "20250101", GläubigerID = "DE98ZZZ09999999999" };
                     foreach (MibelixKonto kto in new[] { d.Konto, d.GegenKonto })
                     {
                         kto.Nummer = "1234567"; kto.BLZ = "10020030"; kto.Unterkonto = "01"; kto.IBAN = "DE02100200300001234567"; kto.BIC = "TESTDEFFXXX"; kto.Waehrung = "EUR";
                     }
                     d.Betrag.Wert = "12,50"; d.Betrag.Waehrung = "EUR";
-                    MibelixHbciAuftrag a = new MibelixHbciAuftrag() { Kennung = k, AuftragsDaten = d, SepaXML = "<x/>", PainDesc = "p", VonDatum = "20260101", BisDatum = "20260131" };
+                    MibelixHbciAuftrag a = new MibelixHbciAuftrag() { Kennung = k, AuftragsDaten = d, SepaXML = ohneDaten ? null : "<x/>", PainDesc = "p", VonDatum = "20260101", BisDatum = "20260131" };
                     Log.Clear();
                     Assert.True(a.GeneriereAuftragsSegment(bpd, new MibelixSendData(), zugang, null), k + ":" + v);
                     fehlt.AddRange(Log.GetLog().Split('\n').Where(z => z.Contains("nicht in")).Select(z => z.Trim() + " (" + v + ")"));
