@@ -1668,7 +1668,7 @@ namespace Mibelix.Banco.Option
         }
 
         /// <summary>
-        /// Pages without a case, such as MainMenu, Start or Suche, show "---".
+        /// Pages without a case, such as MainMenu or Start, show "---".
         /// </summary>
         public static string GetPageTitle(mibelixPages page)
         {
@@ -1726,6 +1726,8 @@ namespace Mibelix.Banco.Option
                     return "Rücklastschriften";
                 case mibelixPages.Sammel:
                     return "Sammelaufträge";
+                case mibelixPages.Suche:
+                    return "Suche";
                 case mibelixPages.Uebersicht:
                     return "Übersicht";
                 case mibelixPages.Umsaetze:

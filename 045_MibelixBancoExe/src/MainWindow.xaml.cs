@@ -109,7 +109,7 @@ namespace Mibelix.Banco.Exe
             BralaLia.mibelixPages page = BralaLia.mibelixPages.Uebersicht;
             foreach (BralaLia.mibelixPages p in Enum.GetValues(typeof(BralaLia.mibelixPages)))
             {
-                if (p != BralaLia.mibelixPages.None && BralaLia.GetPageTitle(p) == titel)
+                if (p != BralaLia.mibelixPages.None && titel != "---" && BralaLia.GetPageTitle(p) == titel)
                 {
                     page = p;
                     break;
