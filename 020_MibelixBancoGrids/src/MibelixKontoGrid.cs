@@ -147,12 +147,12 @@ namespace Mibelix.Banco.Grids
                 {
                     List<KontoDaten> inGruppe = sichtbar.Where(k => k.Gruppe == gruppe.ID || (gruppe.ID == -1 && KontoGruppen.ItemByID(k.Gruppe) == null)).ToList();
                     if (inGruppe.Count == 0) continue;
-                    int r = AddZeile(1, -gruppe.ID);
+                    int r = AddZeile(1, -Math.Max(gruppe.ID, 0));
                     SetZelle(r, COL_KONTO, gruppe.Name);
                     SetZelle(r, COL_KONTONAME, gruppe.Name);
                     double summe = 0;
                     foreach (KontoDaten kto in inGruppe) summe += AddKonto(kto);
-                    r = AddZeile(2, -gruppe.ID);
+                    r = AddZeile(2, -Math.Max(gruppe.ID, 0));
                     SetZelle(r, COL_KONTO, "Summe " + gruppe.Name);
                     SetZelle(r, COL_KONTONAME, "Summe " + gruppe.Name);
                     SetZelle(r, COL_SALDO, summe.ToString("N2"));
@@ -198,6 +198,7 @@ namespace Mibelix.Banco.Grids
             SetZelle(r, COL_SALDO, saldo.ToString("N2"));
             SetZelle(r, COL_STAND, FormatDatum(kto.SaldoStand));
             SetZelle(r, COL_UHRZEIT, FormatZeit(kto.SaldoZeit));
+            SetZelle(r, COL_UMS, FormatDatum(kto.UmsStand));
             if (mImages != null && !string.IsNullOrEmpty(kto.Icon)) SetZelle(r, "Icon", kto.Icon);
             return saldo;
         }
