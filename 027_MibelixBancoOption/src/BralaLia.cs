@@ -535,7 +535,7 @@ namespace Mibelix.Banco.Option
             Zugaenge,
             Zusatz,
             // neue Einträge (nur am Ende anfügen)
-            PgVertrNeu, PgVertrAend, PgUmsaetzeMulti, wfrmPageEchtzeit, toolbarmitte,
+            PgVertrNeu, PgVertrAend, PgUmsaetzeMulti, wfrmPageEchtzeit, toolbarmitte, PgTermEinzel, PgTermMehrfach, PgTermReiter,
             // weitere Namen der Aufrufer für bestehende Einträge
             Active = None, Invalid = None, NotSet = None, UNBEKANNT = None, Undefiniert = None, none = None,
             global = None, segment = None, wpfErw = None,
@@ -553,7 +553,7 @@ namespace Mibelix.Banco.Option
             PgZahlungsform = Zahlung,
             Sammelauftrag = Sammel, sammelaeuftr = Sammel, WorkingPage = Sammel, PgKontoauszug = Sammel,
             Payment1 = Zahlungsverkehr, Statusinfo = Zahlungsverkehr,
-            LimitBookings = Wiederkehrend, PgTermMehrfach = Wiederkehrend,
+            LimitBookings = Wiederkehrend,
             OpenOrders = Rechnungen,
             Bankmeldungen = Ruecklastschriften,
             Orders = Auftraege, AuftraegePage = Auftraege, auftraege = Auftraege, pAuftraege = Auftraege,
@@ -563,8 +563,8 @@ namespace Mibelix.Banco.Option
             PgAuftrEinzel = AuftraegeOffen,
             WorkingOrder = AuftraegeGesendet, pgAuftraegeSent = AuftraegeGesendet,
             PgAuftrMehrfach = AuftraegeGesendet,
-            Settings = Planung, PgTermReiter = Planung,
-            Basis_Data = PlanZahl, PgTermEinzel = PlanZahl,
+            Settings = Planung,
+            Basis_Data = PlanZahl,
             Zus_Data = PlanLast, Lastschrift = PlanLast,
             SaldoEinstellung = Budgetplanung, PgBudgetlauf = Budgetplanung,
             Portfolio = Depot, aDerivate = Depot, PgBestand = Depot,
