@@ -685,7 +685,7 @@ namespace Mibelix.Banco.Login
 
                 // Coming from demo data with no users, or from a normal session with only one
                 // user, there is nothing to switch to, so the wizard offers to create a user
-                // instead. Returning the wizard's result leaves the ref values unchanged.
+                // instead, who then becomes the active user.
                 if (FromDemo == true)
                 {
                     if (UserList.Items.Count == 0)
@@ -703,36 +703,38 @@ namespace Mibelix.Banco.Login
                     }
                 }
 
+                UserData usr = null;
                 if (NewWizard == true)
                 {
+                    UserList.NewUser = null;
                     Wizard wiz = new Wizard();
                     wiz.ShowDialog();
 
-                    return wiz.Result;
+                    if (wiz.Result) usr = UserList.NewUser;
                 }
                 else
                 {
                     UserChange frmUser = new UserChange(FromDemo, false);
                     frmUser.ShowDialog();
 
-                    UserData usr = frmUser.User;
+                    usr = frmUser.User;
                     frmUser = null;
-
-                    if (usr == null)
-                    {
-                        return false;
-                    }
-
-                    UserList.SetAktiv(usr);
-
-                    UserID = UserList.ActiveUser.UserID;
-                    UserName = UserList.ActiveUser.UserName;
-                    DbPath = UserList.ActiveUser.DbPath;
-                    SettingsFile = UserList.ActiveUser.IniFile;
-                    BralaLia.Rechte.ParseRights(UserList.ActiveUser.Rechte);
-
-                    return true;
                 }
+
+                if (usr == null)
+                {
+                    return false;
+                }
+
+                UserList.SetAktiv(usr);
+
+                UserID = UserList.ActiveUser.UserID;
+                UserName = UserList.ActiveUser.UserName;
+                DbPath = UserList.ActiveUser.DbPath;
+                SettingsFile = UserList.ActiveUser.IniFile;
+                BralaLia.Rechte.ParseRights(UserList.ActiveUser.Rechte);
+
+                return true;
             }
             catch (Exception ex)
             {
