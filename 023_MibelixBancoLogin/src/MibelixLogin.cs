@@ -79,6 +79,7 @@ namespace Mibelix.Banco.Login
                     {
                         if (BralaLia.MsgBox("Der neue Benutzer " + UserList.NewUser.UserName + " wurde erfolgreich angelegt." + System.Environment.NewLine + "Möchten Sie jetzt zu diesem neuen Benutzer wechseln?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Information) == System.Windows.MessageBoxResult.Yes)
                         {
+                            UserList.SetAktiv(UserList.NewUser);
                             UserID = UserList.NewUser.UserID;
                             UserName = UserList.NewUser.UserName;
                             DbPath = UserList.NewUser.DbPath;

@@ -297,6 +297,7 @@ namespace Mibelix.Banco.Exe
                 UserId = id;
                 UserName = nam;
                 DbPath = dbNam;
+                BralaLia.SettingsFile = login.ActiveUser.IniFile;
 
                 // The result of pInitUser is ignored, so Add reports success even if opening the
                 // new user's database failed.
