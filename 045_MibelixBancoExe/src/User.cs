@@ -1497,7 +1497,7 @@ namespace Mibelix.Banco.Exe
             else
             {
                 // A missing Is4Augen row switches the four-eyes rule on, so the rule is opt-out.
-                // Only a stored value that decrypts to "KEIN4AUGEN" turns it off, and
+                // Only the stored value SubEncrypt("KEIN4AUGEN") turns it off, and
                 // FirstInit4Augen writes that value for new and demo databases.
                 RecordSet rsDat = new RecordSet("SELECT * FROM Daten WHERE Typ = " + (int)bralaLiaenTyp.Is4Augen, Db);
                 if (rsDat.EOF)
@@ -1506,8 +1506,7 @@ namespace Mibelix.Banco.Exe
                 }
                 else
                 {
-                    string cryptO = clsSecure.SubDecrypt(rsDat.GetValue("Daten"));
-                    if (cryptO != "KEIN4AUGEN")
+                    if (rsDat.GetValue("Daten") != clsSecure.SubEncrypt("KEIN4AUGEN"))
                     {
                         mIs4Augen = true;
                     }
