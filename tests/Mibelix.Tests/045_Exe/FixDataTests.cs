@@ -124,6 +124,18 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void DemoKontoauszuege_LiegenWieDieAuszugsseiteSieLiest()
+        {
+            // pageKontoAuszuege: Kennung + CR LF abschneiden, Rest ist MT940 des Demo-Girokontos (MibelixMT940 braucht BralaLia)
+            string sta = File.ReadAllText(Path.Combine(FixData, "DemoKontoAuszug.sta"));
+            Assert.StartsWith("MIBELIXBanCo_EKA-1", sta);
+            Assert.StartsWith(":20:", sta.Substring("MIBELIXBanCo_EKA-1".Length + 2));
+            Assert.Contains(":25:10020030/12345678\r\n", sta);
+            foreach (string pdf in new[] { "DemoKontoAuszug2.pdf", "MIBELIX-BanCo10Handbuch.pdf", "MIBELIX-BanCo10 Neuerungen.pdf" })
+                Assert.StartsWith("%PDF-", File.ReadAllText(Path.Combine(FixData, pdf)));
+        }
+
+        [Fact]
         public void AllUsers_Deserializes()
         {
             AllUsers all;
