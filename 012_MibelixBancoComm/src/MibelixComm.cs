@@ -91,6 +91,7 @@ namespace Mibelix.Banco.Comm
         internal void StartSend()
         {
             sock = new MibelixSocket();
+            BralaLia.SetProxy(sock);
             sock.OnConnect += new MibelixSocket.OnConnectDel(sock_onConnect);
             sock.OnError += new MibelixSocket.OnErrorDel(sock_onError);
             sock.OnInformation += new MibelixSocket.OnInformationDel(sock_onInformation);

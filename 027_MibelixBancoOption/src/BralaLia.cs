@@ -1889,6 +1889,29 @@ namespace Mibelix.Banco.Option
             get { return mSerialise; }
         }
 
+        private static readonly System.Net.IWebProxy mSystemProxy = System.Net.WebRequest.DefaultWebProxy;
+
+        /// <summary>
+        /// Hands the proxy stored by frmProxy to a new MibelixSocket: address and port become the
+        /// proxy of its web requests and downloads (without one, the system's proxy stays), name and
+        /// password go to that proxy and to ProxyData, which the socket's posts use.
+        /// </summary>
+        public static void SetProxy(Mibelix.Banco.Sockets.MibelixSocket sock)
+        {
+            System.Net.WebRequest.DefaultWebProxy = mSystemProxy;
+            if (!Flag.ProxyUseProxy || String.IsNullOrEmpty(Setting.ProxyAdresse)) return;
+            int port;
+            Int32.TryParse(Setting.ProxyPort, out port);
+            System.Net.WebProxy proxy = new System.Net.WebProxy(Setting.ProxyAdresse, port);
+            if (Flag.ProxyNeedAuth)
+            {
+                string pwd = Login.clsSubCrypt.DecryptFromHex(Setting.ProxyPassword);
+                proxy.Credentials = new System.Net.NetworkCredential(Setting.ProxyUsername, pwd);
+                sock.ProxyData(Setting.ProxyUsername, pwd, "");
+            }
+            System.Net.WebRequest.DefaultWebProxy = proxy;
+        }
+
         /// <summary>
         /// The all-users file is created once from the FixData default and never overwritten. If
         /// the copy fails, the method returns before the serializer is built.

@@ -78,6 +78,7 @@ namespace Mibelix.Banco.Update
         public override bool OnLoad()
         {
             mSock = new MibelixSocket();
+            Mibelix.Banco.Option.BralaLia.SetProxy(mSock);
             mSock.Complete += mSock_Complete;
             mSock.Progress += mSock_Progress;
             mSock.OnError += mSock_OnError;

@@ -62,6 +62,7 @@ namespace Mibelix.Banco.Update
 
             MibelixProgress prg = new MibelixProgress("Neue Version", "Neue Version herunterladen", true);
             MibelixSocket sock = new MibelixSocket();
+            BralaLia.SetProxy(sock);
             sock.Progress += (p) => prg.Dispatcher.Invoke(new Action(() => prg.Progress = p));
             sock.Complete += () => prg.Dispatcher.Invoke(new Action(() => { bOK = true; prg.Close(); }));
             sock.OnError += (code, description, source) => prg.Dispatcher.Invoke(new Action(() => { fehler = description; prg.Close(); }));

@@ -154,6 +154,7 @@ namespace Mibelix.Banco.Update
                 if (mProgress == null) mProgress = new MibelixProgress("Update-Prüfung", "Update-Info herunterladen");
                 mProgress.Cancel += MProgress_Cancel;
                 mSocket = new Mibelix.Banco.Sockets.MibelixSocket();
+                BralaLia.SetProxy(mSocket);
                 mSocket.Progress += mSocket_Progress;
                 mSocket.Complete += mSocket_Complete;
                 mSocket.OnError += mSocket_OnError;
