@@ -198,6 +198,10 @@ namespace Mibelix.Banco.Exe
                 return false;
             }
 
+            // The automatic fetch at the end of the program runs once no question or page can
+            // stop the exit any more.
+            if (!CloseSilently) clsSend.AutoAbruf(true);
+
             // The page is detached from the frame before the dock layout is saved.
             MainWin.fraMain.Content = null;
 

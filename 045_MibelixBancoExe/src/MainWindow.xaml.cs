@@ -77,7 +77,6 @@ namespace Mibelix.Banco.Exe
         {
             // ohne erfolgreiche Anmeldung gibt es nichts abzuarbeiten
             if (!mInitOK) return;
-            if (!CloseSilently) clsSend.AutoAbruf(true);
             if (!Global.Programmende(CloseSilently))
             {
                 CloseSilently = false;
