@@ -535,7 +535,7 @@ namespace Mibelix.Banco.Option
             Zugaenge,
             Zusatz,
             // neue Einträge (nur am Ende anfügen)
-            PgVertrNeu, PgVertrAend, PgUmsaetzeMulti, wfrmPageEchtzeit, toolbarmitte,
+            PgVertrNeu, PgVertrAend, PgUmsaetzeMulti, wfrmPageEchtzeit, toolbarmitte, PgTermEinzel, PgTermMehrfach, PgTermReiter,
             // weitere Namen der Aufrufer für bestehende Einträge
             Active = None, Invalid = None, NotSet = None, UNBEKANNT = None, Undefiniert = None, none = None,
             global = None, segment = None, wpfErw = None,
@@ -553,7 +553,7 @@ namespace Mibelix.Banco.Option
             PgZahlungsform = Zahlung,
             Sammelauftrag = Sammel, sammelaeuftr = Sammel, WorkingPage = Sammel, PgKontoauszug = Sammel,
             Payment1 = Zahlungsverkehr, Statusinfo = Zahlungsverkehr,
-            LimitBookings = Wiederkehrend, PgTermMehrfach = Wiederkehrend,
+            LimitBookings = Wiederkehrend,
             OpenOrders = Rechnungen,
             Bankmeldungen = Ruecklastschriften,
             Orders = Auftraege, AuftraegePage = Auftraege, auftraege = Auftraege, pAuftraege = Auftraege,
@@ -563,8 +563,8 @@ namespace Mibelix.Banco.Option
             PgAuftrEinzel = AuftraegeOffen,
             WorkingOrder = AuftraegeGesendet, pgAuftraegeSent = AuftraegeGesendet,
             PgAuftrMehrfach = AuftraegeGesendet,
-            Settings = Planung, PgTermReiter = Planung,
-            Basis_Data = PlanZahl, PgTermEinzel = PlanZahl,
+            Settings = Planung,
+            Basis_Data = PlanZahl,
             Zus_Data = PlanLast, Lastschrift = PlanLast,
             SaldoEinstellung = Budgetplanung, PgBudgetlauf = Budgetplanung,
             Portfolio = Depot, aDerivate = Depot, PgBestand = Depot,
@@ -1668,7 +1668,7 @@ namespace Mibelix.Banco.Option
         }
 
         /// <summary>
-        /// Pages without a case, such as MainMenu, Start or Suche, show "---".
+        /// Pages without a case, such as MainMenu or Start, show "---".
         /// </summary>
         public static string GetPageTitle(mibelixPages page)
         {
@@ -1726,6 +1726,8 @@ namespace Mibelix.Banco.Option
                     return "Rücklastschriften";
                 case mibelixPages.Sammel:
                     return "Sammelaufträge";
+                case mibelixPages.Suche:
+                    return "Suche";
                 case mibelixPages.Uebersicht:
                     return "Übersicht";
                 case mibelixPages.Umsaetze:
@@ -1885,6 +1887,29 @@ namespace Mibelix.Banco.Option
         public static MibelixSerializer Serializer
         {
             get { return mSerialise; }
+        }
+
+        private static readonly System.Net.IWebProxy mSystemProxy = System.Net.WebRequest.DefaultWebProxy;
+
+        /// <summary>
+        /// Hands the proxy stored by frmProxy to a new MibelixSocket: address and port become the
+        /// proxy of its web requests and downloads (without one, the system's proxy stays), name and
+        /// password go to that proxy and to ProxyData, which the socket's posts use.
+        /// </summary>
+        public static void SetProxy(Mibelix.Banco.Sockets.MibelixSocket sock)
+        {
+            System.Net.WebRequest.DefaultWebProxy = mSystemProxy;
+            if (!Flag.ProxyUseProxy || String.IsNullOrEmpty(Setting.ProxyAdresse)) return;
+            int port;
+            Int32.TryParse(Setting.ProxyPort, out port);
+            System.Net.WebProxy proxy = new System.Net.WebProxy(Setting.ProxyAdresse, port);
+            if (Flag.ProxyNeedAuth)
+            {
+                string pwd = Login.clsSubCrypt.DecryptFromHex(Setting.ProxyPassword);
+                proxy.Credentials = new System.Net.NetworkCredential(Setting.ProxyUsername, pwd);
+                sock.ProxyData(Setting.ProxyUsername, pwd, "");
+            }
+            System.Net.WebRequest.DefaultWebProxy = proxy;
         }
 
         /// <summary>

@@ -77,7 +77,6 @@ namespace Mibelix.Banco.Exe
         {
             // ohne erfolgreiche Anmeldung gibt es nichts abzuarbeiten
             if (!mInitOK) return;
-            if (!CloseSilently) clsSend.AutoAbruf(true);
             if (!Global.Programmende(CloseSilently))
             {
                 CloseSilently = false;
@@ -109,7 +108,7 @@ namespace Mibelix.Banco.Exe
             BralaLia.mibelixPages page = BralaLia.mibelixPages.Uebersicht;
             foreach (BralaLia.mibelixPages p in Enum.GetValues(typeof(BralaLia.mibelixPages)))
             {
-                if (p != BralaLia.mibelixPages.None && BralaLia.GetPageTitle(p) == titel)
+                if (p != BralaLia.mibelixPages.None && titel != "---" && BralaLia.GetPageTitle(p) == titel)
                 {
                     page = p;
                     break;
