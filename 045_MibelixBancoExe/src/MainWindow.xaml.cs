@@ -164,7 +164,7 @@ namespace Mibelix.Banco.Exe
                 case BralaLia.mibelixPages.Nachrichten:
                 case BralaLia.mibelixPages.Kundenmeldung: seite = new pageKundenmeldung(); break;
                 case BralaLia.mibelixPages.Ruecklastschriften: pageSammelauftraege.Ruecklastschriften(); return;
-                case BralaLia.mibelixPages.Budgetplanung: DoBudgetplanung(); return;
+                case BralaLia.mibelixPages.Budgetplanung: seite = new pageBudgetplanung(); break;
                 case BralaLia.mibelixPages.KIM: clsHbSubs.zeigeKIM(); return;
                 case BralaLia.mibelixPages.InfosVonMibelix: Global.Comm.ShowInfos(); return;
                 default:
