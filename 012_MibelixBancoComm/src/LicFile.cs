@@ -389,7 +389,7 @@ namespace Mibelix.Banco.Comm
             DateTime start = MibelixProcs.ConvHbci2Date(datum);
             DateTime heute = MibelixProcs.ConvHbci2Date(User.LastDatum);
             if (heute < DateTime.Today) heute = DateTime.Today;
-            if (start == DateTime.MinValue || start > heute)
+            if (start == DateTime.MinValue || start > DateTime.Today)
             {
                 return 0;
             }

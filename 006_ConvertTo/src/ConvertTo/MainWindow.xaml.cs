@@ -1366,7 +1366,7 @@ namespace ConvertTo
                     banco.UserDat = banco.CurUser + @"UserDat" + banco.Version.ToString() + ".udb";
 
                     Log.Add("CheckUSB8: UserDat=" + banco.UserDat);
-                    banco.LizFile = banco.AllUser + "BanCo" + banco.Version + ".dat";
+                    banco.LizFile = banco.Version < 10 ? banco.AllUser + "BanCo" + banco.Version + ".dat" : banco.FixDaten + BanCoKonstanten.LIZ_FILE;   // version 10 keeps it in FixData
                     return true;
                 }
             }

@@ -25,6 +25,8 @@ namespace Mibelix.Tests
             // the program last ran 25 days from now: the clock was set back, the trial is over
             user.LastDatum = MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(25));
             Assert.Equal(0, restTage.Invoke(lic, new object[] { start, 30 }));
+            // a start after today counts as expired, even before LastDatum
+            Assert.Equal(0, restTage.Invoke(lic, new object[] { MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(5)), 30 }));
             user.LastDatum = MibelixProcs.ConvDate2Hbci(DateTime.Today.AddDays(-3));
             Assert.Equal(20, restTage.Invoke(lic, new object[] { start, 30 }));
         }
