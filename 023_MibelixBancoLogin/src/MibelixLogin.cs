@@ -704,38 +704,44 @@ namespace Mibelix.Banco.Login
                     }
                 }
 
-                UserData usr = null;
                 if (NewWizard == true)
                 {
                     UserList.NewUser = null;
                     Wizard wiz = new Wizard();
                     wiz.ShowDialog();
 
-                    if (wiz.Result) usr = UserList.NewUser;
+                    if (!wiz.Result || UserList.NewUser == null) return false;
+                    UserList.SetAktiv(UserList.NewUser);
+                    UserID = UserList.ActiveUser.UserID;
+                    UserName = UserList.ActiveUser.UserName;
+                    DbPath = UserList.ActiveUser.DbPath;
+                    SettingsFile = UserList.ActiveUser.IniFile;
+                    BralaLia.Rechte.ParseRights(UserList.ActiveUser.Rechte);
+                    return true;
                 }
                 else
                 {
                     UserChange frmUser = new UserChange(FromDemo, false);
                     frmUser.ShowDialog();
 
-                    usr = frmUser.User;
+                    UserData usr = frmUser.User;
                     frmUser = null;
+
+                    if (usr == null)
+                    {
+                        return false;
+                    }
+
+                    UserList.SetAktiv(usr);
+
+                    UserID = UserList.ActiveUser.UserID;
+                    UserName = UserList.ActiveUser.UserName;
+                    DbPath = UserList.ActiveUser.DbPath;
+                    SettingsFile = UserList.ActiveUser.IniFile;
+                    BralaLia.Rechte.ParseRights(UserList.ActiveUser.Rechte);
+
+                    return true;
                 }
-
-                if (usr == null)
-                {
-                    return false;
-                }
-
-                UserList.SetAktiv(usr);
-
-                UserID = UserList.ActiveUser.UserID;
-                UserName = UserList.ActiveUser.UserName;
-                DbPath = UserList.ActiveUser.DbPath;
-                SettingsFile = UserList.ActiveUser.IniFile;
-                BralaLia.Rechte.ParseRights(UserList.ActiveUser.Rechte);
-
-                return true;
             }
             catch (Exception ex)
             {
