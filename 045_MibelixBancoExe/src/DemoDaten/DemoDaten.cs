@@ -486,7 +486,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
             rs.SetValue("Saldo", MibelixProcs.Betrag2String(KontoSaldo));
             rs.SetValue("SaldoDatum", MibelixProcs.TodayHbci());
             rs.SetValue("SaldoZeit", MibelixProcs.NowHbci());
-            rs.SetValue("UmsStand", MibelixProcs.NowHbci());
+            rs.SetValue("UmsStand", MibelixProcs.TodayHbci());
             rs.SetValue("GVs", "");
             rs.SetValue("KontoName", "Offline-Depot");
             rs.SetValue("KontoMin", "");
@@ -532,7 +532,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
             rs.SetValue("Saldo", "200,00");
             rs.SetValue("SaldoDatum", MibelixProcs.TodayHbci());
             rs.SetValue("SaldoZeit", MibelixProcs.NowHbci());
-            rs.SetValue("UmsStand", MibelixProcs.NowHbci());
+            rs.SetValue("UmsStand", MibelixProcs.TodayHbci());
             rs.SetValue("GVs", "");
             rs.SetValue("KontoName", "Rechnungs-Konto");
             rs.SetValue("KontoMin", "");

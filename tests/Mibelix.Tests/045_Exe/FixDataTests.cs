@@ -141,6 +141,22 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void DemoRechnungskonto_UmsStandIstEinDatum()
+        {
+            // MibelixKontoGrid.AddKonto zeigt UmsStand in der Spalte Umsätze als Datum (JJJJMMTT)
+            string path = Path.GetTempFileName();
+            Connection db = OpenCopy("HbLeer10.new", path);
+            try
+            {
+                RecordSet rs = Load("SELECT * FROM Konten", db);
+                typeof(Mibelix.Banco.Send.MibelixHbciAdmin).Assembly.GetType("Mibelix.Banco.Exe.DemoDaten.DemoDaten")
+                    .GetMethod("RechnungsKonto", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 1, rs });
+                Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), rs.GetValue("UmsStand"));
+            }
+            finally { db.Close(); File.Delete(path); }
+        }
+
+        [Fact]
         public void AllUsers_Deserializes()
         {
             AllUsers all;
