@@ -210,8 +210,8 @@ namespace Mibelix.Tests
             var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
                 .ToDictionary(t => (string)t.Element("Key"), t => t.Element("Columns").Elements("GridColumn").First());
             Dictionary<string, int> modus = ModusValues();
-            // clsGridAuftrag.GridFillAuftr schreibt den Status in Spalte 0
-            foreach (string key in modus.Keys.Where(n => modus[n] == modus["Übersicht"] || modus[n] == modus["ZahlungenListe"]))
+            // clsGridAuftrag.GridFillAuftr und GridFillAuftrStartSeite schreiben den Status in Spalte 0
+            foreach (string key in modus.Keys.Where(n => new[] { "Übersicht", "ZahlungenListe", "StartSeiteNeueAufträge" }.Any(u => modus[n] == modus[u])))
                 Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)tables[key].Element("Type")).Img, key);
         }
 
@@ -224,6 +224,19 @@ namespace Mibelix.Tests
             Assert.True(new Mibelix.Banco.Grids.ColumnTypes((int)cols[0].Element("Type")).CHK);
             Assert.Equal("Betrag", (string)cols[5].Element("Name"));
             Assert.Equal(8, cols.Count);
+        }
+
+        [Fact]
+        public void Options_StartseiteUndZahlZusatz_SpaltenWieClsGridAuftragSieFuellt()
+        {
+            var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
+                .ToDictionary(t => (string)t.Element("Key"), t => string.Join(",", t.Element("Columns").Elements("GridColumn").Select(c => (string)c.Element("Name"))));
+            Dictionary<string, int> modus = ModusValues();
+            // GridFillAuftrStartSeite und GridFillAuftrZahlZusatz schreiben nach Spaltennummer
+            foreach (var t in new[] { ("StartSeiteNeueAufträge", "Status,von Konto,Notiz,Auftrag"), ("StartSeiteAlteAufträge", "Datum,von Konto,Notiz,Auftrag"),
+                ("EtikettenHinzufügen", "Datum,von Konto,auf Konto,Name,Verwendungszweck,Betrag") })
+                foreach (string key in modus.Keys.Where(n => modus[n] == modus[t.Item1]))
+                    Assert.Equal(t.Item2, tables[key]);
         }
 
         [Fact]
