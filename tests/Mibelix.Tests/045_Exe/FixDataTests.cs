@@ -194,6 +194,22 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void RegelImport_AddKat_SpeichertSofort_SoDassFindLastIDSieSieht()
+        {
+            string path = Path.GetTempFileName();
+            Connection db = OpenCopy("HbLeer10.new", path);
+            try
+            {
+                // clsRegeln.ImportKatUndRegeln nimmt die nächste neue ID aus clsDb.FindLastID
+                var kat = new Mibelix.Banco.Procs.KategorieDaten { ID = 900, Name = "Neu", SuchWorte = "12" };
+                typeof(Mibelix.Banco.Exe.clsDb).Assembly.GetType("Mibelix.Banco.Exe.clsRegeln").GetMethod("AddKat", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { Load("SELECT * FROM Kategorien", db), kat });
+                Assert.Equal(900, db.GetMax("ID", "Kategorien"));
+            }
+            finally { db.Close(); File.Delete(path); }
+        }
+
+        [Fact]
         public void Options_NotizIstBearbeitbarWoGridAfterEditSieSpeichert()
         {
             var tables = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root.Element("Grid").Element("Tables").Elements("GridTable")
