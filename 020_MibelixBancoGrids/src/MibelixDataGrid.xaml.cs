@@ -159,7 +159,7 @@ namespace Mibelix.Banco.Grids
                 if (string.IsNullOrEmpty(gc.Binding)) gc.Binding = gc.Name;
 
                 if (ct.CHK) { AddCheckBoxColumn(gc, cf, !cf.CannotResort); continue; }
-                if (ct.Img) { AddImageColumn(gc, cf, !cf.CannotResort); continue; }
+                if (ct.Img) { AddImageColumn(gc, cf, !cf.CannotResort); aGrid.Columns.Last().IsReadOnly = !cf.Edit; continue; }
                 if (ct.ComboBox) { AddComboBoxColumn(gc, cf.Visible, !cf.CannotResort); continue; }
                 if (ct.Underline) { AddHyperlinkColumn(gc, cf.Visible, !cf.CannotResort); continue; }
 
