@@ -3,8 +3,7 @@ namespace Mibelix.Banco.Send
     /// <summary>
     /// Vorgang der EBICS-Verwaltung für MibelixSend.EbicsAdmin. clsEbics.EbicsAdmin behandelt die
     /// Grundnamen; die anderen Namen der Aufrufer (Menüs in Kontenverwaltung, Zugänge,
-    /// Konto bearbeiten) stehen für denselben Vorgang. UkaReq hat keinen eigenen Fall und liefert
-    /// daher false.
+    /// Konto bearbeiten) stehen für denselben Vorgang.
     /// </summary>
     public enum EbicsAdm
     {

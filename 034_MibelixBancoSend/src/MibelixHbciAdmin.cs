@@ -87,8 +87,8 @@ namespace Mibelix.Banco.Send
         /// </summary>
         public static string sTABName;
         /// <summary>
-        /// The card number prompt in SendHKTSY only appears when this is exactly "". A null value
-        /// skips the prompt as well.
+        /// Card number chosen with "Synchronisieren" in the TAN media list; it replaces the prompt in
+        /// SendHKTSY and is cleared after the TAN media run.
         /// </summary>
         public static string TSYCardNr;
 
