@@ -215,7 +215,7 @@ namespace Mibelix.Banco.Send
             string sATC, sTAN, sText;
             // Die BPD gehören zu BLZ und FinTS-Version des Zugangs.
             MibelixZugang zugang = new MibelixZugang();
-            bool bZugang = clsDb.HbSetZugangByID(zugang, Bank, true);
+            if (!clsDb.HbSetZugangByID(zugang, Bank, true)) return;
             MibelixBPD bpd = new MibelixBPD();
             bpd.Load(zugang.BLZ, zugang.HbciVersion, BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData),false,false);
             sText = HbciSegmente.GetSegmentText("HKTSY");
@@ -244,23 +244,20 @@ namespace Mibelix.Banco.Send
             sTAN = BralaLia.InputBox(sText, "Bitte geben Sie die zugehörige TAN ein", false);
             if (sTAN == "") return;
 
-            if (bZugang)
+            MibelixDialogHKTSY Dlg = new MibelixDialogHKTSY(zugang);
+            Dlg.ATC = sATC;
+            Dlg.TAN = sTAN;
+            Dlg.KartenFolgeNummer = sGenFolgeNummer;
+            Dlg.KartenNummer = sGenName;
+            // The handlers are attached here one by one rather than through AddEvents, so no
+            // TAN entry or decoupled status handler is wired. They are also never detached
+            // after the send.
+            Dlg.ShowInfo += Dlg_ShowInfo;
+            Dlg.SocketFehler += Dlg_SocketFehler;
+            Dlg.Finished += Dlg_Finished;
+            if (Dlg.Init())
             {
-                MibelixDialogHKTSY Dlg = new MibelixDialogHKTSY(zugang);
-                Dlg.ATC = sATC;
-                Dlg.TAN = sTAN;
-                Dlg.KartenFolgeNummer = sGenFolgeNummer;
-                Dlg.KartenNummer = sGenName;
-                // The handlers are attached here one by one rather than through AddEvents, so no
-                // TAN entry or decoupled status handler is wired. They are also never detached
-                // after the send.
-                Dlg.ShowInfo += Dlg_ShowInfo;
-                Dlg.SocketFehler += Dlg_SocketFehler;
-                Dlg.Finished += Dlg_Finished;
-                if (Dlg.Init())
-                {
-                    Dlg.Send();
-                }
+                Dlg.Send();
             }
         }
   
