@@ -382,8 +382,8 @@ namespace Mibelix.Banco.Backup
 					break;
 				case eModus.Restore:
 					wiz.AddPage("Datei", d, "");
-					// SQLite restores skip the preview page. Global.Db must already be set here,
-					// or this line throws.
+					// SQL Server restores (eDBType.SQLite) skip the preview page. Global.Db must
+					// already be set here, or this line throws.
 					if (Global.Db.DBType != eDBType.SQLite)
                         wiz.AddPage("Vorschau", v, "");
 					wiz.AddPage("Fortschritt", f, "_Fertig");

@@ -82,8 +82,8 @@ namespace Mibelix.Banco.Backup
             if (((Global.gModus == eModus.Backup) & (Global.gSaveAllData == false)) || (Global.gModus == eModus.Manuell))
             {
                 // The count column is read by name, and that name depends on the provider:
-                // "count(*)" under SQLite, "Column1" (unnamed column) under SQL Server.
-                if (Global.Db.DBType != eDBType.SQLite)
+                // "Column1" under SQL Server (eDBType.SQLite), "count(*)" under SQLite.
+                if (Global.Db.DBType == eDBType.SQLite)
                     return ShowPreviewBackupSingle("Column1");
                 else
                     return ShowPreviewBackupSingle("count(*)");
@@ -173,7 +173,7 @@ namespace Mibelix.Banco.Backup
                                     conn = clsSecure.OpenConnection(sDBFile);
                                 // Same five counts in both branches. Only the name of the result
                                 // column differs by provider.
-                                if (conn.DBType != eDBType.SQLite)
+                                if (conn.DBType == eDBType.SQLite)
                                 {
                                     lst.Items.Add("Benutzer: " + sUser);
 

@@ -3,7 +3,7 @@ namespace Mibelix.Banco.Db
     #region Enums
     /// <summary>
     /// Art der Datenbank einer Connection. SQLite und SqlServer sind die Namen, unter denen
-    /// andere Teile (Backup, DbConvert) dieselben Werte ansprechen.
+    /// andere Teile (Backup, DbConvert) den SQL-Server ansprechen.
     /// </summary>
     public enum eDBType
     {
@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Db
         Access,
         SQL_Server,
         Excel,
-        SQLite = Sqlite,
+        SQLite = SQL_Server,    // Backup: Zählspalte "Column1", Rücksicherung ohne Vorschau
         SqlServer = SQL_Server
     }
 

@@ -89,6 +89,14 @@ namespace Mibelix.Tests
             Assert.Equal(3, new RecordSet().SelectCount("Select count(*) from Kostenstellen", mDb));
         }
 
+        // The backup preview (005) reads "Column1" for eDBType.SQLite, else "count(*)", as a SQLite file names it.
+        [Fact]
+        public void BackupVorschau_ZaehltSqlite()
+        {
+            mDb.Execute("insert into Kostenstellen (Name) values ('Miete')");
+            Assert.Equal(1, Load("select count(*) from Kostenstellen").GetLong(mDb.DBType == eDBType.SQLite ? "Column1" : "count(*)"));
+        }
+
         [Fact]
         public void RecordSet_SearchRow_WholeWordIgnoresCase()
         {
