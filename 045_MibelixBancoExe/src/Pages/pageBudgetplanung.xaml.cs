@@ -32,6 +32,7 @@ namespace Mibelix.Banco.Exe.Pages
         public override void Drucken()
         {
             DruckOptionen opt = clsDruck.WähleDruckBereich(DruckModus.Tabelle);
+            if (!opt.Result) return;
             grdDaten.Druck(opt, clsDruck.GetHeaderNurTitel("Budgetplanung"), new string[] { "Budgetplanung" }, clsDruck.GetFooter(), new string[0]);
         }
         #endregion
