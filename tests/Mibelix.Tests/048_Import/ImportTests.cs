@@ -5,7 +5,7 @@ namespace Mibelix.Tests
 {
     public class ImportTests
     {
-        // The file page clears its own options; the option page's Sammel/Gut-Last choice set before (Multipay) stays.
+        // The file page clears its own options; the option page's Sammel/Gut-Last choice set before (Multipay, saved import) stays.
         [Fact]
         public void DateiOptionenLassenSammelUndGutLast()
         {
