@@ -121,6 +121,12 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void Hkdsw_EigenesKontoNebenDemKontoDesZahlers()
+        {
+            Assert.Equal("HKDSW:0:1+DE02120300000000202051:BYLADEM1001:7654321::280:10020030+++DE89370400440532013000:COBADEFFXXX'", Standardsegment(LadeBpd(""), "HKDSW", d => { d.GegenKonto.IBAN = "DE89370400440532013000"; d.GegenKonto.BIC = "COBADEFFXXX"; }));
+        }
+
+        [Fact]
         public void Bpd_QuittungBenoetigtAusHiekas()
         {
             MibelixBPD bpd = LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'");
