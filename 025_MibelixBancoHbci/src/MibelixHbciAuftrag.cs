@@ -267,6 +267,10 @@ namespace Mibelix.Banco.Hbci
 					return GVs.HKQTG(bpd);
 				case "HKUMB":
 					return GVs.HKUMB(bpd, daten);
+				case "DKURK":   // manuelle Umbuchung: die Felder der Umbuchung unter eigener Kennung
+					MibelixSegment urk = GVs.HKUMB(bpd, daten);
+					urk.Kennung = Kennung;
+					return urk;
 				case "HKWPD":
 					return GVs.HKWPD(bpd, daten);
 				case "HKWPO":
