@@ -265,12 +265,10 @@ namespace Mibelix.Banco.Hbci
 					return GVs.HKSAL(bpd, daten, zugang);
 				case "HKQTG":
 					return GVs.HKQTG(bpd);
-				case "HKUMB":
-					return GVs.HKUMB(bpd, daten);
-				case "DKURK":   // manuelle Umbuchung: die Felder der Umbuchung unter eigener Kennung
-					MibelixSegment urk = GVs.HKUMB(bpd, daten);
-					urk.Kennung = Kennung;
-					return urk;
+				case "HKUMB":   // ohne HKUMB bei der Bank setzt der Auftrag DKURK (manuelle Umbuchung): dieselben Felder unter dieser Kennung
+					MibelixSegment umb = GVs.HKUMB(bpd, daten);
+					if (daten.Kennung == "DKURK") umb.Kennung = daten.Kennung;
+					return umb;
 				case "HKWPD":
 					return GVs.HKWPD(bpd, daten);
 				case "HKWPO":

@@ -116,7 +116,7 @@ namespace Mibelix.Tests
             Assert.Equal("HKWPS:0:7+7654321::280:10020030+A1+O1'", Standardsegment(bpd, "HKWPS", d => { d.AuftragsId = "A1"; d.Empfaenger = "O1"; }));
             Assert.Equal("HKOAN:0:7+7654321::280:10020030'", Standardsegment(bpd, "HKOAN", d => { }));
             Assert.Equal("DKBKU:0:7+DE02120300000000202051:BYLADEM1001'", Standardsegment(bpd, "DKBKU", d => { }));
-            Assert.Equal("DKURK:0:1+7654321::280:10020030+99::280:10020030++5:EUR+51'", Standardsegment(bpd, "DKURK", d => { d.GegenKonto.Nummer = "99"; d.GegenKonto.BLZ = "10020030"; d.Betrag.Wert = "5"; d.Betrag.Waehrung = "EUR"; }));
+            Assert.Equal("DKURK:0:1+7654321::280:10020030+99::280:10020030++5:EUR+51'", Standardsegment(bpd, "HKUMB", d => { d.Kennung = "DKURK"; d.GegenKonto.Nummer = "99"; d.GegenKonto.BLZ = "10020030"; d.Betrag.Wert = "5"; d.Betrag.Waehrung = "EUR"; }));
             Assert.Equal("HKCML:0:1+DE02120300000000202051:BYLADEM1001:7654321::280:10020030+A1+20260101+20261231+1+10,5:EUR'", Standardsegment(bpd, "HKCML",
                 d => { d.AuftragsId = "A1"; d.ErstmalsAusf = "20260101"; d.AusfDatum = "20261231"; d.Turnus = "1"; d.Betrag.Wert = "10,5"; d.Betrag.Waehrung = "EUR"; }));
         }
