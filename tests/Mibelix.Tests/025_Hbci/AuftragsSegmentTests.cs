@@ -197,6 +197,8 @@ namespace Mibelix.Tests
             MibelixSegment cdb = new MibelixSegment("HICDB:4:1:3+DE02100200300001234567:TESTDEFFXXX+p+@3@xml+A1+20260115:M:1:15+J+N'", true);
             Assert.Equal("20260115", cdb.GetValue(Elements.received, SubElements.Datum));
             Assert.Equal("N", cdb.GetValue(Elements.aenderbareFelderVorhanden));
+            // HIWPK in der Version, in der HKWPK ging
+            Assert.Equal("DE0008404005", new MibelixSegment("HIWPK:3:7:3+DE0008404005'", true).GetValue(Elements.ISIN));
         }
 
         [Fact]
