@@ -265,8 +265,10 @@ namespace Mibelix.Banco.Hbci
 					return GVs.HKSAL(bpd, daten, zugang);
 				case "HKQTG":
 					return GVs.HKQTG(bpd);
-				case "HKUMB":
-					return GVs.HKUMB(bpd, daten);
+				case "HKUMB":   // ohne HKUMB bei der Bank setzt der Auftrag DKURK (manuelle Umbuchung): dieselben Felder unter dieser Kennung
+					MibelixSegment umb = GVs.HKUMB(bpd, daten);
+					if (daten.Kennung == "DKURK") umb.Kennung = daten.Kennung;
+					return umb;
 				case "HKWPD":
 					return GVs.HKWPD(bpd, daten);
 				case "HKWPO":

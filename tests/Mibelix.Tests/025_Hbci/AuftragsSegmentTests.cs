@@ -116,8 +116,15 @@ namespace Mibelix.Tests
             Assert.Equal("HKWPS:0:7+7654321::280:10020030+A1+O1'", Standardsegment(bpd, "HKWPS", d => { d.AuftragsId = "A1"; d.Empfaenger = "O1"; }));
             Assert.Equal("HKOAN:0:7+7654321::280:10020030'", Standardsegment(bpd, "HKOAN", d => { }));
             Assert.Equal("DKBKU:0:7+DE02120300000000202051:BYLADEM1001'", Standardsegment(bpd, "DKBKU", d => { }));
+            Assert.Equal("DKURK:0:1+7654321::280:10020030+99::280:10020030++5:EUR+51'", Standardsegment(bpd, "HKUMB", d => { d.Kennung = "DKURK"; d.GegenKonto.Nummer = "99"; d.GegenKonto.BLZ = "10020030"; d.Betrag.Wert = "5"; d.Betrag.Waehrung = "EUR"; }));
             Assert.Equal("HKCML:0:1+DE02120300000000202051:BYLADEM1001:7654321::280:10020030+A1+20260101+20261231+1+10,5:EUR'", Standardsegment(bpd, "HKCML",
                 d => { d.AuftragsId = "A1"; d.ErstmalsAusf = "20260101"; d.AusfDatum = "20261231"; d.Turnus = "1"; d.Betrag.Wert = "10,5"; d.Betrag.Waehrung = "EUR"; }));
+        }
+
+        [Fact]
+        public void Hkdsw_EigenesKontoNebenDemKontoDesZahlers()
+        {
+            Assert.Equal("HKDSW:0:1+DE02120300000000202051:BYLADEM1001:7654321::280:10020030+++DE89370400440532013000:COBADEFFXXX'", Standardsegment(LadeBpd(""), "HKDSW", d => { d.GegenKonto.IBAN = "DE89370400440532013000"; d.GegenKonto.BIC = "COBADEFFXXX"; }));
         }
 
         [Fact]
@@ -190,6 +197,8 @@ namespace Mibelix.Tests
             MibelixSegment cdb = new MibelixSegment("HICDB:4:1:3+DE02100200300001234567:TESTDEFFXXX+p+@3@xml+A1+20260115:M:1:15+J+N'", true);
             Assert.Equal("20260115", cdb.GetValue(Elements.received, SubElements.Datum));
             Assert.Equal("N", cdb.GetValue(Elements.aenderbareFelderVorhanden));
+            // HIWPK in der Version, in der HKWPK ging
+            Assert.Equal("DE0008404005", new MibelixSegment("HIWPK:3:7:3+DE0008404005'", true).GetValue(Elements.ISIN));
         }
 
         [Fact]
