@@ -135,7 +135,7 @@ namespace Mibelix.Banco.Controls
         private void dtMonth_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             this.rbMonth.IsChecked = true;
-            if (mbLoaded)
+            if (mbLoaded && dtMonth.SelectedDate.HasValue)
             {
                 DateTime dt = (DateTime)this.dtMonth.SelectedDate;
                 // Subtracting Day - 1 days moves to the first of the month.
@@ -152,7 +152,7 @@ namespace Mibelix.Banco.Controls
         /// </summary>
         private void dtDay_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtDay.SelectedDate.HasValue)
             {
                 _von = (DateTime)this.dtDay.SelectedDate;
                 _bis = _von;
@@ -165,7 +165,7 @@ namespace Mibelix.Banco.Controls
         /// </summary>
         private void dtVon_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtVon.SelectedDate.HasValue)
             {
                 _von = (DateTime)this.dtVon.SelectedDate;
                 mBereich = _von.ToString("dd.MM.yyyy") + " - " + _bis.ToString("dd.MM.yyyy");
@@ -174,7 +174,7 @@ namespace Mibelix.Banco.Controls
 
         private void dtBis_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtBis.SelectedDate.HasValue)
             {
                 _bis = (DateTime)this.dtBis.SelectedDate;
                 mBereich = _von.ToString("dd.MM.yyyy") + " - " + _bis.ToString("dd.MM.yyyy");
