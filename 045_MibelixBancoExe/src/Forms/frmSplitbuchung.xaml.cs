@@ -141,6 +141,7 @@ namespace Mibelix.Banco.Exe.Forms
                 rowKosten.Height = new GridLength(0);
             Aktualisiere();
             MibelixZahl.Init(User.Db, User.Kategorien, User.Konten, Global.Images);
+            MibelixZahl.Modus = MibelixZahlform.MibelixZahlModus.Split;
             MibelixZahl.Clear(true);
             MibelixZahl.Background = this.Background;
             MibelixZahl.Betrag = MibelixProcs.Betrag2String(Math.Abs(Betrag) - Math.Abs(Gesamt));
