@@ -319,9 +319,9 @@ namespace Mibelix.Banco.Exe.Forms
                 switch (circ)
                 {
                     case "=":
-                        // For type 6 the Name control lists its choices in another order, so "="
+                        // For types 6 and 2 the Name control lists its choices in another order, so "="
                         // maps to index 2 there.
-                        if (mTyp == 6)
+                        if (mTyp == 6 || (mTyp == 2 && cond == "E"))
                             r.SelectedBedingung = 2;
                         else
                             r.SelectedBedingung = 0;
@@ -337,10 +337,10 @@ namespace Mibelix.Banco.Exe.Forms
                         r.SelectedBedingung = 2;
                         break;
                     case "L":
-                        r.SelectedBedingung = 1;
+                        r.SelectedBedingung = 0;
                         break;
                     case "G":
-                        r.SelectedBedingung = 0;
+                        r.SelectedBedingung = cond == "B" ? 0 : 1;
                         break;
                 }
             }
