@@ -347,6 +347,9 @@ namespace Mibelix.Banco.Hbci
         public string GetValue(Elements element, SubElements sub)
         {
             MibelixSubElement s = GetSub(element, sub, 0);
+            HbciSyntaxSubElement ss = s == null ? null : SyntaxElement(element).HbciSyntaxSubElements.FirstOrDefault(x => GleicherName(x.ElementName, sub));
+            if (ss != null && ss.MaxCount > 1)   // wiederholtes Gruppendatenelement (z.B. Formate in HIEKAS): alle Werte, getrennt durch ':'
+                return string.Join(ElementBase.TRENNER_GD.ToString(), GetElement(element).SubElemente.Skip(SubPosition(SyntaxElement(element), sub) - 1).Take(ss.MaxCount).Select(x => x.Value));
             return s == null ? "" : s.Value;
         }
 
@@ -469,9 +472,10 @@ namespace Mibelix.Banco.Hbci
                 s.BinBytes = value ?? new byte[0];
         }
 
+        // SEPA-XML (beginnt mit '<', erklärt UTF-8) geht als UTF-8, andere Dateien (DTAZV) als ISO-8859-1
         public void SetBinaryValue(Elements element, string value)
         {
-            SetBinaryValue(element, Encoding.GetEncoding("iso-8859-1").GetBytes(value ?? ""));
+            SetBinaryValue(element, ((value ?? "").StartsWith("<") ? Encoding.UTF8 : Encoding.GetEncoding("iso-8859-1")).GetBytes(value ?? ""));
         }
 
         public void SetBinaryValue(Elements element, SubElements sub, byte[] value)

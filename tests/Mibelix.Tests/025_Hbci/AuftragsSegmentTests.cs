@@ -132,7 +132,28 @@ namespace Mibelix.Tests
         {
             MibelixBPD bpd = LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'");
             Assert.Equal("J", bpd.GetValue("HIEKAS", Elements.AbruftKontoinformationenParameter, SubElements.QuittungBenötigt));
-            Assert.Equal("1", bpd.GetValue("HKEKA", Elements.Parameter, SubElements.FormatKontoauszug));
+            Assert.Equal("1:3", bpd.GetValue("HKEKA", Elements.Parameter, SubElements.FormatKontoauszug));
+        }
+
+        // Die pain-XML (encoding="UTF-8") eines Sammelauftrags geht mit Umlauten als UTF-8 in SCCCM.
+        [Fact]
+        public void Hkccm_PainXmlMitUmlautenAlsUtf8()
+        {
+            MibelixHbciAuftrag auftr = new MibelixHbciAuftrag() { Kennung = "HKCCM", PainDesc = URN + "pain.001.001.09",
+                SepaXML = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<Document><Nm>Jürgen Müßig</Nm></Document>" };
+            auftr.AuftragsDaten.Konto.IBAN = "DE02120300000000202051";
+            auftr.AuftragsDaten.Betrag.Wert = "5";
+            Assert.True(auftr.GeneriereAuftragsSegment(LadeBpd(""), new MibelixSendData(), new MibelixZugang() { BLZ = "10020030", TANVerfahren = "942" }, null));
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(new MemoryStream(auftr.AuftragsSegment.GetBinaryBytes(Elements.SCCCM)));
+            Assert.Equal("Jürgen Müßig", doc.InnerText);
+        }
+
+        // HKEKA nimmt PDF ("3"), wenn HIEKAS es nach MT940 ("1") anbietet.
+        [Fact]
+        public void Hkeka_PdfAuchHinterMt940()
+        {
+            Assert.EndsWith("+3'", Standardsegment(LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'"), "HKEKA", d => { }));
         }
 
         private class TestDialog : MibelixDialogBase
