@@ -614,22 +614,16 @@ namespace Mibelix.Banco.Send
 		static void ResultOAN(MibelixHbciAuftrag auftr, int KontoID)
 		{
 			string s;
-			int id = 0;
 			if (auftr.AntwortSegmente.Count > 0)
 			{
 				s = "Wertpapier-Orderanzeige:" + Environment.NewLine;
-				RecordSet rs;
 				for (int c = 0; c < auftr.AntwortSegmente.Count; c++)
 				{
 					MibelixSegment seg = auftr.AntwortSegmente[c];
-					rs = new RecordSet("SELECT * FROM DepotOrder where ID = " + id.ToString(), Global.Db);
-					if (rs.State() == 1)
-					{
-						rs.SetValue("AuftragsID", seg.GetValue(Elements.AuftragsID));
-						rs.SetValue("Ordernummer", seg.GetValue(Elements.WPOrderNr));
-						rs.Update();
-						rs.Close();
-					}
+					// die Order des Kontos mit derselben (nicht leeren) AuftragsID oder Ordernummer, wie in ResultWSO
+					string AID = seg.GetValue(Elements.AuftragsID), WNr = seg.GetValue(Elements.WPOrderNr);
+					Global.Db.Execute("UPDATE DepotOrder SET AuftragsID = @p0, Ordernummer = @p1 WHERE KontoID = @p2 AND (AuftragsID = @p3 OR Ordernummer = @p4)",
+						AID, WNr, KontoID, AID == "" ? (object)DBNull.Value : AID, WNr == "" ? (object)DBNull.Value : WNr);
 				}
 			}
 		}

@@ -147,11 +147,12 @@ namespace Galvira.EBICS
       return new EbicsSecurityMediumDevice(SecurityMediumType);
       }
 
-   /// <summary>Übernimmt Art, Kennung und den öffentlichen Signaturschlüssel eines angemeldeten Mediums.</summary>
+   /// <summary>Übernimmt Art, Kennung und den öffentlichen Signaturschlüssel eines angemeldeten Mediums; ohne
+   /// Medium (PIN abgebrochen oder falsch) bleibt der Kontakt, wie er ist.</summary>
    public void AdoptSecurityMedium(IEbicsSecurityMedium aMedium)
       {
       if (aMedium == null)
-         { throw new ArgumentNullException(nameof(aMedium)); }
+         { return; }
 
       SecurityMediumType = aMedium.SecurityMediumType;
       var aBase = aMedium as EbicsSecurityMediumBase;

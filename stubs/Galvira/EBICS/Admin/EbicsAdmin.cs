@@ -6,7 +6,7 @@
 // (EbicsSecurityMediumFile) und den Kontakt an und reicht INI und HIA über den Transport ein, der "nicht
 // verfügbar" meldet (TraceText); die PIN-Änderung schreibt die Schlüsseldatei mit dem neuen Passwort.
 // Schlüssel-Upgrade (HCS) geht über den Transport (siehe EbicsTransport.cs). Der INI-Brief wird wirklich
-// erzeugt (Text-Datei neben dem Medium).
+// erzeugt (Text-Datei neben dem Medium) und angezeigt.
 using System;
 using System.IO;
 using System.Linq;
@@ -145,7 +145,8 @@ namespace Galvira.EBICS.Admin
       }
 
    /// <summary>Schreibt den INI-Brief (Teilnehmer, Bank, Hashwert des Signaturschlüssels) als Text-Datei
-   /// neben das Medium (bzw. ins Temp-Verzeichnis) und gibt den Pfad zurück.</summary>
+   /// neben das Medium (bzw. ins Temp-Verzeichnis), öffnet sie zum Drucken und gibt den Pfad zurück; null ohne
+   /// übernommenes Medium.</summary>
    public static string GenerateUserKeysIniLetter(EbicsContact aContact)
       {
       if (aContact == null)
@@ -153,7 +154,7 @@ namespace Galvira.EBICS.Admin
 
       EbicsPubKeyInfo aKey = aContact.UserSignaturePubKey;
       if (aKey == null)
-         { throw new InvalidOperationException("GenerateUserKeysIniLetter: kein Signaturschlüssel (Medium nicht übernommen)"); }
+         { return null; }
 
       var sbLetter = new StringBuilder();
       sbLetter.AppendLine("INI-Brief");
@@ -172,6 +173,10 @@ namespace Galvira.EBICS.Admin
          ? aContact.SecurityMediumID + ".ini.txt"
          : Path.Combine(Path.GetTempPath(), "INI_" + aContact.UserID + ".txt");
       File.WriteAllText(sPath, sbLetter.ToString(), Encoding.UTF8);
+      try
+         { System.Diagnostics.Process.Start(sPath); }
+      catch (Exception)
+         { }
       return sPath;
       }
    }
