@@ -210,6 +210,20 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void Options_DockBars_TragenDieKeysDerMenueHandler()
+        {
+            XElement opt = XDocument.Load(Path.Combine(FixData, "Options.aop10")).Root;
+            Func<string, string[]> bars = page => opt.Element("DockBars").Elements("DockPage").Single(p => (string)p.Element("Key") == page)
+                .Element("PageDockBars").Elements("DockBar").Select(b => (string)b.Element("Key")).ToArray();
+            // MibelixDockBase.AddControlsToItems gibt Bar i das i-te Kind von spDock; MenuClick erkennt das Grid am ItemKey
+            foreach (var t in new[] { ("Auftraege", "tab", 0), ("Suche", "suchergebnisse", 1), ("Sammel", "sammel", 0), ("Sammel", "einzel", 3),
+                ("SammelSplitten", "sammel", 1), ("RegelSplit", "header", 0), ("PlanEingang", "header", 0), ("PlanEingang", "eingang", 2),
+                ("Kontenverwaltung", "konten", 0), ("SammelRuecklastschrift", "sammel", 2), ("SammelRuecklastschrift", "einzel", 3), ("UmsNeue", "umsätze", 0) })
+                Assert.True(Array.IndexOf(bars(t.Item1), t.Item2) == t.Item3, t.ToString());
+            Assert.Contains("umsvorschau", bars("Umsatzvorschau"));
+        }
+
+        [Fact]
         public void RegelImport_AddKat_SpeichertSofort_SoDassFindLastIDSieSieht()
         {
             string path = Path.GetTempFileName();
