@@ -66,7 +66,8 @@ namespace Mibelix.Banco.Sammellauf
         /// Schreibt die fälligen Zahlungen (Global.IDs, ein Topf je Vorschauzeile) als
         /// Sammelaufträge mit ihren Einzelaufträgen. Im Modus modSammel kommen sie in den
         /// Sammelauftrag Global.SammelID. Mit bAsSent wird bei jeder Zahlung der nächste Termin
-        /// gesetzt (einmalige Zahlungen gehen in die Historie). Global.SammelID ist danach der
+        /// gesetzt (einmalige Zahlungen gehen in die Historie), sonst nach dem Senden des Sammelauftrags
+        /// (SammelID). Global.SammelID ist danach der
         /// zuletzt beschriebene Sammelauftrag, Global.Log der Bericht.
         /// </summary>
         public static bool SaveSamel(bool bAsSent)
@@ -207,6 +208,18 @@ namespace Mibelix.Banco.Sammellauf
                         }
                     }
                 }
+                else
+                    // gesendet rückt clsSammel.MultiPayNachSend die Zahlungen des Sammelauftrags über Zuletzt (Monatsende des Laufs) hinaus weiter
+                    using (RecordSet rsU = new RecordSet("SELECT * FROM Zahlungen WHERE ID = " + ZahlID.ToString(), Global.gDB))
+                    {
+                        rsU.MoveFirst();
+                        if (!rsU.EOF)
+                        {
+                            rsU.SetLong("SammelID", iSammel);
+                            rsU.SetValue("Zuletzt", MibelixProcs.ConvDate2Hbci(Global.bWiederholen ? Termin : new DateTime(Termin.Year, Termin.Month, 1).AddMonths(1).AddDays(-1)));
+                            rsU.Update();
+                        }
+                    }
             }
             return dBetrag;
         }
