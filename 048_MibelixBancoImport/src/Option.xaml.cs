@@ -46,8 +46,8 @@ namespace Mibelix.Banco.Import
             bool bUms = (Global.gImport == Global.eImport.Umsätze);
             bool bZlg = (Global.gImport == Global.eImport.Zahlung);
             chkRegel.Visibility = bUms ? Visibility.Visible : Visibility.Collapsed;
-            spSammelEinz.Visibility = (bZlg && Global.gOptions.Sammel) ? Visibility.Visible : Visibility.Collapsed;
-            spGutLast.Visibility = (bZlg && Global.gOptions.GutLast) ? Visibility.Visible : Visibility.Collapsed;
+            spSammelEinz.Visibility = (bZlg && !Global.gbMultiPay) ? Visibility.Visible : Visibility.Collapsed;
+            spGutLast.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
             spTyp.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
             rbBestand.Visibility = (bZlg && !Global.gbMultiPay) ? Visibility.Visible : Visibility.Collapsed;
             spDate.Visibility = bZlg ? Visibility.Visible : Visibility.Collapsed;
