@@ -262,7 +262,7 @@ namespace Mibelix.Banco.Exe.Pages
         public void UpdateSammel()
         {
             zeigeDaten(false);
-            clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, true);
+            clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, IsGutschrift(clsSammel.gAktSammelID));
         }
 
         public void UpdateEinzel(int ID)
@@ -334,7 +334,7 @@ namespace Mibelix.Banco.Exe.Pages
             // and its items are then shown.
             zeigeDaten(false);
             SelectSammelAuftrag(clsSammel.gAktSammelID);
-            clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, true);
+            clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, IsGutschrift(clsSammel.gAktSammelID));
         }
         #endregion
 
