@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
@@ -7,7 +8,8 @@ using Mibelix.Banco.Procs;
 namespace Mibelix.Banco.Exe.Pages
 {
     /// <summary>
-    /// Budgetplanung: die Budgets (Tabelle Planung, Typ 0) je Kategorie im Hierarchie-Grid;
+    /// Budgetplanung: die Budgets (Tabelle Planung, Typ 0) je Kategorie im Hierarchie-Grid mit
+    /// ihrem Jahresbetrag, den das Grid in zugeklappten Oberkategorien summiert (ab Spalte 1);
     /// Neu über die Budget-Frage, Bearbeiten mit frmBudgetNeu, Drucken über das Grid.
     /// </summary>
     public partial class pageBudgetplanung
@@ -47,7 +49,7 @@ namespace Mibelix.Banco.Exe.Pages
             using (RecordSet rs = new RecordSet("SELECT * FROM Planung WHERE Typ = 0", User.Db))
             {
                 for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
-                    budgets[rs.GetLong("KatID")] = new string[] { rs.GetLong("ID").ToString(), MibelixProcs.ConvHbci2DateString(rs.GetValue("Erstmals")), rs.GetValue("Betrag") };
+                    budgets[rs.GetLong("KatID")] = new string[] { rs.GetLong("ID").ToString(), MibelixProcs.Betrag2String(Jahresbetrag(rs)) };
             }
             grdDaten.Init(MibelixGridBase.eModus.Budgetplanung, true);
             grdDaten.Clear();
@@ -69,7 +71,24 @@ namespace Mibelix.Banco.Exe.Pages
             grdDaten.SetOutlineLevel(zeile, ebene);
             grdDaten.SetText(zeile, 0, kat.Name);
             grdDaten.SetText(zeile, 1, budgets[kat.ID][1]);
-            grdDaten.SetText(zeile, 2, budgets[kat.ID][2]);
+        }
+
+        /// <summary>
+        /// Betrag je Turnus (Monate, 0 einmalig) aufs Jahr; individuell (999): die Monatswerte des
+        /// laufenden Jahres aus Individuell (Sätze "Monatswerte*…*Jahr", tab-getrennt).
+        /// </summary>
+        private static double Jahresbetrag(RecordSet rs)
+        {
+            int turnus = rs.GetLong("Turnus");
+            if (turnus != 999) return MibelixProcs.BetragWert(rs.GetValue("Betrag")) * (turnus > 0 ? 12 / turnus : 1);
+            double d = 0;
+            foreach (string satz in rs.GetValue("Individuell").Split('\t'))
+            {
+                string[] f = satz.Split('*');
+                if (f[f.Length - 1] != DateTime.Today.Year.ToString()) continue;
+                for (int i = 0; i < f.Length - 1; i++) d += MibelixProcs.BetragWert(f[i]);
+            }
+            return d;
         }
         #endregion
 
