@@ -886,6 +886,7 @@ namespace Mibelix.Banco.Option
                 // still reports the previous file.
                 mSerialise.LoginUser(value, mPath.Layouts, mPath.CurUser);
                 mSettFile = value;
+                SetProxy(null);
             }
         }
 
@@ -1894,7 +1895,9 @@ namespace Mibelix.Banco.Option
         /// <summary>
         /// Hands the proxy stored by frmProxy to a new MibelixSocket: address and port become the
         /// proxy of its web requests and downloads (without one, the system's proxy stays), name and
-        /// password go to that proxy and to ProxyData, which the socket's posts use.
+        /// password go to that proxy and to ProxyData, which the socket's posts use. Without a socket
+        /// (null: the user's settings were loaded or frmProxy saved) only the web requests' proxy is
+        /// set, which the bank connection's PIN/TAN requests use.
         /// </summary>
         public static void SetProxy(Mibelix.Banco.Sockets.MibelixSocket sock)
         {
@@ -1907,7 +1910,7 @@ namespace Mibelix.Banco.Option
             {
                 string pwd = Login.clsSubCrypt.DecryptFromHex(Setting.ProxyPassword);
                 proxy.Credentials = new System.Net.NetworkCredential(Setting.ProxyUsername, pwd);
-                sock.ProxyData(Setting.ProxyUsername, pwd, "");
+                if (sock != null) sock.ProxyData(Setting.ProxyUsername, pwd, "");
             }
             System.Net.WebRequest.DefaultWebProxy = proxy;
         }

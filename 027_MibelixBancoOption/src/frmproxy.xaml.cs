@@ -23,6 +23,7 @@ namespace Mibelix.Banco.Option
 				BralaLia.Setting.ProxyPassword = Login.clsSubCrypt.EncryptToHex(txtPasswort.Password);
 				BralaLia.Flag.ProxyNeedAuth = chkProxyAuth.IsChecked.Value;
 			}
+			BralaLia.SetProxy(null);
 			Close();
 		}
 
