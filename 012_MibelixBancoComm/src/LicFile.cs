@@ -201,6 +201,17 @@ namespace Mibelix.Banco.Comm
             return false;
         }
 
+        /// <summary>
+        /// Offline-Freischaltung per Code (offline.txt): auch diese Codes vergibt allein der
+        /// Hersteller, und was sich hier aus den Daten des Benutzers bilden ließe, kann jeder
+        /// selbst bilden; jeder Code wird abgelehnt.
+        /// </summary>
+        internal static bool OfflineCode(string code)
+        {
+            Log.SetLog("OfflineCode: Code nicht anerkannt " + code);
+            return false;
+        }
+
         private bool LeseDaten(string inhalt)
         {
             string text;

@@ -376,7 +376,7 @@ namespace Mibelix.Banco.Comm
                     return false;
                 }
                 string regVer = code.Substring(3, 2);
-                if (code.Substring(6) == GetHashOffline(regVer))
+                if (LicFile.OfflineCode(code))
                 {
                     Log.Add("Freischaltung über Offline-Code: " + code);
                     mibelixCommState state = (mibelixCommState)LicFile.GetInt(regVer);
