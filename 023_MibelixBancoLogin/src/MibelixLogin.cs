@@ -83,6 +83,7 @@ namespace Mibelix.Banco.Login
                             UserID = UserList.NewUser.UserID;
                             UserName = UserList.NewUser.UserName;
                             DbPath = UserList.NewUser.DbPath;
+                            BralaLia.Rechte.ParseRights(UserList.NewUser.Rechte);
                             return true;
                         }
                     }
@@ -172,6 +173,7 @@ namespace Mibelix.Banco.Login
            
             usr = Mibelix.Banco.Login.UserList.ActiveUser;
             Res = Procs.EditUser(usr, Procs.PasswordExists(usr), ref pwd);
+            UserID = UserList.ActiveUser.UserID;
             UserName = UserList.ActiveUser.UserName;
 
             return Res;
