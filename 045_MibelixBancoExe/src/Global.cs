@@ -172,15 +172,6 @@ namespace Mibelix.Banco.Exe
                 }
             }
 
-            // Silent exits such as a logout never run the automatic exports.
-            if (!CloseSilently)
-            {
-                Log.Add("EXIT: StartADOExport");
-                StartADOExport();
-                Log.Add("EXIT: StartAutoExport");
-                StartAutoExport();
-            }
-
             // The title is stored before PageClosing, so it is recorded even if the page then
             // vetoes the exit.
             if (CurrentPage != null)
@@ -201,6 +192,16 @@ namespace Mibelix.Banco.Exe
             // The automatic fetch at the end of the program runs once no question or page can
             // stop the exit any more.
             if (!CloseSilently) clsSend.AutoAbruf(true);
+
+            // Silent exits such as a logout never run the automatic exports. They run after
+            // the fetch, so they hold the transactions it brought.
+            if (!CloseSilently)
+            {
+                Log.Add("EXIT: StartADOExport");
+                StartADOExport();
+                Log.Add("EXIT: StartAutoExport");
+                StartAutoExport();
+            }
 
             // The page is detached from the frame before the dock layout is saved.
             MainWin.fraMain.Content = null;
