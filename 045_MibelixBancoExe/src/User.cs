@@ -624,6 +624,10 @@ namespace Mibelix.Banco.Exe
             try
             {
                 Log.Add("pInitUser: Start");
+                // Die Anmeldung gleicht das StartDatum der Datenbank in die Lizenzdatei ab
+                // (Procs.CommRegDatum): Global.Comm und die Freischaltung lesen sie danach neu.
+                string lizenz = Global.Comm.Datum;
+                BralaLia.IsAllowed(BralaLia.mibelixFunctions.Null);
                 // The DPI factor comes from the main window's presentation source, so the window
                 // must already be shown before pInitUser runs. The value is needed before any grid
                 // is built.
@@ -1499,6 +1503,7 @@ namespace Mibelix.Banco.Exe
                 // A missing Is4Augen row switches the four-eyes rule on, so the rule is opt-out.
                 // Only the stored value SubEncrypt("KEIN4AUGEN") turns it off, and
                 // FirstInit4Augen writes that value for new and demo databases.
+                mIs4Augen = false;
                 RecordSet rsDat = new RecordSet("SELECT * FROM Daten WHERE Typ = " + (int)bralaLiaenTyp.Is4Augen, Db);
                 if (rsDat.EOF)
                 {
