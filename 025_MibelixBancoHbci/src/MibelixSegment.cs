@@ -472,10 +472,10 @@ namespace Mibelix.Banco.Hbci
                 s.BinBytes = value ?? new byte[0];
         }
 
-        // SEPA-XML (beginnt mit '<', erklärt UTF-8) geht als UTF-8, andere Dateien (DTAZV) als ISO-8859-1
+        // SEPA-XML in SCCCM (beginnt mit '<', erklärt UTF-8) geht als UTF-8, DTAZV und IDs (VOP) als ISO-8859-1
         public void SetBinaryValue(Elements element, string value)
         {
-            SetBinaryValue(element, ((value ?? "").StartsWith("<") ? Encoding.UTF8 : Encoding.GetEncoding("iso-8859-1")).GetBytes(value ?? ""));
+            SetBinaryValue(element, (element == Elements.SCCCM && (value ?? "").StartsWith("<") ? Encoding.UTF8 : Encoding.GetEncoding("iso-8859-1")).GetBytes(value ?? ""));
         }
 
         public void SetBinaryValue(Elements element, SubElements sub, byte[] value)
