@@ -185,13 +185,13 @@ namespace Mibelix.Banco.Sammellauf
                     rsN.SetValue("Mandatsref", rsZ.GetValue("EMandatsref"));
                     rsN.Update();
                 }
+                // nur Werte über das Recordset, die ID ist eine Zahl
+                Int32 Turnus = rsZ.GetLong("Turnus");
+                DateTime dAusf = Global.bWiederholen
+                    ? GetLastTermin(Termin, MibelixProcs.ConvHbci2Date(rsZ.GetValue("NextTermin")), MibelixProcs.ConvHbci2Date(rsZ.GetValue("Erstmals")), Turnus)
+                    : GetNextTermin(Termin, MibelixProcs.ConvHbci2Date(rsZ.GetValue("NextTermin")), DateTime.MaxValue, Turnus);
                 if (bAsSent)
                 {
-                    // nur Werte über das Recordset, die ID ist eine Zahl
-                    Int32 Turnus = rsZ.GetLong("Turnus");
-                    DateTime dAusf = Global.bWiederholen
-                        ? GetLastTermin(Termin, MibelixProcs.ConvHbci2Date(rsZ.GetValue("NextTermin")), MibelixProcs.ConvHbci2Date(rsZ.GetValue("Erstmals")), Turnus)
-                        : GetNextTermin(Termin, MibelixProcs.ConvHbci2Date(rsZ.GetValue("NextTermin")), DateTime.MaxValue, Turnus);
                     using (RecordSet rsU = new RecordSet("SELECT * FROM Zahlungen WHERE ID = " + ZahlID.ToString(), Global.gDB))
                     {
                         rsU.MoveFirst();
@@ -209,14 +209,14 @@ namespace Mibelix.Banco.Sammellauf
                     }
                 }
                 else
-                    // gesendet rückt clsSammel.MultiPayNachSend die Zahlungen des Sammelauftrags über Zuletzt (Monatsende des Laufs) hinaus weiter
+                    // gesendet rückt clsSammel.MultiPayNachSend die Zahlung über Zuletzt (den ausgeführten Termin) hinaus weiter
                     using (RecordSet rsU = new RecordSet("SELECT * FROM Zahlungen WHERE ID = " + ZahlID.ToString(), Global.gDB))
                     {
                         rsU.MoveFirst();
                         if (!rsU.EOF)
                         {
                             rsU.SetLong("SammelID", iSammel);
-                            rsU.SetValue("Zuletzt", MibelixProcs.ConvDate2Hbci(Global.bWiederholen ? Termin : new DateTime(Termin.Year, Termin.Month, 1).AddMonths(1).AddDays(-1)));
+                            rsU.SetValue("Zuletzt", MibelixProcs.ConvDate2Hbci(dAusf));
                             rsU.Update();
                         }
                     }

@@ -810,10 +810,11 @@ namespace Mibelix.Banco.Send
                         // Clears the link to the batch so the payment can go into a later batch
                         // again.
                         set1.SetLong("SammelID", 0);
+                        if (set1.GetValue("Zuletzt") != "") zuletzt = set1.GetValue("Zuletzt").ConvHbci2Date();
                         if (set1.GetLong("Turnus") != 0)
                         {
-                            // Every row is moved on from the same reference date, the Zuletzt
-                            // value of the first row, or today when no row matched.
+                            // Each row is moved on past its own Zuletzt (the date the run paid
+                            // it), a row without one past the previous row's.
                             DateTime next = GetNextZahlungTermin(set1.GetValue("NextTermin").ConvHbci2Date(), set1.GetLong("Turnus"), zuletzt);
                             set1.SetValue("NextTermin", next.ConvDate2Hbci());
                             string lm = set1.GetValue("Letztmals");
@@ -868,7 +869,6 @@ namespace Mibelix.Banco.Send
             {
                 switch (iTurnus)
                 {
-                    case -1:    // per SMS
                     case 0:     // einmalig
                         break;
                     case 1:     // monatlich
@@ -893,13 +893,12 @@ namespace Mibelix.Banco.Send
                     case 52:    // wöchentlich
                         result = result.AddDays(7);
                         break;
-                    // The result set here is not used, because lastvon is only assigned when
-                    // iTurnus is above 0.
+                    // Negative: weeks, as the payment form and Berechnung.Weiter count them.
                     default:    // Zahl ist neues Datum
-                        result = dVon;
+                        result = iTurnus < 0 ? result.AddDays(-7 * iTurnus) : dVon;
                         break;
                 }
-                if (iTurnus > 0)
+                if (iTurnus != 0)
                 {
                     if (result <= dVon) suchen = true;
                     else

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Mibelix.Banco.Sammellauf;
 using Xunit;
 
@@ -23,6 +24,15 @@ namespace Mibelix.Tests
         {
             Assert.Equal(new DateTime(2024, 5, 10), Berechnung.GetLastTermin(new DateTime(2024, 5, 15), new DateTime(2024, 6, 10), new DateTime(2023, 11, 10), 1));
             Assert.Equal(new DateTime(2024, 5, 20), Berechnung.GetLastTermin(new DateTime(2024, 5, 15), new DateTime(2024, 5, 20), DateTime.MinValue, 1));
+        }
+
+        // After the batch is sent, MultiPayNachSend moves a weekly payment (Turnus -1, as the
+        // payment form stores it) one week past the date the run paid it (Zuletzt).
+        [Fact]
+        public void NachDemSendenWoechentlicheZahlungEineWocheWeiter()
+        {
+            MethodInfo next = typeof(Berechnung).Assembly.GetType("Mibelix.Banco.Send.clsSammel").GetMethod("GetNextZahlungTermin", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(new DateTime(2024, 5, 13), next.Invoke(null, new object[] { new DateTime(2024, 4, 22), -1, new DateTime(2024, 5, 6) }));
         }
     }
 }
