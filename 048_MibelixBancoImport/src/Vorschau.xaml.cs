@@ -188,7 +188,7 @@ namespace Mibelix.Banco.Import
                 rs.SetValue("BankOrt", e.Bankort ?? "");
                 rs.SetValue("Betrag", string.IsNullOrEmpty(e.Betrag) ? "" : MibelixProcs.FormatBetrag(e.Betrag));
                 rs.SetValue("VWZ", e.VWZ.AsString);
-                rs.SetValue("MandatsRef", string.IsNullOrEmpty(e.Mandatsref) ? "" : e.Mandatsref + "\t" + (e.DtOfSgntr ?? "") + "\t" + (e.Sequenz ?? ""));
+                rs.SetValue("MandatsRef", string.IsNullOrEmpty(e.Mandatsref) ? "" : e.Mandatsref + "\t" + MibelixProcs.ConvDateString2Hbci(e.DtOfSgntr) + "\t" + (e.Sequenz ?? ""));
                 rs.SetValue("Strasse", e.Strasse ?? "");
                 rs.SetValue("Ort", e.Ort ?? "");
                 rs.SetValue("Datum", MibelixProcs.TodayHbci());
@@ -199,7 +199,7 @@ namespace Mibelix.Banco.Import
             return iAnz;
         }
 
-        /// <summary>Mandat (Referenz\tDatum\tSequenz wie clsSepa.GetMandatsRef) bei vorhandenen Empfängern gleichen Namens (und gleicher IBAN, falls angegeben).</summary>
+        /// <summary>Mandat (Referenz\tDatum yyyyMMdd\tSequenz, wie das Zahlungsformular es liest) bei vorhandenen Empfängern gleichen Namens (und gleicher IBAN, falls angegeben).</summary>
         private int WriteMandate()
         {
             int iAnz = 0;
@@ -213,7 +213,7 @@ namespace Mibelix.Banco.Import
                         && (string.IsNullOrEmpty(x.IBAN) || x.IBAN.Replace(" ", "") == rs.GetValue("KontoNummer").Replace(" ", "")));
                     if (m != null && !string.IsNullOrEmpty(m.Mandatsref))
                     {
-                        rs.SetValue("MandatsRef", m.Mandatsref + "\t" + (m.DtOfSgntr ?? "") + "\t" + (m.Sequenz ?? ""));
+                        rs.SetValue("MandatsRef", m.Mandatsref + "\t" + MibelixProcs.ConvDateString2Hbci(m.DtOfSgntr) + "\t" + (m.Sequenz ?? ""));
                         rs.Update();
                         iAnz++;
                     }
