@@ -1905,7 +1905,9 @@ namespace Mibelix.Banco.Option
             if (!Flag.ProxyUseProxy || String.IsNullOrEmpty(Setting.ProxyAdresse)) return;
             int port;
             Int32.TryParse(Setting.ProxyPort, out port);
-            System.Net.WebProxy proxy = new System.Net.WebProxy(Setting.ProxyAdresse, port);
+            Uri adresse;   // eine Adresse, die keine gültige URI ergibt (z.B. "host:8080"), lässt den Proxy des Systems
+            if (!Uri.TryCreate("http://" + Setting.ProxyAdresse + ":" + port, UriKind.Absolute, out adresse)) return;
+            System.Net.WebProxy proxy = new System.Net.WebProxy(adresse);
             if (Flag.ProxyNeedAuth)
             {
                 string pwd = Login.clsSubCrypt.DecryptFromHex(Setting.ProxyPassword);
