@@ -1518,13 +1518,11 @@ namespace Mibelix.Banco.Exe
                 }
                 rsDat.Close();
                 // With four-eyes active, both save flags are forced on and the per-user
-                // "UserBuch"/"UserSend" option row is ignored. The title is refreshed so it shows
-                // the four-eyes suffix.
+                // "UserBuch"/"UserSend" option row is ignored.
                 if (mIs4Augen)
                 {
                     SaveBuch = true;
                     SaveSend = true;
-                    SetMainWinTitle();
                 }
                 else
                 {
@@ -1542,6 +1540,8 @@ namespace Mibelix.Banco.Exe
                     rsDat.Close();
                 }
             }
+            // pInitUser set the title before the flag was read: it shows the four-eyes suffix only while it is on
+            SetMainWinTitle();
         }
 
 
