@@ -83,6 +83,7 @@ namespace Mibelix.Banco.Login
                             UserID = UserList.NewUser.UserID;
                             UserName = UserList.NewUser.UserName;
                             DbPath = UserList.NewUser.DbPath;
+                            Procs.ReadBenutzerRights(UserList.NewUser);   // eingeschränkte Benutzer: Rechte aus ihrer Datenbank, wie beim Anmelden
                             BralaLia.Rechte.ParseRights(UserList.NewUser.Rechte);
                             return true;
                         }
