@@ -928,6 +928,7 @@ namespace Mibelix.Banco.Grids
 			if (aGrid.SelectedItems.Count < 2) {
 				if (aGrid.SelectionUnit == DataGridSelectionUnit.FullRow) {
 					aGrid.SelectedItem = row.Item;
+					IsRowHierarchie(sender, e.OriginalSource as DependencyObject);
 					aGrid.ScrollIntoView(aGrid.SelectedItem);
 				}
 			}

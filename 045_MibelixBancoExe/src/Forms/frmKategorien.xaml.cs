@@ -895,6 +895,8 @@ namespace Mibelix.Banco.Exe.Forms
 
 		private void GrdKat_Popup(string key, MibelixContextMenu.PopupClickEvent clickEvent)
 		{
+			// A right-click (key "") selects its row; outside move mode the menu then acts on that category.
+			if (key == "" && !MoveModus) grdKat_GridClicked(grdKat.Row, grdKat.mID);
 			MibelixContextMenu menu = new MibelixContextMenu(clickEvent);
 			zeigePopup(false, menu);
 			this.grdKat.CtxMenu = menu.GetContextMenu;
