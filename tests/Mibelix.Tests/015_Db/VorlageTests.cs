@@ -20,6 +20,12 @@ namespace Mibelix.Tests
         [InlineData("Kategorien", "Aktiv = 0")]                          // 041 MibelixText: categories from BanCoRegeln.arg
         [InlineData("Sammelaufträge", "Status = 0 AND Turnus = 0")]      // pagesammelauftraege, clsAnzeige
         [InlineData("Rechnungen", "Status = 0")]                         // clsRechnung: open invoices
+        [InlineData("Umsätze", "Ruecklastschrift = 0")]                  // frmSammelRuecklastschrift: returns not yet done
+        [InlineData("Umsätze", "Kategorie = 0")]                         // 028 MibelixRegeln, umsatz search: uncategorised
+        [InlineData("Umsätze", "Flags = 0")]                             // umsatz search: not flagged
+        [InlineData("Umsätze", "Steuer = 0")]                            // umsatz search: not tax relevant
+        [InlineData("Zahlungen", "Typ = 0")]                             // payee payments (MibelixZahlForm, frmEmpfListe)
+        [InlineData("Sammelaufträge", "Typ = 0")]                        // frmSammelSplitten, clsSammel.FillSammelCbo
         public void NeueZeileOhneSpalte_ErfuelltDenFilterAufNull(string table, string filter)
         {
             string path = Path.GetTempFileName();
