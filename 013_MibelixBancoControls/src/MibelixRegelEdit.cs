@@ -322,9 +322,10 @@ namespace Mibelix.Banco.Controls
             }
         }
         /// <summary>
-        /// Maps the condition index to the short code: in modes 6 and 2, index 0 gives EL, 1 gives
-        /// EG and any other index gives E=; for Betrag, index 0 gives BG, 1 gives B&lt; and any
-        /// other gives B&gt;. The index itself is always stored in cbo.
+        /// Maps the condition index to the short code: in mode 6, index 0 gives EL, 1 gives EG and
+        /// any other index gives E=; in mode 2, 0 gives EL, 1 gives E= and any other EN; for
+        /// Betrag, index 0 gives BG, 1 gives B&lt; and any other gives B&gt;. The index itself is
+        /// always stored in cbo.
         /// </summary>
         private void cbo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -351,10 +352,10 @@ namespace Mibelix.Banco.Controls
                         _regel.RegelKurz = "EL";
                         break;
                     case 1:
-                        _regel.RegelKurz = "EG";
+                        _regel.RegelKurz = "E=";
                         break;
                     default:
-                        _regel.RegelKurz = "E=";
+                        _regel.RegelKurz = "EN";
                         break;
                 }
             }

@@ -284,8 +284,8 @@ namespace Mibelix.Banco.Exe.Forms
                 iPos = s1.IndexOf("*");
                 cond = s1.Substring(0, 1);
                 // Entries without "*", or with nothing after it, are skipped except for type 6,
-                // whose Name condition carries no comparison letter.
-                if ((s1.Length < iPos + 2 || iPos < 0) && mTyp != 6)
+                // whose Name condition carries no comparison letter, and the type 2 "ist leer" Name.
+                if ((s1.Length < iPos + 2 || iPos < 0) && mTyp != 6 && !(mTyp == 2 && s1 == "EL*"))
                 {
                     continue;
                 }
@@ -319,15 +319,15 @@ namespace Mibelix.Banco.Exe.Forms
                 switch (circ)
                 {
                     case "=":
-                        // For types 6 and 2 the Name control lists its choices in another order, so "="
-                        // maps to index 2 there.
-                        if (mTyp == 6 || (mTyp == 2 && cond == "E"))
+                        // For type 6 the Name control lists its choices in another order, so "="
+                        // maps to index 2 there; the type 2 Name row lists "ist leer" first.
+                        if (mTyp == 6)
                             r.SelectedBedingung = 2;
                         else
-                            r.SelectedBedingung = 0;
+                            r.SelectedBedingung = r.Modus == 2 ? 1 : 0;
                         break;
                     case "N":
-                        r.SelectedBedingung = 1;
+                        r.SelectedBedingung = r.Modus == 2 ? 2 : 1;
                         break;
                     case "E":
                     case "<":
