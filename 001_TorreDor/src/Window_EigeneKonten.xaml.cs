@@ -119,7 +119,7 @@ Danach bitte auf 'Senden' klicken, um Ihre Zustimmung zu übermitteln.", "Einver
             {
                 Close();
             }
-            else if (e.Key == Key.F || e.Key == Key.T)
+            else if ((e.Key == Key.F || e.Key == Key.T) && !txtMail.IsKeyboardFocusWithin)
             {
                 // F and T start the remote tool directly, bypassing the checkbox check of the
                 // start button.
