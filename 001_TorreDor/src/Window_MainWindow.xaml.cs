@@ -45,7 +45,7 @@ namespace TorreDor
                 }
                 else
                 {
-                    Close();
+                    Dispatcher.BeginInvoke(new Action(Close));
                 }
 
             }
@@ -76,6 +76,12 @@ namespace TorreDor
                 if (File.Exists(fwdll))
                     return true;
                 RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\MIBELIX AG\\MIBELIX-BanCo10");
+                if (key == null || key.GetValue("Path") == null)
+                {
+                    MessageBox.Show("MIBELIX-BanCo 10 ist nicht installiert. Die Fernwartung kann deshalb nicht ausgeführt werden.",
+                        "Fernwartung");
+                    return false;
+                }
                 // The registry value is read from HKCU, so it is per-user.
                 string strPath = key.GetValue("Path").ToString();
                 if (string.IsNullOrEmpty(strPath))
