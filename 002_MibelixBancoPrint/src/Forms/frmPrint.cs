@@ -156,6 +156,7 @@ namespace Mibelix.Banco.Print.Forms
 
         private void cmdPrint_Click(object sender, EventArgs e)
         {
+            if (LvwPrinters.SelectedItems.Count == 0) return;
             // The page range is cleared before CheckPlausi because validation adds to it while
             // parsing. Without this, ranges from an earlier attempt that failed part-way (e.g.
             // "1;x" already added page 1) would stay and be printed.
@@ -169,12 +170,12 @@ namespace Mibelix.Banco.Print.Forms
                 prOpt.Duplex = chkDuplex.Checked;
                 prOpt.DuplexOverLongSide = optLangeSeite.Checked;
 
-                _pOptHdl.savePrinterOption(prOpt);
+                _pOptHdl?.savePrinterOption(prOpt);
                 // If writing the stored options fails, they are cleared, and printing still goes
                 // ahead.
                 try
                 {
-                    _pOptHdl.saveAllPrinterOptions();
+                    _pOptHdl?.saveAllPrinterOptions();
                 }
                 catch (Exception)
                 {
@@ -188,12 +189,16 @@ namespace Mibelix.Banco.Print.Forms
                 PrintDocument.PrinterSettings.SomePages = SomePages;
                 PrintDocument.PrinterSettings.Copies = Copies;
                 PrintDocument.PrinterSettings.Collate = Collate;
-                // The Duplex setting is touched only when the printer supports it and it is
-                // ticked. Otherwise the document keeps its previous value. Long side maps to
-                // Vertical, short side to Horizontal.
+                // Duplex is used only when the printer supports it and it is ticked. Otherwise
+                // the document is set to simplex. Long side maps to Vertical, short side to
+                // Horizontal.
                 if (chkDuplex.Enabled && chkDuplex.Checked)
                 {
                     PrintDocument.PrinterSettings.Duplex = optLangeSeite.Checked ? Duplex.Vertical : Duplex.Horizontal;
+                }
+                else
+                {
+                    PrintDocument.PrinterSettings.Duplex = Duplex.Simplex;
                 }
 
                 // OK tells the caller that the document settings were applied and printing should
@@ -445,7 +450,7 @@ namespace Mibelix.Banco.Print.Forms
                 grpDuplex.Enabled = PrintDocument.PrinterSettings.CanDuplex;
                 PrintDocument.PrinterSettings.PrinterName = lastPrinter;
 
-                PrinterOption prOpt = _pOptHdl.getPrinterOption(SelectedPrinter);
+                PrinterOption prOpt = _pOptHdl?.getPrinterOption(SelectedPrinter);
                 if (prOpt != null)
                 {
                     nudMarginLeft.Value = prOpt.MarginLeft;
