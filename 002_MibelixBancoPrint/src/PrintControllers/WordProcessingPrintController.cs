@@ -65,7 +65,9 @@ namespace Mibelix.Banco.Print.PrintControllers
 		public override Graphics OnStartPage(PrintDocument document, PrintPageEventArgs e)
 		{
 			// Draw to graphic and return
-			return Graphics.FromImage(_bmp);
+			Graphics g = Graphics.FromImage(_bmp);
+			g.Clear(Color.Transparent);
+			return g;
 		}
 
 		public override void OnEndPrint(PrintDocument document, PrintEventArgs e)
