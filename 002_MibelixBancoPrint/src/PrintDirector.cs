@@ -350,17 +350,17 @@ namespace Mibelix.Banco.Print
 									{
 										Objects.TextObject textObject = (Objects.TextObject)obj;
 										// The text is cut to what fits one page height, and the
-										// remainder is appended as a new text object at the end of
-										// the same block, so it is laid out later in this loop
-										// because the loop bound reads Count afresh.
+										// remainder is inserted as a new text object right after
+										// this one in the same block, so it is laid out next in this
+										// loop because the loop bound reads Count afresh.
 										StringHelper.StringResults stringResults = new StringHelper().makeFittingString(curPage, textObject, curPage.DrawBounds.Height);
 										textObject.Text = stringResults.content;
 										requiredHeight = MeasureObject(textObject, curPage).MinHeight;
 										textObject = new Objects.TextObject(textObject.Style, stringResults.remaining);
-										// The remainder goes after all other objects in the block,
-										// not right after this one, so any objects that followed
-										// the long text are placed before its continuation.
-										curBlock.blockObjects.Add(textObject);
+										// The remainder goes right after this object, so any
+										// objects that followed the long text are placed after its
+										// continuation.
+										curBlock.blockObjects.Insert(i + 1, textObject);
 									}
 								}
 							}
