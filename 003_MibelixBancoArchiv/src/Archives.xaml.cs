@@ -49,12 +49,12 @@ namespace Mibelix.Banco.Archiv {
             else {
                 Global.gResult = lstArchiv.Items[lstArchiv.SelectedIndex].ToString();
                 if (Global.gModus == Global.eModus.Mod_LoadArchive) {
-                    // In load mode the folder comes from Global.gfrm.a, with its backslashes
+                    // In load mode the folder comes from Global.gfrm.a, with its trailing backslashes
                     // trimmed and one added back. In other modes it is the directory of the file
                     // named in Global.gfrm.d.
                     if (!string.IsNullOrEmpty(Global.gfrm.a.txtDatei.Text.Trim()))
                         BralaLia.Serializer.CurUser.Option.Setting.ExPathArchiv =
-                            Global.gfrm.a.txtDatei.Text.Trim(new char[]{'\\'}) + "\\";
+                            Global.gfrm.a.txtDatei.Text.Trim().TrimEnd(new char[]{'\\'}) + "\\";
                 }
                 else {
                     if (!string.IsNullOrEmpty(Global.gfrm.d.txtDatei.Text.Trim()))
@@ -140,7 +140,7 @@ namespace Mibelix.Banco.Archiv {
             if (r == System.Windows.Forms.DialogResult.OK) {
                 // Ends the path with exactly one backslash, e.g. "C:\Arch" becomes "C:\Arch\".
                 // ShowArchives expects a folder path.
-                txtDatei.Text = fd.SelectedPath.Trim(new char[]{'\\'}) + "\\";
+                txtDatei.Text = fd.SelectedPath.TrimEnd(new char[]{'\\'}) + "\\";
                 ShowArchives();
             }
         }
@@ -149,6 +149,8 @@ namespace Mibelix.Banco.Archiv {
             if (mbClearInhalt == false)
                 return;
             lstInhalt.Items.Clear();
+            if (lstArchiv.SelectedIndex < 0)
+                return;
             Connection Conn = null;
             RecordSet rst = null;
             // Only the four archive extensions are opened. Any other extension shows a message and
