@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Archiv {
                     Global.gModus = Global.eModus.Mod_NewArchive;
                 }
             } else if (Global.gModus == Global.eModus.Mod_LoadArchive) {
-                if (File.Exists(txtDatei.Text)) {
+                if (!File.Exists(txtDatei.Text) && !Directory.Exists(txtDatei.Text)) {
                     MessageBox.Show("Die Datei " + txtDatei.Text + " existiert nicht!",
                         "Daten archivieren", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return false;
