@@ -28,6 +28,9 @@ namespace Mibelix.Banco.Archiv {
 
         public override Boolean Plausi() {
             // Value needs a selected date. OnLoad sets today's date.
+            if (!dtVon.SelectedDate.HasValue) {
+                return false;
+            }
             Global.gDatumBis = dtVon.SelectedDate.Value;
             Global.gEntfern = chk2.IsChecked.Value;
             Global.gSichern = chk1.IsChecked.Value;
