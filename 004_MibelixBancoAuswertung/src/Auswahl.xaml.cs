@@ -359,6 +359,7 @@ namespace Mibelix.Banco.Auswertung
             cKStellen = new List<clsKostenstellen>();
 
             cKStellen.Clear();
+            cboKostenstellen.ItemsSource = null;
             cboKostenstellen.Items.Clear();
 
             RecordSet rsK = new RecordSet("Select * from Kostenstellen", Global.gDB);
@@ -741,9 +742,9 @@ namespace Mibelix.Banco.Auswertung
                 {
                     if (c.dKat.ID == mParentID)
                     {
-                        // Here the parent is set directly to bCheck, without the sibling test done
-                        // for top-level rows.
-                        c.isChecked = bCheck;
+                        // When unchecking, the parent stays checked while any other descendant
+                        // is still checked, as for top-level rows.
+                        c.isChecked = bCheck || CheckChildrenThisParent(c);
                         mParentID = c.dKat.ParentID;
                         break;
                     }
