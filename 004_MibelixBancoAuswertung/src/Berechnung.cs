@@ -989,8 +989,8 @@ namespace Mibelix.Banco.Auswertung
             GetNextInterval(ref d1, ref d2, ref dTmp1, bisEnde, iInterval);
             Global.mKat = new MibelixKategorien(Global.gDB);
 
-            // Rates for non-EUR accounts are collected here, but SetKatValues multiplies by a
-            // constant 1.
+            // Rates for non-EUR accounts are collected here. SetKatValues converts each amount
+            // with the rate of its account.
             foreach (clsKonto konto in Global.gAusw.Konten)
             {
                 if (!string.IsNullOrEmpty(konto.Waehrung) && konto.Waehrung != "EUR")
@@ -1323,6 +1323,7 @@ namespace Mibelix.Banco.Auswertung
                     rs.MoveNext();
                     continue;
                 }
+                dUmrech = GetUmrechnungKurs(rs.GetLong("KontoID"));
                 dBetrag = MibelixProcs.BetragWert(rs.GetValue("Betrag")) * dUmrech;
                 iCat = rs.GetLong("Kategorie");
                 // Expenses without a category go to the -1 selection. Income without a category
@@ -1807,7 +1808,7 @@ namespace Mibelix.Banco.Auswertung
                                 iIntervals = (ende - beginn) + 1;
                         }
                         else // Monatevergleich über Jahresende hinaus ==> Normalfall
-                            iIntervals = (int)((bisEnde - vonStart).TotalDays / 7) + 1;
+                            iIntervals = (int)(((bisEnde - vonStart).TotalDays + ((int)kal.GetDayOfWeek(vonStart) - (int)dayofweek + 7) % 7) / 7) + 1;
 
                         break;
                     }
@@ -2000,7 +2001,7 @@ namespace Mibelix.Banco.Auswertung
                         {
                             while (!(doweek == dayofweek))
                             {
-                                dtmp = dtmp.AddDays(icounter--);
+                                dtmp = bis.AddDays(icounter--);
                                 doweek = kal.GetDayOfWeek(dtmp);
                                 if (icounter < -7) break; // Montag innerhalb von 7 Tagen
                             }
