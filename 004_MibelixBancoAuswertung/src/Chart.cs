@@ -238,6 +238,8 @@ namespace Mibelix.Banco.Auswertung
                                 value = Math.Abs(gAusw.Value(r, col));
                                 if (value != 0)
                                     mSeria.addDataPointWithColor(r, value, gAusw.Data(r, 0).Replace("Gesamt ", ""), iColor);
+                                // Bestimme Scale values
+                                SetGrafikMinMaxValues(value);
                             }
                             else
                             {
@@ -390,7 +392,10 @@ namespace Mibelix.Banco.Auswertung
                                         else if (gAusw.Data(r, 0).Trim() == "Saldo")
                                             mSeria.addDataPoint(c, value, gAusw.Data(0, c));
                                         else
-                                            mSeria.addDataPoint(c, Math.Round(Math.Abs(value), 2), gAusw.Data(0, c));
+                                        {
+                                            value = Math.Round(Math.Abs(value), 2);
+                                            mSeria.addDataPoint(c, value, gAusw.Data(0, c));
+                                        }
                                         SetGrafikMinMaxValues(value);
                                     }
                                     mData.addDataSeria(mSeria);
@@ -827,9 +832,7 @@ namespace Mibelix.Banco.Auswertung
             // Get Range. 
             double range = gAusw.GrafikMax - gAusw.GrafikMin;
             int max = 0, min = 0, rangeScale = 0;
-            // A range of 1000000 or more matches no branch, leaving rangeScale at 0 so the
-            // divisions below divide by zero and the (int) casts of the resulting infinity or NaN
-            // give an undefined integer.
+            // A range of 1000000 or more uses the largest step.
             if (range < 10)
             {
                 rangeScale = 1;
@@ -850,7 +853,7 @@ namespace Mibelix.Banco.Auswertung
             {
                 rangeScale = 5000;
             }
-            else if (range < 1000000)
+            else
             {
                 rangeScale = 50000;
             }
@@ -860,13 +863,13 @@ namespace Mibelix.Banco.Auswertung
 
             // Scale min
             min = (int)(Math.Abs(gAusw.GrafikMin) / (rangeScale) + 1) * (rangeScale);
-            if (min > Math.Abs(gAusw.GrafikMin))   // Scale down when having less
+            if (min > Math.Abs(gAusw.GrafikMin) && gAusw.GrafikMin >= 0)   // Scale down when having less
             {
                 min = min - 1 * (rangeScale);
             }
 
             // The sign is restored only after rounding on the absolute value, so a negative
-            // minimum ends up at the step at or below its magnitude, negated.
+            // minimum ends up at the next step above its magnitude, negated.
             if (gAusw.GrafikMin < 0)
                 min = 0 - min;
             // GrafikMin and GrafikMax are overwritten here with the rounded axis bounds, so this
