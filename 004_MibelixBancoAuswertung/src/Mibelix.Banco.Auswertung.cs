@@ -106,6 +106,7 @@ namespace Mibelix.Banco.Auswertung
                 colAusw.Header = Global.gAusw.cData.mRows[0].Data(j).Data;
                 if (mRows[1].Data(j).isBetrag)
                     colAusw.CellStyle = sleNumbCol;
+                grd.Columns.Add(colAusw);
             }
         }
         /// <summary>
@@ -557,8 +558,8 @@ namespace Mibelix.Banco.Auswertung
                     // Ranges herausfinden
                     iParentRow = j+1;
                     // Scans forward to the next level-0 row, which marks the exclusive end of the
-                    // block. The last row is never included by this scan.
-                    while (iParentRow < Count-1)
+                    // block, or to the end of the table.
+                    while (iParentRow < Count)
                     {
                         if (mRows[j].Outlinelevel == 0)
                         {
