@@ -27,7 +27,7 @@ namespace Mibelix.Banco.Auswertung
                     sSQL = "SELECT * FROM [Umsätze] WHERE " + MakeKontoSelectString() + " AND [AuswDatum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [AuswDatum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
 
                 // A cost centre of zero or less means no cost centre filter.
-                if (Global.gAusw.Kostenstelle > 0)
+                if (Global.gAusw != null && Global.gAusw.Kostenstelle > 0)
                     sSQL += " AND Kostenstelle = " + Global.gAusw.Kostenstelle.ToString();
 
                 // Ordering by BuchungsID after the date keeps bookings of the same day in a stable
