@@ -613,7 +613,7 @@ namespace Mibelix.Banco.Auswertung
         // Starts on the first day of the month eleven months back, so the current month plus
         // eleven full months are shown. Example: 15 May gives a start of 1 June of the previous
         // year.
-        Global.gAusw.dVon = dToday.AddMonths(-(iMonth - 1)).AddDays(-dToday.Day + 1);
+        Global.gAusw.dVon = dToday.AddDays(-dToday.Day + 1).AddMonths(-(iMonth - 1));
         Global.gAusw.dBis = dToday;
         Global.gAusw.Bereich = "letzte 12 Monate";
         Global.gAusw.KontoID = -1;
