@@ -107,7 +107,9 @@ namespace Mibelix.Banco.Auswertung
             if ((Global.gAusw.BisString != "") && (Global.gAusw.BisString != null))
             {
                 dtVon.DisplayDate = Global.gAusw.dVon;
+                dtVon.SelectedDate = Global.gAusw.dVon;
                 dtBis.DisplayDate = Global.gAusw.dBis;
+                dtBis.SelectedDate = Global.gAusw.dBis;
                 rbVon.IsChecked = true;
                 if (Global.gAusw.BisString == "1")
                     rbBis.IsChecked = true;
