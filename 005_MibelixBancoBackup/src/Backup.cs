@@ -414,9 +414,10 @@ namespace Mibelix.Banco.Backup
                             alfser.CurUser.Option.Setting.BackupManLast = MibelixProcs.TodayHbci();
                             alfser.Write();
                             }
-                            catch
+                            catch (Exception e)
                             {
                                 bError = true;
+                                WriteProgress("Ein Fehler ist aufgetreten" + Environment.NewLine + e.ToString(), false);
                             }
                         }
                         else
@@ -625,15 +626,16 @@ namespace Mibelix.Banco.Backup
                             Global.Db = clsSecure.OpenConnection(cls.Path);
                             Global.AuszugRootLesen();
                             // A statement folder stored in the database that differs from the
-                            // options' PdfPath is copied as well. bMT940Found is reset but never
-                            // set again in this branch, so only PDF files decide whether the path
-                            // is recorded.
+                            // options' PdfPath is copied as well. bMT940Found is reset and set
+                            // again from the MT940 copy count, so MT940 or PDF files decide
+                            // whether the path is recorded.
                             if (Global.AuszugRootPath != sPdfPath)
                             {
                                 bMT940Found = false;
                                 mAnz = 0;
 
                                 iCopyAnz = CopyDirectoryFiles(Global.AuszugRootPath, sPath, "*.sta");
+                                bMT940Found = iCopyAnz > 0;
                                 WriteProgress(" - " + iCopyAnz.ToString() + " weitere Kontoauszüge im MT940 Format", true, true);
 
                                 mAnz = 0;
