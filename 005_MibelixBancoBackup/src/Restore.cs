@@ -212,6 +212,7 @@ namespace Mibelix.Banco.Backup
                 // trailing backslash because it is used for path joining.
                 if (Global.gsPathDB_Restore == "" && Global.gDBName != "") Global.gsPathDB_Restore = Path.GetDirectoryName(Global.gDBName) + "\\";
 
+                sw = null;
                 sw = new StreamWriter(Global.gsPathCommonData_Restore + "restore_info.txt");
                 if (!string.IsNullOrEmpty(Global.RestoreInfo))
                 {
@@ -305,7 +306,7 @@ namespace Mibelix.Banco.Backup
                     if (Global.gsPathDB_Restore == "")
                     {
                         if (Directory.Exists(Path.GetDirectoryName(Ben.Path)))
-                            Global.gsPathDB_Restore = Path.GetDirectoryName(Ben.Path);
+                            Global.gsPathDB_Restore = Path.GetDirectoryName(Ben.Path) + "\\";
                         else
                             Global.gsPathDB_Restore = Global.gsPathCommonData_Restore;
                     }
@@ -439,12 +440,13 @@ namespace Mibelix.Banco.Backup
             {
                 // errptint records the last step reached, so the log shows where a failure
                 // happened. If the failure came before sw was created, sw is still null here.
-                sw.WriteLine(errptint);
-                sw.WriteLine(e.ToString());
+                if (sw != null) sw.WriteLine(errptint);
+                if (sw != null) sw.WriteLine(e.ToString());
                 if (Global.gProgress != null) Global.gProgress.Close();
                 Global.gProgress = null;
                 WriteProgress(errptint + Environment.NewLine + e.ToString(), false);
-                sw.Close();
+                if (sw != null) sw.Close();
+                sw = null;
                 return false;
 
             }
@@ -532,6 +534,7 @@ namespace Mibelix.Banco.Backup
             catch (Exception ex)
             {
                 if (sw != null) sw.WriteLine("Catch: " + ex.ToString());
+                if (Directory.Exists(sFrom)) throw;
                 return 0;
             }
         }
