@@ -334,25 +334,26 @@ namespace Mibelix.Banco.Backup
                     }
                     // Typ 0 is listed as open orders, Typ 1 as sent orders. Other values are not
                     // counted.
+                    String sCountCol = (conn.DBType == eDBType.SQLite) ? "Column1" : "count(*)";
                     String sql = "select count(*) from Aufträge where Typ = ";
                     int iTyp = 0;
                     using (RecordSet recset3 = new RecordSet(sql + iTyp, conn))
                     {
-                        lst.Items.Add(recset3.GetLong("count(*)") + " offene Aufträge");
+                        lst.Items.Add(recset3.GetLong(sCountCol) + " offene Aufträge");
                     }
                     sql = "select count(*) from Aufträge where Typ = ";
                     iTyp = 1;
                     using (RecordSet recset = new RecordSet(sql + iTyp, conn))
                     {
-                        lst.Items.Add(recset.GetLong("count(*)") + " gesendete Aufträge");
+                        lst.Items.Add(recset.GetLong(sCountCol) + " gesendete Aufträge");
                     }
                     using (RecordSet recset = new RecordSet("select count(*) from Sammelaufträge", conn))
                     {
-                        lst.Items.Add(recset.GetLong("count(*)") + " Sammelaufträge");
+                        lst.Items.Add(recset.GetLong(sCountCol) + " Sammelaufträge");
                     }
                     using (RecordSet recset = new RecordSet("select count(*) from Empfänger", conn))
                     {
-                        lst.Items.Add(recset.GetLong("count(*)") + " Empfänger");
+                        lst.Items.Add(recset.GetLong(sCountCol) + " Empfänger");
                     }
                     conn.Close();
                     return true;
