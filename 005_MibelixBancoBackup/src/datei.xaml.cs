@@ -121,7 +121,15 @@ namespace Mibelix.Banco.Backup
 
                 // Only reached in Umzug_Restore when the file exists; CheckUserDB may ask whether
                 // existing users are kept and records the restore paths.
-                CheckUserDB();
+                try
+                {
+                    CheckUserDB();
+                }
+                catch
+                {
+                    MessageBox.Show("Die Benutzerdatenbank konnte nicht gelesen werden.", "Daten wiederherstellen", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return false;
+                }
             }
 
             // A hidden box counts as unchecked even if its IsChecked is still true from an earlier
@@ -1111,9 +1119,11 @@ namespace Mibelix.Banco.Backup
             }
             catch
             {
-                // If OpenUserDB threw before gUserDB was set, gUserDB can be null here and this
-                // Close throws out of the catch.
-                Global.gUserDB.Close();
+                // If OpenUserDB threw before gUserDB was set, gUserDB can be null here, so it is
+                // only closed when set; the error is passed on to Plausi.
+                if (Global.gUserDB != null)
+                    Global.gUserDB.Close();
+                throw;
             }
         }
 
