@@ -408,7 +408,7 @@ namespace ConvertTo
                     RecordSet.AddNew();
                     RecordSet.SetLong("UserId", Userid);
                     RecordSet.SetValue("Name", UserName);
-                    RecordSet.SetValue("Pfad", ConvertDBNew);
+                    RecordSet.SetValue("Pfad", DbDatei);
                     RecordSet.SetValue("INIDatei", IniDatei);
                     RecordSet.SetBool("Aktiv", Recordset1.GetBool("Aktiv"));
                     RecordSet.SetLong("Benutzertyp", Recordset1.GetLong("Benutzertyp"));
