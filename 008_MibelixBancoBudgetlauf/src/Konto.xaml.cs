@@ -101,9 +101,11 @@ namespace Mibelix.Banco.Budgetlauf
     /// </summary>
     private void SaveKonten()
     {
+      bool inTrans = false;
       try
       {
         Global.Db.BeginTrans();
+        inTrans = true;
         using (RecordSet rs = new RecordSet("Select * from Daten where Typ = 0", Global.Db))
         {
           rs.MoveFirst();
@@ -121,9 +123,11 @@ namespace Mibelix.Banco.Budgetlauf
           rs.Update();
         }
         Global.Db.CommitTrans();
+        inTrans = false;
       }
       catch (Exception ex)
       {
+        if (inTrans) Global.Db.RollbackTrans();
         Global.Result = "";
         MessageBox.Show("Ein fehler ist aufgetren!\r\n" + ex.ToString(), "Save Konten", MessageBoxButton.OK, MessageBoxImage.Error);
         return;
