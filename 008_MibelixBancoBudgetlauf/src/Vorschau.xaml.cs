@@ -579,7 +579,7 @@ namespace Mibelix.Banco.Budgetlauf
       arrAuswerung = new string[14];
       arrAuswerung[13] = DateTime.Now.Year.ToString();
       // Letzter Wert ist der Letzte Monat
-      EndeSpalte = ausw.AuswertungData.cData.Columns - 3;
+      EndeSpalte = ausw.AuswertungData.cData.Columns - 2;
       string mon = ausw.AuswertungData.cData.Data(0).Data(EndeSpalte).Data;
       // The header's first three letters name the month of the last column, in German or English.
       // An unmatched name leaves lMonate at 0, and a header shorter than three characters throws.
