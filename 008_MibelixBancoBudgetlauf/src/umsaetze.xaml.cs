@@ -71,8 +71,8 @@ namespace Mibelix.Banco.Budgetlauf
         // The type column (0 or 1) tells KategorieChanged which table to update.
         AddUmsaetze(sqlZus, "1"); // Umschreibungen etc.
 
-        // The check is Rows > 1, so a single listed booking counts as none found.
-        Global.bHasUnkategorisierteUmsaetze = (grdUms.Rows > 1);
+        // The check is Rows > 0, so a single listed booking already counts as found.
+        Global.bHasUnkategorisierteUmsaetze = (grdUms.Rows > 0);
         grdUms.SetItemSource(false);
 
       }
