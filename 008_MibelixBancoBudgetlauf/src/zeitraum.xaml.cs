@@ -48,7 +48,12 @@ namespace Mibelix.Banco.Budgetlauf
       else
       {
         Global.Bereich = "";
-        // Throws if no date has been picked in either picker.
+        // Rejects the range if no date has been picked in either picker.
+        if (!dtVon.SelectedDate.HasValue || !dtBis.SelectedDate.HasValue)
+        {
+          MessageBox.Show("Ungültiges Zeitraum!", "Automatische Budgetlauf", MessageBoxButton.OK, MessageBoxImage.Warning);
+          return false;
+        }
         Global.Von = dtVon.SelectedDate.Value;
         Global.Bis = dtBis.SelectedDate.Value;
         
