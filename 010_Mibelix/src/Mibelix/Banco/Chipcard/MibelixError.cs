@@ -597,6 +597,7 @@ namespace Mibelix.Banco.Chipcard
 						gsErrorText = "CK - PIN Timeout";
 					else
 						gsErrorText = "Keine Karte in Terminal";
+					bRet = true;
 					break;
 				case 0x6401:
 					gsErrorText = "CK - PIN-Eingabe vom Benutzer abgebrochen";
