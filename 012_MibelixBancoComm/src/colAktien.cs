@@ -138,6 +138,7 @@ namespace Mibelix.Banco.Comm
 
             RecordSet temp = new Db.RecordSet("SELECT * FROM Kurse WHERE AktienID = " + AktienID.ToString(), db);
             temp.Find("Datum", Datum);
+            bool neu = temp.EOF;
             if (temp.EOF)
             {
                 temp.AddNew();
@@ -145,6 +146,8 @@ namespace Mibelix.Banco.Comm
                 ID++;
                 temp.SetLong("ID", ID);
             }
+            else
+                ID = temp.GetLong("ID");
             temp.SetValue("Datum", Datum);
             temp.SetValue("Kurs", Kurs);
             temp.Update();
@@ -158,7 +161,12 @@ namespace Mibelix.Banco.Comm
             {
                 if (akt.ID == AktienID)
                 {
-                    akt.Add(Neu);
+                    if (neu)
+                        akt.Add(Neu);
+                    else
+                        foreach (clsKurs item in akt.KursItems)
+                            if (item.ID == ID)
+                                item.Kurs = Kurs;
                 }
             }
             return Neu;
