@@ -138,8 +138,8 @@ namespace Mibelix.Banco.Controls
             grdCustom.GridPadding = new Thickness(padding, 0, padding, 0);
             grdCustom.FontSize = Serialiser.CurUser.Option.Setting.GridFontSize;
 
-            // Ungerade takes the colour of the even rows here, not the colour of the odd rows.
-            Ungerade = grdCustom.ZeileGerade;
+            // Ungerade takes the colour of the odd rows.
+            Ungerade = grdCustom.ZeileUngerade;
             Foreground = grdCustom.TextFarbe;
             Background = grdCustom.Hintergrund;
             Selected = grdCustom.ZeileMarkiert;
