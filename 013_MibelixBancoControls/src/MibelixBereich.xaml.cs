@@ -808,10 +808,10 @@ namespace Mibelix.Banco.Controls
                         else
                         {
                             // Other modes snap to whole months. Example with today 15.03.2024 and
-                            // bAktuellerMonat false (_t1=1, _t2=0): the start is 15.01.2024 minus
-                            // 14 days = 01.01.2024 and the end is 15.03 minus 15 days =
+                            // bAktuellerMonat false (_t1=1, _t2=0): the start is 01.03.2024 minus
+                            // two months = 01.01.2024 and the end is 15.03 minus 15 days =
                             // 29.02.2024, i.e. two full months before the current one.
-                            mFrom = d.AddMonths(-(1 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(1 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_2_Monate;
@@ -833,7 +833,7 @@ namespace Mibelix.Banco.Controls
                             // 01.12.2023 to 29.02.2024. True outside Auswertung (_t1=0) gives
                             // 01.01.2024 to today. In Auswertung (_t1=1) it gives 01.12.2023 to
                             // today.
-                            mFrom = d.AddMonths(-(2 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(2 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
 
                         }
@@ -852,7 +852,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(3 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(3 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_4_Monate;
@@ -870,7 +870,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(5 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(5 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_6_Monate;
@@ -888,7 +888,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(8 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(8 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
 
                         }
@@ -907,7 +907,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(11 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(11 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_12_Monate;
@@ -925,7 +925,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(12 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(12 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_13_Monate;
@@ -943,7 +943,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(17 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(17 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_18_Monate;
@@ -961,7 +961,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(23 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(23 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzte_24_Monate;
@@ -981,7 +981,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(35 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(35 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         break;
@@ -998,7 +998,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(47 + _t1)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(47 + _t1));
                             if (bAktuellerMonat) mTo = d; else mTo = d.AddMonths(_t2).AddDays(-d.Day);
                         }
                         break;
