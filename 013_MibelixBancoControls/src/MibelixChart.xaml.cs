@@ -86,10 +86,10 @@ namespace Mibelix.Banco.Controls
             try
             {
                 InitializeComponent();
+                mChart = (System.Windows.Forms.DataVisualization.Charting.Chart)this.FindName("WinformsChart");
                 init();
-                // FillChart swaps mChart for the chart from the XAML, while init above worked on
-                // the chart created in the field initializer. After this, mChart and _hlp refer to
-                // different charts until showData sets the helper again.
+                // init and FillChart both work on the chart from the XAML, so mChart and _hlp
+                // refer to the same chart.
                 FillChart();
             }
             catch (Exception ex)
@@ -113,9 +113,10 @@ namespace Mibelix.Banco.Controls
 
         public void SetChild(MibelixChart chart)
         {
-            // Both the host and the helper are pointed to the other control's chart, so they must
-            // stay the same.
+            // The host, mChart and the helper are pointed to the other control's chart, so they
+            // must stay the same.
             this.host.Child = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
+            this.mChart = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
             this._hlp.SetChart = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
         }
 
@@ -594,15 +595,17 @@ namespace Mibelix.Banco.Controls
             }
             set
             {
+                EnumChartStyles alterStil = _chartStyle;
                 _chartStyle = (EnumChartStyles)value;
                 // Switching to the pie style is refused when more than one series is loaded. The
-                // message box returns before the helper changes the chart type, so _chartStyle is
-                // already the pie style while the chart is not.
+                // message box returns before the helper changes the chart type, and _chartStyle
+                // is set back to the previous style.
                 if (_chartStyle == EnumChartStyles.TorteExplodierenderKreis)
                 {
                     if (mChart.Series.Count > 1)
                     {
                         System.Windows.MessageBox.Show("Beim gewähltem Chartstyle darf nur eine DataSeria übergeben werden.", "Chart Typ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        _chartStyle = alterStil;
                         return;
                     }
                     if (mChart.Series.Count > 0)
@@ -1124,9 +1127,10 @@ namespace Mibelix.Banco.Controls
             try
             {
                 mChart.Legends.Clear();
-                // This adds a second, unnamed chart area next to ChartArea1 from the XAML. Index 0
-                // is still ChartArea1.
-                mChart.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea());
+                // An unnamed chart area is added only when the chart has none, so index 0 stays
+                // ChartArea1 from the XAML.
+                if (mChart.ChartAreas.Count == 0)
+                    mChart.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea());
                 this.initChartAppearance();
                 _legend = _hlp.initLegend("Legend1");
                 mChart.Legends.Add(_legend);
