@@ -25,7 +25,7 @@ namespace Mibelix.Banco.Controls
                 Dict.Source = new System.Uri("/MIBELIXBanCo10;component/Resources/MibelixBanCoStyles.xaml", System.UriKind.Relative);
                 this.Resources.MergedDictionaries.Add(Dict);
                 Style = this.FindResource("MibelixComboBoxTemplate") as Style;
-                Style = ComboBoxStyle();
+                if (Style == null) Style = ComboBoxStyle();
                 ItemContainerStyle = ComboBoxItemStyle();
                 // Overriding the system highlight keys locally gives the selected row the house
                 // marking brush, whether or not the list has focus.
