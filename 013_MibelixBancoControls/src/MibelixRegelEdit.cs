@@ -170,7 +170,7 @@ namespace Mibelix.Banco.Controls
         {
             get
             {
-                return bntDelete.Visibility == System.Windows.Visibility.Collapsed;
+                return bntDelete.Visibility == System.Windows.Visibility.Visible;
             }
             set
             {
@@ -463,7 +463,7 @@ namespace Mibelix.Banco.Controls
         }
         private void btnL_Click(object sender, RoutedEventArgs e)
         {
-            txt.SelectionStart = txt.SelectionStart - 1;
+            txt.SelectionStart = Math.Max(0, txt.SelectionStart - 1);
             txt.Focus();
             CheckLength();
         }
