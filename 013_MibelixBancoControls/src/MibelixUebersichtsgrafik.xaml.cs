@@ -1092,9 +1092,8 @@ namespace Mibelix.Banco.Controls
                     aktAusw--;
             }
 
-            // After a move to the left the chart can go right again, and the other way round, so
-            // one arrow is enabled and the other disabled.
-            DoButtons(bLeft, !bLeft);
+            // The arrows follow the position of the chart being shown, which may have moved too.
+            DoButtons(aktAusw > 0, aktAusw < tcAusw.Items.Count - 1);
         }
 
         private void PopupShow(Mibelix.Banco.Procs.MibelixContextMenu.PopupClickEvent clickEvent, bool Details = false)
