@@ -536,6 +536,7 @@ namespace Mibelix.Banco.Controls
             // explicit list. This replaces every "*" in the text, including one inside a literal.
             Sql = Sql.Replace("*", sAuswSql);
           }
+          rZus.Close();
         }
         RecordSet r = new RecordSet(Sql, mDB);
         r.MoveFirst();
@@ -573,6 +574,7 @@ namespace Mibelix.Banco.Controls
           r.MoveNext();
           i++;
         }
+        r.Close();
         // A sum line is added only when at least one booking was listed. Example: 3 bookings fill
         // rows 0 to 2, row 3 is the inserted empty row, and row 4 is "Summe". Both rows 3 and 4
         // are stored in lBoldRows for DetailsGridLoaded.
