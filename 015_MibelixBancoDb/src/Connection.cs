@@ -112,7 +112,7 @@ namespace Mibelix.Banco.Db
                 int p = consql.ConnectionString.IndexOf(".obdaria7");
                 if (p > -1)
                 {
-                    sDBPath = consql.ConnectionString.Substring(0, p + 7);
+                    sDBPath = consql.ConnectionString.Substring(0, p + 9);
                     if (sDBPath.IndexOf("Password") > -1)
                         sDBPath = "";
                 }
@@ -364,7 +364,7 @@ namespace Mibelix.Banco.Db
         public bool SQLCrypt
         {
             get { return bSQLCrypt; }
-            set { bSQLCrypt = false; }
+            set { bSQLCrypt = value; }
         }
         #endregion
         #region Transaction
@@ -389,23 +389,27 @@ namespace Mibelix.Banco.Db
         }
         public void CommitTrans()
         {
-            // Commit errors are swallowed, so the caller cannot tell whether the commit took
-            // effect.
+            // Commit errors are passed on to the caller, so a failed commit does not go
+            // unnoticed. A committed or rolled back transaction is let go, so a further
+            // CommitTrans or RollbackTrans without a new BeginTrans does nothing.
             try
             {
                 if (dbType == eDBType.Sqlite)
                 {
                     if (mTrans != null)
                         mTrans.Commit();
+                    mTrans = null;
                 }
                 else if (dbType == eDBType.Access)
                 {
                     if (mTransADO != null)
                         mTransADO.Commit();
+                    mTransADO = null;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new Exception("Connection: CommitTrans" + Environment.NewLine + ex.Message, ex);
             }
         }
         public void RollbackTrans()
@@ -414,11 +418,13 @@ namespace Mibelix.Banco.Db
             {
                 if (mTrans != null)
                     mTrans.Rollback();
+                mTrans = null;
             }
             else if (dbType == eDBType.Access)
             {
                 if (mTransADO != null)
                     mTransADO.Rollback();
+                mTransADO = null;
             }
             else if (dbType == eDBType.SQL_Server)
             {
@@ -535,6 +541,8 @@ namespace Mibelix.Banco.Db
             }
             if (dbType == eDBType.SQL_Server)
                 return GetMaxServer(Key, sTable, bAdd);
+            else if (dbType == eDBType.Access)
+                return GetMaxADO(Key, sTable, bAdd);
             else
             {
                 try
@@ -1457,7 +1465,7 @@ namespace Mibelix.Banco.Db
                     {
                         cmd.CommandText = @"EXEC  master.dbo.xp_instance_regread  N'HKEY_LOCAL_MACHINE', N'Software\Microsoft\MSSQLServer\MSSQLServer',N'BackupDirectory'";
                         cmd.CommandType = CommandType.Text;
-                        cmd.Connection = conserver;
+                        cmd.Connection = con;
                         con.Open();
                         SqlDataReader drResult = cmd.ExecuteReader();
                         drResult.Read();
