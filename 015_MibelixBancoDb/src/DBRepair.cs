@@ -154,6 +154,9 @@ namespace Mibelix.Banco.Db
                         catch (Exception ex)
                         {
                             MessageBox.Show("Ein Fehler ist aufgetreten:\r\nTable: " + sNam + "\r\n" + ex.ToString(), "RepairDatabase: Optionen: Inner loop", MessageBoxButton.OK, MessageBoxImage.Error);
+                            CloseProgress();
+                            conn.Close();
+                            return false;
                         }
                     }
                     else if (sNam == "Aufträge")
@@ -212,6 +215,9 @@ namespace Mibelix.Banco.Db
                         catch (Exception ex)
                         {
                             MessageBox.Show(ex.ToString() + Environment.NewLine + "Table: " + sNam, "RepairDatabase: Aufträge: Inner loop");
+                            CloseProgress();
+                            conn.Close();
+                            return false;
                         }
                     }
                     else if (sNam == "Protokolle")
@@ -287,8 +293,12 @@ namespace Mibelix.Banco.Db
                             recNew.Update();
                             continue;
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            MessageBox.Show("Ein Fehler ist aufgetreten:\r\nTable: " + sNam + "\r\n" + ex.ToString(), "RepairDatabase: Protokolle: Inner loop", MessageBoxButton.OK, MessageBoxImage.Error);
+                            CloseProgress();
+                            conn.Close();
+                            return false;
                         }
                     }
                     else
@@ -348,6 +358,9 @@ namespace Mibelix.Banco.Db
                         catch (Exception ex)
                         {
                             MessageBox.Show("Ein Fehler ist aufgetreten:\r\nTable: " + sNam + "\r\n" + ex.ToString(), "RepairDatabase: Inner loop", MessageBoxButton.OK, MessageBoxImage.Error);
+                            CloseProgress();
+                            conn.Close();
+                            return false;
                         }
                     }
                 }
@@ -584,10 +597,9 @@ namespace Mibelix.Banco.Db
                             sCmd = sCmd + ", Nr = " + nNr.ToString();
                             nNr++;
                         }
-                        // The account row is matched by KontoNummer, not by its old id, so all
-                        // rows sharing that number get the new id. Quotes are doubled to keep the
-                        // SQL literal intact.
-                        sCmd = sCmd + " where KontoNummer = '" + (sKonto ?? "").Replace("'", "''") + "'";
+                        // The account row is matched by KontoNummer and its old id. Quotes are
+                        // doubled to keep the SQL literal intact.
+                        sCmd = sCmd + " where KontoNummer = '" + (sKonto ?? "").Replace("'", "''") + "' and ID = " + nOldID.ToString();
                         conn.Execute(sCmd);
 
                         conn.Execute("Update Aufträge set KontoID = " + nID.ToString() + " where KontoID = " + nOldID.ToString());
