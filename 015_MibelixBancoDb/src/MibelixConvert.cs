@@ -15,14 +15,14 @@ namespace Mibelix.Banco.Db
         /// <summary>
         /// Changes the column types of the tables listed below, one ALTER statement at a time. It
         /// returns false when Db is null, when Db is not a SQL Server database, or when an
-        /// exception escapes the per-statement handling. In every other case it returns true, even
-        /// if some single statements failed. bVerbose only controls the message boxes, not the work
+        /// exception escapes the per-statement handling, or when some single statements failed. In
+        /// every other case it returns true. bVerbose only controls the message boxes, not the work
         /// done.
         /// </summary>
         static public bool AlterColunmns(Connection Db, out string sError, bool bVerbose=false)
         {
-            // sError stays empty on every path except the outer catch, so the early false returns
-            // for a missing or non-SQL-Server database leave it empty.
+            // sError stays empty on every path except the outer catch and failed statements, so the
+            // early false returns for a missing or non-SQL-Server database leave it empty.
             sError = "";
             // This check runs before any progress window opens, so the early return leaves nothing
             // to close.
@@ -139,8 +139,8 @@ namespace Mibelix.Banco.Db
                         }
                         catch
                         {
-                            // The failed statement text is kept in Errors. The method still
-                            // reports success and returns true afterwards.
+                            // The failed statement text is kept in Errors and reported through
+                            // sError afterwards.
                             Errors.Add(tbl[i]);
                         }
                     }
@@ -148,6 +148,13 @@ namespace Mibelix.Banco.Db
                 // The window is closed before the message box so that it does not stay open behind
                 // the dialog.
                 CloseProgress();
+                if (Errors.Count > 0)
+                {
+                    sError = string.Join("\r\n", Errors);
+                    if (bVerbose) MessageBox.Show($"Einige Spaltendefinitionen konnten nicht aktualisiert werden:\r\n\r\n{sError}",
+                        "SQL-Server: Spaltendefinitionen aktualisieren", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return false;
+                }
                 if (bVerbose) MessageBox.Show("Die Spaltendefinitionen wurde erfoglreich aktuaslisiert.",
                     "SQL-Server: Spaltendefinitionen aktualisieren", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -515,7 +522,7 @@ namespace Mibelix.Banco.Db
 		    "ALTER TABLE [dbo].[SammelEinzel] ALTER COLUMN  [BLZ_Empf] [nvarchar](max) ",
 		    "ALTER TABLE[dbo].[SammelEinzel] ALTER COLUMN  [Konto_Empf] [nvarchar](max) ",
 		    "ALTER TABLE[dbo].[SammelEinzel]  ALTER COLUMN [Name] [nvarchar](max) ",
-		    "ALTER TABLE[dbo].[SammelEinzel] ALTER COLUMN  [Währung] [nvarchar](max4) ",
+		    "ALTER TABLE[dbo].[SammelEinzel] ALTER COLUMN  [Währung] [nvarchar](max) ",
 		    "ALTER TABLE[dbo].[SammelEinzel]  ALTER COLUMN [Betrag] [nvarchar](max) ",
 		    "ALTER TABLE[dbo].[SammelEinzel] ALTER COLUMN  [Vwz] [nvarchar](max) ",
 		    "ALTER TABLE[dbo].[SammelEinzel]  ALTER COLUMN [TextSchl] [nvarchar](max) ",
