@@ -203,7 +203,7 @@ namespace Mibelix.Banco.Db
                 try
                 {
                     if (bCommit && dbType != eDBType.SQL_Server) dt.AcceptChanges();
-                    dt.Rows[mPos].Delete();
+                    dt.DefaultView[mPos].Row.Delete();
                     if (bCommit)
                     {
                         if (dbType == eDBType.Sqlite)
@@ -255,7 +255,6 @@ namespace Mibelix.Banco.Db
 
         public void DeleteCommit()
         {
-            dt.AcceptChanges();
             if (dbType == eDBType.Sqlite)
             {
                 SQLiteCommandBuilder cb = new SQLiteCommandBuilder(sdalite);
@@ -271,6 +270,7 @@ namespace Mibelix.Banco.Db
                 SqlCommandBuilder cb = new SqlCommandBuilder(sdaserver);
                 sdaserver.Update(dt);
             }
+            dt.AcceptChanges();
             mList = dt.Rows;
             mPos = mList.Count - 1;
         }
@@ -424,6 +424,7 @@ namespace Mibelix.Banco.Db
                     NewSearch = NewSearch + f + " like '%" + o + "%' or ";
                 }
             }
+            if (NewSearch.Length == 0) NewSearch = "1=1 or ";
             NewSearch = NewSearch.Substring(0, NewSearch.Length - 3) + ") ";
 
             // Und-Teil
@@ -432,12 +433,14 @@ namespace Mibelix.Banco.Db
                 NewSearch += "and (";
                 foreach (var a in AND)
                 {
+                    NewSearch += "(";
                     foreach (var f in c)
                     {
                         NewSearch = NewSearch + f + " like '%" + a + "%' or ";
                     }
+                    NewSearch = NewSearch.Substring(0, NewSearch.Length - 3) + ") and ";
                 }
-                NewSearch = NewSearch.Substring(0, NewSearch.Length - 3) + ")";
+                NewSearch = NewSearch.Substring(0, NewSearch.Length - 4) + ")";
             }
 
             // Nicht-Teil
@@ -640,6 +643,7 @@ namespace Mibelix.Banco.Db
             try
             {
                 if (conn == null) { System.Windows.MessageBox.Show("Die Datenbank Connection = nul!l" + Environment.NewLine + SQL, "MibelixRecordSet: Open", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation); return; }
+                bOpen = false;
                 dbType = conn.DBType;
                 mTable = "";
                 if (dbType == eDBType.Sqlite)
@@ -763,7 +767,7 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                mList[mPos][Key] = value;
+                dt.DefaultView[mPos][Key] = value;
             }
             catch
             {
@@ -775,7 +779,7 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                mList[mPos][Key] = value;
+                dt.DefaultView[mPos][Key] = value;
             }
             catch
             {
@@ -787,7 +791,7 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                mList[mPos][Key] = value;
+                dt.DefaultView[mPos][Key] = value;
             }
             catch
             {
@@ -801,11 +805,11 @@ namespace Mibelix.Banco.Db
             {
                 if (value == null) value = string.Empty;
                 else if (value.Length < 1) value = string.Empty;
-                mList[mPos][Key] = value;
+                dt.DefaultView[mPos][Key] = value;
             }
             catch
             {
-                mList[mPos][Key] = string.Empty;
+                dt.DefaultView[mPos][Key] = string.Empty;
             }
         }
 
@@ -813,7 +817,7 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                mList[mPos][Key] = value;
+                dt.DefaultView[mPos][Key] = value;
             }
             catch
             {
@@ -884,15 +888,15 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                cmdlite = new SQLiteCommand(SQL, conn.consql);
-                sdalite = new SQLiteDataAdapter(cmdlite);
-                dt = new DataTable();
-                sdalite.SelectCommand = cmdlite;
-                sdalite.Fill(dt);
-                if (dt.Rows.Count > 0)
+                SQLiteCommand cmdcount = new SQLiteCommand(SQL, conn.consql);
+                SQLiteDataAdapter sdacount = new SQLiteDataAdapter(cmdcount);
+                DataTable dtcount = new DataTable();
+                sdacount.SelectCommand = cmdcount;
+                sdacount.Fill(dtcount);
+                if (dtcount.Rows.Count > 0)
                 {
-                    if (dt.Rows[0][0].ToString() != "")
-                        return Convert.ToInt32(dt.Rows[0][0].ToString());
+                    if (dtcount.Rows[0][0].ToString() != "")
+                        return Convert.ToInt32(dtcount.Rows[0][0].ToString());
                 }
             }
             catch
@@ -998,15 +1002,15 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                cmdado = new OleDbCommand(SQL, conn.conado);
-                sdaado = new OleDbDataAdapter(cmdado);
-                dt = new DataTable();
-                sdaado.SelectCommand = cmdado;
-                sdaado.Fill(dt);
-                if (dt.Rows.Count > 0)
+                OleDbCommand cmdcount = new OleDbCommand(SQL, conn.conado);
+                OleDbDataAdapter sdacount = new OleDbDataAdapter(cmdcount);
+                DataTable dtcount = new DataTable();
+                sdacount.SelectCommand = cmdcount;
+                sdacount.Fill(dtcount);
+                if (dtcount.Rows.Count > 0)
                 {
-                    if (dt.Rows[0][0].ToString() != "")
-                        return Convert.ToInt32(dt.Rows[0][0].ToString());
+                    if (dtcount.Rows[0][0].ToString() != "")
+                        return Convert.ToInt32(dtcount.Rows[0][0].ToString());
                 }
 
             }
@@ -1049,7 +1053,7 @@ namespace Mibelix.Banco.Db
                 dt = Mibelix.Banco.Db.MibelixCrypt.DecryptDataTable(dt);
                 if (SQL.IndexOf("Optionen") > 0)
                 {
-                    Mibelix.Banco.Db.MibelixCrypt.ExtractAndSetKey(dt.DefaultView[mPos]["Passwort"].ToString());
+                    Mibelix.Banco.Db.MibelixCrypt.ExtractAndSetKey(dt.DefaultView[0]["Passwort"].ToString());
                 }
 
                 mList = dt.Rows;
@@ -1166,15 +1170,15 @@ namespace Mibelix.Banco.Db
         {
             try
             {
-                cmdserver = new SqlCommand(SQL, conn.conserver);
-                sdaserver = new SqlDataAdapter(cmdserver);
-                dt = new DataTable();
-                sdaserver.SelectCommand = cmdserver;
-                sdaserver.Fill(dt);
-                if (dt.Rows.Count > 0)
+                SqlCommand cmdcount = new SqlCommand(SQL, conn.conserver);
+                SqlDataAdapter sdacount = new SqlDataAdapter(cmdcount);
+                DataTable dtcount = new DataTable();
+                sdacount.SelectCommand = cmdcount;
+                sdacount.Fill(dtcount);
+                if (dtcount.Rows.Count > 0)
                 {
-                    if (dt.Rows[0][0].ToString() != "")
-                        return Convert.ToInt32(dt.Rows[0][0].ToString());
+                    if (dtcount.Rows[0][0].ToString() != "")
+                        return Convert.ToInt32(dtcount.Rows[0][0].ToString());
                 }
             }
             catch
