@@ -106,7 +106,7 @@ namespace Mibelix.Banco.DockControls
                                 select el);
                 int Cols = 0;
                 int iPos = 0;
-                int Count = Items.Count;
+                int Count = elements.Count();
 
 
                 MibelixDockItem PrevEl = null;
@@ -114,8 +114,8 @@ namespace Mibelix.Banco.DockControls
                 {
                     iPos++;
                     item.Pos = iPos;
-                    // Count starts at Items.Count including hidden items, so the "last element"
-                    // flag is only set when nothing is hidden.
+                    // Count starts at the number of visible items, so the "last element"
+                    // flag is set on the last visible panel.
                     Count--;
 
                     AddRow(ref Cols, item, Count == 0);
@@ -249,7 +249,8 @@ namespace Mibelix.Banco.DockControls
 
             animation.Duration = new System.Windows.Duration(System.TimeSpan.FromSeconds(.5));
             rdAnimated = GetRowDefFromKey(dock.Key);
-            animation.Completed += new System.EventHandler(rdAnimation_Completed);
+            RowDefinition rdTarget = rdAnimated;
+            animation.Completed += (s, e) => { rdAnimated = rdTarget; rdAnimation_Completed(s, e); };
 
             if (rdAnimated != null)
             rdAnimated.BeginAnimation(RowDefinition.HeightProperty, animation);
@@ -266,8 +267,8 @@ namespace Mibelix.Banco.DockControls
 
             GridLengthAnimation animationCompleted = (GridLengthAnimation)clock.Timeline;
 
-            // rdAnimated is a field, so toggling a second panel before the first animation ends
-            // makes this write to the second row.
+            // rdAnimated is set to this animation's own row by the handler registered in
+            // ToggleState just before this runs.
             rdAnimated.Height = animationCompleted.To;
 
             rdAnimated.BeginAnimation(RowDefinition.HeightProperty, null);
