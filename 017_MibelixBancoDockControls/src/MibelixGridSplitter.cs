@@ -60,9 +60,9 @@ namespace Mibelix.Banco.DockControls
                 {
                     if (realTimePoint.Y >= _originPoint.Y)
                     {
-                        // Moving down is checked against DesiredSize, while moving up and both
-                        // horizontal cases use the actual size.
-                        if (realTimePoint.Y >= parent.DesiredSize.Height - MinimumDistanceFromEdge)
+                        // Moving down is checked against the actual size, as are moving up and
+                        // both horizontal cases.
+                        if (realTimePoint.Y >= parent.ActualHeight - MinimumDistanceFromEdge)
                             e.Handled = true;
                     }
                     else
