@@ -223,6 +223,8 @@ namespace Mibelix.Banco.DockControls
 
                 // Selecting the same account again, or returning from "all accounts" (0) to the
                 // account used before it, suppresses the next KontoChanged.
+                bool gleich = value == mKontoID;
+                object vorher = lstKonten.SelectedItem;
                 if (value == mKontoID)
                 {
                     mNoEvent = true;
@@ -243,6 +245,8 @@ namespace Mibelix.Banco.DockControls
 
                 mKontoID = value; 
                SelectItem();
+                // No SelectionChanged follows when the selection stayed the same.
+                if (gleich && lstKonten.SelectedItem == vorher) mNoEvent = false;
     
             }
         }
@@ -312,8 +316,8 @@ namespace Mibelix.Banco.DockControls
             SelectItemCount++;
 
             // Depth above two means SelectItem is nested through SelectionChanged; returning here
-            // stops the recursion. The counter is decremented only on the full path.
-            if (SelectItemCount > 2) return;
+            // stops the recursion. The counter is decremented on both paths.
+            if (SelectItemCount > 2) { SelectItemCount--; return; }
             
             for (int i = 0; i < lstKonten.Items.Count; i++)
             {
