@@ -105,12 +105,12 @@ namespace Mibelix.Banco.DockControls
 
                 // erst prüfen, ob mehrere Spalten geöffnet sind?
                 Columns = 1;
-                // Three columns win over two. The break happens only on an open Column3 tile.
-                // Hidden or closed tiles never widen the layout.
+                // Three columns win over two. The break happens only on a visible Column3 tile.
+                // Hidden tiles never widen the layout.
                 foreach (MibelixDockItem el in Items)
                 {
                     // sichtbare Kacheln
-                    if (el.State == DockState.Open)
+                    if (el.State != DockState.Hidden)
                     {
                         if ((el.Align == DockAlign.Left || el.Align == DockAlign.Right) && Columns == 1)
                             Columns = 2;
