@@ -463,9 +463,9 @@ namespace Mibelix.Banco.DockControls
             AddControlsToItems(sp);
             CreateGrid();
             LoadFinished = true;
-            SetzeGrid(1, AnzeigeGrid[1], 3);
-            SetzeGrid(2, AnzeigeGrid[2], 3);
-            SetzeGrid(3, AnzeigeGrid[3], 3);
+            SetzeGrid(1, AnzeigeGrid[1], BralaLia.Setting.StartMonate1);
+            SetzeGrid(2, AnzeigeGrid[2], BralaLia.Setting.StartMonate2);
+            SetzeGrid(3, AnzeigeGrid[3], BralaLia.Setting.StartMonate3);
         }
         /// <summary>
         /// Column count follows the open items: 1 with only top/bottom, 2 once any left or right
