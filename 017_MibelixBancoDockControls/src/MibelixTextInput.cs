@@ -216,8 +216,8 @@ namespace Mibelix.Banco.DockControls
                 // Buchstaben bei Betrags-, Blz- und Kontofeldern nicht zulassen
                 if (this.IsLetter(e.Text))
                 {
-                    // Letters pass in Nachkomma6, Bic, Iban, Referenz, Vwz, TextSchl and Normal.
-                    if (this.Modus == eModus.Betrag || this.Modus == eModus.BetragMitMinus || this.Modus == eModus.Nachkomma3 || this.Modus == eModus.Blz || this.Modus == eModus.Konto)
+                    // Letters pass in Bic, Iban, Referenz, Vwz, TextSchl and Normal.
+                    if (this.Modus == eModus.Betrag || this.Modus == eModus.BetragMitMinus || this.Modus == eModus.Nachkomma3 || this.Modus == eModus.Nachkomma6 || this.Modus == eModus.Blz || this.Modus == eModus.Konto)
                         e.Handled = true;
 
                     return;
@@ -235,7 +235,7 @@ namespace Mibelix.Banco.DockControls
                 }
 
                 // Bei Betragsfeldern Eingabe von 12.34 wird , ersetzt 
-                if (this.Modus == eModus.Betrag || this.Modus == eModus.BetragMitMinus || this.Modus == eModus.Nachkomma3)
+                if (this.Modus == eModus.Betrag || this.Modus == eModus.BetragMitMinus || this.Modus == eModus.Nachkomma3 || this.Modus == eModus.Nachkomma6)
                     if (e.Text == ".")
                     {
                         // wenn noch kein Komma enthalten ist, Komma einfügen
@@ -257,12 +257,11 @@ namespace Mibelix.Banco.DockControls
                     }
 
                 // The allowed special characters are kept in the free-text modes but refused in
-                // the amount and bank-code modes. In Nachkomma6 a period also ends up here and is
-                // kept.
+                // the amount and bank-code modes.
                 if (IsSepaValid(e.Text))
                 {
                     if (this.Modus == eModus.Betrag || this.Modus == eModus.BetragMitMinus ||
-                            this.Modus == eModus.Nachkomma3 ||
+                            this.Modus == eModus.Nachkomma3 || this.Modus == eModus.Nachkomma6 ||
                             this.Modus == eModus.Blz || this.Modus == eModus.Bic || this.Modus == eModus.Konto ||
                             this.Modus == eModus.Iban)
                         e.Handled = true;
