@@ -205,13 +205,13 @@ namespace Mibelix.Banco.DockControls
             lstKonten.Width = w;
             Point MousePosScreen = bdMain.PointToScreen(new Point(0, 0));
 
-            // Floors the height at 130 so breite stays at least 80 and the list height stays
-            // positive; the value is never read back smaller.
+            // Floors the height at 130 so breite stays at least 80, and the list height is kept
+            // from going negative; the value is never read back smaller.
             if (mWinHeight < 130) mWinHeight = 130;
             double breite = mWinHeight - 50;
 
             spDrop.Height = breite - 20;
-            lstKonten.Height = breite - (40 + 48);
+            lstKonten.Height = Math.Max(0, breite - (40 + 48));
 
             bdDrop.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             // The list height ends up 38 below the animation target: with the 130 floor, 80 rises
