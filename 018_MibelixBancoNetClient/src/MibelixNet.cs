@@ -244,8 +244,8 @@ namespace Mibelix.Banco.NetClient
         }
 
         /// <summary>
-        /// Groups accounts with pending orders by BankID and returns whether anything is pending.
-        /// It only collects; no orders are sent.
+        /// Groups accounts with pending orders by BankID and sends the orders of each group.
+        /// Returns false when nothing is pending or a group fails.
         /// </summary>
         public bool Send(int Status)
         {
@@ -320,7 +320,19 @@ namespace Mibelix.Banco.NetClient
                 System.Windows.MessageBox.Show("Es gibt keine EBICS- oder PayPal-Aufträge, die gesendet werden können.", "Mibelix-BanCo Send", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
-            return true;
+            bool retVal = true;
+            foreach (clsBankDaten banken in oBanksToSend)
+            {
+                if (banken.Modus == HbSecModus.PayPal)
+                {
+                    if (!clsPayPal.PayPalSend(banken, Status, oBanksToSend)) retVal = false;
+                }
+                else
+                {
+                    if (!clsEbicsSend.EbicsSendOrders(banken, Status, oBanksToSend, oKonten)) retVal = false;
+                }
+            }
+            return retVal;
         }
 
         public bool SendHVU(int BankID)
@@ -688,7 +700,8 @@ namespace Mibelix.Banco.NetClient
             bankInfo.BankID = BankID;
 
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bankInfo);
-            // Neither contact nor medium is checked for null before AdoptSecurityMedium.
+            if (contact == null) return;
+            // The medium is not checked for null before AdoptSecurityMedium.
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bankInfo);
             contact.AdoptSecurityMedium(secMedium);
 
@@ -704,6 +717,7 @@ namespace Mibelix.Banco.NetClient
             bankInfo.BankID = BankID;
 
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bankInfo);
+            if (contact == null) return;
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bankInfo);
             contact.AdoptSecurityMedium(secMedium);
 
