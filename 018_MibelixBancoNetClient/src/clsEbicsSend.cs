@@ -94,18 +94,18 @@ namespace Mibelix.Banco.NetClient
                             case "HKAUB":
                                 // The order text is taken from the Memo column as it stands. No
                                 // SEPA XML is generated for it.
-                                Ret = Ret && EbicsSendAZV(recordSet, contact, Konto, secMedium, "Auslands-Überweisung senden");
+                                Ret &= EbicsSendAZV(recordSet, contact, Konto, secMedium, "Auslands-Überweisung senden");
                                 break;
 
                             case "HKEKA":
                             case "HKEKP":
-                                Ret = Ret && EbicsSendBKA(recordSet, contact, Konto, secMedium, konten);
+                                Ret &= EbicsSendBKA(recordSet, contact, Konto, secMedium, konten);
                                 break;
 
                             case "HKCAZ":
                                 // The C52 result is ignored, so failed pending-item fetches do not
                                 // change Ret.
-                                Ret = Ret && EbicsSendC53(recordSet, contact, Konto, secMedium);
+                                Ret &= EbicsSendC53(recordSet, contact, Konto, secMedium);
                                 if (Mibelix.Banco.Option.BralaLia.GetFlag(Mibelix.Banco.Option.BralaLia.mibelixFlags.OPTION_VVK_ABRUFEN))
                                 {
                                     EbicsSendC52(contact, Konto, secMedium);
@@ -119,41 +119,41 @@ namespace Mibelix.Banco.NetClient
                                 // skipped silently, keeps its status and does not count as a
                                 // failure.
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Sammel-Überweisung senden", sKennung);
+                                    Ret &= EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Sammel-Überweisung senden", sKennung);
                                 break;
 
                             case "HKCCS":
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Überweisung senden", sKennung);
+                                    Ret &= EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Überweisung senden", sKennung);
                                 break;
 
                             // Scheduled transfers skip the CanSendAuftrag check that all other
                             // SEPA upload cases make.
                             case "HKCSE":
-                                Ret = Ret && EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Termin-Überweisung senden", sKennung);
+                                Ret &= EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Termin-Überweisung senden", sKennung);
                                 break;
 
                             case "HKDSE":
                             case "HKDSC":
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Lastschrift senden", sKennung);
+                                    Ret &= EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Lastschrift senden", sKennung);
                                 break;
 
                             case "HKDME":
                             case "HKBME":
                             case "HKDMC":
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Sammel-Lastschrift senden", sKennung);
+                                    Ret &= EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Sammel-Lastschrift senden", sKennung);
                                 break;
 
                             case "HKIPM":
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Echtzeit-Sammel-Überweisung senden", sKennung);
+                                    Ret &= EbicsSendSEPASammel(recordSet, contact, Konto, secMedium, "Echtzeit-Sammel-Überweisung senden", sKennung);
                                 break;
 
                             case "HKIPZ":
                                 if (UserSave.CanSendAuftrag(recordSet, true))
-                                    Ret = Ret && EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Echtzeit-Überweisung senden", sKennung);
+                                    Ret &= EbicsSendSEPASingle(recordSet, contact, Konto, secMedium, "Echtzeit-Überweisung senden", sKennung);
                                 break;
 
                             case "HKKAZ":
@@ -973,8 +973,8 @@ namespace Mibelix.Banco.NetClient
         #region HKCCM
         /// <summary>
         /// Sends a bulk SEPA order. The XML is generated from the stored bulk batch (SammelID). The
-        /// HBCI code is mapped to CCT, CDB, CD1, CDD or CIP. This method has no SendSim check, so
-        /// bulk orders are always transmitted.
+        /// HBCI code is mapped to CCT, CDB, CD1, CDD or CIP. When Global.SendSim is set, nothing
+        /// is transmitted, but a status is still recorded.
         /// </summary>
         private static bool EbicsSendSEPASammel(RecordSet rs, EbicsContact contact, KontoDaten Konto, IEbicsSecurityMedium secMedium, string Auftrag, string Kennung)
         {
@@ -1049,6 +1049,9 @@ namespace Mibelix.Banco.NetClient
                 EbicsTransportWin32 aTransport = new EbicsTransportWin32();
                 // A send exception is shown to the user and logged, but the status is still
                 // evaluated below from the return codes, if any.
+                if (Global.SendSim)
+                    Log.Add("--->  SendSim - Sammelauftrag wird nicht versendet! <----");
+                else
                 try
                 {
                     result = contact.Send(aOrder, secMedium, aTransport);
