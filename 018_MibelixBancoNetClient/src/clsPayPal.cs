@@ -448,6 +448,7 @@ namespace Mibelix.Banco.NetClient
                     {
                         MibelixUmsatz Geb = new MibelixUmsatz();
                         Geb.Betrag.Wert = Item.Gebuehr;
+                        Geb.Betrag.Waehrung = Item.Waehrung;
                         Geb.Buchungsdatum = Item.BuchungsDatum;
                         Geb.Wertstellungsdatum = Item.BuchungsDatum;
                         Geb.Buchungstext = Item.Typ;
