@@ -103,9 +103,10 @@ namespace Mibelix.Banco.NetClient
 
                 //  Einzelaufträge kopieren
             }
-            catch (Exception)
+            catch (Exception Err)
             {
                 // If the header fails, no items are copied and the method returns false.
+                Log.Add("SammelCopyAuftrag: Fehler: " + Err.ToString());
                 return false;
             }
 
@@ -145,8 +146,9 @@ namespace Mibelix.Banco.NetClient
                 // depends on RecordSet.
                 EinzelTo.Update();
             }
-            catch (Exception)
+            catch (Exception Err)
             {
+                Log.Add("SammelCopyAuftrag: Fehler bei Einzelaufträgen, neuer Sammelauftrag " + NewID.ToString() + ": " + Err.ToString());
                 return false;
             }
             return true;
