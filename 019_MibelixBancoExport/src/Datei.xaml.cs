@@ -205,7 +205,8 @@ namespace Mibelix.Banco.Export
 
             // The folder of the chosen file is saved as the start folder for later exports, even
             // when the export failed.
-            BralaLia.SetSetting(Global.gBancoPathFlag, Path.GetDirectoryName(txtDatei.Text));
+            if (txtDatei.Text.Trim() != "")
+                BralaLia.SetSetting(Global.gBancoPathFlag, Path.GetDirectoryName(txtDatei.Text));
 
             // The CSV separator index is saved only after a successful CSV export.
             if (Global.gFormat == Global.eFormat.CSV && Global.gbOK)
