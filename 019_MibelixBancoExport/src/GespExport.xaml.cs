@@ -317,7 +317,7 @@ namespace Mibelix.Banco.Export
             mFormat = "";
             // In edit mode the definition is only loaded, so nothing is written to the protocol.
             if (!Global.gbChangeGespExport)
-                Global.WriteProtokoll("Gespeicherte Export ausführen: " + Daten);
+                Global.WriteProtokoll("Gespeicherte Export ausführen: " + arr[0]);
 
             // Field 1 must be numeric here. Unlike FillGrid, this conversion is not guarded, so a
             // malformed record throws.
@@ -346,6 +346,7 @@ namespace Mibelix.Banco.Export
                     break;
                 case (int)Global.eExport.Empfänger:
                     Global.gExport = Global.eExport.Empfänger;
+                    mFormat = arr.Length > 3 ? arr[3] : "";    // Used by change
                     Global.gfrmExport.f.SetFormat(arr.Length > 3 ? arr[3] : "");
                     Global.gTrennzeichen = Global.gfrmExport.f.GetTrennzeichen();
                     Global.gespSort = arr.Length > 4 ? arr[4] : "";
@@ -368,6 +369,7 @@ namespace Mibelix.Banco.Export
                     break;
                 case (int)Global.eExport.Depot:
                     Global.gExport = Global.eExport.Depot;
+                    mFormat = arr.Length > 3 ? arr[3] : "";    // Used by change
                     Global.gfrmExport.k.FillKontoGrid();
                     Global.gfrmExport.k.SetKontos(arr.Length > 2 ? arr[2] : "");
                     Global.gfrmExport.f.SetFormat(arr.Length > 3 ? arr[3] : "");
@@ -381,6 +383,7 @@ namespace Mibelix.Banco.Export
                     break;
                 case (int)Global.eExport.Kategorien:
                     Global.gExport = Global.eExport.Kategorien;
+                    mFormat = arr.Length > 3 ? arr[3] : "";    // Used by change
                     Global.gespSort = arr.Length > 4 ? arr[4] : "";
                     Global.gfrmExport.fe.FillFelder();
                     Global.gfrmExport.f.SetFormat(arr.Length > 3 ? arr[3] : "");
