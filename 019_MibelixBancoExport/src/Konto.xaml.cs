@@ -317,7 +317,7 @@ namespace Mibelix.Banco.Export
                 if (iCount == grdKonten.Items.Count)
                     return "0";
                 else
-                    return s.Substring(0,s.Length-1);
+                    return s.Length > 0 ? s.Substring(0,s.Length-1) : "";
             } 
         }
 
