@@ -30,6 +30,7 @@ namespace Mibelix.Banco.Grids
         private bool bGruppe = false;
         private int mDruckPos = 0;
         private bool bDruckWidthChanged = false;
+        private bool bDruckChkChanged = false;
         private double mGrdWidth = 0;
         private double mGrdHeight = 0;
         private bool mMREF = false;
@@ -165,6 +166,7 @@ namespace Mibelix.Banco.Grids
                 Thickness t = new Thickness(0, 2, 0, 0);
 
                 bDruckWidthChanged = false;
+                bDruckChkChanged = false;
                 spColumns.Children.Clear();
                 spDruck.Children.Clear();
                 double iHeightSpalten = 18.5;
@@ -330,6 +332,7 @@ namespace Mibelix.Banco.Grids
         private void chkDruckOnClick(object sender, EventArgs e)
         {
             CheckBox chk = sender as CheckBox;
+            bDruckChkChanged = true;
             bDruckWidthChanged = true;
             foreach (DataGridTextColumn c in grd.Columns)
             {
@@ -433,7 +436,7 @@ namespace Mibelix.Banco.Grids
 
             // Print widths are written only after a print check box was clicked or a column width
             // changed, so unchanged settings keep their stored values.
-            if (bDruckWidthChanged)
+            if (bDruckWidthChanged || bDruckChkChanged)
             {
                 int iCount = 0;
                 int iSum = 0;
