@@ -485,14 +485,15 @@ namespace Mibelix.Banco.Grids
             var dpd = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(
                DataGridColumn.ActualWidthProperty,
                typeof(DataGridColumn));
+            bool bChangedBefore = bDruckWidthChanged;
 
             foreach (var column in grd.Columns)
             {
-                // Registers a width listener on every column each time this runs. Registration
-                // resets the change flag afterwards.
+                // Registers a width listener on every column each time this runs. The change
+                // flag is restored afterwards to its value before registration.
                 dpd.AddValueChanged(column, ColumnWidthPropertyChanged);
             }
-            bDruckWidthChanged = false;
+            bDruckWidthChanged = bChangedBefore;
         }
 
 
