@@ -270,7 +270,7 @@ namespace Mibelix.Banco.Grids
 
         private int AddChildren(IList<RowDef> srce, int rowStart, int level)
         {
-            int nextLevel = 0, added = 0;
+            int nextLevel = 0, added = 0, j;
             AuswDataRow clsLastRecord;
             for (int i = rowStart + 1; i < _ausw.cData.Rows.Count; i++)
             {
@@ -287,13 +287,19 @@ namespace Mibelix.Banco.Grids
                         row.Cells.Add(new clsCell(((object)clsLastRecord.Cells[c]).ToString()));
                     }
 
-                    added += AddChildren(row.Children, i, nextLevel);
-                    if (added > 0)
+                    added++;
+                    j = AddChildren(row.Children, i, nextLevel);
+                    if (j > 0)
                     {
-                        i += added;
+                        i += j;
+                        added += j;
                         row.IsExpanded = _bExpanded;
                     }
                     srce.Add(row);
+                }
+                else
+                {
+                    break;
                 }
             }
 
