@@ -369,6 +369,7 @@ namespace Mibelix.Banco.Grids
             string sKontoIDs = "";
             _umsaetze.Clear();
             _umsaetzeKomplett = new List<MibelixUmsatz>();
+            MibelixProgress pDlg = null;
             try
             {
                 List<string> l = new List<string>();
@@ -476,11 +477,13 @@ namespace Mibelix.Banco.Grids
 
                 // Removes the last " AND" and keeps the trailing space. Example: "where A AND B
                 // AND " becomes "where A AND B ".
-                sSQL = sSQL.Substring(0, sSQL.Length - 4);
+                if (l.Count == 0)
+                    sSQL = "Select  * from Umsätze ";
+                else
+                    sSQL = sSQL.Substring(0, sSQL.Length - 4);
                 sSQL += " order by KontoID, buchungsid";
                 rs = new RecordSet(sSQL, mDB);
 
-                MibelixProgress pDlg = null;
                 int iStep = 1, iCount = 0, iRecord;
 
                 bool hasRight = true;
@@ -577,8 +580,11 @@ namespace Mibelix.Banco.Grids
                     pDlg.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                if (pDlg != null)
+                    pDlg.Close();
+                MessageBox.Show(FEHLER + ex.ToString(), "Suche", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 
             return rs;
@@ -615,8 +621,8 @@ namespace Mibelix.Banco.Grids
             if (!string.IsNullOrEmpty(mSuche.Text))
             {
                 iCount++;
-                // A failed first text ends the check at once, so Text2 is only combined with a row
-                // that already matches Text.
+                // HasText always returns true, so this never ends the check; bReturn tells whether
+                // Text matched and is combined with Text2 below.
                 if (!HasText(rs, mSuche.Text, true, ref bReturn))
                     return false;
                 if (!string.IsNullOrEmpty(mSuche.Text2))
@@ -626,11 +632,16 @@ namespace Mibelix.Banco.Grids
                     switch (mSuche.optText)
                     {
                         case 0: // UND
-                            break;
-                        // With ODER, a row that matched Text keeps matching only if Text2 matches
-                        // too.
-                        case 1: // ODER
                             if (bReturn)
+                            {
+                                HasText(rs, mSuche.Text2, false, ref b2);
+                                bReturn = b2;
+                            }
+                            break;
+                        // With ODER, a row that did not match Text still matches if Text2
+                        // matches.
+                        case 1: // ODER
+                            if (!bReturn)
                             {
                                 HasText(rs, mSuche.Text2, false, ref b2);
                                 bReturn = b2;
@@ -645,8 +656,7 @@ namespace Mibelix.Banco.Grids
                                     bReturn = false;
                             }
                             break;
-                        // Case 3 acts only when the first text did not match, which is never the
-                        // case here because a failed first text has already returned.
+                        // Case 3 acts only when the first text did not match.
                         case 3: // NUR ENTWEDER ODER
                             if (!bReturn)
                             {
