@@ -379,8 +379,8 @@ namespace Mibelix.Banco.Grids
                 {
                     if (dgc.Header.ToString() == "Status") continue;
                     if (dgc.Header.ToString() == "Legende") continue;
-                    // Unlike PrintAllRows, checkbox columns are skipped here in every mode.
-                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
+                    // As in PrintAllRows, checkbox columns are kept in Rueck_SammelUms mode.
+                    if (Global.gModus != MibelixGridBase.eModus.Rueck_SammelUms && dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
                     if (dgc.Visibility == Visibility.Visible)
                     {
                         I++;
@@ -400,7 +400,7 @@ namespace Mibelix.Banco.Grids
                 {
                     if (dgc.Header.ToString() == "Status") continue;
                     if (dgc.Header.ToString() == "Legende") continue;
-                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
+                    if (Global.gModus != MibelixGridBase.eModus.Rueck_SammelUms && dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
                     if (dgc.Visibility == Visibility.Visible)
                     {
                         // The row index refers to the grid items, because mSelRows holds grid row
@@ -1367,6 +1367,7 @@ namespace Mibelix.Banco.Grids
                 MessageBox.Show("Konnte Drucktabelle nicht ermitteln!", "Druck Umsätze");
                 return null;
             }
+            if (!_opt.Einzeilig) tb.AutoRowHeight = true;
             
             // Column setup must finish before rows are printed, because it sets mMaxColumnWidth,
             // which the opening balance and the sums use.
@@ -1583,8 +1584,6 @@ namespace Mibelix.Banco.Grids
                     if (dgc.Header.ToString().IndexOf("StackPanel") > 0) continue; 
                     if (dgc.Header.ToString().IndexOf("Image") > 0) continue; 
                     if (dgc.Header.ToString() == "") continue; 
-                    bHaben = false;
-                    bSoll = false;
                     try
                     {
 
@@ -1748,6 +1747,7 @@ namespace Mibelix.Banco.Grids
                 MessageBox.Show("Konnte Drucktabelle nicht ermitteln!", "Druck Umsätze_Kunde");
                 return null;
             }
+            if (!_opt.Einzeilig) tb.AutoRowHeight = true;
             InitUmsColumnsKunde(ref tb, pd.Landscape, Saldo);
             if (Selected) PrintSelectedUmsRowsKunde(ref tb, Saldo);
             else PrintAllUmsRowsKunde(ref tb, Saldo);
@@ -1954,7 +1954,7 @@ namespace Mibelix.Banco.Grids
                         if (Saldo)
                         {
                             bBetrag = false;
-                            break;
+                            continue;
                         }
                         PDruck = (g.DruckWidth * FIX_WIDTH) / 100;
                         bBetrag = true;
@@ -2193,9 +2193,10 @@ namespace Mibelix.Banco.Grids
                 }
                 if (!bKunde)
                 {
+                    // A page needs column 0 and at least one data column, so ErsteZeile always
+                    // advances. GetBreite and GetColsPerPage return at least 6 or at least 1 column.
+                    if (Colspp < 2) Colspp = 2;
                     InitColumnsAuswertung(ref tb, ErsteZeile, Colspp);
-                    // When Colspp is 1, ErsteZeile never advances and the loop does not end.
-                    // GetBreite and GetColsPerPage return at least 6 or at least 1 column.
                     while (ErsteZeile < Colcount)
                     {
                         for (int j = 0; j < _ausw.cData.Rows.Count - 1; j++)
