@@ -25,11 +25,10 @@ namespace Mibelix.Banco.Grids
             int ID = 0;
             int c = GetColIndexByName(col);
 
-            for (int row = 0; row < mTable.Rows.Count; row++)
+            for (int row = 0; row < mTable.DefaultView.Count; row++)
             {
                 // ToTable() builds a new table from the current view on every pass, so rows are
-                // compared in view order, while the loop bound counts all rows of mTable including
-                // filtered ones.
+                // compared in view order, and the loop bound counts only the rows in the view.
                 if (mTable.DefaultView.ToTable().Rows[row][c].ToString() == Text)
                 {
                     // The ID is taken from the second-to-last column of the filtered view; if
@@ -46,7 +45,7 @@ namespace Mibelix.Banco.Grids
         {
             int c = GetColIndexByName(col);
 
-            for (int row = 0; row < mTable.Rows.Count; row++)
+            for (int row = 0; row < mTable.DefaultView.Count; row++)
             {
                 if (mTable.DefaultView.ToTable().Rows[row][c].ToString() == Text)
                 {
@@ -63,7 +62,7 @@ namespace Mibelix.Banco.Grids
         {
             string s = mTable.Rows[row][mTable.Columns.Count - 2].ToString();
             DataGridRow dgr = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
-            DataRowView drv = dgr.Item as DataRowView;
+            DataRowView drv = dgr != null ? dgr.Item as DataRowView : null;
 
             int r = 0;
 
@@ -184,7 +183,7 @@ namespace Mibelix.Banco.Grids
                 {
                     DataRowView drv = dgr.Item as DataRowView;
                     if (drv != null)
-                        return (bool)drv.Row[c];
+                        return drv.Row[c].ToString().ToUpper() == "TRUE";
                     else
                     {
                         if (String.IsNullOrEmpty(mTable.Rows[row][c].ToString()))
@@ -532,23 +531,23 @@ namespace Mibelix.Banco.Grids
         public void SetTextDV(int row, int col, string sText)
         {
             col = GetColIndex(col);
-            // ToTable() returns a new copy on every call, so these writes go to temporary tables
-            // and are not kept.
+            // The writes go through the view, so row is a position in the filtered, sorted
+            // order.
             if ( mTable.DefaultView.ToTable().Columns[col].DataType == typeof( decimal))
             {
                 if (MibelixProcs.BetragWert(sText) != 0)
-                    mTable.DefaultView.ToTable().Rows[row][col] = sText;
-                else mTable.DefaultView.ToTable().Rows[row][col] = 0;
+                    mTable.DefaultView[row][col] = sText;
+                else mTable.DefaultView[row][col] = 0;
             }
             else
-                mTable.DefaultView.ToTable().Rows[row][col] = sText;
+                mTable.DefaultView[row][col] = sText;
         }
 
         public void SetImage(int row, int col, string img)
         {            
-            // Insert shifts all later images down by one position instead of replacing the entry
-            // at row.
-            Global.gCellImages.Insert(row, img);
+            // An existing entry at row is replaced; otherwise the image is inserted at row.
+            if (row < Global.gCellImages.Count) Global.gCellImages[row] = img;
+            else Global.gCellImages.Insert(row, img);
         }
 
         public void SetCBItems(int row, string col, CBItem[] items, int SelectedItem = 0)
@@ -1394,7 +1393,7 @@ namespace Mibelix.Banco.Grids
                         if (mGrid.Items.Count < 1) return;
 
                         // The flags are set for the duration of the programmatic selection and
-                        // restored afterwards; an exception would leave them in the set state.
+                        // restored afterwards, also when an exception is caught below.
                         mDoUmsSelChanged = false;
                         mDoMarkAsRead = true;
 
@@ -1446,7 +1445,11 @@ namespace Mibelix.Banco.Grids
                 }
                 catch
                 {
-
+                    if (mGridTyp == eGridTyp.UmsGrid_Detail)
+                    {
+                        mDoMarkAsRead = false;
+                        mDoUmsSelChanged = true;
+                    }
                 }
             }
             get
