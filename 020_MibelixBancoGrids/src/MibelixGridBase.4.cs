@@ -214,7 +214,7 @@ namespace Mibelix.Banco.Grids
                         if (rdt.Children.Count == 0)
                             continue;
                         // Children with an empty cell in the sort column are left out of the
-                        // sorted list, so they are dropped from the parent when Children is
+                        // sorting and appended after the sorted ones before Children is
                         // replaced below.
                         newList = rdt.Children.Where(r => !string.IsNullOrEmpty(r.Cells[i].cell)).ToList();
                         if(newList.Count!=0)
@@ -247,7 +247,8 @@ namespace Mibelix.Banco.Grids
                             }                            
                         }
                         else
-                            newList = rdt.Children;
+                            newList = new List<RowDef>();
+                        newList.AddRange(rdt.Children.Where(r => string.IsNullOrEmpty(r.Cells[i].cell)));
                         
                         rdt.Children = newList;
  
