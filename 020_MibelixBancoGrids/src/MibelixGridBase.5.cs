@@ -305,6 +305,7 @@ namespace Mibelix.Banco.Grids
                         {
                             if (bFirst)
                             {
+                                bFirst = false;
                                 continue;
                             }
                             mGrid.Columns[i].Width = new DataGridLength(mGrid.Columns[i].ActualWidth * dFactor, DataGridLengthUnitType.Pixel);
@@ -382,7 +383,7 @@ namespace Mibelix.Banco.Grids
                     {
                         if (col.Width.IsStar)
                         {
-                            lIndex.Add(col.DisplayIndex);
+                            lIndex.Add(mGrid.Columns.IndexOf(col));
                             lWidth.Add(col.Width.Value);
                             dWidth += col.Width.Value;
                         }
@@ -432,6 +433,7 @@ namespace Mibelix.Banco.Grids
                         {
                             if (bFirst)
                             {
+                                bFirst = false;
                                 continue;
                             }
                             mGrid.Columns[i].Width = new DataGridLength(mGrid.Columns[i].ActualWidth * dFactor, DataGridLengthUnitType.Pixel);
@@ -588,18 +590,17 @@ namespace Mibelix.Banco.Grids
             var ScrollViewer = scrollViewer as ScrollViewer;
 
             // drag below or above
-            Point pos = mGrid.PointToScreen(System.Windows.Input.Mouse.GetPosition(row));
+            Point pos = e.GetPosition(ScrollViewer);
             // The top 15 percent of the scroll viewer scrolls up and everything past 80 percent
             // scrolls down. The band in between leaves the view still.
             double dayDayHeight = ScrollViewer.ActualHeight * 0.15;
             double dayDayHeightTmp = ScrollViewer.ActualHeight * 0.80;
 
-            // The row-relative position is mapped through PointToScreen on the grid, and its
-            // negated Y is compared against the bands. With a height of 400, the bands are 60 and
-            // 320.
-            if (pos.Y * -1 < dayDayHeight)
+            // The position relative to the scroll viewer is compared against the bands. With a
+            // height of 400, the bands are 60 and 320.
+            if (pos.Y < dayDayHeight)
                 ScrollViewer.LineUp();
-            if (pos.Y * -1 > dayDayHeightTmp)
+            if (pos.Y > dayDayHeightTmp)
                 ScrollViewer.LineDown();
         }
 
