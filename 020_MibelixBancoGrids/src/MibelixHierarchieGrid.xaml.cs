@@ -141,8 +141,9 @@ namespace Mibelix.Banco.Grids
 			lstMergedRows = new List<int>();
 			lstMergedText = new List<string>();
 
-			// Each Init adds GridPopupClick to PopupClick again without removing it first. After
-			// several Init calls on the same instance, the handler runs several times.
+			// Each Init removes GridPopupClick from PopupClick before adding it, so the handler
+			// stays subscribed only once.
+			PopupClick -= new PopupClickEvent(GridPopupClick);
 			PopupClick += new PopupClickEvent(GridPopupClick);
 
 			if (mod == MibelixGridBase.eModus.Rechnungen) {
@@ -480,7 +481,7 @@ namespace Mibelix.Banco.Grids
 			mTable = new DataTable();
 
 			// Columns are rebuilt only when the grid was previously showing something other than
-			// categories. gt is used further down without a null check.
+			// categories. Without a stored column definition, the method returns early.
 			Boolean bLoadColumns = (mKey != MibelixGridBase.eModus.Kategorien.ToString());
 			mKey = MibelixGridBase.eModus.Kategorien.ToString();
 
@@ -492,6 +493,8 @@ namespace Mibelix.Banco.Grids
 			mbExpandGrid = false;
 
 			GridTable gt = LoadColumns();
+			if (gt == null)
+				return;
 			if (bLoadColumns) {
 				if (gt != null) {
 					SetColumns(gt);
@@ -554,6 +557,8 @@ namespace Mibelix.Banco.Grids
 			mbKatEinAus = bEinAus;
 
 			GridTable gt = LoadColumns();
+			if (gt == null)
+				return;
 			if (bLoadColumns) {
 				if (gt != null) {
 					SetColumns(gt);
@@ -1116,9 +1121,9 @@ namespace Mibelix.Banco.Grids
 					return rdList;
 
 				iIndex = lstColumnIndexRech[iIndex];
-				// Indices 7 and 10 are the numeric invoice columns and are sorted numerically. All
+				// Indices 8 and 11 are the numeric invoice columns and are sorted numerically. All
 				// others are sorted as text.
-				bNumber = ((iIndex == 7) || (iIndex == 10)); //Betrag || Skonto %
+				bNumber = ((iIndex == 8) || (iIndex == 11)); //Betrag || Skonto %
 				if (iIndex < 0 || iIndex > 11)
 					return rdList;
 			}
