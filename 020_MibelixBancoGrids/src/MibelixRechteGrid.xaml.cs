@@ -172,14 +172,14 @@ namespace Mibelix.Banco.Grids {
             RechteDataSet.Add(rec);
         }
         /// <summary>
-        /// Casts the selected item to clsRechte, while the grid holds MibelixRechte items. The
+        /// Casts the selected item to MibelixRechte, the type of the grid items. The
         /// empty catch swallows any failure.
         /// </summary>
         public override void SetRowData(int row, int data)
         {
             try
             {
-                clsRechte rec = (clsRechte)aGrid.Items[aGrid.SelectedIndex];
+                MibelixRechte rec = (MibelixRechte)aGrid.Items[aGrid.SelectedIndex];
                 rec.ID = Convert.ToInt32(data);
             }
             catch 
@@ -190,7 +190,7 @@ namespace Mibelix.Banco.Grids {
         {
             try
             {
-                clsRechte rec = (clsRechte)aGrid.Items[aGrid.SelectedIndex];
+                MibelixRechte rec = (MibelixRechte)aGrid.Items[aGrid.SelectedIndex];
                 return rec.ID;
             }
             catch
