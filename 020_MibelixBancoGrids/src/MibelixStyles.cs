@@ -322,7 +322,7 @@ namespace Mibelix.Banco.Grids
 				Binding bind = new Binding
 				{
 					RelativeSource = RelativeSource.Self,
-					Path = new PropertyPath(TextBlock.TextProperty)
+					Path = new PropertyPath("Content.Text")
 				};
 				// mKey is compared against the enum member's name as a string. Only "DepotChart"
 				// selects CellColorConverter; every other key, including the empty default, uses
@@ -808,7 +808,7 @@ namespace Mibelix.Banco.Grids
 					grdStyle.BasedOn = grd.TryFindResource("DataGridRowStyle") as Style;
 				}
 
-				Style h = new Style(typeof(TextBlock));
+				Style h = new Style(typeof(DataGridCell));
 
 				Trigger t = new Trigger
 				{
