@@ -212,7 +212,10 @@ namespace Mibelix.Banco.Grids
                 MibelixKostenstelle kost = cboKostenstelle.SelectedItem as MibelixKostenstelle;
                 ums.Kostenstelle = kost.ID;
                 mKostenstelle = kost.ID;
-                mDB.Execute("Update Umsätze set Kostenstelle = " + kost.ID.ToString() + " where ID = " + ums.ID.ToString());
+                if (ums.IsZusatz)
+                    mDB.Execute("Update UmsZusatz set Kostenstelle = @p0 where ID = @p1", kost.ID, ums.ID);
+                else
+                    mDB.Execute("Update Umsätze set Kostenstelle = " + kost.ID.ToString() + " where ID = " + ums.ID.ToString());
             }
         }
 
@@ -384,8 +387,7 @@ namespace Mibelix.Banco.Grids
                 if (bLastschrift)
                 {
                     // bRegelAuth is reused for several unrelated rights; each block sets it again
-                    // before use. It is set for splitting here, and that value also enables the
-                    // multi-select "split delete" entry below.
+                    // before use. It is set for direct-debit actions here.
                     bRegelAuth = BralaLia.IsAllowed(BralaLia.mibelixFunctions.feHBCI);
                     if (ums.GVCode == "105")
                     {
