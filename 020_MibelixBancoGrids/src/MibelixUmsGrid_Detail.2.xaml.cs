@@ -408,7 +408,7 @@ namespace Mibelix.Banco.Grids
     {
       Procs.KategorieDaten kd = Global.gKat.ItemById(mSuche.Kategorie);
 
-      if (kd != null)
+      if (kd != null && kd.Childs != null)
       {
         foreach (Procs.KategorieDaten rkd in kd.Childs)
         {
@@ -446,7 +446,8 @@ namespace Mibelix.Banco.Grids
       if(ums.IsRead == 2)
         return;
 
-      // The current state is passed on, so MarkAsRead receives true for a row already read.
+      // IsRead above 0 is LeseStatus neu (not yet read), so MarkAsRead receives true for an unread
+      // row and false for a read one.
       bool bIsRead = ((ums.IsRead > 0) ? true : false);
 
       MarkAsRead(bIsRead, false);
