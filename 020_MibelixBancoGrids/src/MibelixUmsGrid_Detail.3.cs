@@ -168,9 +168,9 @@ namespace Mibelix.Banco.Grids
                 mKeyDown = false;
                 mKeyUp = false;
             }
-            // Cleared after every edit so a stale value cannot suppress or force a save on the
-            // next one.
-            mEditTextOld = "";
+            // Cleared after every edit that did not restart on a new row, so a stale value cannot
+            // suppress or force a save on the next one.
+            if (!mbEdit) mEditTextOld = "";
         }
 
         /// <summary>
