@@ -790,9 +790,11 @@ namespace Mibelix.Banco.Grids
 
             KatFullName = "";
 
+            // Find always searches from the first row, and BuchungsIDs (date plus daily counter)
+            // repeat across accounts, so the first row of this account and booking is sought here.
             mRSZusatz.MoveFirst();
-            mRSZusatz.Find("KontoID", buchID);
-            mRSZusatz.Find("BuchungsID", buchID);
+            while (!mRSZusatz.EOF && (mRSZusatz.GetLong("KontoID") != KontoID || mRSZusatz.GetValue("BuchungsID") != buchID))
+                mRSZusatz.MoveNext();
             while (!mRSZusatz.EOF)
             {
                 singlesb = new MibelixSplitBuchung();
@@ -826,7 +828,7 @@ namespace Mibelix.Banco.Grids
                 mRSZusatz.MoveNext();
                 // Compares the next row's BuchungsID after MoveNext; when the recordset has ended
                 // this relies on GetValue at EOF returning something other than buchID.
-                if (mRSZusatz.GetValue("BuchungsID") != buchID)
+                if (mRSZusatz.GetValue("BuchungsID") != buchID || mRSZusatz.GetLong("KontoID") != KontoID)
                 {
                     break;
                 }
