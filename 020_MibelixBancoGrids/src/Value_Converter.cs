@@ -86,7 +86,7 @@ namespace Mibelix.Banco.Grids
         }
         catch
         {
-          return values[0].ToString();
+          return values[0]?.ToString();
         }
         }
         public Object[] ConvertBack(Object value,
