@@ -106,8 +106,9 @@ namespace Mibelix.Banco.Grids
             }
             else
             {
-                // A positive print width is a percentage of the grid width.
-                dgc1.Width = asp.DruckWidth * grd.Width / 100;
+                // A positive print width is a percentage of the grid width; before the grid is laid
+                // out, of the 480-unit reference.
+                dgc1.Width = asp.DruckWidth * (double.IsNaN(grd.Width) ? (grd.ActualWidth > 0 ? grd.ActualWidth : 480) : grd.Width) / 100;
             }
             grd.Columns.Add(dgc1);            
         }
