@@ -1055,6 +1055,7 @@ namespace Mibelix.Banco.Grids
         private void ShowUmsatz()
         {
             // mDT is rebuilt before every call, so row 0 is always the row just added.
+            mDT.Rows.Clear();
             mDT.Rows.Add(mDT.NewRow());
             foreach (DataColumn dc in mDT.Columns)
             {
@@ -1133,6 +1134,7 @@ namespace Mibelix.Banco.Grids
         /// </summary>
         private void ShowKonto()
         {
+            mDT.Rows.Clear();
             mDT.Rows.Add(mDT.NewRow());
             foreach (DataColumn dc in mDT.Columns)
             {
@@ -1163,6 +1165,7 @@ namespace Mibelix.Banco.Grids
         /// </summary>
         private void ShowVorschau()
         {
+            mDT.Rows.Clear();
             mDT.Rows.Add(mDT.NewRow());
             foreach (DataColumn dcOut in _dr.Table.Columns)
             {
