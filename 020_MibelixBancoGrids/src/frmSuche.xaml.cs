@@ -79,6 +79,7 @@ namespace Mibelix.Banco.Grids
                     case System.Windows.Input.Key.F:
                     case System.Windows.Input.Key.F3:
                         btnSuche_Click(null, null);
+                        e.Handled = true;
                         break;
                 }
             }
@@ -95,7 +96,8 @@ namespace Mibelix.Banco.Grids
         private void txtSuche_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Any key in the search box resets to searching from the start, since the text may
-            // have changed.
+            // have changed. The Ctrl key itself does not, so repeated Ctrl+F goes on searching.
+            if (e.Key == System.Windows.Input.Key.LeftCtrl || e.Key == System.Windows.Input.Key.RightCtrl) return;
             btnSuche.Content = "_Suchen";
         }
 
