@@ -34,6 +34,7 @@ namespace Mibelix.Banco.Grids
         public frmUmsFilter()
         {
             InitializeComponent();
+            mSuche = new MibelixUmsSuche();
             this.Background = Global.grdCustom.Hintergrund;
             this.BorderBrush = Global.grdCustom.TextFarbe;
             Init();
@@ -412,11 +413,10 @@ namespace Mibelix.Banco.Grids
                     else if (mSuche.optBereich == 1)
                     {
                         // Whole month of the picked date. For example 2024-02-17 gives Von 02-01.
-                        // Bis is d plus one month, minus d.Day days, so 03-17 minus 17 days, which
-                        // is 02-29.
+                        // Bis is the last day of that month, which is 02-29.
                         DateTime d = dtMonth.SelectedDate.Value;
                         mSuche.Von = new DateTime(d.Year, d.Month, 1);
-                        mSuche.Bis = d.AddMonths(1).AddDays(-d.Day);
+                        mSuche.Bis = new DateTime(d.Year, d.Month, DateTime.DaysInMonth(d.Year, d.Month));
                     }
                     else if (mSuche.optBereich == 2)
                     {
