@@ -65,6 +65,7 @@ namespace Mibelix.Banco.Hbci.Einr
             Global.ChangeMedium = true;
             Global.Profil = false;
             Global.AddMedium = false;
+            Global.ProfilAuto = false;
 
             // If the bank row is missing the wizard is skipped and Result stays false from
             // pInitGlobalVars.
@@ -155,6 +156,7 @@ namespace Mibelix.Banco.Hbci.Einr
             Global.Profil = true;
             Global.ProfilAuto = true;
             Global.ProfilText = text;
+            Global.AddMedium = false;
 
             if (pSetzeZugangsdaten(dB, BankID))
             {
