@@ -475,6 +475,8 @@ namespace Mibelix.Banco.Hbci.Einr
 						if (send.GetPin(out pin, "Chipkarte") == false)
 						{
 							Log.Add("ReadChipcard: PIN-Eingabe über PC-Tastatur abgebrochen");
+							prg.Hide(); prg = null;
+							reader.Disconnect();
 							return false;
 						}
 					}
@@ -512,9 +514,9 @@ namespace Mibelix.Banco.Hbci.Einr
 					}
 					else
 					{ // einen oder mehr User gefunden
-						// The return value is ignored. The page reports success once entries
-						// exist, and the grid shows whatever rows were filled.
-						ReadChipUser(reader, prg, allUsers);
+						// The page reports the result of ReadChipUser, and the grid shows
+						// whatever rows were filled.
+						bool ok = ReadChipUser(reader, prg, allUsers);
 
 						// ReadChipUser may already have hidden its own copy of the progress window
 						// on error. The local reference is still set here, so the window is hidden
@@ -525,7 +527,7 @@ namespace Mibelix.Banco.Hbci.Einr
 						}
 
 						reader.Disconnect();
-						return true;
+						return ok;
 					}
 					reader.Disconnect();
 					return false;
