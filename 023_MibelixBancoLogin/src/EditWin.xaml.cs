@@ -124,6 +124,7 @@ namespace Mibelix.Banco.Login
                         }
                         else return;
                     }
+                    else this.Pwd = "";
                     string FileName = dlg.FileName;
                     txtDb.Text = FileName;
                 }
