@@ -423,7 +423,7 @@ namespace Mibelix.Banco.Login
             {
                 Log.Add("Fehler: " + ex.ToString());
                 System.Windows.MessageBox.Show(ex.Message, "MibelixLogin.ChangePath");
-                return true;
+                return false;
             }
 
         }
