@@ -146,6 +146,7 @@ namespace Mibelix.Banco.Login
                         if (rs.GetLong("Benutzertyp") == 2)  // Eingeschränkter Benutzer
                         {
                             ReadUsersFromDB(rs, root);
+                            if (ActiveUser != null) HasAktiv = true;
                         }
                         else
                         {
@@ -241,6 +242,8 @@ namespace Mibelix.Banco.Login
                     if (user.UserName == optUser2)  // Test ob primärer Benutzer gleich dem ersten Benutzer ist
                     {
                         user.UserName = "Administrator";
+                        if (ActiveUser == user) { user.Aktiv = false; ActiveUser = null; }
+                        if (Aktiv && UserName == user.UserName && ActiveUser == null) { user.Aktiv = true; ActiveUser = user; }
                     }
                     bAktiv = Aktiv && (optUser2 == UserName);                             // Zusätzliche absicherung ob Aktiv          
                     // Each restricted user gets an ini file named after them, in the folder of the
@@ -258,9 +261,10 @@ namespace Mibelix.Banco.Login
         {
             UserData user = new UserData();
             // Aktiv stays at its default false unless it is set here.
-            if (Aktiv)   // Bei mehreren Benutzern die Datenbank zusätzlich nach dem aktiven Benutzer durchsuchen
+            if (Aktiv && ActiveUser == null)   // Bei mehreren Benutzern die Datenbank zusätzlich nach dem aktiven Benutzer durchsuchen
             {
                 user.Aktiv = true;
+                ActiveUser = user;
             }
             user.IsAllDBUser = true;
             user.UserID = UserID;
