@@ -19,6 +19,7 @@ namespace Mibelix.Banco.Login
         private UmstiegAnleitung tabUmstiegAnleitung;
         private bool mbFirstUser;   // Übergabeparameter in new()
         private bool mbResult = false;
+        private string msNewUserName;
 
         public Wizard()
         {
@@ -52,7 +53,7 @@ namespace Mibelix.Banco.Login
         /// </summary>
         public bool Umstieg { get; set; }
 
-        public string NewUserName { get { return tabUserDat.txtUser.Text; } }
+        public string NewUserName { get { return tabUserDat != null ? tabUserDat.txtUser.Text : msNewUserName; } }
 
         /// <summary>
         /// mbFirstUser must be set before this runs. The first page is Start for the first user and
@@ -105,6 +106,7 @@ namespace Mibelix.Banco.Login
             tabDatenAlt.Close();
             tabUmstiegAnleitung.Close();
             tabUmstiegStart.Close();
+            msNewUserName = tabUserDat.txtUser.Text;
             tabStart = null;
             tabNeuUser = null;
             tabPfade = null;
@@ -131,7 +133,7 @@ namespace Mibelix.Banco.Login
             // These methods keep page 0 and rebuild the pages after it from the option chosen
             // there. The label given to AddPage marks the last page.
             wiz.RemoveAllButFirstPage();
-            wiz.AddPage("Benutzer-Daten", tabUserDat, "");
+            wiz.AddPage("Benutzer-Daten", tabUserDat, "Fertigstellen");
         }
 
         public void ShowTabsFirstUmzugOderAlt()
