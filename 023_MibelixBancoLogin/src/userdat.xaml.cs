@@ -11,6 +11,7 @@ namespace Mibelix.Banco.Login
     public partial class UserDat : Banco.Wizard.MibelixWizardPage
     {
         int mUserID = 0;
+        bool mDbCreated = false;
 
         public UserDat()
         {
@@ -114,11 +115,12 @@ namespace Mibelix.Banco.Login
 
 
 
-            // Returns true even when NeueDatenbank stops early because the template is missing or
+            // Returns false when NeueDatenbank stops early because the template is missing or
             // the password could not be set.
+            mDbCreated = false;
             NeueDatenbank();
 
-            return true;
+            return mDbCreated;
         }
 
         private void txtUserPwd_PasswordChanged() {
@@ -144,6 +146,7 @@ namespace Mibelix.Banco.Login
             // state.
             if (Procs.ChangePassword(txtDb.Text, txtPwd.Password, chkPwdReset.IsChecked.Value, txtUser.Text)) {
                 Procs.AddUser(mUserID, txtUser.Text.Trim(), txtDb.Text, txtOpt.Text);
+                mDbCreated = true;
             }
         }
 
