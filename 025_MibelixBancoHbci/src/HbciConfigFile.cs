@@ -577,9 +577,9 @@ namespace Mibelix.Banco.Hbci
                 XElement sigIDNode = GetSigIDNode(BLZ, Benutzer);
                 int ID = int.Parse(sigIDNode.Value);
                 ID += 1;
-                // Not saved here; the new value persists only through a later Save(), for example
-                // from another setter.
+                // Saved at once, so the next GetBankNode reload keeps the new value.
                 sigIDNode.Value = ID.ToString();
+                Save();
             }
             catch (Exception ex)
             {
@@ -600,8 +600,8 @@ namespace Mibelix.Banco.Hbci
         {
             try
             {
-                // Reloads the file on every call, discarding any unsaved change in m_config such
-                // as an IncrementSigID. Nodes fetched before this call belong to the old tree.
+                // Reloads the file on every call, discarding any unsaved change in m_config.
+                // Nodes fetched before this call belong to the old tree.
                 m_config = XElement.Load(ConfigFileName());
                 CheckValidXML();
                 IEnumerable<XElement> my_blz = from bank in m_config.Descendants("Bank") where bank.Element("BLZ").Value == BLZ select bank;
