@@ -240,7 +240,7 @@ namespace Mibelix.Banco.Hbci
                       // Send.
                       AnzahlAutoAuftraege += 1;
                       Log.Add("  Insert Nachricht");
-                      Auftraege.Insert(SendData.AuftragsNr + i, hbciAuftrag);
+                      Auftraege.Insert(SendData.AuftragsNr + iQuittungen, hbciAuftrag);
                       Log.Add("HKQTG Quittung hinzugefügt");
                     }
                   }
