@@ -80,9 +80,9 @@ namespace Mibelix.Banco.Hbci
                 return;
 
             // Achtung HNSHA kann unter einigen Umständen (z.B. Fehler) im Dialog 1 kommen
-            if (SendData.NachrichtenNr == 1)
+            bool ersteNachricht = SendData.NachrichtenNr == 1;
+            if (ersteNachricht)
             {
-                CheckDlgInitError(Auftr, dlg);
                 // The bank keys are not written for a BankKeysLength dialog. For other dialogs
                 // with a security medium, a nonzero key length is taken as a sign that keys were
                 // written, and the medium's log is then copied.
@@ -220,6 +220,10 @@ namespace Mibelix.Banco.Hbci
                         }
                         break;
                 }
+            }
+            if (ersteNachricht)
+            {
+                CheckDlgInitError(Auftr, dlg);
             }
             // Refresh and Save run after the loop, so that every parameter segment added in the
             // default branch is part of the saved BPD.
