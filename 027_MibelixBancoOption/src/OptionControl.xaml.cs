@@ -27,7 +27,8 @@ namespace Mibelix.Banco.Option
         }
 
         public readonly static DependencyProperty FlagProperty =
-            DependencyProperty.Register("Flag", typeof(BralaLia.mibelixFlags), typeof(OptionControl));
+            DependencyProperty.Register("Flag", typeof(BralaLia.mibelixFlags), typeof(OptionControl),
+                new PropertyMetadata(new PropertyChangedCallback((d, e) => ((OptionControl)d).GetFlag())));
 
         public readonly static DependencyProperty AutoSaveProperty =
             DependencyProperty.Register("AutoSave", typeof(bool), typeof(OptionControl), new PropertyMetadata(true));
@@ -46,7 +47,7 @@ namespace Mibelix.Banco.Option
             get { return (BralaLia.mibelixFlags)GetValue(FlagProperty); }
             set
             { 
-                // XAML and bindings set FlagProperty directly and skip this reload.
+                // XAML and bindings set FlagProperty directly; the property callback reloads for them.
                 SetValue(FlagProperty, value);
                 GetFlag();
             }
