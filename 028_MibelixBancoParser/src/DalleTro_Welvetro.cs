@@ -21,7 +21,7 @@ namespace Mibelix.Banco.Parser
         {
             ZugFerdVersion = Version;
 
-            ParseZUGFeRD(sXML);
+            if (!ParseZUGFeRD(sXML)) _auftrag = null;
         }
 
         public MibelixAuftrag ZahlDaten { get { return _auftrag; } }
@@ -217,13 +217,14 @@ namespace Mibelix.Banco.Parser
                         break;
                     }
                 }
+                bFound = false;
                 foreach (XElement node1 in element.Descendants())
                 {
 
 
                     // Step 0 searches from the starting element; later steps search only below the
                     // element found by the previous step.
-                    if (iC == 0 | bFound)
+                    if (iC == 0 | !bFound)
                     {
                         if (node1.Name.LocalName == sNode[iC])
                         {
