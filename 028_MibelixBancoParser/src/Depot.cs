@@ -101,19 +101,19 @@ namespace Mibelix.Banco.Parser
                     foreach (MibelixUntersaldo aSaldo in cDep.Items)
                     {
                         // wenn im Untersaldo, dann wieder suchen ???
-                        iPos = DepotExists(iRoot, cDep.WKN, cDep.ISIN, KontoID, Db);
+                        iPos = DepotExists(iRoot, cDep.WKN, cDep.ISIN, KontoID, Db, IsInList(cLstWKN, cDep.WKN, cLstISIN, cDep.ISIN));
                         // Added even when empty, unlike in the holding step above.
                         cLstWKN.Add(cDep.WKN);
                         cLstISIN.Add(cDep.ISIN);
                         if (iPos > 0)
                         {
                             // Update
-                            UpdateDepot(cDep, null, iPos, 0, Db);
+                            UpdateDepot(cDep, aSaldo, iPos, 1, Db);
                         }
                         else
                         {
                             //insert
-                            InsertDepot(cDep, null, KontoID, cLstWKN.Count - 1, 0, Db);
+                            InsertDepot(cDep, aSaldo, KontoID, cLstWKN.Count - 1, 1, Db);
 
                         }
 
