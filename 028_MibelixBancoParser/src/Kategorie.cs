@@ -36,7 +36,7 @@ namespace Mibelix.Banco.Parser
                 iPosE = sKat.IndexOf("\"", 1);
 
                 // With no closing quote the default '§' stays, so the whole string is one level.
-                if(iPosE > 0) cD = sKat.Substring(iPosE+1, 1);               
+                if(iPosE > 0 && iPosE + 1 < sKat.Length) cD = sKat.Substring(iPosE+1, 1);               
             }
             else
             {
@@ -146,6 +146,7 @@ namespace Mibelix.Banco.Parser
             foreach (MibelixKategorieDaten cls in mList)
             {
 
+                mbNewKat = false;
                 sArr = cls.Name.Split(':');
                 int iEin = cls.Einnahme ? 1 : 0;
                 GetID(sArr, iEin, rs, db, true);
@@ -155,7 +156,7 @@ namespace Mibelix.Banco.Parser
                     ret++;
                 }
             }
-            if (mbNewKat)
+            if (ret > 0)
                 rs.Update();
             rs.Close();
             return ret;
