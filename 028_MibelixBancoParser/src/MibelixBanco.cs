@@ -299,12 +299,11 @@ namespace Mibelix.Banco.Parser
               // Each RmtInf adds one VWZ line, taken from its first Ustrd only.
               auftrag.VWZ.Add(GetInnerText(item, "Ustrd"));
               break;
-            // The first InstrForCdtrAgt is read as key 1 (CHQB or HOLD), every later one as key 2
-            // (PHOB or TELB) with its InstrInf. This is the order SetWeisungsschluessel writes
-            // them in.
+            // An InstrForCdtrAgt with CHQB or HOLD is read as key 1, any other one as key 2
+            // (PHOB or TELB) with its InstrInf. These are the codes SetWeisungsschluessel writes.
             case "InstrForCdtrAgt": // Weisungsschlüssel
               string tmpWeisung = GetInnerText(item, "Cd");
-              if (!blnWeisungsschluessel)
+              if (tmpWeisung == "CHQB" || tmpWeisung == "HOLD")
               {
                 if (tmpWeisung == "CHQB")
                   mAuftrag.ZahlungsartCls.Weisungsschluessel1 = "02";
