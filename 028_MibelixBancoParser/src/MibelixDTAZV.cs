@@ -43,16 +43,16 @@ namespace Mibelix.Banco.Parser
         public MibelixDTAZV(string sDTAZV)
             {
             // Parse must run before DTAZV2Data, which reads the Q and T fields it fills.
-            Parse(sDTAZV);
-            DTAZV2Data();
+            if (Parse(sDTAZV)) DTAZV2Data();
+            else zvData = new MibelixDTAZVDaten();
             zvData.DTAZVString = sDTAZV;
             }
 
         public MibelixDTAZV(string sDTAZV, bool bVerbose)
             {
             mVerbose = bVerbose;
-            Parse(sDTAZV);
-            DTAZV2Data();
+            if (Parse(sDTAZV)) DTAZV2Data();
+            else zvData = new MibelixDTAZVDaten();
             zvData.DTAZVString = sDTAZV;
             }
 
@@ -171,9 +171,13 @@ namespace Mibelix.Banco.Parser
                 }
             catch
                 {
-                // After an exception zvData is reset, but DTAZV2Data still runs next and may throw
-                // on a missing Q or T.
+                // After an exception zvData is reset, and missing records are set empty as in the
+                // format checks above; the constructor then skips DTAZV2Data.
+                if (mVerbose) MessageBox.Show("Diese Datei hat kein DTAZV Format und kann nicht geparst werden", "DTAZV Datei parsen", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 zvData  = new MibelixDTAZVDaten();
+                if (Q == null) Q = new MibelixDTAZV_Q();
+                if (T == null) T = new MibelixDTAZV_T();
+                if (Z == null) Z = new MibelixDTAZV_Z();
                 return false;
                 }
 
