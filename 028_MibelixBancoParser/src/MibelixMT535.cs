@@ -352,8 +352,10 @@ namespace Mibelix.Banco.Parser
                         i = s.IndexOf("//");
                         if (i > 0)
                         {
-                            cur = s.Substring(i + 2, 3);
-                            bet = s.Substring(i + 5).BetragWert();
+                            int n = (i + 2 < s.Length && s[i + 2] == 'N') ? 1 : 0;
+                            cur = s.Substring(i + 2 + n, 3);
+                            bet = s.Substring(i + 5 + n).BetragWert();
+                            if (n == 1) bet = -bet;
                         }
 
                         // Only without a C-sequence total may the holding's :19A: set the depot
@@ -390,7 +392,7 @@ namespace Mibelix.Banco.Parser
 
                         // A missing price in both held lines means the purchase price must be
                         // derived from the 70E total instead.
-                        b70hasPrice = b70.Zeile3.Count > 0 || b70.Zeile4.Count > 0;
+                        b70hasPrice = !string.IsNullOrEmpty(b70.Zeile3[0]) || !string.IsNullOrEmpty(b70.Zeile4[0]);
                         
                         break;
 
