@@ -49,10 +49,11 @@ namespace Mibelix.Banco.Parser
             Logger.CheckIfLog() ;
             int len = Kontonummer.Length;
             // Leading zeros are removed and up to 3 non-digit trailing characters (such as a
-            // currency code) are cut off. Counting the zeros, the loop stops after 4 characters in
-            // total have been removed. The number must have at least one character left, or
+            // currency code) are cut off. Not counting the zeros, the loop stops after 4 characters
+            // in total have been removed. The number must have at least one character left, or
             // Substring throws.
             Kontonummer = Kontonummer.TrimStart('0');
+            len = Kontonummer.Length;
             while (!clsGlobal.isNumeric(Kontonummer.Substring(Kontonummer.Length - 1)))
             {
                 Kontonummer = Kontonummer.Substring(0, Kontonummer.Length - 1);
@@ -721,7 +722,7 @@ namespace Mibelix.Banco.Parser
                             if (ums.GVCode == "999")
                             {
                                 s += GetRestLines(smt940, ref sTemp, "-", true);
-                                getUnstructuredData(ums, s);
+                                getUnstructuredData(ums, s.Replace("\r\n", ""));
                                 s = sTemp;
                             }
                             else
@@ -1261,7 +1262,7 @@ namespace Mibelix.Banco.Parser
                 if (clsGlobal.isNumeric(sLine.Substring(sLine.Length - 1))) Konto.Nummer = sLine.Substring(x + 1);
                 else
                 {
-                    Konto.Nummer = sLine.Substring(x + 1, sLine.Length - x - 5);
+                    Konto.Nummer = sLine.Substring(x + 1, sLine.Length - x - 4);
                     Konto.Waehrung = sLine.Substring(sLine.Length - 3);
                 }
             }
@@ -1351,7 +1352,7 @@ namespace Mibelix.Banco.Parser
                     ums.Wertstellungsdatum = sDatum;
                     if (AnfangsDatum > 0) ums.Buchungsdatum = AnfangsDatum.ToString();
                     else ums.Buchungsdatum = ums.Wertstellungsdatum;
-                    mPos = 10;
+                    mPos = 8;
                     break;
                 case 10:
                     ums.Wertstellungsdatum = clsGlobal.Date2HBCI(sDatum.Substring(0, 6), "YYMMDD");
