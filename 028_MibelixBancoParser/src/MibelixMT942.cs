@@ -162,8 +162,11 @@ namespace Mibelix.Banco.Parser
                     // still being built is added as it is, even if it is empty.
                     if (sline == null)
                     {
-                        m_Umsaetze.Add(clsUmsatz);
-                        Logger.WriteLog("mt942 NULL-1 Add Ums: " + clsUmsatz.VWZ.AsString +   ",  " + clsUmsatz.Name.AsString, false);
+                        if (!String.IsNullOrEmpty(clsUmsatz.Betrag.Wert))
+                        {
+                            m_Umsaetze.Add(clsUmsatz);
+                            Logger.WriteLog("mt942 NULL-1 Add Ums: " + clsUmsatz.VWZ.AsString +   ",  " + clsUmsatz.Name.AsString, false);
+                        }
                         return true;
                     }
                     // A line holding only "-" ends a message. A booking is added only if it
@@ -322,6 +325,7 @@ namespace Mibelix.Banco.Parser
             {
                  sTemp = GetLine(smt942);
                 if (sTemp == null) { break;}
+                if (sTemp == "-") { break; }
                 if (sTemp.Length > 3)
                 {
                     sLine = sTemp.Substring(0, 4);
