@@ -100,6 +100,7 @@ namespace Mibelix.Banco.Parser
             }
             catch (Exception ex)
             {
+                strLen = Math.Min(strLen, sXML.Length);
                 // A body containing "<p>" is taken as an HTML reply: one result with status RVNA
                 // is added and false returned, instead of rethrowing.
                 if (sXML.IndexOf("<p>") > -1)
@@ -194,13 +195,14 @@ namespace Mibelix.Banco.Parser
                                         GetAuftragData(element, psrauf, sepakonto);
                                         psrauf.Auftrag.Konto = sepakonto;
                                         psrauf.MsgId = msgid;
+                                        psrauf.PmtInfID = GetInnerText(statusReport, "OrgnlPmtInfId");
                                         // With one transaction and no InstdAmt the group control
                                         // sum stands in as the single amount; with two or more it
                                         // is a total and must not be copied.
                                         if (Anzahl < 2)  //Bei mehr als einem Auftrag sind Einzelbetrag und Sammelbetrag
                                         {
                                             if (string.IsNullOrEmpty(psrauf.Auftrag.Betrag.Wert) && !string.IsNullOrEmpty(CtrlSumme))
-                                                psrauf.Auftrag.Betrag.Wert = CtrlSumme;
+                                                psrauf.Auftrag.Betrag.Wert = CtrlSumme.Replace(".", ",");
                                         }
                                         Auftraege.Add(psrauf);
                                         sepakonto = new MibelixKonto();
