@@ -177,6 +177,7 @@ namespace Mibelix.Banco.Parser
                         ums.RegelAngewendet = false;
                         ums.UmbID = rs.GetLong("UmbID");
                         ums.MandatsRef = rs.GetValue("MandatsRef");
+                        ums.Notiz = rs.GetValue("Notiz");
                         // A transaction counts as updated only when some rule's Zuweisen returned
                         // true. The fields are written only when RegelAngewendet is set, and
                         // RegelnAnwenden always sets it equal to its own result.
@@ -298,6 +299,8 @@ namespace Mibelix.Banco.Parser
                         ums.Regeln = "";
                         ums.RegelAngewendet = false;
                         ums.UmbID = rs.GetLong("UmbID");
+                        ums.MandatsRef = rs.GetValue("MandatsRef");
+                        ums.Notiz = rs.GetValue("Notiz");
                         // No transaction is changed in this pass. Each matching rule adds its own
                         // preview entry, so one transaction can appear several times.
                         if (RegelnCheckVorschau(rs.GetLong("KontoID"), ums, mDB))
@@ -344,10 +347,10 @@ namespace Mibelix.Banco.Parser
                                    // an empty category, act on this entry.
                                    if (vor.Regel.Typ == 0)
                                         ums.Kategorie = 0; //Kat-Regeln: erst Kat auf 0, dann erst Zuweisen!
-                                    // The KontoID passed here is the filter argument and can be 0.
+                                    // The KontoID passed here is the transaction's own account.
                                     // Umbuchung uses the rule's KatID instead, but Splittbuchung
                                     // uses this value as the account.
-                                    Zuweisen(KontoID, vor.Regel, ums);
+                                    Zuweisen(vor.KontoID, vor.Regel, ums);
                                     rs.SetLong("Flags", ums.Flags);
                                     if (vor.Regel.Typ == 0) //Kat-Regeln: Kat zuweisen!
                                         rs.SetLong("Kategorie", vor.KatIDNew);
@@ -718,7 +721,7 @@ namespace Mibelix.Banco.Parser
                         {
                             ums.VWZ.SetText(n - 1, ums.VWZ.GetText(n));
                         }
-                        ums.VWZ.SetText(ums.VWZ.Count, "");
+                        ums.VWZ.SetText(ums.VWZ.Count - 1, "");
                         bRetVal = true;
                         break;
                     case 3: //Markierung
