@@ -334,6 +334,7 @@ namespace Mibelix.Banco.Parser
             Boolean bHasBLZ                             = false;
             Boolean bHasIBAN                            = false;
             String  sElementName                        = "";
+            String  sAuftragGeber                       = "";
 
             // default Kennung festlegen, sollte nicht passieren, wird hier aber standardmässig auf Überweisung gesetzt 
             auftrag.Kennung                 = "Überweisung";
@@ -388,6 +389,7 @@ namespace Mibelix.Banco.Parser
 
                         case "Dbtr":
                             auftrag.AuftragGeber = element.Value;
+                            sAuftragGeber        = element.Value;
                         break;
 
                         case "DbtrAcct":
@@ -413,6 +415,7 @@ namespace Mibelix.Banco.Parser
                                 if (m_Auftraege[ (Int32)eGutLast ].Count > 0) mDateiNr++;
                             }
                             mibelixKonto.BIC  = GetInnerText(element, "BIC");
+                            if (mibelixKonto.BIC == "") mibelixKonto.BIC = GetInnerText(element, "BICFI");
                             // "NOTPROVIDED" is stored as an empty BIC. AddAuftrageber later writes
                             // the BIC element with empty text instead of the marker.
                             if (mibelixKonto.BIC == "NOTPROVIDED") mibelixKonto.BIC = "";
@@ -451,7 +454,12 @@ namespace Mibelix.Banco.Parser
                                 auftrag.SequenceTyp   = sSequenceTyp;
                                 m_Auftraege[ (Int32)eGutLast ].Add(auftrag);
 
+                                MibelixAuftrag vorher = auftrag;
                                 auftrag               = new MibelixAuftrag();
+                                auftrag.AusfDatum     = vorher.AusfDatum;
+                                auftrag.AuftragGeber  = sAuftragGeber;
+                                auftrag.PmtInfId      = vorher.PmtInfId;
+                                auftrag.BtchBookg     = vorher.BtchBookg;
                                 // default Kennung festlegen, sollte nicht passieren, wird hier aber standardmässig auf Überweisung gesetzt 
                                 auftrag.Kennung       = "Überweisung";
                                 auftrag.XML           = sXML;
@@ -575,6 +583,7 @@ namespace Mibelix.Banco.Parser
                                 if (m_Auftraege[ (Int32)eGutLast ].Count > 0) mDateiNr++;
                             }
                             mibelixKonto.BIC  = GetInnerText(element, "BIC");
+                            if (mibelixKonto.BIC == "") mibelixKonto.BIC = GetInnerText(element, "BICFI");
 
                             if (mibelixKonto.BIC == "NOTPROVIDED") mibelixKonto.BIC = "";
                             
@@ -671,6 +680,7 @@ namespace Mibelix.Banco.Parser
             }
 
             auftrag.GegenKonto.BIC                  = GetInnerText(element, "BIC");             
+            if (auftrag.GegenKonto.BIC == "") auftrag.GegenKonto.BIC = GetInnerText(element, "BICFI");
             auftrag.Empfaenger                      = GetInnerText(element, "Nm");
             auftrag.GegenKonto.IBAN                 = GetInnerText(element, "IBAN");
             auftrag.Verwendungszweck                = GetInnerText(element, "Ustrd");
@@ -840,13 +850,12 @@ namespace Mibelix.Banco.Parser
                                         new XElement(xNS + "Document",
                                              new XAttribute("xmlns", xNS),
                                              new XAttribute(XNamespace.Xmlns + "xsi", SEPA_XML_SCHEMA),
-                                             new XAttribute(xsi + "schemaLocation", "urn:swift:xsd:$pain.001.002.02 pain.001.002.02.xsd"),
-                                             new XElement(xNS + "pain.001.001.02")
+                                             new XAttribute(xsi + "schemaLocation", "urn:swift:xsd:$pain.001.002.02 pain.001.002.02.xsd")
                                          )
                                      );
 
                 String sMSGID = GetSEPAMessageID();
-                var xE = sepaDoc.Element(xNS + "pain.001.002.02");
+                var xE = new XElement(xNS + "pain.001.001.02");
                 GetSEPAHeader(xE, sMSGID, dTotal);
                 xE.Add(AddAuftrageber(sMSGID, dTotal));
                 sepaDoc.Root.Add(xE);
@@ -1935,7 +1944,7 @@ namespace Mibelix.Banco.Parser
                     );
             }
 
-            if (aktAuftrag.GegenKonto.BLZ.Length > 0)
+            else if (aktAuftrag.GegenKonto.BLZ.Length > 0)
             {
                 if (xmlVersion == mibelixXMLVersion.anlage_3_3_7)
                     paymentNode.Add(
