@@ -1085,11 +1085,11 @@ namespace Mibelix.Banco.Parser
                             {
                                 if (sVWZ.Substring(0, 7) == "KTO/BLZ")
                                 {
-                                    p = sVWZ.IndexOf("/");
+                                    p = sVWZ.IndexOf("/", 7);
                                     if (p > -1)
                                     {
-                                        ums.GegenKonto.Nummer = sVWZ.Substring(0, p);
-                                        ums.GegenKonto.BLZ = sVWZ.Substring(p);
+                                        ums.GegenKonto.Nummer = sVWZ.Substring(7, p - 7);
+                                        ums.GegenKonto.BLZ = sVWZ.Substring(p + 1);
                                     }
                                 }
                                 else if (sVWZ.Substring(0, 7) == "SB-UEB.") // SB-UEB. 11111111 77777777
@@ -1501,13 +1501,11 @@ namespace Mibelix.Banco.Parser
                                 // cannot match a second entry of the run.
                                 rs.Delete(true);
                                 bFound = true;
+                                break;
                             }
                             else
                             {
                                 Logger.WriteLog("Parser: SucheUmsOffen CompareKontoBLZ Not OK  ", false);
-                                rs.Delete(true);
-                                bFound = true;
-                                break;
                             }
                         }
                         else
