@@ -101,6 +101,10 @@ namespace Mibelix.Banco.Paypal
         /// only checked when the fetch starts at the base date.
         /// </summary>
         private int MAX_ANZAHL_UMS = 500;
+        /// <summary>
+        /// Oldest timestamp of any row in the last search page, including rows that were dropped.
+        /// </summary>
+        private string mSeiteAeltesterZeitstempel = null;
         #endregion
 
         #region Package Properties
@@ -251,9 +255,12 @@ namespace Mibelix.Banco.Paypal
             int iBisher = 0;
             int iDiff = 0;
             PaypalResult paypalResult = new PaypalResult();
+            mSeiteAeltesterZeitstempel = null;
+            string sVorherigesTo = null;
             // Paging loop: as long as the search answers SuccessWithWarning, the next request is
-            // sent with the end bound moved back to the oldest timestamp held so far. It ends on
-            // Success, on Failure or on cancel.
+            // sent with the end bound moved back to the oldest timestamp held so far, or, when that
+            // does not move it, to the oldest one seen in the last page. It ends on Success, on
+            // Failure, on cancel or when the bound stops moving.
             while (result == Response.SuccessWithWarning)
             {
                 if (paypalResult.Items.Count > 0)
@@ -263,6 +270,10 @@ namespace Mibelix.Banco.Paypal
                     sTo = paypalResult.Items.Min(t => t.PaypalTimestamp);
                     sTo.TrimEnd('Z');
                 }
+                if (mSeiteAeltesterZeitstempel != null && sTo == sVorherigesTo && (paypalResult.Items.Count == 0 || string.CompareOrdinal(mSeiteAeltesterZeitstempel, sTo) < 0))
+                    sTo = mSeiteAeltesterZeitstempel;
+                if (sVorherigesTo != null && sTo == sVorherigesTo) break;
+                sVorherigesTo = sTo;
                 PaypalResult r = SearchTransactions(sFrom, sTo);
                 foreach (PaypalResultItem item in r.Items)
                 {
@@ -490,6 +501,7 @@ namespace Mibelix.Banco.Paypal
 
             PaypalResult paypalResult = new PaypalResult();
 
+            mSeiteAeltesterZeitstempel = null;
             // Same case-insensitive ACK parse as in HoleSaldo; an unknown value throws.
             Response result = (Response)Enum.Parse(typeof(Response), decoder["ACK"], true);
             // Fields are read per index 0 to RecordCount-1 under the names L_<FIELD><index>, e.g.
@@ -514,6 +526,8 @@ namespace Mibelix.Banco.Paypal
                 // unlike BuchungsDatum and BuchungsZeit. A missing timestamp sorts first as
                 // MinValue.
                 DateTime dt = L_TIMESTAMP != null ? DateTime.Parse(L_TIMESTAMP) : DateTime.MinValue;
+                if (L_TIMESTAMP != null && (mSeiteAeltesterZeitstempel == null || string.CompareOrdinal(L_TIMESTAMP, mSeiteAeltesterZeitstempel) < 0))
+                    mSeiteAeltesterZeitstempel = L_TIMESTAMP;
 
                 try
                 {
@@ -532,7 +546,7 @@ namespace Mibelix.Banco.Paypal
                     // "canceled" is always dropped, whatever the ini says.
                     if (IgnoreTypes.Contains(L_TYPE.ToLower()))
                         continue;
-                    if (IgnoreStatus.Contains(L_STATUS.ToLower()))
+                    if (L_STATUS != null && IgnoreStatus.Contains(L_STATUS.ToLower()))
                         continue;
                     //nur wichtge felder anzeigen  
                     if (L_STATUS != null && L_STATUS.ToLower() != "canceled")
