@@ -492,7 +492,7 @@ namespace Mibelix.Banco.Procs
             if (kat != null)
             {
                 int parentID = kat.ParentID;
-                kat = this.ItemById(parentID);
+                kat = parentID > 0 ? this.ItemById(parentID) : null;
                 if (kat != null)
                 {
                     return kat.Name;
