@@ -35,12 +35,12 @@ namespace Mibelix.Banco.Procs
         public int AktivKontoID { get; set; }
 
         /// <summary>
-        /// Only the active list is emptied; Fill never clears mInaktiveKonten, so calling Fill
-        /// twice on one instance duplicates inactive entries.
+        /// Empties both the active and the inactive list.
         /// </summary>
         private void Clear()
         {
             this.mKonten.Clear();
+            this.mInaktiveKonten.Clear();
         }
 
         public int Count
@@ -372,7 +372,7 @@ namespace Mibelix.Banco.Procs
                             // rsBank is shared between rows; Find repositions it, and pSetBankID
                             // may already have moved it.
                             rsBank.Find("ID", konto.BankID.ToString());
-                            if (rsBank.RecordCount > 0)
+                            if (!rsBank.EOF)
                             {
                                 konto.BankName = rsBank.GetValue("BankName");
                                 konto.BLZ_Bank = rsBank.GetValue("Bankleitzahl");
