@@ -84,7 +84,7 @@ namespace Mibelix.Banco.Sammellauf
         /// <summary>
         /// Konten ["A","B"], iID [7,9] and Konto "B" give 9; no match gives 0.
         /// </summary>
-        public int GetID { get { return _Index < 0 ? 0 : iIDs[_Index]; } }
+        public int GetID { get { int i = lKonten.IndexOf(Konto); return i < 0 ? 0 : iIDs[i]; } }
 
 
         public event PropertyChangedEventHandler PropertyChanged;
