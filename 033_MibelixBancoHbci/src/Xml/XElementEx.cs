@@ -28,7 +28,7 @@ namespace Mibelix.Banco.Hbci.Xml
 		/// Builds the name in braces form; an empty ns gives a name without namespace.
 		/// </summary>
 		public XElementEx(String ns, string tagname) : 
-			this("{" + ns + "}" + tagname)
+			this(XNamespace.Get(ns) + tagname)
 		{
 		}
 
