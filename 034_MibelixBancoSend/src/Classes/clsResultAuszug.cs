@@ -135,8 +135,12 @@ namespace Mibelix.Banco.Send.Classes
                     if (daten.Format == 1)
                     {
                         // Format 1 is saved as text with a fixed prefix in front of the STA data;
-                        // every other format is written as raw bytes.
+                        // other STA text is saved as is, and PDF data is written as raw bytes.
                         File.WriteAllText(PfadAuszug + dateiname, "MIBELIXBanCo_EKA-1" + daten.sta);
+                    }
+                    else if (daten.pdf == null && daten.sta != null)
+                    {
+                        File.WriteAllText(PfadAuszug + dateiname, daten.sta);
                     }
                     else
                     {
