@@ -767,8 +767,9 @@ namespace Mibelix.Banco.Send
                     Log.Add("SendGetBankKeys: Error.Count = " + Dlg.Error.Count.ToString());
                     if (Dlg.Status > MibelixHbciStatus.eError)
                     {
-                        // This early return skips ClearEvents. After a successful fetch, the
-                        // dialog stays subscribed to clsTAN.DecoupledCheckStatusEvent.
+                        // Detached before this early return, so the dialog does not stay
+                        // subscribed to clsTAN.DecoupledCheckStatusEvent.
+                        ClearEvents(Dlg);
                         return true;
                     }
                 }
@@ -804,8 +805,8 @@ namespace Mibelix.Banco.Send
                     {
                         Log.Add("Fehler bei neuem Dialog: " + Dlg.Error.ToString());
                         Log.HbciLogAdd(Dlg.GetLog());
-                        // This return and the success path below both skip ClearEvents. The one
-                        // here returns before AddEvents is called, so there is nothing to detach.
+                        // This return skips ClearEvents, but it returns before AddEvents is
+                        // called, so there is nothing to detach.
                         return false;
                     }
 
@@ -816,6 +817,7 @@ namespace Mibelix.Banco.Send
                         Log.Add(" Send");
                         Dlg.Send(frm.VonDatum, frm.BisDatum);
                         Log.Add(" Dlg.Status = " + Dlg.Status.ToString());
+                        ClearEvents(Dlg);
                         if (Dlg.Status > MibelixHbciStatus.eError)
                         {
                             MessageBox.Show("Das Statusprotokoll wurde erfolgreich abgerufen.", "Statusprotokoll abrufen",
@@ -839,6 +841,10 @@ namespace Mibelix.Banco.Send
                         {
                             Dlg.Error.Show("Fehler beim Abruf des Protokolls:");
                         }
+                    }
+                    else
+                    {
+                        ClearEvents(Dlg);
                     }
                 }
             }
