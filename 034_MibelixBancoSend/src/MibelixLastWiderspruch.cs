@@ -136,13 +136,15 @@ namespace Mibelix.Banco.Send
                         MibelixHbciAdmin.ClearEvents(dlg);
                     }
                 }
-                // Runs on every path that does not throw, since ShowNewConnWin waits for this
-                // close; an exception skips it.
-                Global.frmConn.DoClose();
             }
             catch (Exception exc)
             {
                 MessageBox.Show(exc.ToString(), "DoHKDSB");
+            }
+            finally
+            {
+                // Runs on every path, since ShowNewConnWin waits for this close.
+                Global.frmConn.DoClose();
             }
         }
 
