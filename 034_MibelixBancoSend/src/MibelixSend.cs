@@ -197,6 +197,7 @@ namespace Mibelix.Banco.Send
       // are cleared.
       CheckError();
       Global.ClearGlobalObjects();
+      ClearEvent();
       Global.Comm = null;
       return bRetorno;
     }
@@ -299,6 +300,7 @@ namespace Mibelix.Banco.Send
       bSent = Global.Sent;
       clsDb.WriteLogToDb();
       Global.ClearGlobalObjects();
+      ClearEvent();
 
       // The MT940 results are read after ClearGlobalObjects. This works only if clearing leaves
       // Global.MT940Results in place.
