@@ -32,7 +32,7 @@ namespace Mibelix.Banco.Send
 
         /// <summary>
         /// Returns Global.Result, which is true only if the worker or the Finished handler set it;
-        /// an exception inside DoAbruf leaves the value from the earlier steps.
+        /// an exception inside DoAbruf leaves it false.
         /// </summary>
         public bool Abruf(int BankID, int KontoID, Connection dB, MibelixKonten konten, Window owner, string vonDatum)
         {
@@ -66,6 +66,7 @@ namespace Mibelix.Banco.Send
         {
             try
             {
+                Global.Result = false;
                 Log.Add("UmsAbruf: BankID = " + Global.BankId.ToString());
 
                 // An unknown bank id is not an error here: a bare clsBank carrying only the id is
@@ -108,13 +109,19 @@ namespace Mibelix.Banco.Send
                 dlg.Finished += Dlg_Finished;
                 dlg.EnterTAN += clsTAN.DlgEnterTAN;
                 dlg.DecoupledStatus += clsTAN.DecoupledStatusCallback;
-                // This subscription is on a static event and is never removed, so each call adds
-                // another handler for a new dialog.
+                // This subscription is on a static event and is removed once Send returns.
                 clsTAN.DecoupledCheckStatusEvent += dlg.DecoupledSendStatusAbfrage;
 
                 // Send runs the whole dialog synchronously, so the answer segments are complete
                 // once it returns.
-                dlg.Send();
+                try
+                {
+                    dlg.Send();
+                }
+                finally
+                {
+                    clsTAN.DecoupledCheckStatusEvent -= dlg.DecoupledSendStatusAbfrage;
+                }
 
                 foreach (MibelixHbciAuftrag aufgabe in dlg.Auftraege)
                 {
@@ -145,9 +152,9 @@ namespace Mibelix.Banco.Send
                         StatusSegmente = aufgabe.StatusSegmente;
                     }
                 }
-                // Set after a completed Send regardless of the dialog status, so this can override
-                // a false set by Dlg_Finished.
-                Global.Result = true;
+                // Set after a completed Send from the dialog status, matching the check in
+                // Dlg_Finished.
+                Global.Result = dlg.Status >= DialogStati.Response;
             }
             catch (Exception exc)
             {
@@ -230,6 +237,7 @@ namespace Mibelix.Banco.Send
         {
             try
             {
+                Global.Result = false;
                 Log.Add("Zahlung: BankID = " + Global.BankId.ToString());
 
                 clsBank bank = Global.BankSend.ItemByid(Global.BankId);
@@ -273,7 +281,14 @@ namespace Mibelix.Banco.Send
 
                 // No result is read here; success depends only on the status checked in
                 // Dlg_Finished.
-                dlg.Send();
+                try
+                {
+                    dlg.Send();
+                }
+                finally
+                {
+                    clsTAN.DecoupledCheckStatusEvent -= dlg.DecoupledSendStatusAbfrage;
+                }
 
             }
             catch (Exception exc)
@@ -349,9 +364,16 @@ namespace Mibelix.Banco.Send
                 dlg.EnterTAN += clsTAN.DlgEnterTAN;
                 dlg.DecoupledStatus += clsTAN.DecoupledStatusCallback;
                 clsTAN.DecoupledCheckStatusEvent += dlg.DecoupledSendStatusAbfrage;
-                dlg.Send();
+                try
+                {
+                    dlg.Send();
+                }
+                finally
+                {
+                    clsTAN.DecoupledCheckStatusEvent -= dlg.DecoupledSendStatusAbfrage;
+                }
                 GetResults(dlg);
-                Global.Result = true;
+                Global.Result = dlg.Status >= DialogStati.Response;
             }
             catch (Exception exc)
             {
