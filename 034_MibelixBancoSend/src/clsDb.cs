@@ -318,7 +318,7 @@ namespace Mibelix.Banco.Send
             rsAuftr.MoveFirst();
             while(!rsAuftr.EOF)
             {
-                if((rsAuftr.GetLong("Flags") | 1) == 1)
+                if((rsAuftr.GetLong("Flags") & 1) == 1)
                 {
                     // The mask 65534 clears only bit 0 and leaves bits 1 to 15 of Flags as they
                     // are.
