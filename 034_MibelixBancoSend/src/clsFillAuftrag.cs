@@ -499,11 +499,16 @@ namespace Mibelix.Banco.Send
                         Log.Add("SendZDF - Kennung = " + Kennung);
                         auftrag.Kennung = Kennung;
 
-                        // The order is returned even when the segment could not be built. A false
-                        // result only skips the log entry.
+                        // The order is returned only when the segment could be built. A false
+                        // result returns null.
                         if (MakeSegmentZahlDatei(rs, auftrag, konto, NeuDatum, Kennung, bpd))
                         {
                             Log.Add("SendZDF - Freigabe");
+                        }
+                        else
+                        {
+                            rs.Close();
+                            return null;
                         }
 
                         rs.Close();
