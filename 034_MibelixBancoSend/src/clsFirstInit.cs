@@ -714,7 +714,7 @@ namespace Mibelix.Banco.Send
 
         private static bool SendSync(clsBank Bank, MibelixSecMed secMed, out HbciError error)
         {
-            error = null;
+            error = new HbciError();
 
             Log.Add("FirstInit: Sync");
 
@@ -824,7 +824,7 @@ namespace Mibelix.Banco.Send
 
         private static bool SendGetBankKeys(clsBank Bank, out HbciError error, out MibelixSecMed secMed)
         {
-            error = null;
+            error = new HbciError();
             secMed = null;
 
             Log.Add("SendGetBankKeys: Start");
