@@ -1831,7 +1831,7 @@ namespace Mibelix.Banco.Send
 				{
 					Log.Add("Sammelauftrag - erfolgreich");
 					// Beleg 1 marks transfers and 3 marks direct debits.
-					if (Kennung == "HKCCM" || Kennung == "HKCME")
+					if (Kennung == "HKCCM" || Kennung == "HKCME" || Kennung == "HKIPM")
 					{
 						Log.Add("Sammelüberweisung - Beleg-Flag gesetzt");
 						rsAufträge.SetLong("Beleg", 1);
@@ -1844,7 +1844,7 @@ namespace Mibelix.Banco.Send
 						rsAufträge.Update();
 					}
 
-					if (Kennung == "HKCCM" || Kennung == "HKSUB" || Kennung == "HKSLA")
+					if (Kennung == "HKCCM" || Kennung == "HKIPM" || Kennung == "HKSUB" || Kennung == "HKSLA")
 					{
 						AddToOffen(KontoID, Kennung, rsAufträge);
 					}
