@@ -381,10 +381,9 @@ namespace Mibelix.Banco.Send
             for (int i = 0; i < Global.BankSend.Count; i++)
             {
                 Bank = Global.BankSend.Items[i];
-                // The lookup compares BankID with konto.BankID, but a newly created entry stores
-                // the negated KontoID. Whether later accounts match an existing entry therefore
-                // depends on those two values.
-                if (Bank.BankID == konto.BankID && Bank.Modus == HbSecModus.Sec_SSC)
+                // The lookup compares BankID with the negated KontoID, which is what a newly
+                // created entry stores, so later orders of the same account join that entry.
+                if (Bank.BankID == -konto.KontoID && Bank.Modus == HbSecModus.Sec_SSC)
                 {
                     Found = true;
                     break;
@@ -452,12 +451,11 @@ namespace Mibelix.Banco.Send
             for (int i = 0; i < Global.BankSend.Count; i++)
             {
                 clsBank Bk = Global.BankSend.Items[i];
-                if (konto.SecModus == HbSecModus.Sec_Ebics)
+                if (konto.SecModus == HbSecModus.Sec_Ebics && Bk.BankID == konto.BankID && Bk.Modus == HbSecModus.Sec_Ebics)
                 {
-                    // For EBICS the customer ID of the existing entry is used as the key, so every
-                    // EBICS account of the same bank joins the first EBICS entry found. This
-                    // reassignment stays in effect for the following iterations and for a new
-                    // entry.
+                    // For EBICS the customer ID of an existing EBICS entry of the same bank is
+                    // used as the key, so every EBICS account of that bank joins the first such
+                    // entry found.
                     KundenID = Bk.KundenID;
                 }
                 // When the bank flag says user equals customer ID, or for BLZ 12030000, the
