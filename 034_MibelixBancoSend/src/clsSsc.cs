@@ -51,7 +51,7 @@ namespace Mibelix.Banco.Send
                 if (Konto == null)
                 {
                     Log.Add("SSCSend: Konto = null : " + Bank.Konten[Kto].KontoID.ToString());
-                    // A missing or depot account ends the whole loop, so later accounts of this
+                    // A missing account ends the whole loop, so later accounts of this
                     // bank are not fetched.
                     break;
                 }
@@ -91,7 +91,7 @@ namespace Mibelix.Banco.Send
                 {
                     System.Windows.MessageBox.Show("Depot-Konten können über Screenscraping leider nicht abgerufen werden." + Environment.NewLine + Konto.KontoName, "Screenscraping");
                     Log.Add("SSCSend: Depot-Konto");
-                    break;
+                    continue;
                 }
 
                 Log.Add("SSCSend: Benutzer = " + Ssc.Zugang.Username);
