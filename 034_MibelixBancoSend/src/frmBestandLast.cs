@@ -164,8 +164,8 @@ namespace Mibelix.Banco.Send
         private void grdDaten_GridClicked(int Row, int ID)
         {
             // Column 4 is COL_WID. The button is enabled only for rows whose objection column
-            // reads TXT_NEIN.
-            if (grdDaten.GetText(Row, 4) == TXT_NEIN)
+            // does not read TXT_NEIN.
+            if (grdDaten.GetText(Row, 4) != TXT_NEIN)
                 cmdWider.IsEnabled = true;
             else
                 cmdWider.IsEnabled = false;
