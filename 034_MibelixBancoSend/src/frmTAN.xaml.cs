@@ -840,9 +840,10 @@ namespace Mibelix.Banco.Send
 		private void TimerElapsedShowOpticTan(Object sender, ElapsedEventArgs e)
 		{
 			// Stop and null happen on the UI thread. mTimer stays set until then, so a second
-			// Elapsed event queued before that would find it null.
+			// Elapsed event queued before that finds it null and does nothing.
 			this.Dispatcher.BeginInvoke(new Action(() =>
 			{
+				if (mTimer == null) return;
 				mTimer.Stop();
 				mTimer = null;
 				optTanCtrl.SetSize();
