@@ -215,7 +215,7 @@ namespace Mibelix.Banco.Serialize
                 catch
                 {
                     reader.Close();
-                    ReadCurrentUserCatch();
+                    mibelixCurUser = new CurrentUser();
                 }
             }
 
@@ -352,13 +352,13 @@ namespace Mibelix.Banco.Serialize
         private void WriteCurrentUser()
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(CurrentUser));
+            if (mibelixCurUser == null)
+            {
+                System.Windows.MessageBox.Show("Ein Fehler ist aufgetreten", "Fehler beim Schreiben der Einstellungsdatei: Einstellungen sind leer");
+                return;
+            }
             using (TextWriter writer = new StreamWriter(mCurUserFile, false, System.Text.Encoding.UTF8))
             {
-                if (mibelixCurUser == null)
-                {
-                    System.Windows.MessageBox.Show("Ein Fehler ist aufgetreten", "Fehler beim Schreiben der Einstellungsdatei: Einstellungen sind leer");
-                    return;
-                }
                 xmlSerializer.Serialize(writer, mibelixCurUser);
             }
         }
