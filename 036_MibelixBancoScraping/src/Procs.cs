@@ -167,7 +167,7 @@ namespace Mibelix.Banco.Scraping
             {
                 if (nodeInnerText.ToUpper().Contains("S"))
                 {
-                    string s = "-" + nodeInnerText.Replace("S", "");
+                    string s = "-" + nodeInnerText.Replace("S", "").Replace("s", "");
                     nodeInnerText = s;
                 }
 
