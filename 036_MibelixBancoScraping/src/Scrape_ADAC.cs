@@ -41,8 +41,8 @@ namespace Mibelix.Banco.Scraping
 
                         Log.Add("ReadUmsFromJson: item.Count = " + item.Count.ToString());
 
-                        // item[3] is read below, so a row with exactly three fields throws and the
-                        // catch ends the whole parse.
+                        // item[3] (status) is read below only when present, so a row with
+                        // three fields is taken as a booked entry.
                         if ( item.Count > 2 )
                         {
                             MibelixUmsatz ums = new MibelixUmsatz();
@@ -78,9 +78,9 @@ namespace Mibelix.Banco.Scraping
                             Procs.GetAmount(betrag, ref ums);
 
                             ums.VWZ.Add(item[1]);
-                            ums.VWZ.Add(item[3]);
+                            if (item.Count > 3) ums.VWZ.Add(item[3]);
 
-                            if (item[3].ToLower() == "vorgemerkt")
+                            if (item.Count > 3 && item[3].ToLower() == "vorgemerkt")
                             {
                                 Log.Add("ReadUmsFromJson: Vorgemerkter Umsatz: " + item[0] + " " + item[2]);
                                 Global.UmsUngebucht.Add(ums);
