@@ -30,9 +30,8 @@ namespace Mibelix.Banco.Scraping
 
                 foreach (List<string> item in mySales)
                 {
-                    // Only two fields are checked but fields 2 and 3 are read, so a two- or
-                    // three-field row throws.
-                    if (item.Count > 1)
+                    // Fields 0 to 3 are read, so all four must be present.
+                    if (item.Count > 3)
                     {
                         MibelixUmsatz ums = new MibelixUmsatz();
 
