@@ -27,9 +27,9 @@ namespace Mibelix.Banco.Scraping
             {
                 foreach (List<string> item in mySales)
                 {
-                    // Only two fields are checked but fields 2 and 3 are read, so a shorter row
-                    // throws.
-                    if (item.Count > 1)
+                    // Fields 0 to 3 are read, so the row must have at least four
+                    // fields.
+                    if (item.Count > 3)
                     {
                         MibelixUmsatz ums = new MibelixUmsatz();
 
