@@ -23,6 +23,7 @@ namespace Mibelix.Banco.Utility
             if (!string.IsNullOrEmpty(StartFile))
             {
                 string dir = "";
+                bool badPath = false;
                 try
                 {
                     dir = Path.GetDirectoryName(StartFile).Trim('\\');
@@ -30,7 +31,8 @@ namespace Mibelix.Banco.Utility
                 catch
                 {
                     // Path.GetDirectoryName throws on illegal path characters, so the fallback is
-                    // the roaming AppData folder. Only the existence test below uses it.
+                    // the roaming AppData folder. It becomes the initial folder when it exists.
+                    badPath = true;
                     dir = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 }
                 // If the start file's folder is missing, or the start path is only a bare file
@@ -38,6 +40,8 @@ namespace Mibelix.Banco.Utility
                 // "C:\Data\Out" gives "C:\Data".
                 if (!Directory.Exists(dir))
                     dlg.InitialDirectory = Path.GetDirectoryName(DefaultInitialDir);
+                else if (badPath)
+                    dlg.InitialDirectory = dir;
                 else
                 {
                     if (StartFile.IndexOf("..\\") > -1)
@@ -53,8 +57,11 @@ namespace Mibelix.Banco.Utility
                         dlg.InitialDirectory = Path.GetDirectoryName(StartFile);
                 }
                 // The start file's name is kept as the suggested name even when its folder was
-                // rejected.
-                dlg.FileName = Path.GetFileName(StartFile);
+                // rejected; a start path with illegal characters gets the default name.
+                if (badPath)
+                    dlg.FileName = DefaultName + Extension;
+                else
+                    dlg.FileName = Path.GetFileName(StartFile);
             }
             else
                 dlg.FileName = DefaultName + Extension;
