@@ -782,6 +782,10 @@ namespace Mibelix.Banco.Vertraege
             {
                 return EnumItemType.eBrillenpass;
             }
+            else if (value.Equals(mapItemTypeToString(EnumItemType.ePerson)))
+            {
+                return EnumItemType.ePerson;
+            }
             else
             {
                 string toParse = "";
