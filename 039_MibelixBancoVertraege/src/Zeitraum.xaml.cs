@@ -50,6 +50,12 @@ namespace Mibelix.Banco.Vertraege
                 Global.Bereich = "";
                 // In manual mode both date pickers must hold a date, because .Value throws on an
                 // empty selection.
+                if (!dtVon.SelectedDate.HasValue || !dtBis.SelectedDate.HasValue)
+                {
+                    MessageBox.Show("Ungültiger Zeitraum!\r\nBitte Von-Datum und Bis-Datum angeben.", "Verträge aus Umsätzen übernehmen",
+                        MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return false;
+                }
                 Global.Von = dtVon.SelectedDate.Value;
                 Global.Bis = dtBis.SelectedDate.Value;
             }
