@@ -32,7 +32,7 @@ namespace Mibelix.Banco.Vertraege
         public EnumItemType Art
         {
             get { return _Art; }
-            set { _Art = value; OnChanged("_Art"); }
+            set { _Art = value; OnChanged("Art"); }
         }
         public int ItemType { get; set; }
 
