@@ -29,7 +29,8 @@ namespace Mibelix.Banco.Vertraege
             Global.KontoIDs = new List<int>();
             foreach (clsKonto vKonto in grdKonten.Items)
             {
-                Global.KontoIDs.Add(vKonto.KontoID);
+                if (vKonto.isChecked)
+                    Global.KontoIDs.Add(vKonto.KontoID);
             }
             if(Global.KontoIDs.Count == 0)
             {
@@ -118,10 +119,10 @@ namespace Mibelix.Banco.Vertraege
             {
                 ComboBox c = sender as ComboBox;
                 ComboBoxItem item = c.SelectedItem as ComboBoxItem;
-                // The row is taken from the grid's selected row, not from the row holding this
-                // combo box. A row whose type is never changed keeps its initial KontoType, which
+                // The row is taken from the row holding this combo box, not from the grid's
+                // selected row. A row whose type is never changed keeps its initial KontoType, which
                 // the default branch maps to eBausparvertrag, matching the first list entry.
-                clsKonto vKonto = (clsKonto)grdKonten.Items[grdKonten.SelectedIndex];
+                clsKonto vKonto = (clsKonto)c.DataContext;
                 vKonto.KontoType = item.Content.ToString();
             }
             catch
