@@ -73,6 +73,7 @@ namespace Mibelix.Banco.WpfControls
             bool allgemein = optEmpfAlwa.IsChecked.Value || optEmpfOnceNot.IsChecked.Value;
 
             Option.BralaLia.SetFlag(Option.BralaLia.mibelixFlags.ZahlCreateNew, allgemein);
+            Option.BralaLia.Flag.ZahlSaveAllEmpfZahl = chkZahlZusaetzlich.IsChecked.Value;
 
             optBetrag.Save();
             optVwz.Save();
