@@ -564,7 +564,8 @@ namespace Mibelix.Banco.WpfControls
             return null;
         }
         /// <summary>
-        /// Walks forward run by run and counts only text characters, so an offset into the document
+        /// Walks forward run by run and counts text characters plus a line break at each paragraph
+        /// end, as TextRange.Text does, so an offset into the document
         /// text lands at the right place across element boundaries. If the count runs past the end,
         /// the last position is returned instead of null.
         /// </summary>
@@ -580,6 +581,13 @@ namespace Mibelix.Banco.WpfControls
                         return position.GetPositionAtOffset(characterCount);
                     }
                     characterCount -= count;
+                }
+                else if (position.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.ElementEnd &&
+                    position.GetAdjacentElement(LogicalDirection.Forward) is Paragraph)
+                {
+                    if (characterCount < "\r\n".Length)
+                        return position;
+                    characterCount -= "\r\n".Length;
                 }
 
                 TextPointer nextContextPosition = position.GetNextContextPosition(LogicalDirection.Forward);
