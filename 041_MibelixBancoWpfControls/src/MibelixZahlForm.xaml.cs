@@ -2042,8 +2042,9 @@ namespace Mibelix.Banco.WpfControls
                         // left empty.
                         ausland.txtAusEmpfStr.Text = "";
                         ausland.txtAusEmpfOrt.Text = "";
-                        DTAZV = rs.GetValue("Memo");
-                        if (!string.IsNullOrWhiteSpace(DTAZV))
+                        string sMemo = rs.GetValue("Memo");
+                        DTAZV = sMemo;
+                        if (!string.IsNullOrWhiteSpace(sMemo))
                         {
                             bAusland = true;
                             if (mModus != MibelixZahlModus.Ausland)
@@ -2670,7 +2671,7 @@ namespace Mibelix.Banco.WpfControls
                 }
                 else
                 {
-                    cmdSend.Visibility = Visibility.Visible;
+                    cmdSend.Visibility = mGVErlaubt ? Visibility.Visible : Visibility.Collapsed;
                 }
             }
             if (mModus == MibelixZahlModus.Rechnung || mModus == MibelixZahlModus.Wiederk || mModus == MibelixZahlModus.Ausland ||
@@ -3259,6 +3260,10 @@ namespace Mibelix.Banco.WpfControls
                 dtpAusfDatum.SelectedDate = DateTime.Now;
                 dtpDatumBis.SelectedDate = DateTime.Now;
                 MandatsRef = "\t" + MibelixProcs.TodayHbci();
+            }
+            if (!dtpMandat.SelectedDate.HasValue)
+            {
+                dtpMandat.SelectedDate = DateTime.Today;
             }
 
             string sSkonto = BralaLia.GetSetting(BralaLia.mibelixSettings.TRskonto);
