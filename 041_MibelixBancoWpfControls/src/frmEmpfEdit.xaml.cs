@@ -139,6 +139,11 @@ namespace Mibelix.Banco.WpfControls
                 MessageBox.Show("Bitte geben Sie einen gültigen Empfänger-Namen ein.");
                 return false;
             }
+            else if (tabMand.dtpMandat.SelectedDate == null)
+            {
+                MessageBox.Show("Bitte geben Sie ein gültiges Mandatsdatum ein.");
+                return false;
+            }
             else return true;
         }
     }
