@@ -253,11 +253,15 @@ namespace Mibelix.Banco.WpfControls
             }
             grdZahl.SetItemSource();
             // The first template becomes current, so picking a template right after a reload
-            // returns a valid ZahlId; with no templates, ZahlId keeps its earlier value.
+            // returns a valid ZahlId; with no templates, ZahlId is cleared.
             if (grdZahl.Rows > 0)
             {
                 grdZahl.Row = 0;
                 this.ZahlId = grdZahl.GetRowData(0);
+            }
+            else
+            {
+                this.ZahlId = 0;
             }
         }
 
