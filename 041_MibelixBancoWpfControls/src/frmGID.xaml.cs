@@ -97,11 +97,13 @@ namespace Mibelix.Banco.WpfControls
 
             if (!mbMulti)
             {
-                // With no stored entry the ID is added and the window closes here, leaving Result
-                // false and GlaeubigerID unchanged.
+                // With no stored entry the ID is added and the window closes here, with Result
+                // true and GlaeubigerID set to the new ID.
                 if (mGID.Count == 0)
                 {
                     mGID.Add(ID, 0, mDb);
+                    GlaeubigerID = ID;
+                    mbResult = true;
                     Close();
                     return;
                 }
