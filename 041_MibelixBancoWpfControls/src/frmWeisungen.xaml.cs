@@ -45,6 +45,8 @@ namespace Mibelix.Banco.WpfControls
             CheckWeisung(chk06, ref i);
             CheckWeisung(chk07, ref i);
             CheckWeisung(chk09, ref i);
+            while (i < 8)
+                Global.AuslandWeisung[i++] = "00";
             
             // Zusatzinformationen
             Global.AuslandZusatz = txtZusatz.Text;
