@@ -31,7 +31,7 @@ namespace Mibelix.Banco.WpfControls
             InitializeComponent();
             // An owner is needed for WindowStartupLocation CenterOwner.
             Owner = Global.Owner;
-            ShowForm();
+            Loaded += (s, e) => { if (zahlForm != null) ShowForm(); };
         }
         /// <summary>
         /// The properties are set before ShowForm, which reads zahlForm, SendNow and Konto.
