@@ -36,11 +36,12 @@ namespace Mibelix.Banco.Exe.DemoDaten
         /// <summary>
         /// Builds the whole demo database inside one transaction. The steps share running ID
         /// counters, so the order of the calls below decides which IDs each table gets. Any
-        /// exception ends up in the catch below, which only shows a message. CommitTrans is reached
+        /// exception ends up in the catch below, which rolls back an open transaction and shows a message. CommitTrans is reached
         /// only when every step has succeeded.
         /// </summary>
         public static void ErzeugeDemoDaten()
         {
+            bool TransOffen = false;
             try
             {
                 // KontoID starts at 1 and is handed out in this order: 1 Girokonto, 2 online
@@ -69,7 +70,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
 
                 // The three record sets opened below stay open across almost all steps. They are
                 // only written back with Update right before CommitTrans.
-                User.Db.BeginTrans();
+                TransOffen = User.Db.BeginTrans();
 
                 prog.Text = "Datenbank öffnen";
                 RecordSet rsDepot = new RecordSet("SELECT * FROM Bestand", User.Db);
@@ -181,6 +182,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
                 rsUmsaetze.Update();
                 rsUmsaetze.Close();
                 User.Db.CommitTrans();
+                TransOffen = false;
                 prog.Progress = 100;
                 prog.Text = "Demo-Daten erfolgreich erzeugt:";
                 ((Window)prog).Close();
@@ -188,8 +190,10 @@ namespace Mibelix.Banco.Exe.DemoDaten
             }
             catch (Exception ex)
             {
-                // Only the message text is shown. No rollback is issued here, and the progress
+                // An open transaction is rolled back, then the message text is shown. The progress
                 // window stays open.
+                if (TransOffen)
+                    User.Db.RollbackTrans();
                 MessageBox.Show("Fehler beim Erzeugen der Demo-Daten: \n" + ex.Message, "Demo-Daten");
             }
         }
