@@ -479,6 +479,7 @@ namespace Mibelix.Banco.Exe.Forms {
       return;
       case 2:
       this.optKonto = ((Mibelix.Banco.Controls.MibelixRadioButton)(target));
+      this.optKonto.Click += new System.Windows.RoutedEventHandler(this.optKonto_Click);
       return;
       case 3:
       this.cboKonto = ((Mibelix.Banco.Controls.MibelixComboBox)(target));
