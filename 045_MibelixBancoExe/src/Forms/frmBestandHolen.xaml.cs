@@ -140,8 +140,8 @@ namespace Mibelix.Banco.Exe.Forms
                         // requested.
                         if (RS.GetValue("DatumVon") == "")
                         {
-                            optAlle.IsChecked = true;
                             dtpBis.SelectedDate = System.DateTime.Today;
+                            optAlle.IsChecked = true;
                         }
                         else
                         {
@@ -328,6 +328,11 @@ namespace Mibelix.Banco.Exe.Forms
                         System.Windows.MessageBox.Show("Das Datum bei 'bis' darf nicht kleiner als das Datum bei 'von' sein. Bitte korrigieren Sie dies.", "Datum ungültig");
                         return;
                     }
+                }
+                else
+                {
+                    System.Windows.MessageBox.Show("Bitte geben Sie ein Datum bei 'von' und bei 'bis' an.", "Datum ungültig");
+                    return;
                 }
             }
 
