@@ -64,9 +64,8 @@ namespace Mibelix.Banco.Exe.Forms
                 ShowStartValues();
             else if (_Individuell.Betrag != "" && _Individuell.Turnus != 0)   // es gibt einen Vorschlagsbetrag
             {
-                // For expenses, a minus is put in front unless one already appears after the first
-                // character.
-                if (_Individuell.Einnahme == false && _Individuell.Betrag.IndexOf("-") < 1)
+                // For expenses, a minus is put in front unless the amount already contains one.
+                if (_Individuell.Einnahme == false && _Individuell.Betrag.IndexOf("-") < 0)
                     _Individuell.Betrag = "-" + _Individuell.Betrag;
                 FillBetraege();
             }
@@ -184,6 +183,7 @@ namespace Mibelix.Banco.Exe.Forms
                     {
                         SetValue(i, "0,00");
                     }
+                    mbNoComboUpdate = false;
                     return;
                 }
                 for (i = 0; i < 12; i++)
