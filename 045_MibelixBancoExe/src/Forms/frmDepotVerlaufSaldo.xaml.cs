@@ -33,7 +33,7 @@ namespace Mibelix.Banco.Exe.Forms
                 case "ok":
                     // Accepts only dates after 2000 and not in the future; an invalid date keeps
                     // the dialog open.
-                    DateTime dt = dtpDatum.SelectedDate.Value;
+                    DateTime dt = dtpDatum.SelectedDate ?? DateTime.MinValue;
 
                     if (dt > DateTime.MinValue && dt <= DateTime.Today && dt.Year > 2000)
                     {
