@@ -57,8 +57,8 @@ namespace Mibelix.Banco.Exe.Forms
             }
             else
             {
-                DateTime vonDatum = dtpVon.SelectedDate.Value;
-                DateTime bisDatum = dtpBis.SelectedDate.Value;
+                DateTime vonDatum = dtpVon.SelectedDate.GetValueOrDefault();
+                DateTime bisDatum = dtpBis.SelectedDate.GetValueOrDefault();
                 // Accepted range: from no earlier than two years back, to no later than today, and
                 // from not after to. Example: on 2024-05-10, from 2022-05-09 is rejected.
                 if (vonDatum > bisDatum || vonDatum < DateTime.Today.AddYears(-2) || bisDatum > DateTime.Today)
