@@ -191,7 +191,7 @@ namespace Mibelix.Banco.Exe.Forms
    if (ID < 0)
    {
     ID = System.Math.Abs (ID);
-    rs = new RecordSet ("SELECT * FROM Farben WHERE Ref = " + ID.ToString (), User.Db);
+    rs = new RecordSet ("SELECT * FROM Farben WHERE Ref = " + ID.ToString () + " AND Typ = " + ((int) T.Umsaetze).ToString (), User.Db);
    }
 
    return rs;
