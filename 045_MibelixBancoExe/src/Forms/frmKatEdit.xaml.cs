@@ -79,7 +79,7 @@ namespace Mibelix.Banco.Exe.Forms {
                 } else {
                     // In new mode Kat.ID holds the future parent (0 for top level), so the
                     // duplicate check runs among the siblings of that parent.
-                    if(KategorieExistiert(txtKategorie.Text, Kat.ParentID)) return;
+                    if(KategorieExistiert(txtKategorie.Text, Kat.ID)) return;
                     rs = new RecordSet("SELECT * FROM Kategorien WHERE ID = 0", User.Db);
                     rs.AddNew();
                     // The new ID is the highest existing ID plus one, e.g. 41 becomes 42.
