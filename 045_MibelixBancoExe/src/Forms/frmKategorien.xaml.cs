@@ -264,9 +264,13 @@ namespace Mibelix.Banco.Exe.Forms
 					for (int i = 0; i < this.grdKat.SelectedRows.Count; i++)
 					{
 						int intTmp = this.grdKat.SelectedRows[i];
-						// This path removes only the category row itself; rules, sub-categories
-						// and booking assignments are left as they are.
-						User.Db.Execute("DELETE FROM Kategorien WHERE ID = " + intTmp.ToString());
+						// Each selected category is removed together with its rules,
+						// sub-categories and booking assignments.
+						KategorieDaten? oKatDel = User.Kategorien.ItemById(intTmp);
+						if (oKatDel is object)
+							DeleteKatWithSub(oKatDel);
+						else
+							User.Db.Execute("DELETE FROM Kategorien WHERE ID = " + intTmp.ToString());
 						// Keeps the in-memory filter list in step with the database; the loop
 						// breaks right after Remove so the foreach is not continued over a
 						// modified collection.
