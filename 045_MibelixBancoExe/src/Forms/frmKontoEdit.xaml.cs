@@ -34,7 +34,7 @@ namespace Mibelix.Banco.Exe.Forms
     {
       ShowZugang = false;
       this.Zugang.KontoDaten = true;
-      this.ShowTab = 0;
+      this.ShowTab = showTab;
       GridDaten kto = new GridDaten() { BankID = konto.BankID, KontoID = konto.KontoID, KontoTyp = konto.KontoTyp };
 
       pInitForm(kto);
@@ -196,6 +196,7 @@ namespace Mibelix.Banco.Exe.Forms
       if (Zugang.KontoDaten)
       {
         mibelixKontoTyp KontoTypNeu, KontoTyp;
+        bool institutNeu = false;
 
         var item = tabKonto.cboKontoTyp.SelectedItem as System.Windows.Controls.ComboBoxItem;
         KontoTyp = (mibelixKontoTyp)item.Tag;
@@ -215,7 +216,10 @@ namespace Mibelix.Banco.Exe.Forms
             else
             {
               if (BralaLia.MsgBox("Möchten Sie dieses Offline-Konto in ein Online-Konto ändern und ein Institut zuordnen?", System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
+              {
                 clsForms.InstitutWaehlen(this.Zugang);
+                institutNeu = true;
+              }
               else
                 return false;
             }
@@ -311,7 +315,7 @@ namespace Mibelix.Banco.Exe.Forms
         else
         {
           rsKonto.SetValue("BLZ_Konto", tabKonto.txtKontoBlz.Text);
-          if (!OfflineKto)
+          if (!OfflineKto || institutNeu)
           {
             if (BralaLia.IsAllowed(BralaLia.mibelixFunctions.KontoZugaenge))
             {
@@ -450,7 +454,7 @@ namespace Mibelix.Banco.Exe.Forms
         rsKonto.Update();
         // Bank data is only saved for online accounts that have an access. A failed bank check
         // returns false, but the account record has already been written.
-        if (!OfflineKto && !Zugang.SscKonto && KontoTypNeu != mibelixKontoTyp.PayPal)
+        if (!OfflineKto && !Zugang.SscKonto && KontoTypNeu != mibelixKontoTyp.PayPal && Zugang.BankID > 0)
           return SaveBank();
         else
           return true;
