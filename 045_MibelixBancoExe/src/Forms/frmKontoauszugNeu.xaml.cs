@@ -116,8 +116,8 @@ namespace Mibelix.Banco.Exe.Forms
                     txtJahr.Focus();
                     return false;
                 } else {
-                    // A file is required only when the statement is stored as a path.
-                    if (!mbInDb) {
+                    // A file is required for a new statement and for a statement stored as a path.
+                    if (!mbInDb || !Edit) {
                         if ( txtDatei.Text == "" ) {
                             Option.BralaLia.MsgBox("Bitte geben Sie einen Dateinamen ein!");
                             txtDatei.Focus();
