@@ -214,7 +214,7 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         void DoNew()
         {
-            CheckChanged();
+            if (!CheckChanged()) return;
             mibelixZahl.Clear(true);
             txtsKonto.Text = "";
             mbEdit = false;
@@ -228,13 +228,14 @@ namespace Mibelix.Banco.Exe.Forms
         {
             try
             {
-                CheckChanged();
+                if (!CheckChanged()) return;
                 if (forward)
                     mPosID = mPosID == RechIDs.Count - 1 ? 0 : mPosID + 1;
                 else
                     mPosID = mPosID < 1 ? RechIDs.Count - 1 : mPosID - 1;
 
                 mRechID = RechIDs[mPosID];
+                mbEdit = true;
                 ShowData();
         
                 // Highlights the bill now shown in the dialog on the bills page.
@@ -245,7 +246,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         void DoClose()
         {
-            CheckChanged();
+            if (!CheckChanged()) return;
             Close();
         }
 
@@ -278,7 +279,7 @@ namespace Mibelix.Banco.Exe.Forms
         /// <summary>
         /// Asks whether to keep the edits only when the form differs from the last snapshot. Saving
         /// goes to ChangeRechnung or SaveRechnung depending on mbEdit. The snapshot is then
-        /// renewed. It always returns true, whatever the answer.
+        /// renewed. It returns false when the kept edits could not be checked or saved.
         /// </summary>
         bool CheckChanged()
         {
@@ -292,8 +293,9 @@ namespace Mibelix.Banco.Exe.Forms
                 {
                     if(MessageBox.Show("Der Auftrag wurde geändert. Möchten Sie die Änderungen übernehmen?", "Änderungen vorhanden", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        if (mbEdit) { ChangeRechnung();  }
-                        else SaveRechnung();
+                        if (!Plausi()) return false;
+                        bool bRes = mbEdit ? ChangeRechnung() : SaveRechnung();
+                        if (!bRes) return false;
                         SetData();
                     }
                 }
