@@ -82,6 +82,7 @@ namespace Mibelix.Banco.Exe.Forms {
 				name = rsBen.GetValue("Name");
 				if(BralaLia.MsgBox("Möchten Sie den Benutzer " + name + " löschen?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
 					rsBen.Delete(true);
+					mAktID = 0;
 					// A deleted user also loses its local login entry, and the cached list is
 					// refreshed.
 					if (UserIsLocal(name)) {
@@ -89,6 +90,8 @@ namespace Mibelix.Banco.Exe.Forms {
 						mLogin.UserLocal(MibelixLogin.UserMode.List, ref msLocal, "");
 					}
 					zeigeBenutzer();
+					if (grdBenutzer.Rows > 0)
+						SelectBenutzer(grdBenutzer.GetRowData(0));
 				}
 			}
 		}
@@ -252,6 +255,7 @@ namespace Mibelix.Banco.Exe.Forms {
 					// The new ID is one past the highest stored ID, e.g. the last is 7, so this
 					// one gets 8.
 					mAktID = clsDb.FindLastID("Benutzer") + 1;
+					mBenName = frmNeu.BenName;
 					rsData.AddNew();
 					rsData.SetLong("ID", mAktID);
 					rsData.SetValue("Name", frmNeu.BenName);
@@ -464,14 +468,14 @@ namespace Mibelix.Banco.Exe.Forms {
 
 		/// <summary>
 		/// The Rechte column holds the password, a NUL char, then the rights string. For "pw\0R"
-		/// this returns "pw" and sets Rechte to "R". With no NUL, or one at index 0, it returns ""
+		/// this returns "pw" and sets Rechte to "R". With no NUL it returns ""
 		/// and leaves Rechte untouched.
 		/// </summary>
 		private string SplitPwdAndRechte(string pwdandrechte, ref string Rechte) {
 			int i;
 
 			i = pwdandrechte.IndexOf('\0');
-			if (i > 0) {
+			if (i >= 0) {
 				Rechte = pwdandrechte.Substring(i+1);
 				return pwdandrechte.Substring(0, i);
 			} else
