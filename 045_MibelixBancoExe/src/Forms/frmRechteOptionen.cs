@@ -86,6 +86,10 @@ namespace Mibelix.Banco.Exe.Forms
             if (User.Is4AugenPrinzip)
             {
                 chk4Augen.IsChecked = true;
+                chkSaveUserBuch.IsChecked = true;
+                chkSaveUserSend.IsChecked = true;
+                chkSaveUserBuch.IsEnabled = false;
+                chkSaveUserSend.IsEnabled = false;
             }
         }
 
