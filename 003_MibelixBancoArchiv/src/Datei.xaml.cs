@@ -138,7 +138,7 @@ namespace Mibelix.Banco.Archiv {
             if (txtDatei.Text != "") {
                 // For "D:\Arch\x.aba10" the root is "D:\", trimmed to "D:". If that drive is
                 // missing, the dialog starts in the backup folder.
-                string root = Directory.GetDirectoryRoot(txtDatei.Text).Trim(new char[]{'\\'});
+                string root = Directory.GetDirectoryRoot(txtDatei.Text).TrimEnd(new char[]{'\\'});
                 if (!Directory.Exists(root))
                     fd.SelectedPath = Global.gsBackupPfad;
                 else {
