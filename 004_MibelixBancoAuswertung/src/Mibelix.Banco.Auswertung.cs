@@ -619,7 +619,7 @@ namespace Mibelix.Banco.Auswertung
                 {
                     // Ranges herausfinden
                     iParentRow = j + 1;
-                    while (iParentRow < Count - 1)
+                    while (iParentRow < Count)
                     {
                         if (mRows[j].Outlinelevel == 0)
                         {
