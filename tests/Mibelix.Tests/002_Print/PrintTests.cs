@@ -99,6 +99,24 @@ namespace Mibelix.Tests
     }
 
     [Fact]
+    public void Layout_LangerTextWirdVorDemFolgendenObjektFortgesetzt()
+    {
+      PrintDirector pd = new PrintDirector();
+      pd.Landscape = false;
+      pd.DesignFilename = Design;
+      Block bl = pd.NewBlock("Text", "1");
+      bl.AddText(1, string.Join("\n", Enumerable.Range(1, 200).Select(i => "Absatz " + i)));
+      bl.AddText(1, "Ende");
+      pd.CreatePages();
+
+      // the text after the long one comes last, after every continuation of the long text
+      List<string> texts = pd.Pages.SelectMany(p => p.drawObjects.Where(d => d.Kind == eDrawItemKind.Text)).Select(d => d.Text).ToList();
+      Assert.True(pd.Pages.Count >= 2);
+      Assert.Equal("Ende", texts.Last());
+      Assert.Single(texts, t => t == "Ende");
+    }
+
+    [Fact]
     public void Demo_StempelAufJederSeite()
     {
       PrintDirector pd = Document(40, true);
