@@ -672,6 +672,7 @@ namespace Mibelix.Banco.Db
             try
             {
                 if (conn == null) { System.Windows.MessageBox.Show("Die Datenbank Connection = null!", "MibelixRecordSet: Open", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation); return; }
+                bOpen = false;
                 mTable = sTable;
                 dbType = conn.DBType;
                 if (dbType == eDBType.Sqlite)
@@ -699,6 +700,7 @@ namespace Mibelix.Banco.Db
             try
             {
                 if (conn == null) { System.Windows.MessageBox.Show("Die Datenbank Connection = null!" + Environment.NewLine + SQL, "MibelixRecordSet: OpenSearch", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation); return; }
+                bOpen = false;
                 dbType = conn.DBType;
                 mTable = "";
                 if (dbType == eDBType.Sqlite)
@@ -1098,7 +1100,7 @@ namespace Mibelix.Banco.Db
                 dt = MibelixCrypt.DecryptDataTable(dt);
                 if (SQL.IndexOf("Optionen") > 0)
                 {
-                    MibelixCrypt.ExtractAndSetKey(dt.DefaultView[mPos]["Passwort"].ToString());
+                    MibelixCrypt.ExtractAndSetKey(dt.DefaultView[0]["Passwort"].ToString());
                 }
 
                 mList = dt.Rows;
