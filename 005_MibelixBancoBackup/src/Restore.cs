@@ -496,8 +496,9 @@ namespace Mibelix.Banco.Backup
             catch (Exception ex)
             {
                 if (sw != null) sw.WriteLine("CopyDirectoryFilesAllUsers Catch: " + ex.ToString());
-                // A copy error only goes to the log and returns 0; the restore carries on with the
-                // next step.
+                // A copy error is logged and passed on, so the restore stops before the backup
+                // folder is deleted; a missing source folder returns 0.
+                if (Directory.Exists(sFrom)) throw;
                 return 0;
             }
         }
