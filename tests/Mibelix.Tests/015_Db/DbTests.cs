@@ -98,6 +98,35 @@ namespace Mibelix.Tests
         }
 
         [Fact]
+        public void RecordSet_AfterFilter_SetAndDeleteHitTheFilteredRow()
+        {
+            mDb.Execute("insert into Kostenstellen (Name) values ('Miete')");
+            mDb.Execute("insert into Kostenstellen (Name) values ('Strom')");
+            mDb.Execute("insert into Kostenstellen (Name) values ('Gas')");
+            RecordSet rs = Load("Select * from Kostenstellen order by ID");
+            rs.Filter("Name = 'Strom'");
+            rs.SetValue("Name", "Wasser");
+            rs.Update();
+            rs = Load("Select * from Kostenstellen order by ID");
+            rs.Filter("Name = 'Gas'");
+            rs.Delete();
+            rs = Load("Select * from Kostenstellen order by ID");
+            Assert.Equal(2, rs.RecordCount);
+            Assert.Equal("Miete", rs.GetValue("Name"));
+            rs.MoveNext();
+            Assert.Equal("Wasser", rs.GetValue("Name"));
+        }
+
+        [Fact]
+        public void RecordSet_SelectCount_KeepsOpenData()
+        {
+            mDb.Execute("insert into Kostenstellen (Name) values ('Miete')");
+            RecordSet rs = Load("Select * from Kostenstellen");
+            Assert.Equal(1, rs.SelectCount("Select count(*) from Kostenstellen", mDb));
+            Assert.Equal("Miete", rs.GetValue("Name"));
+        }
+
+        [Fact]
         public void RecordSet_SearchRow_WholeWordIgnoresCase()
         {
             mDb.Execute("insert into Kostenstellen (Name) values ('Miete Büro')");
