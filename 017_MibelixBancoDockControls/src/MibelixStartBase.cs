@@ -453,10 +453,11 @@ namespace Mibelix.Banco.DockControls
             dock.IsOpen = dock.State == DockState.Open;
             animation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
 
-            // Only one row is tracked. Toggling a second tile before the first finishes makes both
-            // completion handlers act on the latest row.
+            // Each completion handler first sets rdAnimated back to its own row, so toggling a
+            // second tile before the first finishes leaves both rows right.
             rdAnimated = GetRowDefFromKey(dock.Key);
-            animation.Completed += rdAnimation_Completed;
+            RowDefinition rdTarget = rdAnimated;
+            animation.Completed += (s, e) => { rdAnimated = rdTarget; rdAnimation_Completed(s, e); };
             if (rdAnimated != null)
                 rdAnimated.BeginAnimation(RowDefinition.HeightProperty, animation);
         }
