@@ -468,8 +468,8 @@ namespace Mibelix.Banco.DockControls
             SetzeGrid(3, AnzeigeGrid[3], BralaLia.Setting.StartMonate3);
         }
         /// <summary>
-        /// Column count follows the open items: 1 with only top/bottom, 2 once any left or right
-        /// panel is open, 3 as soon as any Column3 panel is open.
+        /// Column count follows the visible items: 1 with only top/bottom, 2 once any left or right
+        /// panel is visible, 3 as soon as any Column3 panel is visible.
         /// </summary>
         public override void CreateGrid()
         {
@@ -480,7 +480,7 @@ namespace Mibelix.Banco.DockControls
 
                 foreach (var item in VorschauItems)
                 {
-                    if (item.State == DockState.Open)
+                    if (item.State != DockState.Hidden)
                     {
                         if (item.Align == DockAlign.Left || item.Align == DockAlign.Right)
                         {
