@@ -222,6 +222,7 @@ namespace Mibelix.Banco.Export
         {
             string s, s2;
             s = txtDatei.Text.Trim();
+            if (s == "") return;
             s2 = Path.GetDirectoryName(s) + "\\" + Path.GetFileNameWithoutExtension(s);
 
             if (bADO)
