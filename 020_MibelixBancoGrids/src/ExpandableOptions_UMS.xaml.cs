@@ -820,14 +820,15 @@ namespace Mibelix.Banco.Grids
         private void grd_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             PropertyDescriptor pd = DependencyPropertyDescriptor.FromProperty(DataGridColumn.ActualWidthProperty, typeof(DataGridColumn));
+            bool bChangedBefore = bDruckWidthChanged;
             foreach (DataGridColumn col in grd.Columns)
             {
                 // Hook up to the Width Changes
                 pd.AddValueChanged(col, this.ColumnWidthPropertyChanged);
             }
-            // The width-change hooks are added again on every press, and the flag is cleared
-            // before the user can drag.
-            bDruckWidthChanged = false;
+            // The width-change hooks are added again on every press, and the flag is restored
+            // afterwards to its value before registration.
+            bDruckWidthChanged = bChangedBefore;
         }
 
         private void btnReset_Click(object sender, RoutedEventArgs e)
