@@ -672,7 +672,7 @@ namespace Mibelix.Banco.Grids
                     sHeader = dgc.Header.ToString();
                     if (sHeader == "Status") continue;
                     if (sHeader == "Legende") continue;
-                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
+                    if (Global.gModus != MibelixGridBase.eModus.Rueck_SammelUms && dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
                     if (IsPrintColumn(sHeader))
                     {
                         I++;
@@ -691,7 +691,7 @@ namespace Mibelix.Banco.Grids
                     sHeader = dgc.Header.ToString();
                     if (sHeader == "Status") continue;
                     if (sHeader == "Legende") continue;
-                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
+                    if (Global.gModus != MibelixGridBase.eModus.Rueck_SammelUms && dgc.ToString().IndexOf("CheckBoxColumn") > -1) continue;
                     if (IsPrintColumn(sHeader))
                     {
                         String sText = GetDruckText(iRow, Acol, dgc);
