@@ -266,6 +266,7 @@ namespace Mibelix.Banco.Grids
 
 		public void Init(DataTable dt, Boolean bDetails = false)
 		{
+			PopupClick -= new PopupClickEvent(GridPopupClick);
 			PopupClick += new PopupClickEvent(GridPopupClick);
 
 			mbFormatGrid = true;
@@ -412,6 +413,7 @@ namespace Mibelix.Banco.Grids
 
 		public void Init(System.Data.DataTable dt, MibelixGridBase.eModus mod)
 		{
+			PopupClick -= new PopupClickEvent(GridPopupClick);
 			PopupClick += new PopupClickEvent(GridPopupClick);
 
 			mbFormatGrid = true;
@@ -475,6 +477,7 @@ namespace Mibelix.Banco.Grids
 		public void InitEinAus(MibelixKategorien kats, MibelixGridBase.eKategorieModus mod, Boolean bEinAus, Boolean bEin)
 		{
 			Init();
+			PopupClick -= new PopupClickEvent(GridPopupClick);
 			PopupClick += new PopupClickEvent(GridPopupClick);
 
 			mbInit = true;
@@ -543,6 +546,7 @@ namespace Mibelix.Banco.Grids
 					Global.gCheckKatExpand = true;
 				}
 			}
+			PopupClick -= new PopupClickEvent(GridPopupClick);
 			PopupClick += new PopupClickEvent(GridPopupClick);
 
 			mbInit = true;
