@@ -19,7 +19,7 @@ namespace Mibelix.Banco.Parser
         public DalleTro(string sXML, int Version)
         {
             ZugFerdVersion = Version;
-            ParseZUGFeRD(sXML);
+            if (!ParseZUGFeRD(sXML)) _auftrag = null;
         }
 
 
