@@ -68,6 +68,7 @@ namespace Mibelix.Banco.Parser
             Logger.CheckIfLog();
             int len = Kontonummer.Length;
             Kontonummer = Kontonummer.TrimStart('0');
+            len = Kontonummer.Length;
             while (!clsGlobal.isNumeric(Kontonummer.Substring(Kontonummer.Length  - 1)))
             {
                 Kontonummer = Kontonummer.Substring(0, Kontonummer.Length - 1);
