@@ -460,6 +460,7 @@ namespace Mibelix.Banco.Parser
                                 auftrag.AuftragGeber  = sAuftragGeber;
                                 auftrag.PmtInfId      = vorher.PmtInfId;
                                 auftrag.BtchBookg     = vorher.BtchBookg;
+                                auftrag.InstantPaymernt = vorher.InstantPaymernt;
                                 // default Kennung festlegen, sollte nicht passieren, wird hier aber standardmässig auf Überweisung gesetzt 
                                 auftrag.Kennung       = "Überweisung";
                                 auftrag.XML           = sXML;
@@ -623,7 +624,12 @@ namespace Mibelix.Banco.Parser
                                 auftrag.AuftragTyp    = sLastschriftTyp;
                                 m_Auftraege[ (Int32)eGutLast ].Add(auftrag);
 
+                                MibelixAuftrag vorher = auftrag;
                                 auftrag               = new MibelixAuftrag();
+                                auftrag.AusfDatum     = vorher.AusfDatum;
+                                auftrag.AuftragGeber  = vorher.AuftragGeber;
+                                auftrag.PmtInfId      = vorher.PmtInfId;
+                                auftrag.BtchBookg     = vorher.BtchBookg;
                                 auftrag.Kennung       = "Lastschrift";
                                 auftrag.XML           = sXML;
 
