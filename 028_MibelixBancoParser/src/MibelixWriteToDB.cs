@@ -1094,11 +1094,11 @@ namespace Mibelix.Banco.Parser
                                 }
                                 else if (sVWZ.Substring(0, 7) == "SB-UEB.") // SB-UEB. 11111111 77777777
                                 {
-                                    p = sVWZ.IndexOf(" ");
+                                    p = sVWZ.IndexOf(" ", 8);
                                     if (p > -1)
                                     {
-                                        ums.GegenKonto.Nummer = sVWZ.Substring(0, p);
-                                        ums.GegenKonto.BLZ = sVWZ.Substring(p);
+                                        ums.GegenKonto.Nummer = sVWZ.Substring(7, p - 7).Trim();
+                                        ums.GegenKonto.BLZ = sVWZ.Substring(p + 1).Trim();
                                     }
                                 }
                             }
