@@ -33,12 +33,12 @@ namespace Mibelix.Banco.Hbci.Xml
 		}
 
         public XElementEx(String ns, string tagname, object content) :
-            this("{" + ns + "}" + tagname, content)
+            this(XNamespace.Get(ns) + tagname, content)
         {
         }
 
         public XElementEx(String ns, string tagname, params object[] content) :
-            this("{" + ns + "}" + tagname, content)
+            this(XNamespace.Get(ns) + tagname, content)
         {
         }
 
