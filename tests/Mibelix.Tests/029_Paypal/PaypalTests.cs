@@ -123,5 +123,32 @@ namespace Mibelix.Tests
             Assert.Equal("2016-11-06T0:0:0|2016-11-04T23:24:59Z|2016-11-02T09:30:00Z",
                 string.Join("|", anfragen.Select(a => a["ENDDATE"])));
         }
+
+        // Eine SuccessWithWarning-Seite nur mit stornierten Umsätzen: die nächste Anfrage endet
+        // beim ältesten Zeitstempel dieser Seite, statt dieselbe Anfrage zu wiederholen.
+        [Fact]
+        public void Umsaetze_SeiteNurMitStornierten_BlaettertWeiter()
+        {
+            string[] ts = { "2016-11-01T08:00:00Z", "2016-11-02T09:30:00Z", "2016-11-03T10:00:00Z", "2016-11-04T23:24:59Z", "2016-11-05T07:00:00Z" };
+            PaypalResult r = null;
+            MitEndpunkt(a =>
+            {
+                if (anfragen.Count > 10) return "ACK=Failure";
+                string ende = a.ContainsKey("ENDDATE") ? a["ENDDATE"] : "9";
+                int[] treffer = Enumerable.Range(0, 5).Reverse().Where(i => string.Compare(ts[i], ende) <= 0).ToArray();
+                StringBuilder sb = new StringBuilder("ACK=" + (treffer.Length > 3 ? "SuccessWithWarning&L_ERRORCODE0=11002" : "Success"));
+                for (int n = 0; n < Math.Min(3, treffer.Length); n++)
+                {
+                    int i = treffer[n];
+                    sb.AppendFormat("&L_TIMESTAMP{0}={1}&L_TRANSACTIONID{0}=T{2}&L_TYPE{0}=Payment&L_STATUS{0}={3}&L_AMT{0}=1.00&L_CURRENCYCODE{0}=EUR",
+                        n, WebUtility.UrlEncode(ts[i]), i, i >= 2 ? "Canceled" : "Completed");
+                }
+                return sb.ToString();
+            }, w => r = w.HoleUmsaetze("20161101", "20161105"));
+
+            Assert.Equal(Response.Success, r.Response);
+            Assert.Equal("T0 T1", string.Join(" ", r.Items.Select(i => i.BuchungsId)));
+            Assert.Equal(2, anfragen.Count);
+        }
     }
 }
