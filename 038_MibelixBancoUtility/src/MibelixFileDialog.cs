@@ -90,16 +90,20 @@ namespace Mibelix.Banco.Utility
             if (!string.IsNullOrEmpty(StartFile))
             {
                 string dir = "";
+                bool badPath = false;
                 try
                 {
                     dir = Path.GetDirectoryName(StartFile).Trim('\\');
                 }
                 catch
                 {
+                    badPath = true;
                     dir = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 }
                 if (!Directory.Exists(dir))
                     dlg.InitialDirectory = Path.GetDirectoryName(DefaultInitialDir);
+                else if (badPath)
+                    dlg.InitialDirectory = dir;
                 else
                 {
                     if (StartFile.IndexOf("..\\") > -1)
@@ -111,7 +115,10 @@ namespace Mibelix.Banco.Utility
                         dlg.InitialDirectory = Path.GetDirectoryName(StartFile);
                 }
                 
-                dlg.FileName = Path.GetFileName(StartFile);
+                if (badPath)
+                    dlg.FileName = DefaultName + Extension;
+                else
+                    dlg.FileName = Path.GetFileName(StartFile);
             }
             else
                 dlg.FileName = DefaultName + Extension;
