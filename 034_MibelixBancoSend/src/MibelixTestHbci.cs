@@ -330,6 +330,7 @@ namespace Mibelix.Banco.Send
         {
             try
             {
+                Global.Result = false;
                 Log.Add("DoSend: BankID = " + Global.BankId.ToString());
 
                 clsBank bank = Global.BankSend.ItemByid(Global.BankId);
