@@ -60,6 +60,7 @@ namespace Mibelix.Banco.Send
         {
             try
             {
+                Global.Result = false;
                 Log.Add("LastWiderspruch: BankID = " + Global.BankId.ToString());
 
                 clsBank bank = Global.BankSend.ItemByid(Global.BankId);
@@ -82,8 +83,8 @@ namespace Mibelix.Banco.Send
                 Log.Titel = "Bestand Lastschriften abrufen";
                 Log.Aktion("Bestand rückgabefähiger SEPA-Lastschriften holen");
                 MibelixZugang conn = new MibelixZugang();
-                // If no access data is found, no dialog is sent and Global.Result keeps its
-                // earlier value.
+                // If no access data is found, no dialog is sent and Global.Result stays
+                // false.
                 if (clsDb.HbSetZugangByID(conn, bank, true))
                 {
                     MibelixDialogLastWiderspruch dlg = new MibelixDialogLastWiderspruch(conn, ktodaten);
