@@ -550,9 +550,13 @@ namespace Mibelix.Banco.Send
                     Log.Add("SendZDL - Kennung = " + Kennung);
                     auftrag.Kennung = Kennung;
 
-                    // No new execution date is passed, so WunschAusf stays unset. The return value
-                    // is ignored.
-                    MakeSegmentZahlDatei(rs, auftrag, konto, "", Kennung, bpd);
+                    // No new execution date is passed, so WunschAusf stays unset. A false
+                    // result returns null.
+                    if (!MakeSegmentZahlDatei(rs, auftrag, konto, "", Kennung, bpd))
+                    {
+                        rs.Close();
+                        return null;
+                    }
 
 
                     rs.Close();
