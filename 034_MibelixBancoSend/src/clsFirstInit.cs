@@ -752,7 +752,7 @@ namespace Mibelix.Banco.Send
 
         private static bool SendParamsAktualisieren(clsBank Bank, MibelixSecMed secMed, out HbciError error)
         {
-            error = null;
+            error = new HbciError();
 
             Log.Add("FirstInit: Params");
 
@@ -798,7 +798,7 @@ namespace Mibelix.Banco.Send
 
         private static bool SendAnonymBankKeys(clsBank Bank, out HbciError error)
         {
-            error = null;
+            error = new HbciError();
 
             Log.Add("DoHbciAdmin: AnonymBankKeys");
 
