@@ -793,6 +793,10 @@ namespace Mibelix.Banco.Send
                     }
                 }
             }
+            else
+            {
+                clsTAN.DecoupledCheckStatusEvent -= dlg.DecoupledSendStatusAbfrage;
+            }
             return false;
         }
 
