@@ -1,3 +1,5 @@
+using System.Reflection;
+using Mibelix.Banco.Parser;
 using Mibelix.Banco.Scraping;
 using Xunit;
 
@@ -23,6 +25,16 @@ namespace Mibelix.Tests
             Assert.Equal("dkb.png", dkb.BankIcon);
             Assert.Equal("Nur Giro", dkb.Kommentar);
             Assert.Equal(0, konten.Items[1].FieldCount);
+        }
+
+        /// <summary>Ein kleines "s" kennzeichnet eine Belastung wie ein großes "S".</summary>
+        [Fact]
+        public void GetAmount_kleines_s_ist_Soll()
+        {
+            MethodInfo m = typeof(clsSupportedKonten).Assembly.GetType("Mibelix.Banco.Scraping.Procs").GetMethod("GetAmount", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            object[] args = { "12,50 s", new MibelixUmsatz() };
+            m.Invoke(null, args);
+            Assert.Equal("-12,50", ((MibelixUmsatz)args[1]).Betrag.Wert);
         }
     }
 }
