@@ -387,10 +387,11 @@ namespace Mibelix.Banco.Vertraege
             {
                 System.Windows.Controls.ComboBox cbo = sender as System.Windows.Controls.ComboBox;
                 ComboBoxItemArt cboItem = cbo.SelectedItem as ComboBoxItemArt;
-                // The row is taken from the grid's SelectedIndex, not from the combo's data
-                // context. If no row is selected the index is -1, the line throws, and the empty
-                // catch swallows it.
-                clsVorschau itm = (clsVorschau)grdVorschau.Items[grdVorschau.SelectedIndex];
+                // The row is taken from the combo's data context, the row holding this combo box,
+                // not from the grid's selected row. A combo created for a row only shows that
+                // row's own type and changes nothing.
+                clsVorschau itm = (clsVorschau)cbo.DataContext;
+                if (itm.Art == cboItem.ValueArtEnum) return;
                 itm.Art = cboItem.ValueArtEnum;
                 itm.ItemType = cboItem.ItermType;
                 // Picking a type also selects the row.
