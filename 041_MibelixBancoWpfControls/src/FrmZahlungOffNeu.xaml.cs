@@ -15,13 +15,13 @@ namespace Mibelix.Banco.WpfControls
         private bool mbResult = false;
 
         /// <summary>
-        /// Here zahlForm is null, so ShowForm fails when it reads zahlForm.Typ.
+        /// Here zahlForm is not set yet, so ShowForm runs on Loaded, once it is set.
         /// </summary>
         public frmZahlungOffNeu()
         {
             InitializeComponent();
             Owner = Global.Owner;
-            ShowForm();
+            Loaded += (s, e) => { if (zahlForm != null) ShowForm(); };
         }//constructor
 
         /// <summary>
