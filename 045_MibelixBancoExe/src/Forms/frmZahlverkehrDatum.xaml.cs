@@ -76,9 +76,9 @@ namespace Mibelix.Banco.Exe.Forms
                 DatumNeu = "";
                 if (chkDatum.IsChecked.Value)
                 {
-                    // Only dates before today are rejected; today itself is accepted. The dialog
+                    // Dates before today and a missing date are rejected; today itself is accepted. The dialog
                     // stays open so the user can correct the date.
-                    if (dtpDatum.SelectedDate < System.DateTime.Today)
+                    if (dtpDatum.SelectedDate.GetValueOrDefault() < System.DateTime.Today)
                     {
                         System.Windows.MessageBox.Show("Das Datum liegt in der Vergangenheit.", "Datum");
                         dtpDatum.Focus();
