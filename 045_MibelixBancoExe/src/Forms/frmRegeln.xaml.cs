@@ -684,12 +684,13 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         public void CheckSort()
         {
+            bool TransOffen = false;
             try
             {
                 bool bSort = false;
                 // The renumbering runs inside a transaction, which is committed once all changes
                 // are written.
-                User.Db.BeginTrans();
+                TransOffen = User.Db.BeginTrans();
                 RecordSet ltRst = new RecordSet("SELECT * FROM Regeln ORDER BY Stand, Nr", User.Db);
                 if (ltRst.State() == 1)
                 {
@@ -713,10 +714,13 @@ namespace Mibelix.Banco.Exe.Forms
                     }
                     ltRst.Close();
                     User.Db.CommitTrans();
+                    TransOffen = false;
                 }
             }
             catch (Exception ex)
             {
+                if (TransOffen)
+                    User.Db.RollbackTrans();
                 MessageBox.Show(ex.ToString(), "Regeln CheckSort");
             }
         }
