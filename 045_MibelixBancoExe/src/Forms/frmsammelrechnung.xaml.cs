@@ -142,6 +142,7 @@ namespace Mibelix.Banco.Exe.Forms
 		}
 		private bool Save(List<int> selIDs)
 		{
+			bool TransOffen = false;
 			try
 			{
 				string sql = clsRechnung.GetSQL(selIDs);
@@ -160,7 +161,7 @@ namespace Mibelix.Banco.Exe.Forms
 				List<int> delIDsZasl = new List<int>();
 
 				// All single entries of this order are written inside one transaction.
-				User.Db.BeginTrans();
+				TransOffen = User.Db.BeginTrans();
 				using (RecordSet rs = new RecordSet(sql, User.Db))
 				{
 					rs.MoveFirst();
@@ -207,6 +208,7 @@ namespace Mibelix.Banco.Exe.Forms
 				}
 				rsN.Close();
 				User.Db.CommitTrans();
+				TransOffen = false;
 				// The invoices are only touched after the new entries are committed, so a failure
 				// in the loop leaves the invoices unchanged.
 				if (rc > 0)
@@ -228,6 +230,8 @@ namespace Mibelix.Banco.Exe.Forms
 			}
 			catch (Exception ex)
 			{
+				if (TransOffen)
+					User.Db.RollbackTrans();
 				System.Windows.MessageBox.Show(clsSammel.MB_FEHLER + ex.ToString(), "Fällige Rechnungen nach Sammelauftrag", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
 				return false;
 			}
