@@ -1663,6 +1663,7 @@ namespace Mibelix.Banco.Exe.Pages
         /// </summary>
         private bool DeleteEinzel(bool bGut, int ID, bool bFirst)
         {
+            bool TransOffen = false;
             try
             {
                 if (User.Is4AugenPrinzip)
@@ -1709,7 +1710,7 @@ namespace Mibelix.Banco.Exe.Pages
                                         // Option 1 turns the items into single orders on the
                                         // batch's account and execution date. The conversion and
                                         // the delete share one transaction.
-                                        User.Db.BeginTrans();
+                                        TransOffen = User.Db.BeginTrans();
                                         while (!rsEinzel.EOF)
                                         {
                                             clsSammel.Einzel2Auftrag(rsEinzel, KontoID, AusfDate, false);
@@ -1718,6 +1719,7 @@ namespace Mibelix.Banco.Exe.Pages
                                         User.Db.Execute("DELETE FROM SammelEinzel WHERE SammelID=" + ID.ToString());
                                     }
                                     User.Db.CommitTrans();
+                                    TransOffen = false;
                                 }
                             }
                             break;
@@ -1734,6 +1736,8 @@ namespace Mibelix.Banco.Exe.Pages
             }
             catch (Exception ex)
             {
+                if (TransOffen)
+                    User.Db.RollbackTrans();
                 MessageBox.Show(clsSammel.MB_FEHLER + ex.ToString(), "DeleteEinzel", MessageBoxButton.OK, MessageBoxImage.Stop);
                 return false;
             }
