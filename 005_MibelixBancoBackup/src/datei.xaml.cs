@@ -553,7 +553,7 @@ namespace Mibelix.Banco.Backup
                     {
                         // Example: "D:\Sich\x.ab10" gives root "D:\" trimmed to "D:"; a missing
                         // drive sends the dialog to the app-data folder instead.
-                        String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).Trim('\\');
+                        String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).TrimEnd('\\');
                         if (!Directory.Exists(sRoot))
                         {
                             sfd.InitialDirectory = Global.gsPathAppData;
@@ -621,7 +621,7 @@ namespace Mibelix.Banco.Backup
 
             if (txtDatei.Text != "")
             {
-                String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).Trim('\\');
+                String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).TrimEnd('\\');
                 if (!Directory.Exists(sRoot))
                 {
                     ofd.InitialDirectory = Global.gsPathAppData;
@@ -678,7 +678,7 @@ namespace Mibelix.Banco.Backup
 
                 if (txtDatei.Text != "")
                 {
-                    String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).Trim('\\');
+                    String sRoot = Directory.GetDirectoryRoot(txtDatei.Text).TrimEnd('\\');
                     if (!Directory.Exists(sRoot))
                         fbd.SelectedPath = Global.gsBackupPfad;
                     else

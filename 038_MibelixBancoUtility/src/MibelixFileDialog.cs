@@ -26,7 +26,7 @@ namespace Mibelix.Banco.Utility
                 bool badPath = false;
                 try
                 {
-                    dir = Path.GetDirectoryName(StartFile).Trim('\\');
+                    dir = Path.GetDirectoryName(StartFile).TrimEnd('\\');
                 }
                 catch
                 {
@@ -93,7 +93,7 @@ namespace Mibelix.Banco.Utility
                 bool badPath = false;
                 try
                 {
-                    dir = Path.GetDirectoryName(StartFile).Trim('\\');
+                    dir = Path.GetDirectoryName(StartFile).TrimEnd('\\');
                 }
                 catch
                 {
