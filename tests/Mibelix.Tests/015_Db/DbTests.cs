@@ -139,6 +139,32 @@ namespace Mibelix.Tests
             Assert.False(rs.SearchRow("MIETE", ref sSpalte, ref sInhalt, true, false));
         }
 
+        // A commit the database refuses (another connection is still reading) is passed on; after
+        // the rollback a CommitTrans without a new BeginTrans does nothing.
+        [Fact]
+        public void CommitTrans_PassesOnARefusedCommit()
+        {
+            mDb.Execute("insert into Kostenstellen (Name) values ('Miete')");
+            var sql = new SQLiteConnection("Data Source=" + mPath + ";Default Timeout=1");
+            sql.Open();
+            var db = new Connection(sql);
+            using (var leser = new SQLiteConnection("Data Source=" + mPath))
+            {
+                leser.Open();
+                using (var r = new SQLiteCommand("select * from Kostenstellen", leser).ExecuteReader())
+                {
+                    Assert.True(r.Read());
+                    db.BeginTrans();
+                    db.Execute("insert into Kostenstellen (Name) values ('Strom')");
+                    Assert.ThrowsAny<Exception>(() => db.CommitTrans());
+                    db.RollbackTrans();
+                }
+            }
+            db.CommitTrans();
+            db.Close();
+            Assert.Equal(1, new RecordSet().SelectCount("Select count(*) from Kostenstellen", mDb));
+        }
+
         [Fact]
         public void ElveRen_AnswersOnlyTheDayId()
         {
