@@ -44,5 +44,18 @@ namespace Mibelix.Tests
                 File.Delete(path);
             }
         }
+
+        // :61: mit Valuta in vierstelligem Jahr (8 Ziffern) und ohne Buchungsdatum: Soll-Kennung
+        // und Betrag folgen direkt dem Datum. (Konstruktor ruft Logger.CheckIfLog, darum direkt.)
+        [Fact]
+        public void MT940_ValutaMitVierstelligemJahr_BehaeltVorzeichenUndBetrag()
+        {
+            MibelixMT940 mt = (MibelixMT940)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MibelixMT940));
+            MibelixUmsatz ums = new MibelixUmsatz();
+            typeof(MibelixMT940).GetMethod("SetUmsatzData", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(mt, new object[] { ums, ":61:20240115D12,50NTRFNONREF", false });
+            Assert.Equal("20240115", ums.Wertstellungsdatum);
+            Assert.Equal("-12,50", ums.Betrag.Wert);
+        }
     }
 }
