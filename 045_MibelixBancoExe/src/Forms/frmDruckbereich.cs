@@ -207,6 +207,12 @@ namespace Mibelix.Banco.Exe.Forms
         {
             if (key == "ok")
             {
+                // A cleared balance date keeps the dialog open instead of failing below.
+                if (mModus != DruckModus.NurAusrichtung && optKontostand.IsChecked.Value && !dtpKontostand.SelectedDate.HasValue)
+                {
+                    MessageBox.Show("Bitte geben Sie ein gültiges Datum ein.", "Datum");
+                    return;
+                }
                 Options.Result = true;
                 BralaLia.Setting.DruckLayout = (cboLayout.SelectedIndex + 1).ToString();
                 Options.Querformat = optQuer.IsChecked.Value;
