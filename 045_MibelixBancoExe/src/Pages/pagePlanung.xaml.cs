@@ -941,9 +941,9 @@ namespace Mibelix.Banco.Exe.Pages
                 sAbgleich += ":";
                 rsBestand.SetValue("Abgleich", sAbgleich);
 
-                // SelectedDate is read before the branch, so it must not be null even when "ohne
-                // Termin" clears the date afterwards.
-                w_Termin = MibelixProcs.ConvDate2Hbci(dtpTermin.SelectedDate.Value);
+                // SelectedDate is read before the branch; "ohne Termin" clears the date afterwards,
+                // so an empty picker is only allowed there.
+                w_Termin = MibelixProcs.ConvDate2Hbci(dtpTermin.SelectedDate.GetValueOrDefault());
                 if (cboDA.SelectedIndex == 0)
                 {
                     w_Termin = "";
@@ -1026,6 +1026,13 @@ namespace Mibelix.Banco.Exe.Pages
                 BralaLia.MsgBox("Bitte geben Sie mindestens für ein Feld Werte ein.");
                 return false;
 
+            }
+            // A cleared due date, or a cleared last date while it is ticked, cannot be saved.
+            else if ((cboDA.SelectedIndex > 0 && !dtpTermin.SelectedDate.HasValue) ||
+                    (cboDA.SelectedIndex > 1 && chkLetztmals.IsChecked.Value && !dtpTerminLetzt.SelectedDate.HasValue))
+            {
+                MessageBox.Show("Bitte geben Sie ein gültiges Datum ein.", "Datum");
+                return false;
             }
             else return true;
         }
