@@ -844,7 +844,7 @@ namespace Mibelix.Banco.Exe
 		/// </summary>
 		static private void ReadRS(RecordSet rs)
 		{
-			User.Db.BeginTrans();
+			bool TransOffen = User.Db.BeginTrans();
 			MibelixProgress prog = new MibelixProgress();
 			int cnt = rs.RecordCount;
 			if (cnt > 50)
@@ -868,8 +868,17 @@ namespace Mibelix.Banco.Exe
 				prog.Text = "Datenbank aktualisieren. Bitte warten ...";
 				prog.Progress = 90;
 			}
-			rs.Update();
-			User.Db.CommitTrans();
+			try
+			{
+				rs.Update();
+				User.Db.CommitTrans();
+			}
+			catch
+			{
+				if (TransOffen)
+					User.Db.RollbackTrans();
+				throw;
+			}
 			prog.Progress = 100;
 			rs.Close();
 			clsAnzeige.ZeigeAnzahlNeueUmsätze();
