@@ -159,7 +159,7 @@ namespace Mibelix.Banco.Exe.Forms
             db = new RecordSet("SELECT * FROM Umsätze WHERE Status = 1", User.Db);
             if (db.RecordCount > 0)
             {
-                User.Db.BeginTrans();
+                bool TransOffen = User.Db.BeginTrans();
                 db.MoveFirst();
                 while (!db.EOF)
                 {
@@ -171,8 +171,17 @@ namespace Mibelix.Banco.Exe.Forms
                     }
                     db.MoveNext();
                 }
-                db.Update();
-                User.Db.CommitTrans();
+                try
+                {
+                    db.Update();
+                    User.Db.CommitTrans();
+                }
+                catch
+                {
+                    if (TransOffen)
+                        User.Db.RollbackTrans();
+                    throw;
+                }
             }
             db.Close();
             db = null;
