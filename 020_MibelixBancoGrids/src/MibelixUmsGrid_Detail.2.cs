@@ -841,6 +841,7 @@ namespace Mibelix.Banco.Grids
 
         public bool Loesche()
         {
+            bool TransOffen = false;
             try
             {
                 int iCnt = aGrid.SelectedItems.Count;
@@ -872,7 +873,7 @@ namespace Mibelix.Banco.Grids
                         p = new MibelixProgress();
                         p.Show("Löschen", "Löschen von " + iCnt.ToString() + " Umsätzen", false);
                     }
-                    mDB.BeginTrans();
+                    TransOffen = mDB.BeginTrans();
 
                     List<MibelixUmsatz> ld = new List<MibelixUmsatz>();
                     // Rows are deleted inside one transaction and taken from the lists only after
@@ -895,6 +896,7 @@ namespace Mibelix.Banco.Grids
                     }
 
                     mDB.CommitTrans();
+                    TransOffen = false;
                     if (p != null)
                         p.Close();
                     foreach(MibelixUmsatz ums in ld)
@@ -914,6 +916,8 @@ namespace Mibelix.Banco.Grids
             }
             catch (Exception e)
             {
+                if (TransOffen)
+                    mDB.RollbackTrans();
                 MessageBox.Show(FEHLER + e.ToString(), "Umsatz löschen", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             return false;
