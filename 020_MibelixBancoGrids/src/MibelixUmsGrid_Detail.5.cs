@@ -411,19 +411,28 @@ namespace Mibelix.Banco.Grids
             if (mKontoID > 0)
                 sSQL += " AND KontoID = " + mKontoID.ToString();
 
-            mDB.BeginTrans();
-            using (RecordSet rs = new RecordSet(sSQL, mDB))
+            bool TransOffen = mDB.BeginTrans();
+            try
             {
-                rs.MoveFirst();
-                while (!rs.EOF)
+                using (RecordSet rs = new RecordSet(sSQL, mDB))
                 {
-                    if (ids.Contains(rs.GetLong("ID")))
-                        rs.SetLong("LeseStatus", (int)MibelixEStatic.LeseStatus.gelesen);
-                    rs.MoveNext();
+                    rs.MoveFirst();
+                    while (!rs.EOF)
+                    {
+                        if (ids.Contains(rs.GetLong("ID")))
+                            rs.SetLong("LeseStatus", (int)MibelixEStatic.LeseStatus.gelesen);
+                        rs.MoveNext();
+                    }
+                    rs.Update();
                 }
-                rs.Update();
+                mDB.CommitTrans();
             }
-            mDB.CommitTrans();
+            catch
+            {
+                if (TransOffen)
+                    mDB.RollbackTrans();
+                throw;
+            }
 
             RefreshUnread?.Invoke();
         }
