@@ -1781,6 +1781,7 @@ namespace Mibelix.Banco.Parser
             var iprog = 0;
             var lastval = 0;
 
+            bool TransOffen = false;
             try
             {
                 long BtPos = 0;
@@ -1788,7 +1789,7 @@ namespace Mibelix.Banco.Parser
                 ItemID = GetMax("ID", "Umsätze", true);
                 ExtraID = GetMax("ID", "UmsZusatz", true);
                 RecordSet rsKat = new RecordSet("Select * from Kategorien", m_DB);
-                m_DB.BeginTrans();
+                TransOffen = m_DB.BeginTrans();
                 // Index 0 is read unguarded, so the list must not be empty; callers return earlier
                 // on an empty list.
                 FirstID = m_Umsaetze[0].BuchungsID;
@@ -1915,9 +1916,12 @@ namespace Mibelix.Banco.Parser
                 rsUms.Update();
                 rsEx.Update();
                 m_DB.CommitTrans();
+                TransOffen = false;
             }
             catch (Exception ex)
             {
+                if (TransOffen)
+                    m_DB.RollbackTrans();
                 Logger.WriteLog("Parser: UmsWriteDb " + ex.ToString(), false);
                 MessageBox.Show("Ein Fehler ist aufgetreten:\r\n" + ex.ToString(),
                         "Parser: UmsWriteDb ", MessageBoxButton.OK, MessageBoxImage.Error);
