@@ -452,8 +452,9 @@ namespace Mibelix.Banco.Exe.Forms
         }
 
         /// <summary>
-        /// Returns false only when the user cancels. No means the edits are discarded, Yes saves
-        /// them. Without the Transkationen right, unsaved edits are dropped without a prompt.
+        /// Returns false when the user cancels or the edits cannot be saved. No means the edits are
+        /// discarded, Yes saves them. Without the Transkationen right, unsaved edits are dropped
+        /// without a prompt.
         /// </summary>
         private bool CheckChanged()
         {
@@ -476,6 +477,7 @@ namespace Mibelix.Banco.Exe.Forms
                         if (mbr == MessageBoxResult.Yes)
                         {
                             DoSetChanges();
+                            if (mbChanged) return false;
                         }
                         if (mRefresh != null)
                         {
@@ -500,6 +502,12 @@ namespace Mibelix.Banco.Exe.Forms
             {
                 if (BralaLia.IsAllowed(BralaLia.mibelixFunctions.Transkationen))
                 {
+                    // A cleared booking date cannot be saved; the edits stay pending.
+                    if (User.Konten.ItemByID(KontoID).KontoTyp == Procs.mibelixKontoTyp.Giro && !dtpDatum.SelectedDate.HasValue)
+                    {
+                        MessageBox.Show("Bitte geben Sie ein gültiges Datum ein.", "Datum");
+                        return;
+                    }
                     // The flag is cleared before the update, so the zeigeDaten call at the end and
                     // any later CheckChanged do not prompt again.
                     mbChanged = false;
