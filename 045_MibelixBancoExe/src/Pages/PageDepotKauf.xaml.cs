@@ -1512,6 +1512,10 @@ namespace Mibelix.Banco.Exe.Pages
             {
                 sMeldungen.Add("Die Gültigkeitsdatum liegt in der Vergangenheit");
             }
+            // FillMT502Data reads the validity date online and the booking date offline; a cleared
+            // one would fail there and the form would be emptied.
+            if (((bool)rbOnline.IsChecked ? dtGuelt : dtDatum).SelectedDate == null)
+                sMeldungen.Add("Bitte geben Sie ein gültiges Datum ein.");
 
             if (clsDepot.BetragWertDepot(txtMenge.Text) == 0)
                 sMeldungen.Add("Es wurde keine Menge eingegeben");
