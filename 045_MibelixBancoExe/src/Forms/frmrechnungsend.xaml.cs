@@ -119,8 +119,9 @@ namespace Mibelix.Banco.Exe.Forms
         }
 
         /// <summary>
-        /// This checks whether the chosen paying account allows the required transfer type. Each
-        /// failed check reports to the user and returns false.
+        /// This checks whether the chosen paying account allows the required transfer type and
+        /// whether a scheduled run has a date. Each failed check reports to the user and returns
+        /// false.
         /// </summary>
         private Boolean Plausi()
         {
@@ -142,6 +143,13 @@ namespace Mibelix.Banco.Exe.Forms
                                     "Bitte ein anderes Konto wählen.", "Fällige Rechnungen ausführen", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return false;
                 }
+            }
+
+            // A scheduled run builds its orders with the picked date, so it needs one.
+            if (rbAm.IsChecked.Value && !dtAm.SelectedDate.HasValue)
+            {
+                MessageBox.Show("Bitte geben Sie ein gültiges Datum ein.", "Datum");
+                return false;
             }
 
             return true;
@@ -221,9 +229,8 @@ namespace Mibelix.Banco.Exe.Forms
                             else
                             {
                                 rsSend.SetValue("Kennung", "HKCSE");
-                                // The scheduled branch reads dtAm.SelectedDate.Value. A date must
-                                // therefore be picked before OK; without one, the exception is
-                                // caught below.
+                                // The scheduled branch reads dtAm.SelectedDate.Value; Plausi has
+                                // made sure that a date is picked.
                                 rsSend.SetValue("AusfDatum", MibelixProcs.ConvDate2Hbci(dtAm.SelectedDate.Value));
                             }
                         }
