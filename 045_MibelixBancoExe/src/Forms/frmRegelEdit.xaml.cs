@@ -49,7 +49,6 @@ namespace Mibelix.Banco.Exe.Forms
         public frmRegelEdit()
         {
             InitializeComponent();
-            Init();
         }
         public frmRegelEdit(int Typ, int UmsatzID)
         {
@@ -65,6 +64,7 @@ namespace Mibelix.Banco.Exe.Forms
             mTyp = 4;
             mbSplitVorlage = true;
             mSplitKonto = KontoID;
+            mBuchungsID = BuchungsID;
         }
         public frmRegelEdit(int Typ, int KontoID, RecordSet rs, bool edit, bool FromKat)
         {
