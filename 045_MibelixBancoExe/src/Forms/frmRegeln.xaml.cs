@@ -576,17 +576,17 @@ namespace Mibelix.Banco.Exe.Forms
         /// Renumbers only the rows between the drag and drop positions. Dragging down from row 1
         /// (Nr 2) to row 4 (Nr 5) gives b = -1: the dragged rule takes Nr 5, and rows 2..4 move
         /// from Nr 3,4,5 to Nr 2,3,4. Dragging up from row 4 to row 1 (Nr 2) gives b = +1: the
-        /// dragged rule takes Nr 2, and rows 1..3 move from Nr 2,3,4 to Nr 3,4,5. This assumes
-        /// column 0 holds consecutive Nr values, as CheckSort produces.
+        /// dragged rule takes Nr 2, and rows 1..3 move from Nr 2,3,4 to Nr 3,4,5. Each shifted row
+        /// takes the Nr of its neighbour row, so only the shown Nr values are exchanged.
         /// </summary>
         private void DoSort(int RowDrag, int RowDrop)
         {
             int NrAlt;
             int b = -1;
             int Nr = grdRegeln.GetText(RowDrop, 0).StringToInt();
-            // The Nr of the drop row is only accepted if it lies from 1 to Rows - 1. Any other
+            // The Nr of the drop row is only accepted if it lies from 1 to Rows. Any other
             // value leaves the order unchanged.
-            if ((Nr > 0) && (Nr < grdRegeln.Rows))
+            if ((Nr > 0) && (Nr <= grdRegeln.Rows))
             {
                 int min = RowDrag;
                 int max = RowDrop;
@@ -611,7 +611,7 @@ namespace Mibelix.Banco.Exe.Forms
                     }
                     else
                     {
-                        TmpRS.Nr = NrAlt + b;
+                        TmpRS.Nr = grdRegeln.GetText(i + b, 0).StringToInt();
                     }
                     TmpRS.ID = grdRegeln.GetRowData(i);
                     TmpRS.Row = i;
