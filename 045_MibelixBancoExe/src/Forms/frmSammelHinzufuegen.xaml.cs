@@ -77,8 +77,9 @@ namespace Mibelix.Banco.Exe.Forms
                 rbNeuSL.Content = "eine neue Sammellastschrift";
 
                 // This runs before mbLoaded is set, so rbNeuSU_Checked returns early and mOption
-                // stays 0 even though "new transfer" is shown as selected.
+                // is set here to match "new transfer" being shown as selected.
                 rbNeuSU.IsChecked = true;
+                mOption = 1;
                 sp.Height = 50;
                 this.Height = 170;
                 Title = "Neuen Sammelauftrag anlegen";
@@ -94,12 +95,13 @@ namespace Mibelix.Banco.Exe.Forms
                     rbSammel.IsEnabled = false;
                 }
                 // Without data there is nothing to put into the current order, so the first choice
-                // is disabled and "new transfer" is preselected; mOption is still 0 here for the
+                // is disabled and "new transfer" is preselected; mOption is set here for the
                 // same reason.
                 if (!_HasData)
                 {
                     rbSammelAktuel.IsEnabled = false;
                     rbNeuSU.IsChecked = true;
+                    mOption = 1;
                 }
             }
             tbUnten.Add("OK", "ok");
