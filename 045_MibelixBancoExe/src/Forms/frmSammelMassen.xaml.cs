@@ -356,7 +356,7 @@ namespace Mibelix.Banco.Exe.Forms
                 if (clsSammel.gbChangeAll)
                 {
                     // Here "all" leaves out rows with Flags 2 or 3. The search-and-replace "all"
-                    // query below has no such filter.
+                    // query below uses the same filter.
                     RecordSet rs = new RecordSet("Select * from Zahlungen where Flags <> " + 2.ToString() + " and Flags <> " + 3.ToString(), User.Db);
                     rs.MoveFirst();
                     while (!rs.EOF)
@@ -419,7 +419,7 @@ namespace Mibelix.Banco.Exe.Forms
             {
                 if (clsSammel.gbChangeAll)
                 {
-                    RecordSet rs = new RecordSet("Select * from Zahlungen", User.Db);
+                    RecordSet rs = new RecordSet("Select * from Zahlungen where Flags <> " + 2.ToString() + " and Flags <> " + 3.ToString(), User.Db);
                     rs.MoveFirst();
                     while (!rs.EOF)
                     {
@@ -532,16 +532,17 @@ namespace Mibelix.Banco.Exe.Forms
                             {
                                 rs.SetValue("Erstmals", v1);
                             }
-                            // The next due date is always recalculated from Erstmals using
-                            // datum.Turnus, even when only the date was changed. The Turnus on the
-                            // page is used instead of the stored one.
+                            // The next due date is always recalculated from Erstmals, even when
+                            // only the date was changed. The page's Turnus is used only when the
+                            // interval is changed; otherwise the stored one is used.
+                            int rowTurnus = bTurnus ? turnus : rs.GetLong("Turnus");
                             if (bTurnus)
                                 rs.SetLong("Turnus", turnus);
 
                             // Erstmals is read back after it may have been set above, so the next
                             // due date follows the new start date.
                             DateTime startTermin = MibelixProcs.ConvHbci2Date(rs.GetValue("Erstmals"));
-                            rs.SetValue("NextTermin", MibelixProcs.ConvDate2Hbci(clsSammel.GetNextTermin(startTermin, turnus, DateTime.Now, false)));
+                            rs.SetValue("NextTermin", MibelixProcs.ConvDate2Hbci(clsSammel.GetNextTermin(startTermin, rowTurnus, DateTime.Now, false)));
 
                             rs.MoveNext();
                             nAnz++;
