@@ -252,6 +252,7 @@ namespace Mibelix.Banco.Exe.Forms
             if (!RSet.EOF)
             {
                 this.txtName.Text = RSet.GetValue("Name");
+                mName = this.txtName.Text;
                 this.txtGID.Text = RSet.GetValue("GläubigerID");
                 // Stored records without a creditor ID fall back to the account's ID.
                 if (string.IsNullOrEmpty(this.txtGID.Text.ToString()))
@@ -359,9 +360,9 @@ namespace Mibelix.Banco.Exe.Forms
         }
         private void cboKonto_SelectionChanged(Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            // With no active account the first entry is selected, which raises this event again.
-            // mKtd is then still not set in that branch.
-            if (User.AktivKontoId == 0)
+            // With no active account and no selection the first entry is selected, which raises
+            // this event again and then sets mKtd in the other branch.
+            if ((User.AktivKontoId == 0) && (this.cboKonto.SelectedIndex < 0))
             {
                 if (cboKonto.Items.Count > 0)
                     cboKonto.SelectedIndex = 0;
@@ -560,9 +561,14 @@ namespace Mibelix.Banco.Exe.Forms
                 rs.SetValue("GläubigerID", "");
             else
                 rs.SetValue("GläubigerID", this.txtGID.Text.ToString());
-            // The chosen sequence in cboSequenz is not used; RCUR is always stored.
+            // The chosen sequence in cboSequenz is stored in the index order used by ShowData;
+            // without a selection RCUR is stored.
             if (!mbGutschrift)
-                rs.SetValue("Sequenz", "RCUR");
+            {
+                string[] sequenzen = { "FRST", "RCUR", "OOFF", "FNAL" };
+                int idx = this.cboSequenz.SelectedIndex;
+                rs.SetValue("Sequenz", (idx >= 0 && idx < sequenzen.Length) ? sequenzen[idx] : "RCUR");
+            }
             // Amount, currency and creation time are set only for new records; editing keeps the
             // existing values.
             if (!mbEdit)
