@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void ZeigeSammelAuftraege()
         {
-			string SqlStm = "SELECT * FROM SammelAufträge WHERE [Typ] = 0 OR  [Typ] = 16";
+			string SqlStm = "SELECT * FROM SammelAufträge WHERE ([Typ] = 0 OR  [Typ] = 16)";
 			DateTime Von = mBuchungsdatum.AddDays(-10);
 			DateTime Buchungstag = DateTime.Now;
 			double Wert = 0;
