@@ -68,10 +68,10 @@ namespace Mibelix.Banco.Exe.Forms
                 // After saving, the form is prefilled with the remainder so the next part can be
                 // entered directly.
                 MibelixZahl.Clear(true);
-                MibelixZahl.Betrag = MibelixProcs.Betrag2String(bl);
-                // A negative remainder means the parts already exceed the booking, so the
-                // direction flips to Einnahme.
-                if (bl < 0)
+                MibelixZahl.Betrag = MibelixProcs.Betrag2String(Math.Abs(bl));
+                // As in Neu, the form shows the absolute value, and a positive remainder
+                // selects Einnahme.
+                if (bl > 0)
                     optEinnahme.IsChecked = true;
                 else
                     optAusgabe.IsChecked = true;
