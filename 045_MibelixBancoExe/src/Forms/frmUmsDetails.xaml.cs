@@ -322,7 +322,7 @@ namespace Mibelix.Banco.Exe.Forms
 
             clsGrid.GridFillUmsDetails(grdDetails, mrsUms, Offene, false);
 
-            if ((mrsUms.GetValue("Name_Original") != "") || (mrsUms.GetValue("Vwz_Original") != "")) cmdUndo.IsEnabled = true;
+            if (!(Offene || User.Archiv) && ((mrsUms.GetValue("Name_Original") != "") || (mrsUms.GetValue("Vwz_Original") != ""))) cmdUndo.IsEnabled = true;
             else
             {
                 cmdUndo.IsEnabled = false;
@@ -503,7 +503,8 @@ namespace Mibelix.Banco.Exe.Forms
                 if (BralaLia.IsAllowed(BralaLia.mibelixFunctions.Transkationen))
                 {
                     // A cleared booking date cannot be saved; the edits stay pending.
-                    if (User.Konten.ItemByID(KontoID).KontoTyp == Procs.mibelixKontoTyp.Giro && !dtpDatum.SelectedDate.HasValue)
+                    KontoDaten kd = User.Konten.ItemByID(KontoID);
+                    if ((kd != null) && (kd.KontoTyp == Procs.mibelixKontoTyp.Giro) && !dtpDatum.SelectedDate.HasValue)
                     {
                         MessageBox.Show("Bitte geben Sie ein gültiges Datum ein.", "Datum");
                         return;
@@ -511,7 +512,7 @@ namespace Mibelix.Banco.Exe.Forms
                     // The flag is cleared before the update, so the zeigeDaten call at the end and
                     // any later CheckChanged do not prompt again.
                     mbChanged = false;
-                    if (User.Konten.ItemByID(KontoID).KontoTyp == Procs.mibelixKontoTyp.Giro)
+                    if ((kd != null) && (kd.KontoTyp == Procs.mibelixKontoTyp.Giro))
                     {
                         lID = mrsUms.GetLong("ID");
                         strAlt = mrsUms.GetValue("Betrag");
@@ -581,7 +582,7 @@ namespace Mibelix.Banco.Exe.Forms
                     // The balance is recalculated only for Giro accounts and only when the amount
                     // or the date has changed. Edits to name, Vwz, note, category or cost centre
                     // leave balances as they are.
-                    if ((User.Konten.ItemByID(KontoID).KontoTyp == Procs.mibelixKontoTyp.Giro) && (((strNew != strAlt)) | (strNewDatum != strAltDatum)))
+                    if ((kd != null) && (kd.KontoTyp == Procs.mibelixKontoTyp.Giro) && (((strNew != strAlt)) | (strNewDatum != strAltDatum)))
                     {
                         // Balances are recalculated from the earlier of the old and new dates.
                         // That way every row between them is covered, whichever way the date
