@@ -55,11 +55,13 @@ namespace Mibelix.Banco.Exe.Forms
                     {
                         case "Reg":
                             rs.Open("SELECT * FROM Regeln WHERE ID = " + MibelixProcs.StringToInt(kommando[1]), User.Db);
-                            if(rs.State()== 1)
+                            if(rs.State()== 1 && !rs.EOF)
                             {
-                                // If the rule row is not found, Kann still holds the previous
-                                // entry's text and gets prefixed with this entry's action.
                                 Kann = clsRegeln.RegelText(rs.GetValue("Regel"));
+                            }
+                            else
+                            {
+                                Kann = "Eintrag nicht mehr gefunden, vermutlich gelöscht";
                             }
                             id = MibelixProcs.StringToInt(kommando[3]);
                             // Any other action leaves Kann as the bare rule text without a prefix.
