@@ -231,7 +231,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void Change()
         {
-            var ID = grdGruppen.GetRowData(grdGruppen.Row);
+            var ID = mTyp == 1 ? grdGruppen2.GetRowData(grdGruppen2.Row) : grdGruppen.GetRowData(grdGruppen.Row);
             using (var rs = new Db.RecordSet("Select * from Gruppen where ID = " + ID.ToString(), User.Db))
             {
                 rs.MoveFirst();
@@ -254,7 +254,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void Delete()
         {
-            var rows = grdGruppen.SelectedRows;
+            var rows = mTyp == 1 ? grdGruppen2.SelectedRows : grdGruppen.SelectedRows;
             if (rows.Count > 0)
             {
                 if (MessageBox.Show("Möchten Sie die markierten Gruppen löschen?", "Löschen", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
