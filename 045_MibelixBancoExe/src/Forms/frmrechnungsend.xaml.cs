@@ -135,9 +135,9 @@ namespace Mibelix.Banco.Exe.Forms
                 }
             }
 
-            if (_Einzel)
+            if (!_Einzel)
             {
-                if (clsGVs.HbGVErlaubt("HKCCS", false, _kd.KontoID) == false)
+                if (clsGVs.HbGVErlaubt("HKCCM", false, _kd.KontoID) == false)
                 {
                     MessageBox.Show("Das gewählte Konto unterstützt keine SEPA-Sammelüberweisungen." + "\r\n" + "\r\n" +
                                     "Bitte ein anderes Konto wählen.", "Fällige Rechnungen ausführen", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -400,10 +400,10 @@ namespace Mibelix.Banco.Exe.Forms
                         }
                         else
                         {
-                            if (rbSofort.IsChecked.Value) rs1.SetValue("Kennung", "HKCME");
+                            if (rbSofort.IsChecked.Value) rs1.SetValue("Kennung", "HKCCM");
                             else
                             {
-                                rs1.SetValue("Kennung", "HKCCM");
+                                rs1.SetValue("Kennung", "HKCME");
                             }
                         }
                         rs1.SetLong("Kategorie", rsEinzel.GetLong("Kategorie"));
