@@ -81,7 +81,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
                 foreach (KontoDaten KDat in cboKonto.Items)
                 {
-                    if (KDat.KontoID == KontoID)
+                    if (KDat.KontoID == User.AktivKontoId)
                     {
                         cboKonto.SelectedItem = KDat;
                         break;
@@ -335,6 +335,8 @@ namespace Mibelix.Banco.Exe.Pages
             cboWKN.Items.Clear();
             cboBez.Items.Clear();
             cboISIN.Items.Clear();
+            cboMaxMenge.Items.Clear();
+            cboMengeWaehrung.Items.Clear();
             mSelectedChanged = true;
             using (RecordSet rs = new RecordSet("Select * from Depot where KontoID = " + User.AktivKontoId.ToString() + " ORDER BY Nr, Typ", User.Db))
             {
@@ -768,13 +770,13 @@ namespace Mibelix.Banco.Exe.Pages
 
                 if (cMT502.LimitArt == "MAKT")
                 {
-                    rbLimit.IsChecked = true;
-                    rbLimit_Click(null, null);
+                    rbBest.IsChecked = true;
+                    rbBest_Click(null, null);
                 }
                 else
                 {
-                    rbBest.IsChecked = true;
-                    rbBest_Click(null, null);
+                    rbLimit.IsChecked = true;
+                    rbLimit_Click(null, null);
                     // LMTO maps back to the first order-supplement item, and any other code maps
                     // to Stop.
                     cboOrderzusatz.SelectedIndex = cMT502.LimitArt == "LMTO" ? 0 : 1;
@@ -864,13 +866,13 @@ namespace Mibelix.Banco.Exe.Pages
                 Boerse = rs.GetValue("LimitArt");
                 if (Boerse == "MAKT")
                 {
-                    rbLimit.IsChecked = true;
-                    rbLimit_Click(null, null);
+                    rbBest.IsChecked = true;
+                    rbBest_Click(null, null);
                 }
                 else
                 {
-                    rbBest.IsChecked = true;
-                    rbBest_Click(null, null);
+                    rbLimit.IsChecked = true;
+                    rbLimit_Click(null, null);
                     if (Boerse == "LMTO")
                         cboOrderzusatz.SelectedIndex = 0;
                     else
@@ -1172,9 +1174,8 @@ namespace Mibelix.Banco.Exe.Pages
                 }
                 else
                 {
-                    // Checks cboBez, not cboBoerse. In buy mode the hidden cboBez usually has
-                    // nothing selected, so the exchange array is indexed by cboBoerse.
-                    if (cboBez.SelectedIndex == 0)
+                    // Index 0 of cboBoerse is the leading blank entry and means no venue.
+                    if (cboBoerse.SelectedIndex == 0)
                     {
                         cMT502.Boerse = "FREE";
                         cMT502.BoerseName = "";
@@ -1182,11 +1183,10 @@ namespace Mibelix.Banco.Exe.Pages
                     else
                     {
                         // mboerse is filled in FillBoerseCombo with one entry per combo item after
-                        // the leading blank. Its index is therefore offset by one from cboBoerse,
-                        // and the last item can run past its end.
-                        if (mboerse[cboBoerse.SelectedIndex] != "OTCO")
+                        // the leading blank. Its index is therefore one less than cboBoerse's.
+                        if (mboerse[cboBoerse.SelectedIndex - 1] != "OTCO")
                         {
-                            cMT502.Boerse = mboerse[cboBoerse.SelectedIndex];
+                            cMT502.Boerse = mboerse[cboBoerse.SelectedIndex - 1];
                             cMT502.BoerseName = ((ComboBox)cboBoerse).Text;
                         }
                         else
@@ -1197,10 +1197,10 @@ namespace Mibelix.Banco.Exe.Pages
                     }
                 }
 
-                // The limit radio button writes MAKT with no limit price, and the Billigst/Bestens
+                // The Billigst/Bestens radio button writes MAKT with no limit price, and the limit
                 // button sends LMTO or STOP with txtLimit. FillData and FillDataFromHistorie read
                 // these codes back the same way.
-                if ((bool)rbLimit.IsChecked)
+                if ((bool)rbBest.IsChecked)
                 {
                     cMT502.LimitArt = "MAKT";
                 }
@@ -1793,9 +1793,8 @@ namespace Mibelix.Banco.Exe.Pages
                                     if (rs.GetValue("Kaufpreis") != "")
                                         rs.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(kaufPreis,3));
                                     // dblAlte still holds the pre-edit count, so the saldo uses
-                                    // the old quantity even though Anzahl was just reduced by
-                                    // abgang.
-                                    rs.SetValue("Saldo", clsDepot.CBetrag2StrDepot(dblAlte * kaufPreisalt,3));
+                                    // it reduced by abgang, matching the new Anzahl.
+                                    rs.SetValue("Saldo", clsDepot.CBetrag2StrDepot((dblAlte - abgang) * kaufPreisalt,3));
                                 }
                                 rs.Update();
                             }
@@ -1910,10 +1909,9 @@ namespace Mibelix.Banco.Exe.Pages
                                     _Error = "Diese Vorgang kann nicht ausgeführt werden";
                                     return false;
                                 }
-                                // Operator precedence divides only StartMenge * StartPreis by
-                                // (Betrag - StartMenge), so neuGBetrag is not the same formula as
+                                // Average price of the other lots, the same formula as
                                 // kaufPreisalt in AktualisiereDepot.
-                                neuGBetrag = Betrag * clsDepot.BetragWertDepot(rs.GetValue("Kaufpreis")) - depParams.StartMenge * depParams.StartPreis / (Betrag - depParams.StartMenge);
+                                neuGBetrag = (Betrag * clsDepot.BetragWertDepot(rs.GetValue("Kaufpreis")) - depParams.StartMenge * depParams.StartPreis) / (Betrag - depParams.StartMenge);
                                 if (abgang == 0)
                                     neuSaldo = ((Betrag - depParams.StartMenge) * neuGBetrag + depParams.StartMenge * clsDepot.BetragWertDepot(txtKaufPreis.Text)) / Betrag;
                                 else
@@ -2136,9 +2134,9 @@ namespace Mibelix.Banco.Exe.Pages
                         dblSaldoAlt = clsDepot.BetragWertDepot(rs.GetValue("Saldo"));
                         dblAnzahlAlt = clsDepot.BetragWertDepot(rs.GetValue("Anzahl"));
                     }
-                    // A remaining saldo of zero or less, as after selling everything or selling
-                    // with no price, deletes the whole Depot row.
-                    if (dblSaldoNeu > 0)
+                    // A remaining saldo (percent holdings) or remaining count (others) of zero or
+                    // less, as after selling everything, deletes the whole Depot row.
+                    if (rs.GetValue("KursWaehrung") == "%" ? dblSaldoNeu > 0 : dblAnzahlAlt - dblAnzahlNeu > 0)
                     {
                         if (rs.GetValue("KursWaehrung") == "%")
                         {
@@ -2754,12 +2752,12 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void txtKaufPreis_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            e.Handled = !mIsDirty;
+            e.Handled = false;
         }
 
         private void txtMenge_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            e.Handled = !mIsDirty;
+            e.Handled = false;
         }
 
         private void txtMenge_TextChanged(object sender, TextChangedEventArgs e)
