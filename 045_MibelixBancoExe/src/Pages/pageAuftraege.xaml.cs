@@ -296,7 +296,7 @@ namespace Mibelix.Banco.Exe.Pages
                         dock.Items[1].Title = "Details des markierten Auftrags";
                         zeigeCmdStatus();
                         tbUnten.Button("status").IsEnabled = true;
-                        tbUnten.Button("edit").IsEnabled = true;
+                        tbUnten.Button("edit").IsEnabled = !mbAlteAufträge;
                         // A non-zero SammelID marks a part of a batch order. In that case the
                         // popup offers the batch details entry.
                         if (mrsDaten.GetLong("SammelID") != 0)
