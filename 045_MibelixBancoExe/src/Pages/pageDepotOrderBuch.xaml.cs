@@ -58,13 +58,14 @@ namespace Mibelix.Banco.Exe.Pages
     public override void Aktualisiere()
     {
       KontoDaten selItem = cboKonto.SelectedItem as KontoDaten;
-      // selItem is dereferenced without a check, so this needs a selected account in cboKonto.
+      // Without a selected account in cboKonto there is nothing to refresh.
+      if (selItem == null) return;
       int iKontoID = selItem.KontoID;
       if (iKontoID != User.AktivKontoId)
       {
         foreach (KontoDaten item in cboKonto.Items)
         {
-          if (item.KontoID == iKontoID)
+          if (item.KontoID == User.AktivKontoId)
           {
             cboKonto.SelectedItem = item;
             break;
