@@ -149,7 +149,11 @@ namespace Mibelix.Banco.Exe.Pages
                     // With no stored record, the list starts from the saved banks and their
                     // exemption amounts.
                     if (rs.EOF)                         // wenn es keine Datensätze gibt, auffüllen mit den Banken
+                    {
                         FillDefault();
+                        foreach (FreistellDaten d in daten)
+                            fSum += MibelixProcs.BetragWert(d.Betrag);
+                    }
                     else
                     {
                         string s = rs.GetValue("Daten"); // ~ getrennt
@@ -253,6 +257,7 @@ namespace Mibelix.Banco.Exe.Pages
                 // one gets 3.
                 fDaten.ID = daten.Count;
                 daten.Add(fDaten);
+                mbDaten = true;
             }
 
             // Dates are kept in HBCI form. A date that was not picked is stored as an empty
