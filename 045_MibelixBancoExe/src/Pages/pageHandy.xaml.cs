@@ -329,9 +329,9 @@ namespace Mibelix.Banco.Exe.Pages
 			}
 			else
 			{
-				// The fixed amounts are only loaded when the list holds a ";"; with a single
-				// allowed amount the combo stays empty and mbLocked keeps its earlier value.
-				if (p.ErlaubteBetraege.Contains(";"))
+				// The fixed amounts are loaded whenever the list is not empty, including a single
+				// allowed amount.
+				if (!string.IsNullOrEmpty(p.ErlaubteBetraege))
 				{
 					// mbLocked makes cboBetrag_PreviewKeyDown swallow every key, so fixed amounts
 					// can only be chosen from the list.
@@ -395,6 +395,7 @@ namespace Mibelix.Banco.Exe.Pages
 				if (!(cboProvider.Items[i] is cProvider p)) continue;
 				if (empfBLZ != p.Provider) continue;
 				cboProvider.SelectedIndex = i;
+				cboBetrag.Text = rs.GetValue("Betrag");
 				return;
 			}
 		}
