@@ -503,9 +503,9 @@ namespace Mibelix.Banco.Exe.Pages
 				menu.AddSeparator();
 			}
 
-			// AktivKonto is dereferenced without a null check, so this menu expects an active
+			// Retrieval items are offered only when an active account exists and it is a current
 			// account.
-			if (User.AktivKonto.KontoTyp == mibelixKontoTyp.Girokonto) {
+			if (User.AktivKonto != null && User.AktivKonto.KontoTyp == mibelixKontoTyp.Girokonto) {
 				if (clsGVs.HbGVErlaubt("HKEKA", false, 0)) {
 					if (!bMehr) 
 					{
@@ -809,9 +809,10 @@ namespace Mibelix.Banco.Exe.Pages
 			string strMT;
 			string str = File.ReadAllText(Datei);
 			// The data after the first line is read by skipping a fixed number of characters: the
-			// length of the header marker plus two for the CR LF that ends it.
+			// length of the header marker plus two for the CR LF that ends it. Without the header
+			// only the leading CR LF is skipped.
 			if (str.StartsWith("MIBELIXBanCo_EKA-1") || str.StartsWith("\r\n:20:STARTUMS")) {
-				strMT = str.Substring("MIBELIXBanCo_EKA-1".Length + 2);
+				strMT = str.StartsWith("MIBELIXBanCo_EKA-1") ? str.Substring("MIBELIXBanCo_EKA-1".Length + 2) : str.Substring(2);
 				zeigeAuszugMT940(strMT, Nr, Jahr, InfoRech, InfoKunde);
 			} else {
 				BralaLia.MsgBox("Kein gültiges MT940-Datei-Format!");
@@ -1239,8 +1240,7 @@ namespace Mibelix.Banco.Exe.Pages
 
 						// ss[1] is a date like "2023-11-10". A day below 15 moves the number to
 						// the next month, so November gives 12. For "2023-12-10" the number
-						// becomes 13 and the year 2024, and the range check then sets the number
-						// to 0.
+						// becomes 1 and the year 2024.
 						Jahr = ss[1].Left(4);
 						AzNr = ss[1].Substring(5, 2).StringToInt();
 						int fw = ss[1].Substring(8, 2).StringToInt();
@@ -1249,6 +1249,7 @@ namespace Mibelix.Banco.Exe.Pages
 							AzNr += 1;
 							if (AzNr == 13)
 							{
+								AzNr = 1;
 								Jahr = (Jahr.StringToInt() + 1).ToString();
 							}
 						}
