@@ -115,7 +115,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
 
                 kdRechKonto = User.Konten.ItemByID(User.AktivKontoId);
-                int iRef = kdRechKonto.Gegenkonto;
+                int iRef = kdRechKonto != null ? kdRechKonto.Gegenkonto : 0;
                 if (iRef > 0)
                 {
                     cboKonto.SelectKontoWithID(iRef);
@@ -195,7 +195,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
 
                 kdRechKonto = User.Konten.ItemByID(User.AktivKontoId);
-                int iRef = kdRechKonto.Gegenkonto;
+                int iRef = kdRechKonto != null ? kdRechKonto.Gegenkonto : 0;
                 if (iRef > 0)
                 {
                     cboKonto.SelectKontoWithID(iRef);
@@ -338,6 +338,8 @@ namespace Mibelix.Banco.Exe.Pages
                 return;
 
             KontoDaten kd = cboKonto.SelectedItem as KontoDaten;
+            if (kd == null)
+                return;
 
             frmRechnungSend frmS = new frmRechnungSend(kd.KontoID, _Summe, Selected);
             frmS.ShowDialog();
@@ -428,9 +430,13 @@ namespace Mibelix.Banco.Exe.Pages
             // first copy gets 41/91 and the next 42/92.
             int iZahlID = clsDb.FindLastID("Zahlungen") + 1;
             int iRechID = clsDb.FindLastID("Rechnungen") + 1;
+            bool TransOffen = false;
 
             try
             {
+                // All copies are written in one transaction, so an error leaves no payment row
+                // without its bill.
+                TransOffen = User.Db.BeginTrans();
 
                 foreach (int RowID in _Selected)
                 {
@@ -489,12 +495,16 @@ namespace Mibelix.Banco.Exe.Pages
 
                     }
                 }
+                User.Db.CommitTrans();
+                TransOffen = false;
 
                 Aktualisiere();
                 ShowSums();
             }
-            catch
+            catch (Exception ex)
             {
+                if (TransOffen) User.Db.RollbackTrans();
+                MessageBox.Show(clsSammel.MB_FEHLER + ex.ToString(), "Rechnung kopieren", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
