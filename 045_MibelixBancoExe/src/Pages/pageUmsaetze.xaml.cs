@@ -1709,7 +1709,8 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void SetZeitraum()
         {
-            // Writes to the active account without checking it for null.
+            // Without an active account there is no period to store.
+            if (User.AktivKonto == null) return;
             User.AktivKonto.UmsZeitraum = mZeitraum;
             RecordSet rs = new RecordSet();
             if (clsDb.SucheKontoByID(User.AktivKontoId, rs))
