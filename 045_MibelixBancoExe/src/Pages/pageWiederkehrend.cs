@@ -368,6 +368,7 @@ namespace Mibelix.Banco.Exe.Pages
                     sq += " and z.Gruppe = " + gr.ID.ToString();
                 }
                 sq += mFilter;
+                sq += " and Z.ID in (" + sIDs.TrimEnd(',') + ")";
                 sq += " order by Z.NextTermin, Z.Nr";
                 clsSammel.lstSammel = new List<SammelVergleich>();
                 using (RecordSet rs = new RecordSet(sq, User.Db))
