@@ -122,14 +122,11 @@ namespace Mibelix.Banco.Exe.Pages {
                             }
                         }
                         rsKonten.Close();
-                        // An access with no accounts gets a placeholder child row. Its object is
-                        // keyed by the negative bank ID, so it stays apart from the bank row,
-                        // which is keyed by the positive ID.
+                        // An access with no accounts gets a placeholder child row. It has no row
+                        // data and no object, so it cannot shadow an account row, whose object is
+                        // keyed by the negative account ID.
                         if(iKontoCount == 0) {
                             grdDaten.Rows = Row + 1;
-                            GridDaten bank = new GridDaten();
-                            bank.BankID = -rs.GetLong("ID");
-                            grdDaten.SetRowDataAsObject(bank.BankID, bank);
                             grdDaten.SetText(Row, 3, "keine Konten vorhanden oder aktuell aktiv zugeordnet");
                             grdDaten.SetOutlineLevel(Row, 1);
                             Row += 1;
@@ -229,8 +226,8 @@ namespace Mibelix.Banco.Exe.Pages {
         }
 
         /// <summary>
-        /// ID is the row-data key, so bank rows, account rows and placeholders all resolve to their
-        /// bank for the details pane.
+        /// ID is the row-data key, so bank rows and account rows resolve to their bank for the
+        /// details pane; placeholders have no object.
         /// </summary>
         private void grdDaten_GridClicked(int Row, int ID) {
             GridDaten obj = grdDaten.GetRowDataAsObject(ID) as GridDaten;
@@ -357,7 +354,7 @@ namespace Mibelix.Banco.Exe.Pages {
         }
         private void DoHBCIAdmin(string Kennung, bool bMsg = true) {
             int Row = grdDaten.SelectedRows[0];
-            // Bank and account rows act on their access; placeholders (negative BankID) do nothing.
+            // Bank and account rows act on their access; placeholders have no object and do nothing.
             var obj = grdDaten.GetRowDataAsObject(Row) as GridDaten;
             if(obj != null && obj.BankID > 0) if(clsHbciAdmin.HbciAdmin(Kennung, obj.BankID, bMsg)) {
                     zeigeDaten();
@@ -465,8 +462,7 @@ namespace Mibelix.Banco.Exe.Pages {
             var obj = grdDaten.GetRowDataAsObject(Row) as GridDaten;
             if(obj != null) {
                 // An account row, which has a non-zero KontoID, deletes just that account through
-                // the account management. Bank rows and placeholders go on to delete the whole
-                // access.
+                // the account management. Bank rows go on to delete the whole access.
                 if(obj.KontoID != 0) {
                     pageKontenverwaltung.LoescheKonto(obj);
                 } else {
