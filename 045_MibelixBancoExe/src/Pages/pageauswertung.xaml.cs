@@ -46,9 +46,10 @@ namespace Mibelix.Banco.Exe.Pages
                 Mibelix.Banco.Exe.Global.pageAusw = this;
             } else
             {
-                // Only the first page instance builds the UI; later ones reuse the open
-                // evaluations and just select the current tab. Calls below that touch named
+                // Only the first page instance runs Init; later ones build their controls, reuse
+                // the open evaluations and just select the current tab. Calls below that touch named
                 // elements rely on InitializeComponent having run in this instance.
+                InitializeComponent();
                 tcAusw.SelectedIndex = clsAuswertung.gAktAusw;
             }
 
@@ -806,7 +807,7 @@ namespace Mibelix.Banco.Exe.Pages
             // Wir überprüfen erstmal, ob die Auswertung bereits geöffnet ist.
             int i = 0;
             // An evaluation counts as already open when its variant string matches and its
-            // AuswahlIDs are all contained in the new selection. A null AuswahlIDs matches on the
+            // AuswahlIDs match the new selection. A null AuswahlIDs matches on the
             // variant alone.
             foreach (AuswData a in clsAuswertung.gListAusw)
             {
@@ -816,9 +817,8 @@ namespace Mibelix.Banco.Exe.Pages
                     if (null != a.AuswahlIDs)
                     {
                         var diff = a.AuswahlIDs.Intersect(ausw.AuswertungData.AuswahlIDs);
-                        // The test is one-sided: an open evaluation whose IDs are a subset of the
-                        // new selection also counts as a match.
-                        if (a.AuswahlIDs.Count == diff.Count())
+                        // Both selections must contain the same IDs to count as a match.
+                        if ((a.AuswahlIDs.Count == diff.Count()) && (ausw.AuswertungData.AuswahlIDs.Count == diff.Count()))
                         {
                             auswertung.ItemByKey("header").Title = ((Mibelix.Banco.Controls.MibelixButton)spTB.Children[i]).ToolTip.ToString();
                             return i;
@@ -1022,20 +1022,23 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void DeleteGespAuswertung()
         {
-            // Only the first selected row's ID is deleted, although the confirmation shows the
-            // title of the current row.
+            // Every selected row's record is deleted; the confirmation shows their titles.
+            // SelectedRows holds the record IDs, SelectedRowNumbers the grid positions.
             List<Int32> rows = grdGespAusw.SelectedRows;
             if (rows.Count < 1) return;
-            int iR = grdGespAusw.Row;
+            List<Int32> rowNrs = grdGespAusw.SelectedRowNumbers;
 
-            String sTitel = grdGespAusw.GetText(iR, 0);
-            Boolean bFlag = grdGespAusw.GetBool(iR, 8);
+            String sTitel = String.Join("', '", rowNrs.Select(r => grdGespAusw.GetText(r, 0)));
+            Boolean bFlag = rowNrs.Any(r => grdGespAusw.GetBool(r, 8));
             if (MessageBox.Show("Möchten Sie die Auswertung mit Name '" + sTitel + "' wirklich löschen?",
                 "Gespeicherte Auswertung löschen", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 // dann diese auch löschen
-                int ID = Math.Abs(rows[0]);
-                User.Db.Execute("Delete from Auswertungen where ID = " + ID.ToString());
+                foreach (int r in rows)
+                {
+                    int ID = Math.Abs(r);
+                    User.Db.Execute("Delete from Auswertungen where ID = " + ID.ToString());
+                }
                 ZeigeGespAuswertungen();
                 if (bFlag)
                     clsPages.Refresh(BralaLia.mibelixPages.ptAktuell);
@@ -1061,7 +1064,13 @@ namespace Mibelix.Banco.Exe.Pages
                 String sTitel = bClose ? "Auswertung schließen" : "Auswertung löschen";
                 if (MessageBox.Show("Ihre Änderungen gehen verloren. Möchten Sie die Auswertung zunächst speichern?"
                     , sTitel, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                {
+                    // Save reads the tab given by gAktAusw, so it points at this evaluation while saving.
+                    int iAkt = clsAuswertung.gAktAusw;
+                    clsAuswertung.gAktAusw = iIndex;
                     bOk = Save();
+                    if (!bOk) clsAuswertung.gAktAusw = iAkt;
+                }
                 else bOk = true;    // Auswertung ohne speichern löschen
             }
             else
