@@ -36,6 +36,8 @@ namespace Mibelix.Banco.Exe.Pages
         bool bSammelTable = true;
         bool bSent = false;
         bool bInitDetails = true;
+        bool mbTypVorgabe = false;
+        int mSammelVorgabe = 0;
         #endregion
 
         #region Constructors
@@ -55,6 +57,7 @@ namespace Mibelix.Banco.Exe.Pages
             // setting.
             mbloaded = false;
             cboTyp.SelectedIndex = Sammelüberweisung ? 1 : 2;
+            mbTypVorgabe = true;
             mbloaded = true;
             // mbInit set to true makes the next KontoChanged call skip its reload, because the
             // Loaded handler shows the data itself.
@@ -68,10 +71,12 @@ namespace Mibelix.Banco.Exe.Pages
             // Init(false) leaves cboKonto unselected because the account is chosen in the loop
             // below.
             clsSammel.gAktSammelID = SammelID;
+            // Loaded selects the requested batch again after its reload, if the list shows it.
+            mSammelVorgabe = SammelID;
             Init(false);
 
-            // Only a matching account gets the type filter, the selection and the batch highlight.
-            // With no match the page stays on the default view.
+            // Only a matching account gets the type filter and the account selection. With no
+            // match the page keeps the default type filter.
             foreach (KontoDaten kd in cboKonto.Items)
                 if (kd.KontoID == KontoID)
                 {
@@ -79,12 +84,13 @@ namespace Mibelix.Banco.Exe.Pages
                     // Modus is used directly as the cboTyp index: 0 shows all batches, 1 transfers
                     // and 2 direct debits.
                     cboTyp.SelectedIndex = Modus;
-                    cboKonto.SelectedItem = kd;
                     // mbloaded is set back to true before the account is selected, so the cboKonto
                     // change has already triggered the reload. SelectSammelAuftrag can then find
                     // the row.
                     mbloaded = true;
+                    cboKonto.SelectedItem = kd;
                     SelectSammelAuftrag(SammelID);
+                    mbTypVorgabe = true;
                 }
         }
         #endregion
@@ -196,14 +202,22 @@ namespace Mibelix.Banco.Exe.Pages
             if (mbloaded)
             {
                 clsSammel.gAktKontoID = User.AktivKontoId;
-                // The saved default type filter is applied without firing cboTyp_SelectionChanged.
+                // Unless a constructor set the type filter, the saved default type filter is
+                // applied without firing cboTyp_SelectionChanged.
                 // That handler would write the same value back and reload a second time.
                 mbloaded = false;
-                cboTyp.SelectedIndex = BralaLia.Serializer.CurUser.Option.Setting.SammelPageShow;
+                if (!mbTypVorgabe) cboTyp.SelectedIndex = BralaLia.Serializer.CurUser.Option.Setting.SammelPageShow;
+                mbTypVorgabe = false;
                 mbloaded = true;
 
                 // zeigeDaten runs once here, after the type filter is in place.
                 zeigeDaten();
+                if (mSammelVorgabe > 0)
+                {
+                    SelectSammelAuftrag(mSammelVorgabe);
+                    if (grdDaten.SelectedRows.Contains(mSammelVorgabe)) grdDaten_GridClicked(grdDaten.Row, mSammelVorgabe);
+                    mSammelVorgabe = 0;
+                }
             }
 
             if (!User.AlleKonten)
@@ -644,14 +658,16 @@ namespace Mibelix.Banco.Exe.Pages
 
         void Delete()
         {
-            // Only the batch in gAktSammelID is checked against the four-eyes rule, even when
-            // several rows are selected.
+            // Every selected batch is checked against the four-eyes rule.
             if (User.Is4AugenPrinzip)
             {
-                string signatur = clsSammel.GetSignatur(clsSammel.gAktSammelID);
-                if (!User.UserCanEdit(signatur, true))
+                foreach (int sid in grdDaten.SelectedRows)
                 {
-                    return;
+                    string signatur = clsSammel.GetSignatur(sid);
+                    if (!User.UserCanEdit(signatur, true))
+                    {
+                        return;
+                    }
                 }
             }
 
@@ -1169,8 +1185,9 @@ namespace Mibelix.Banco.Exe.Pages
                         f = "Selected Sammelaufträge: " + SelRows.Count.ToString();
                         foreach (int i in SelRows)
                         {
-                            // The item count is read once from the current row and compared for
-                            // every selected batch.
+                            // The item count of each selected batch is read and compared with the
+                            // limit.
+                            if (rsSammel.Find("ID", i.ToString())) AnzahlEinzel = rsSammel.GetLong("Anzahl");
                             if (maxAnzahl < AnzahlEinzel)
                             {
                                 anzAufteilen++;
@@ -1809,6 +1826,7 @@ namespace Mibelix.Banco.Exe.Pages
                     // from bak.
                     sID = clsSammel.gAktSammelID;
                 }
+                else return;
             }
 
             List<int> SelRows = grdDetails.SelectedRows;
