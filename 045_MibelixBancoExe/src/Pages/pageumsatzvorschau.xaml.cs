@@ -587,6 +587,7 @@ namespace Mibelix.Banco.Exe.Pages
                     }
                     break;
                 case UmsVorData.etyp.Sent:
+                case UmsVorData.etyp.MT942:
                     rs.Open("SELECT * FROM OffeneUmsätze WHERE ID = " + item.ID.ToString(), User.Db);
                     if (!rs.EOF)
                     {
