@@ -213,9 +213,8 @@ namespace Mibelix.Banco.Exe.Pages
             if (!rs.EOF)
             {
               FillRow(mEditRow, rs); // alten Datensatz wieder reinschreiben
-              // After FillRow rewrites the edited row, the clicked row index is moved down by one
-              // before its details are shown.
-              Row++;
+              // Rewriting the edited row does not move any rows, so the clicked row index is used
+              // as is.
             }
           }
         }
@@ -849,7 +848,7 @@ namespace Mibelix.Banco.Exe.Pages
 
       vtraege.WriteLine("Buchung;Turnus;ItemType;Vertragsart;Vertragsnummer;Name;Verwendungszweck;Notiz;Betrag");
       // The account file keeps the same column count as the contract file. Kontonummer,
-      // Kreditinstitut and IBAN are filled from Notiz, Vwz and Vertragsnummer, because for account
+      // Kreditinstitut and IBAN are filled from Name, Vwz and Notiz, because for account
       // types those fields hold the account data.
       konten.WriteLine("Buchung;Turnus;ItemType;Vertragsart;Vertragsnummer;Kontonummer;Kreditinstitut;IBAN;Betrag");
 
@@ -875,9 +874,9 @@ namespace Mibelix.Banco.Exe.Pages
             // For account types the contract-number column stays empty, so the next three fields
             // line up with the Kontonummer, Kreditinstitut and IBAN headers.
             sData += ";"; // für die Vertragsnummer
-            sData += rs.GetValue("Notiz") + ";";
+            sData += rs.GetValue("Name") + ";";
             sData += rs.GetValue("Vwz") + ";";
-            sData += rs.GetValue("Vertragsnummer") + ";";
+            sData += rs.GetValue("Notiz") + ";";
             // The minus sign is removed before formatting, so the exported amount is always
             // written without a sign, for example "-125,50" becomes "125,50" before FormatBetrag.
             sData += rs.GetValue("Betrag").Replace("-","").FormatBetrag();
