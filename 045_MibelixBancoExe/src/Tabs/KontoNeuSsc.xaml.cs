@@ -163,7 +163,7 @@ namespace Mibelix.Banco.Exe.Tabs
             tbInfoHeader.Visibility = Visibility.Hidden;
 
             // Info entries take no text box, so each one lowers the count of boxes in use.
-            // Example: 3 entries with one info gives 2, so boxes 3 and 4 are hidden.
+            // Example: 3 entries with one info gives 2, so the info's box and box 4 are hidden.
             int fields = sscKonto.FieldCount;
 
             for (int i = 0; i < sscKonto.FieldCount; i++)
@@ -190,9 +190,10 @@ namespace Mibelix.Banco.Exe.Tabs
                 tbInfoHeader.Visibility = Visibility.Visible;
             }
 
-            for (int i = fields; i < 4; i++)
+            for (int i = 0; i < 4; i++)
             {
-                SetInvisible(i);
+                if (i >= sscKonto.FieldCount || sscKonto.Field(i) == "info")
+                    SetInvisible(i);
             }
 
             // The last icon whose name matches BankIcon, ignoring case, is selected. If none
