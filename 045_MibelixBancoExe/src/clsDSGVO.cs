@@ -101,16 +101,16 @@ namespace Mibelix.Banco.Exe
                 if (iStartUmsSeg[0] < 0 && iStartUmsSeg[1] < 0 && iStartUmsSeg[2] < 0 && iStartUmsSeg[3] < 0)
                     return sLog; //keine Umsätze
 
-                // Positions are gathered marker by marker rather than in text order, so the cut
-                // loop below assumes the matches come out ascending and do not overlap.
+                // Positions are gathered marker by marker rather than in text order; the cut
+                // loop below sorts them and merges overlapping segments.
                 for (int i = 0; i < iAnz; i++)
                 {
                     while (iStartUmsSeg[i] > -1)
                     {
                         iFoundStartUmsSeg.Add(iStartUmsSeg[i]);
 
-                        // If the end marker is missing, -1 is stored; the later Substring then
-                        // throws and the catch returns the original log.
+                        // If the end marker is missing, -1 is stored; the segment then runs to
+                        // the end of the log.
                         hnhbs = sLog.IndexOf(sEndQuery[i], iStartUmsSeg[i]);
                         iFoundEndSeg.Add(hnhbs);
 
@@ -122,24 +122,22 @@ namespace Mibelix.Banco.Exe
 
                 if (iFoundStartUmsSeg.Count > 0)
                 {
-                    //Anfang
-                    sNewLog = sLog.Substring(0, iFoundStartUmsSeg[0]) + UMS + Environment.NewLine;
-                    for (int i = 0; i < iFoundStartUmsSeg.Count; i++)
+                    int[] aStart = iFoundStartUmsSeg.ToArray();
+                    int[] aEnd = iFoundEndSeg.ToArray();
+                    Array.Sort(aStart, aEnd);
+                    int iPos = 0;
+                    for (int i = 0; i < aStart.Length; i++)
                     {
-                        //Letztes Ende
-                        if (i == iFoundStartUmsSeg.Count - 1)
-                        {
-                            // The text after the last segment keeps its end marker, because the
-                            // cut ends right before that marker.
-                            sNewLog = sNewLog + sLog.Substring(iFoundEndSeg[i]);
-                        }
-                        else
-                        {
-                            //String festhalten
-                            sNewLog = sNewLog + sLog.Substring(iFoundEndSeg[i], iFoundStartUmsSeg[i + 1] - iFoundEndSeg[i]);
-                            sNewLog = sNewLog + UMS + Environment.NewLine;
-                        }
+                        int iEnd = aEnd[i] < 0 ? sLog.Length : aEnd[i];
+                        //String festhalten
+                        if (aStart[i] >= iPos)
+                            sNewLog = sNewLog + sLog.Substring(iPos, aStart[i] - iPos) + UMS + Environment.NewLine;
+                        iPos = Math.Max(iPos, iEnd);
                     }
+                    //Letztes Ende
+                    // The text after the last segment keeps its end marker, because the
+                    // cut ends right before that marker.
+                    sNewLog = sNewLog + sLog.Substring(iPos);
                 }
                 else
                     sNewLog = sLog;
@@ -147,7 +145,7 @@ namespace Mibelix.Banco.Exe
             }
             catch
             {
-                return sLog;
+                return UMS + Environment.NewLine;
             }
         }
 
@@ -168,8 +166,8 @@ namespace Mibelix.Banco.Exe
                 while (iStartSaldoSeg > -1)
                 {
                     iFoundStartSaldoSeg.Add(iStartSaldoSeg);                    
-                    // Every HISAL segment ends at the next HNHBS; if none follows, -1 leads to the
-                    // catch and the log is returned unchanged.
+                    // Every HISAL segment ends at the next HNHBS; if none follows, the segment
+                    // runs to the end of the log.
                     hnhbs = sLog.IndexOf("HNHBS:", iStartSaldoSeg);                    
                     iFoundEndSeg.Add(hnhbs);
                     iStartSaldoSeg = sLog.IndexOf("HISAL:", iStartSaldoSeg + 1);
@@ -177,28 +175,23 @@ namespace Mibelix.Banco.Exe
 
                 if (iFoundStartSaldoSeg.Count > 0)
                 {
-                    //Anfang
-                    sNewLog = sLog.Substring(0, iFoundStartSaldoSeg[0]) + SALDO + Environment.NewLine;
+                    int iPos = 0;
                     for (int i = 0; i < iFoundStartSaldoSeg.Count; i++)
                     {
-                        //Letztes Ende
-                        if (i == iFoundStartSaldoSeg.Count - 1)
-                        {
-                            sNewLog = sNewLog + sLog.Substring(iFoundEndSeg[i]);
-                        }
-                        else
-                        {
-                            //String festhalten
-                            sNewLog = sNewLog + sLog.Substring(iFoundEndSeg[i], iFoundStartSaldoSeg[i + 1] - iFoundEndSeg[i]);
-                            sNewLog = sNewLog + SALDO + Environment.NewLine;
-                        }
+                        int iEnd = iFoundEndSeg[i] < 0 ? sLog.Length : iFoundEndSeg[i];
+                        //String festhalten
+                        if (iFoundStartSaldoSeg[i] >= iPos)
+                            sNewLog = sNewLog + sLog.Substring(iPos, iFoundStartSaldoSeg[i] - iPos) + SALDO + Environment.NewLine;
+                        iPos = Math.Max(iPos, iEnd);
                     }
+                    //Letztes Ende
+                    sNewLog = sNewLog + sLog.Substring(iPos);
                 }
                 else
                     sNewLog = sLog;
                 return sNewLog;
             }
-            catch { return sLog; }
+            catch { return SALDO + Environment.NewLine; }
         }
     }
 }
