@@ -234,7 +234,7 @@ namespace Mibelix.Banco.Exe
 				}
 				rst.Close();
 
-				rst.Open("select * from Umsätze where EditStatus = " + UMS_EDITSTATUS_EDIT.ToString() + 2.ToString(), User.Db);
+				rst.Open("select * from Umsätze where EditStatus = " + (UMS_EDITSTATUS_EDIT + 2).ToString(), User.Db);
 				if(!rst.EOF)
 				{
 					while(!rst.EOF)
