@@ -545,7 +545,7 @@ namespace Mibelix.Banco.Exe
                     case "Euronext Paris - MONEP": return "XMON";
                     case "Montreal Exchange": return "XMOO";
                     case "München": return "XMUN";
-                    case "Gettext": return "MUND";
+                    case "Gettex": return "MUND";
                     case "Nantes Börse": return "XNAN";
                     case "NQLX (NASDAQ LIFFE)": return "XNQL";
                     case "New York Stock Exchange": return "XNYS";
@@ -816,11 +816,14 @@ namespace Mibelix.Banco.Exe
             rs.Update();
           }
         }
-        // The in-memory account list is always updated for the active account, even when a
-        // different KontoID was totalled above.
-        User.Konten.ItemByID(User.AktivKontoId).Saldo = MibelixProcs.FormatBetragOut(Saldo);
-        User.Konten.ItemByID(User.AktivKontoId).SaldoStand = MibelixProcs.ConvHbci2DateString(MibelixProcs.TodayHbci());
-        User.Konten.ItemByID(User.AktivKontoId).SaldoZeit = MibelixProcs.ConvHbci2Time(MibelixProcs.NowHbci()).ToString("HH:mm");
+        // The in-memory account list is updated for the account that was totalled above. An
+        // inactive account is not in that list; FillKonten reads its balance from Konten.
+        KontoDaten kto = User.Konten.ItemByID(KontoID);
+        if (kto != null)
+        { kto.Saldo = MibelixProcs.FormatBetragOut(Saldo);
+          kto.SaldoStand = MibelixProcs.ConvHbci2DateString(MibelixProcs.TodayHbci());
+          kto.SaldoZeit = MibelixProcs.ConvHbci2Time(MibelixProcs.NowHbci()).ToString("HH:mm");
+        }
         clsPages.Refresh(BralaLia.mibelixPages.UmsatzGrid);
       }
 
@@ -880,7 +883,7 @@ namespace Mibelix.Banco.Exe
                           else
                              { AktuelleAnzahl = Anzahl + anz;
                                if (srs.GetValue("Waehrung")=="EUR")
-                                  ZukuenftigeSumme += menge;
+                                  ZukuenftigeSumme = Kurs + menge;
                               else
                                  ZukuenftigeSumme += BetragWertDepot(srs.GetValue(DEP_COL_SDO)) + menge;
                                }
