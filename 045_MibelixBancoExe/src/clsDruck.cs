@@ -431,7 +431,7 @@ namespace Mibelix.Banco.Exe
       }
 
       // AuszugsNr & SeitenNr 
-      if ((rs.GetLong("AuszugsNummer") != 0) | (rs.GetLong("SeitenNummer") != 0))
+      if ((rs.GetLong("AuszugNummer") != 0) | (rs.GetLong("SeitenNummer") != 0))
       {
         TR = TabBeleg.Rows.Add();
         TR.Cells["2"].Text = "Auszug " + rs.GetLong("AuszugNummer").ToString() + "  Seite " + rs.GetLong("SeitenNummer").ToString();
@@ -522,9 +522,9 @@ namespace Mibelix.Banco.Exe
         NewBlock = false;
 
         // Single payments are printed in this first pass. Orders that belong to a batch (sammelID)
-        // or are marked SendDirekt are skipped here, and batches are printed in the second pass
+        // are skipped here, and batches are printed in the second pass
         // below.
-        if ((rs.GetLong("sammelID") == 0) && (rs.GetLong("SendDirekt") == 0))
+        if (rs.GetLong("sammelID") == 0)
         {
           // erstes Element im RS
           if (bErsterSatz)
@@ -1686,8 +1686,7 @@ namespace Mibelix.Banco.Exe
 
       Table Table1 = PrintCreateTable(pd);
 
-      // In single-line mode no columns are set up, so EinAusSalden and SdoSpalte stay 0.
-      if (!optionen.Einzeilig)
+      // The columns are set up in both modes, because the rows and totals are written into them.
       {
         EinAusSalden = pInitUmsListeMehrzeilig(Table1, optionen, out SdoSpalte);
       }
