@@ -549,7 +549,7 @@ namespace Mibelix.Banco.Exe
                     // The suffix builds "Dieser Dauerauftrag" and "Diese Terminüberweisung" in the
                     // status notes.
                     satzZusatz = "r ";
-                    ausfDat = "ab " + MibelixProcs.ConvHbci2DateString(rsDetails.GetValue("Erstmals") + " " + clsHbSubs.HbDATurnusText(rsDetails.GetValue("ZeitEinheit"), rsDetails.GetLong("Turnus")));
+                    ausfDat = "ab " + MibelixProcs.ConvHbci2DateString(rsDetails.GetValue("Erstmals")) + " " + clsHbSubs.HbDATurnusText(rsDetails.GetValue("ZeitEinheit"), rsDetails.GetLong("Turnus"));
 
                     break;
                 case "HITUB":
@@ -1602,7 +1602,7 @@ namespace Mibelix.Banco.Exe
                                     ((MibelixGridBase)grd).SetOutlineLevel(cnt, 1);
                                 }
 
-                                ((MibelixGridBase)grd).SetText(cnt, 2, rs.GetValue("BuchungsID"));
+                                ((MibelixGridBase)grd).SetText(cnt, 2, rs.GetValue("Buchungsdatum"));
                                 ((MibelixGridBase)grd).SetText(cnt, 3, User.Kategorien.NameByID(rs.GetLong("Kategorie")));
                                 ((MibelixGridBase)grd).SetText(cnt, 4, clsDb.DbSplitWert(rs.GetValue("Name"), 1));
                                 ((MibelixGridBase)grd).SetText(cnt, 5, clsDb.DbSplitWert(rs.GetValue("Vwz"), 1));
