@@ -463,7 +463,8 @@ namespace Mibelix.Banco.Exe
 
                     case frmKontoNeu.eResult.Offline:
                         User.FillKonten();
-                        Global.CurrentPage.Aktualisiere();
+                        if (Global.CurrentPage != null)
+                            Global.CurrentPage.Aktualisiere();
                         Global.MainWin.RefreshKonten(true);
                         break;
 
