@@ -219,7 +219,7 @@ namespace Mibelix.Banco.Exe
                         // kinds are due on AusfDatum.
                         if (kennung == "HKBME" | kennung == "HKDME" | kennung == "HKDMC")
                         {
-                            var sequenz = rsSammler.GetValue("AuftragsID");
+                            var sequenz = rsSammler.GetValue("Sequenz");
                             dA = clsSepa.SEPAGetManuellVorlaufDatum(dA, kennung, sequenz);
                         }
 
