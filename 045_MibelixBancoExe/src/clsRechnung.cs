@@ -533,9 +533,9 @@ namespace Mibelix.Banco.Exe
         /// <param name="grdDaten"></param>
         public static void DoMarkierung(int Key, MibelixHierarchieGrid grdDaten)
         {
-            // Both ends of the window start at the current time, time of day included.
-            DateTime dDatum1 = DateTime.Now;
-            DateTime dDatum2 = DateTime.Now;
+            // Both ends of the window start at today's date, at midnight.
+            DateTime dDatum1 = DateTime.Today;
+            DateTime dDatum2 = DateTime.Today;
             DateTime dFaellig;
             int iFaelligString = 0;
             string sSpalte = "";
@@ -585,9 +585,9 @@ namespace Mibelix.Banco.Exe
                 sSpalte = COL_DAT;
             }
 
-            // The upper bound is "now plus n days", so an invoice whose date parses to midnight on
+            // The upper bound is "today plus n days", so an invoice whose date parses to midnight on
             // day n is still inside the window.
-            dDatum2 = DateTime.Now.AddDays(iFaelligString);
+            dDatum2 = DateTime.Today.AddDays(iFaelligString);
 
             for (int i = 0; i < grdDaten.Rows; i++)
             {
@@ -880,8 +880,8 @@ namespace Mibelix.Banco.Exe
                                 int ZahlID = rst.GetLong("ZahlID");
                                 // The gap between discount date and due date stays the same.
                                 // Example: due on the 30th, discount on the 20th gives _Diff =
-                                // -10; with -10 nothing is written, since only _Diff > -1 is
-                                // stored below.
+                                // -10, so the new discount date lies 10 days before the new
+                                // due date.
                                 if (rst.GetValue("SkontoDatum") != "")
                                 {
                                     _Diff = clsBudget.DateDiff("d", MibelixProcs.ConvHbci2Date(rst.GetValue("Faellig")), _SkontoDat);
@@ -896,7 +896,7 @@ namespace Mibelix.Banco.Exe
                                 rst.MoveFirst();
                                 if (!rst.EOF)
                                 {
-                                    if (_Diff > -1)
+                                    if (rst.GetValue("SkontoDatum") != "")
                                         rst.SetValue("SkontoDatum", MibelixProcs.ConvDate2Hbci(_SkontoDat));
                                     rst.SetValue("Faellig", MibelixProcs.ConvDate2Hbci(_Faellig));
                                     rst.Update();
