@@ -59,8 +59,8 @@ namespace Mibelix.Banco.Exe
                         Global.MainWin.SendStart();
 
                         // The idle lock timer is paused so the program cannot lock during a long
-                        // online session; it is restarted only on the normal path, not in the
-                        // catch block.
+                        // online session; it is restarted after the run, on the normal path and
+                        // in the catch block.
                         clsTimer.Stop();
                         bOK = Send.Send(User.Db, User.Konten, Global.Comm, Global.MainWin, NurNeue, out bNewUms, out bNurAbruf, bDelete, bAskIfSend, User.UserId, User.SaveSend, User.UserName);
                         // Detached before the result handling so a later run does not subscribe
@@ -147,7 +147,9 @@ namespace Mibelix.Banco.Exe
             {
                 Log.Add("clsSend.HbDoSend: " + ex.ToString());
                 MessageBox.Show("Fehler beim Senden!\nFehler: " + ex.Message, "MIBELIX-BanCo.exe.clsSend.HbDoSend", MessageBoxButton.OK, MessageBoxImage.Warning);
+                Global.MainWin.SendFinished();
                 SendFinished();
+                clsTimer.Start();
                 return false;
             }
         }
