@@ -505,7 +505,7 @@ namespace Mibelix.Banco.Exe
           case 8:
           case 12:
             if (rs.GetLong("Turnus") > 0) dtDatum = NextTermin(rs, dtDatum, ref bUltimo);
-            else break;
+            else dtDatum = Bis;
             break;
           // Termin Überweisung
           case 2:
@@ -516,7 +516,7 @@ namespace Mibelix.Banco.Exe
           // Last DA
           case 16:
             if (rs.GetLong("Turnus") > 0) dtDatum = NextTermin(rs, dtDatum, ref bUltimo);
-            else break;
+            else dtDatum = Bis;
             break;
           case 32:
           case 40:
