@@ -670,7 +670,7 @@ namespace Mibelix.Banco.Exe
                 if (clsUms.UmsOfflineSaldo(umbID, true))
                   sSaldoAkt = kto.Saldo;
                 else
-                  return false;
+                  return true;
               }
 
               // Umsatz auf dem Umbuchungskonto
