@@ -64,7 +64,10 @@ namespace Mibelix.WebScraping.ControlFile
 			// An empty <attributes/> element leaves the dictionary empty. Without this return,
 			// ReadNode would run on an element with no content.
 			if (reader.IsEmptyElement)
+			{
+				reader.Read();
 				return;
+			}
 
 			XmlDocument doc = new XmlDocument();
 			XmlNode node = doc.ReadNode(reader);
