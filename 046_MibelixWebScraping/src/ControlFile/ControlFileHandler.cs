@@ -174,12 +174,21 @@ namespace Mibelix.WebScraping.ControlFile
 				//
 
 				// Versionsnummer extrahieren
-				XmlDocument doc = new XmlDocument();
-				doc.LoadXml(_controlFileSource);
+				string version = "";
+				string minDllVersion = "";
 
-				XmlElement rootNode = doc.DocumentElement;
-				string version = rootNode.GetAttribute("version");
-				string minDllVersion = rootNode.GetAttribute("mindllversion");
+				try
+				{
+					XmlDocument doc = new XmlDocument();
+					doc.LoadXml(_controlFileSource);
+
+					XmlElement rootNode = doc.DocumentElement;
+					version = rootNode.GetAttribute("version");
+					minDllVersion = rootNode.GetAttribute("mindllversion");
+				}
+				catch (XmlException)
+				{
+				}
 
 				// Es geht nur um die Steuerdatei-Version?
 				if (checkVersion)
