@@ -670,15 +670,16 @@ namespace Mibelix.WebScraping.Forms
 				controlAction.Type = ActionType.Input;
 			}
 			controlElement.Actions.Add(controlAction);
-			// Frame elements always go to the frame page added last, whichever frame sent the
-			// message. Before any frame navigation has completed, _controlFramePage is null.
-			_controlFramePage.Elements.Add(controlElement);
+			// Frame elements go to the page of the frame that sent the message, or to the frame
+			// page added last if none is found. Before any frame navigation has completed,
+			// _controlFramePage is null.
+			ControlPage controlFramePage = GetControlFileFramePage(frame) ?? _controlFramePage;
+			controlFramePage.Elements.Add(controlElement);
 		}
 
 		private void SaveControlFile()
 		{
-			// Save errors are only logged. The end-recording buttons still close the form through
-			// their DialogResult.
+			// Save errors are logged and shown, and the form stays open so the recording is kept.
 			try
 			{
 				XmlAttributeOverrides xmlAttributeOverrides = new XmlAttributeOverrides();
@@ -701,6 +702,8 @@ namespace Mibelix.WebScraping.Forms
 			catch (Exception ex)
 			{
 				AppSupport.WriteErrorLog(ex);
+				MessageBox.Show("Die Steuerdatei konnte nicht gespeichert werden: " + ex.Message, "MIBELIX-WebRecording", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				this.DialogResult = DialogResult.None;
 			}
 		}
 
