@@ -39,6 +39,8 @@ namespace Mibelix.WebScraping
 
     bool _breakScraping = false;
 
+    ControlFileHandler _eventsSubscribedHandler = null;
+
     #endregion
 
 
@@ -96,6 +98,10 @@ namespace Mibelix.WebScraping
     //---------------------------------
     void SetControlFileEvents()
     {
+      if (_eventsSubscribedHandler == _controlFileHandler)
+        return;
+      _eventsSubscribedHandler = _controlFileHandler;
+
       _controlFileHandler.ControlFileLoaded += (s, e) =>
       {
         ControlFileLoaded?.Invoke(s, e);
