@@ -612,29 +612,31 @@ namespace Mibelix.WebScraping.Scraping
 
         private async void DownloadOperation_StateChanged(object sender, object e)
         {
-            AppSupport.WriteLog("WebView_DownloadOperation_StateChanged: downloadOperation.State: " + this._downloadOperation.State.ToString());
+            CoreWebView2DownloadOperation downloadOperation = (CoreWebView2DownloadOperation)sender;
 
-            if (this._downloadOperation.State == CoreWebView2DownloadState.Interrupted)
+            AppSupport.WriteLog("WebView_DownloadOperation_StateChanged: downloadOperation.State: " + downloadOperation.State.ToString());
+
+            if (downloadOperation.State == CoreWebView2DownloadState.Interrupted)
             {
-                AppSupport.WriteLog("WebView_DownloadOperation_StateChanged: downloadOperation.InterruptReason: " + this._downloadOperation.InterruptReason.ToString());
+                AppSupport.WriteLog("WebView_DownloadOperation_StateChanged: downloadOperation.InterruptReason: " + downloadOperation.InterruptReason.ToString());
             }
 
             // Both Completed and Interrupted end the download and raise DownloadCompleted.
             // InterruptReason is filled only for interrupted downloads, so handlers can tell the
             // two cases apart by it.
-            if (this._downloadOperation.State == CoreWebView2DownloadState.Completed ||
-                this._downloadOperation.State == CoreWebView2DownloadState.Interrupted)
+            if (downloadOperation.State == CoreWebView2DownloadState.Completed ||
+                downloadOperation.State == CoreWebView2DownloadState.Interrupted)
             {
 
                 DownloadCompletedEventArgs args = new DownloadCompletedEventArgs()
                 {
-                    Url = this._downloadOperation.Uri,
-                    ResultFilePath = this._downloadOperation.ResultFilePath,
-                    BytesReceived = this._downloadOperation.BytesReceived
+                    Url = downloadOperation.Uri,
+                    ResultFilePath = downloadOperation.ResultFilePath,
+                    BytesReceived = downloadOperation.BytesReceived
                 };
-                if (this._downloadOperation.State == CoreWebView2DownloadState.Interrupted)
+                if (downloadOperation.State == CoreWebView2DownloadState.Interrupted)
                 {
-                    args.InterruptReason = this._downloadOperation.InterruptReason.ToString();
+                    args.InterruptReason = downloadOperation.InterruptReason.ToString();
                 }
                 this.DownloadCompleted?.Invoke(this, args);
 
@@ -751,7 +753,9 @@ namespace Mibelix.WebScraping.Scraping
 
             // In one-step mode, each click handles the next element of the current page. The start
             // value -1 makes the first click pick element 0; after the last element, clicks select
-            // nothing. CurrentPage must be set.
+            // nothing. Without a current page, a click does nothing.
+            if (this._controlFileHandler.CurrentPage == null) return;
+
             int elementIndex = -1;
             if (this._element != null)
             {
