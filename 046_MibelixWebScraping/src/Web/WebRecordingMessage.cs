@@ -63,7 +63,9 @@ namespace Mibelix.WebScraping.Web
         /// </summary>
         public bool Equals(WebRecordingMessage obj)
         {
-            return Action.Equals(obj.Action) && TagName.Equals(obj.TagName) && Data.Equals(obj.Data);
+            if (obj == null)
+                return false;
+            return string.Equals(Action, obj.Action) && string.Equals(TagName, obj.TagName) && string.Equals(Data, obj.Data);
         }
 
         /// <summary>
