@@ -213,7 +213,7 @@ namespace Mibelix.Banco.Reminder
       {
         string[] fields = strLine.Split(';');
         // Lines with six fields or fewer are skipped.
-        if (fields.Length > 5)
+        if (fields.Length > 6)
         {
           int nUser;
           // Numbers that do not parse become 0.
