@@ -101,6 +101,7 @@ namespace Mibelix.Banco.Import
             InitializeComponent();
             // gImport must be Screenscraping before Init runs, so that Init skips the wizard pages
             // and button handlers.
+            Global.eImport eImportPrev = Global.gImport;
             Global.gImport = Global.eImport.Screenscraping;
             // The path is built from the current working directory, not the assembly location.
             // GetVersionInfo throws FileNotFoundException if the dll is not there.
@@ -133,6 +134,7 @@ namespace Mibelix.Banco.Import
                 ums.VWZ.AsString = sRepl;                
             }           
             Global.gsResult += Environment.NewLine + "End Parsen: Count: " + Global.gUms.Count.ToString();
+            Global.gImport = eImportPrev;
             Close();            
         }
 
@@ -543,7 +545,6 @@ namespace Mibelix.Banco.Import
                     if (!Global.gbChangeGespImport)
                     {
                         wiz.AddPage("Vorschau", v, "_Übernehmen");
-                        if (!Global.gbOPOS) wiz.AddPage("Info", i, "_Neuer Import");                                                                           
                         wiz.AddPage("Info", i, "_Neuer Import");
                     }
                     else
