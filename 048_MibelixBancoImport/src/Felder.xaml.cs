@@ -154,12 +154,12 @@ namespace Mibelix.Banco.Import
             }
             
             String sTyp = "";
-            // Unlike LoadProfiles, there is no dMAN case here, so mappings for mandates return
-            // without saving.
+            // As in LoadProfiles, mandates use the payee tag.
             switch (Global.gDaten)
             {
                 case Global.eDaten.dUMS:    sTyp = Constants.EXP_FELD_UMS; break;
                 case Global.eDaten.dEMP:    sTyp = Constants.EXP_FELD_EMP; break;
+                case Global.eDaten.dMAN:    sTyp = Constants.EXP_FELD_EMP; break;
                 case Global.eDaten.dKAT:    sTyp = Constants.EXP_FELD_KAT; break;
                 case Global.eDaten.dWKZ:    sTyp = Constants.EXP_FELD_WKZ; break;
                 case Global.eDaten.dZSS:    sTyp = Constants.EXP_FELD_ZSS; break;
@@ -534,13 +534,16 @@ namespace Mibelix.Banco.Import
         }
 
         /// <summary>
-        /// Whatever the answer to the prompt, the options are marked as changed.
+        /// Whatever the answer to the prompt, the options are marked as changed, except when Yes is
+        /// answered while "keine" is selected.
         /// </summary>
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show("Möchten Sie den gewählten Profil wirklich löschen?", "Import", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                // If the selected entry is "keine", its Tag of -1 is used in the DELETE statement.
+                // The "keine" entry at index 0 is not a stored profile and is never deleted.
+                if (cboProfil.SelectedIndex < 1)
+                    return;
                 ComboBoxItem cbi = (ComboBoxItem)cboProfil.Items[cboProfil.SelectedIndex];
                 Global.gDB.Execute("DELETE FROM Daten WHERE ID = " + cbi.Tag?.ToString());
                 cboProfil.Items.RemoveAt(cboProfil.SelectedIndex);
