@@ -270,7 +270,7 @@ namespace Mibelix.Banco.Import
                     Global.gfrmImport.k.FillKontoGrid(false);
                     Global.gfrmImport.k.SetKonto(sa[2], sa[7]);
                     Global.gfrmImport.f.SetFormat(sa[3]);
-                    Global.gDateiname = sa[4];
+                    if (!Global.IsAutoImport) Global.gDateiname = sa[4];
                     Global.gfrmImport.d.SetInput();
                     // In XML format, when the list box is visible, the saved file goes into the
                     // file list, not the text box.
