@@ -281,7 +281,7 @@ namespace Mibelix.Banco.Import
             string slines;
             slines = "";
             for (int i = 0; i < ipos; i++)
-                slines = sr.ReadLine();
+                slines = sr.ReadLine() ?? "";
             if (Global.gImport == Global.eImport.Screenscraping)
                 Global.gsLog = Global.gsLog + "Import Screenscraping CSV Header : " + slines + Environment.NewLine;
             return slines;
@@ -587,6 +587,7 @@ namespace Mibelix.Banco.Import
                 iLfdNr = 0;
                 Global.gUms = new List<MibelixUmsatz>();
                 Global.gKategorie = new List<MibelixKategorieDaten>();
+                if (sr == null) return false;
                 AddUmsaetzeQIF(sr);
             }           
             if (Global.gUms.Count() > 0)
@@ -921,7 +922,7 @@ namespace Mibelix.Banco.Import
             }
             else if (Global.gImport == Global.eImport.Kategorien)
             {
-                if (Global.gCSVFields.Einnahmen > -1 || Global.gCSVFields.Kat > 1)
+                if (Global.gCSVFields.Einnahmen > -1 || Global.gCSVFields.Kat > -1)
                     bAdd = true;
             }
             else if (Global.gImport == Global.eImport.OPOS)
@@ -1136,7 +1137,10 @@ namespace Mibelix.Banco.Import
                     int iCountAnfz = sLine.Count(f => f == c);
                     while(iCountAnfz % 2 != 0)
                     {
-                        sLine += sr.ReadLine();
+                        string sNext = sr.ReadLine();
+                        if (sNext == null)
+                            break;
+                        sLine += sNext;
                         iCountAnfz = sLine.Count(f => f == c);
                     }
                 }
@@ -1376,6 +1380,8 @@ namespace Mibelix.Banco.Import
                 }
                 line = sr.ReadLine();
             }
+            if (line == "^" && bOk && !string.IsNullOrEmpty(cls.Name))
+                Global.gKategorie.Add(cls);
         }
 
         /// <summary>
@@ -1541,7 +1547,7 @@ namespace Mibelix.Banco.Import
                     if (Global.gCSVFields.Kostenstelle > -1)
                     {
                         if (short.TryParse(sUms[Global.gCSVFields.Kostenstelle], out ikat))
-                            cUms.Kategorie = ikat;
+                            cUms.Kostenstelle = ikat;
                         else
                         {
                             cUms.Kostenstelle = Global.GetKostenstelleID(sUms[Global.gCSVFields.Kostenstelle]);
@@ -1744,6 +1750,7 @@ namespace Mibelix.Banco.Import
         {
             using (StreamReader sr = GetStreamReader(sFile))
             {
+                if (sr == null) return false;
                 string s = sr.ReadToEnd();
                 MibelixMT940 cMt940 = new MibelixMT940(s);
                 // A partial result still shows the rows that were found, with a warning. Without
@@ -1775,6 +1782,7 @@ namespace Mibelix.Banco.Import
         {
             using (StreamReader sr = GetStreamReader(sFile))
             {
+                if (sr == null) return false;
                 string s = sr.ReadToEnd();
                 MibelixCAMT cCamt = new MibelixCAMT(s);
                 Global.gUms = cCamt.Umsaetze;              
@@ -1797,6 +1805,7 @@ namespace Mibelix.Banco.Import
             {
                 Global.gUms = new List<MibelixUmsatz>();
                 Global.gKategorie = new List<MibelixKategorieDaten>();
+                if (sr == null) return false;
                 AddUmsaetzeOFX(sr);
             }
             if (Global.gUms.Count() > 0) Global.gUms[0].Konto.ID = Global.gfrmImport.k.GetKontoID("", "");
@@ -2233,6 +2242,7 @@ namespace Mibelix.Banco.Import
         {
             using (StreamReader sr = GetStreamReader(sFile))
             {
+                if (sr == null) return false;
                 AddQIFKat(sr);
             }
             return true;
@@ -2452,6 +2462,7 @@ namespace Mibelix.Banco.Import
                 {
                     using (StreamReader sr = GetStreamReader(ss))
                     {
+                        if (sr == null) return false;
                         s = sr.ReadToEnd();
                         cSepa.Parse(s, true);
                         arrAufAnz.Add(cSepa.Auftraege[0].Count);
@@ -2737,7 +2748,7 @@ namespace Mibelix.Banco.Import
                     }
                     else
                     {
-                        if (cUms.Konto.IBAN != null && sKonto == cUms.Konto.IBAN && sBLZ == cUms.Konto.BIC)
+                        if (cUms.Konto.IBAN == null || (sKonto == cUms.Konto.IBAN && sBLZ == cUms.Konto.BIC))
                         {
                             if (iKontoID == 0)
                             {
