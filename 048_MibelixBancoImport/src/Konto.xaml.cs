@@ -173,6 +173,7 @@ namespace Mibelix.Banco.Import
                 else return 0;
 
             }
+            if (BralaLia.Flag.SammelEinzelbuchung) return 1;
             return 0;
         }
 
