@@ -106,6 +106,7 @@ namespace Mibelix.Banco.Import
                     // Only "0" selects month-first; any other suffix clears rbQIFMM. A string
                     // without a NUL has a single part, so this index would throw.
                     rbQIFMM.IsChecked = (format_split[1] == "0");
+                    rbQIFTT.IsChecked = (format_split[1] != "0");
                     Global.gFormat = Global.eFormat.QIF;
                     break;
 
@@ -300,9 +301,9 @@ namespace Mibelix.Banco.Import
             if (Global.gImport == Global.eImport.Umsätze)
             {
                 Global.gBancoPathFlag = BralaLia.mibelixSettings.umsaetzeImportOFX;
-                // Unlike SetCommonOptions, this call is not skipped during automatic import, and
+                // As in SetCommonOptions, this call is skipped during automatic import, but
                 // nothing here catches an exception from it.
-                Global.gfrmImport.SetImportPath();
+                if (!Global.IsAutoImport) Global.gfrmImport.SetImportPath();
                 grdQIFDatum.IsEnabled = false;
             }
 
