@@ -206,10 +206,10 @@ namespace Mibelix.Banco.Import
 
         private void MibelixWizardPage_Loaded(object sender, RoutedEventArgs e)
         {
-            // Runs on every Loaded event and checks A35Importieren alone, so it can re-enable
-            // automatic import after EnableGespImport(false) turned it off. Whichever of the two
-            // runs last decides.
-            rbAutoImport.IsEnabled = BralaLia.IsAllowed(BralaLia.mibelixFunctions.A35Importieren, false);
+            // Runs on every Loaded event and checks A35Importieren together with A49Einplanen and
+            // the saved-import option, so it never re-enables automatic import after
+            // EnableGespImport(false) turned it off.
+            rbAutoImport.IsEnabled = BralaLia.IsAllowed(BralaLia.mibelixFunctions.A35Importieren, false) & BralaLia.IsAllowed(BralaLia.mibelixFunctions.A49Einplanen, false) & rbGespeichert.IsEnabled;
         }
     }
 }
