@@ -301,7 +301,7 @@ namespace HbciPing
                     return true;
                 }
             }
-            return true;
+            return false;
         }
 
         private void TxtBlz_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
