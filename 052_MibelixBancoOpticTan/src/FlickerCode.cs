@@ -137,14 +137,14 @@ namespace Mibelix.Banco.OpticTan
 
       //Aufbereiten der Daten
       this.DoLog("InitGrafik");
-      // For a version other than "13" or "14", or if encoding throws, data keeps its previous
-      // value. If data is empty, the first tick throws and the timer stops.
+      // For a version other than "13" or "14", or if encoding throws, data is left empty and the
+      // timer stays off.
       this.InitGrafik();
       // Restarts at the first nibble with the clock on, so a new stream never begins mid-nibble.
       this.usPos = 0;
       this.usState = ST_CLK1_UP;
       this.DoLog("Start Timer");
-      this.timer.Enabled = true;
+      this.timer.Enabled = this.data.Length > 0;
     }
 
     //***************************************************************************
@@ -356,6 +356,7 @@ namespace Mibelix.Banco.OpticTan
     {
       try
       {
+        this.data = "";
         if (Global.Version == "13")
         {
           //****** OpticTan V3 ******
