@@ -91,9 +91,9 @@ namespace Mibelix.Banco.OpticTan
       string sdLen = null;
       string output = null;
 
-      // Header "1" plus the character count, then the hex form of each character.
+      // Header "1" plus the byte count, then the hex form of each character.
       output = Helper.ToHex(input);
-      sdLen = Helper.IntToHex(input.Length);
+      sdLen = Helper.IntToHex(output.Length / 2);
       return shead + sdLen + output;
     }
 
