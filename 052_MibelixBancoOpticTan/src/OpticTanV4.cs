@@ -108,7 +108,7 @@ namespace Mibelix.Banco.OpticTan
     private static string ToAscii(string input, string cb)
     {
       string value = Helper.ToHex(input);
-      return CompLde(input, true, cb) + CompCb(cb) + value;
+      return CompLde(value, true, cb) + CompCb(cb) + value;
     }
 
     private static string CompCb(string cb)
@@ -117,8 +117,8 @@ namespace Mibelix.Banco.OpticTan
     }
 
     /// <summary>
-    /// Sets 0x40 for ASCII and 0x80 when a control byte follows, then adds the length in characters
-    /// (ASCII) or bytes (BCD). E.g. "100,00" gives 0x46.
+    /// Sets 0x40 for ASCII and 0x80 when a control byte follows, then adds the length in bytes of
+    /// the hex data, one per encoded ASCII character. E.g. "100,00" gives 0x46.
     /// </summary>
     private static string CompLde(string input, bool asc, string cb)
     {
@@ -126,7 +126,7 @@ namespace Mibelix.Banco.OpticTan
       value += asc ? 0x40 : 0;    // ASCII Modus
       value += cb.Length != 0 ? 0x80 : 0;    // Steuerbyte vorhanden
       if (asc)
-        value += input.Length;    // Datenlänge bei ASC Modus
+        value += input.Length / 2;    // Datenlänge bei ASC Modus
       else
         value += input.Length / 2;  // Datenlänge bei BCD Modus
 
