@@ -110,7 +110,7 @@ namespace Mibelix.Banco.Sockets
             }
             else
             {
-                m_wc.CancelAsync();
+                // No progress handler subscribed; the download simply continues.
             }
         }
 
@@ -781,6 +781,7 @@ namespace Mibelix.Banco.Sockets
 
                 if (read == 0)
                 {
+                    Disconnect();
                     return;
                 }
 
