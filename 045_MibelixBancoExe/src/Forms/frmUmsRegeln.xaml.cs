@@ -151,7 +151,7 @@ namespace Mibelix.Banco.Exe.Forms
                             // amount and name.
                             Kann = "offenen Umsatz ";
                             rs.Open("SELECT * FROM OffeneUmsätze WHERE ID = " + MibelixProcs.StringToInt(kommando[1]), User.Db);
-                            if (rs.State() == 1)
+                            if (rs.State() == 1 && !rs.EOF)
                             {
                                 Kann = Kann + " mit Betrag: " + rs.GetValue("Betrag") + " Name: " + rs.GetValue("Name");
                             }
