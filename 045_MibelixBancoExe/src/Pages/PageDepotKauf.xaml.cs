@@ -1741,7 +1741,7 @@ namespace Mibelix.Banco.Exe.Pages
                                     // kurspreis is the saldo as a percentage of Anzahl. Example:
                                     // Saldo 980 on Anzahl 1000 gives 98. Divides by zero when
                                     // Anzahl is 0.
-                                    rs.SetValue("kurspreis", clsDepot.CBetrag2StrDepot( dblSaldo / dblAlte * 100,3));
+                                    rs.SetValue("kurspreis", clsDepot.CBetrag2StrDepot( dblSaldo / (dblAlte - abgang) * 100,3));
                                 }
                                 else
                                 {
