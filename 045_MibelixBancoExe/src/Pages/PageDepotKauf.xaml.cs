@@ -74,8 +74,9 @@ namespace Mibelix.Banco.Exe.Pages
 
         public override void Aktualisiere()
         {
-            // Assumes an account is selected; a null SelectedItem throws here.
+            // Without a selected account in cboKonto there is nothing to refresh.
             KontoDaten kDat = cboKonto.SelectedItem as KontoDaten;
+            if (kDat == null) return;
             int KontoID = kDat.KontoID;
             if (KontoID != User.AktivKontoId)
             {
