@@ -99,7 +99,7 @@ namespace Mibelix.Banco.Exe.Pages
             // This page only shows all accounts, a bill account, or no active account (ID 0). For
             // any other active account it switches to showing all accounts before loading the
             // rows.
-            if (User.AlleKonten || User.AktivKonto.KontoTyp == Procs.mibelixKontoTyp.Rechnungen || User.AktivKontoId == 0)
+            if (User.AlleKonten || User.AktivKonto?.KontoTyp == Procs.mibelixKontoTyp.Rechnungen || User.AktivKontoId == 0)
             {
                 ZeigeDaten();
             }
