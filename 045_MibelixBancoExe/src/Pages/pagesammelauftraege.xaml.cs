@@ -737,10 +737,13 @@ namespace Mibelix.Banco.Exe.Pages
         {
             if (User.Is4AugenPrinzip)
             {
-                string signatur = clsSammel.GetSignatur(clsSammel.gAktSammelID);
-                if (!User.UserCanEdit(signatur, true))
+                foreach (int sid in grdDaten.SelectedRows)
                 {
-                    return;
+                    string signatur = clsSammel.GetSignatur(sid);
+                    if (!User.UserCanEdit(signatur, true))
+                    {
+                        return;
+                    }
                 }
             }
 
