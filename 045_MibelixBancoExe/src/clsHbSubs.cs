@@ -470,14 +470,16 @@ namespace Mibelix.Banco.Exe
 
                     case frmKontoNeu.eResult.PayPal:
                         User.FillKonten();
-                        Global.CurrentPage.Aktualisiere();
+                        if (Global.CurrentPage != null)
+                            Global.CurrentPage.Aktualisiere();
                         Global.MainWin.RefreshKonten(true);
                         bAbfrage = true;
                         break;
 
                     case frmKontoNeu.eResult.Ssc:
                         User.FillKonten();
-                        Global.CurrentPage.Aktualisiere();
+                        if (Global.CurrentPage != null)
+                            Global.CurrentPage.Aktualisiere();
                         Global.MainWin.RefreshKonten(true);
                         bAbfrage = true;
                         break;
@@ -486,7 +488,8 @@ namespace Mibelix.Banco.Exe
                         if (clsEbics.EbicsAdmin(EbicsAdm.Initialize, 0))
                             {
                             User.FillKonten();
-                            Global.CurrentPage.Aktualisiere();
+                            if (Global.CurrentPage != null)
+                                Global.CurrentPage.Aktualisiere();
                             Global.MainWin.RefreshKonten(true);
                             bAbfrage = true;
                             }
