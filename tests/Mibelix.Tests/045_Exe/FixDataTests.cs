@@ -295,5 +295,13 @@ namespace Mibelix.Tests
             foreach (string key in modus.Keys.Where(n => modus[n] == (modus["Truncate"] | modus["Text"])))
                 Assert.Equal(2, tables[key]);
         }
+
+        [Fact]
+        public void Depot_JedeAngeboteneBoerse_GibtIhrenCodeZurueck()
+        {
+            // PageDepotKauf shows GetBoerseBezeichnung of the SetBoerse codes and puts GetBoerse of the chosen name into the order
+            foreach (string code in Mibelix.Banco.Exe.clsDepot.SetBoerse())
+                Assert.Equal(code, Mibelix.Banco.Exe.clsDepot.GetBoerse(Mibelix.Banco.Exe.clsDepot.GetBoerseBezeichnung(code)));
+        }
     }
 }
