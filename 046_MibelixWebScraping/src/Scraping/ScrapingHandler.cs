@@ -593,8 +593,8 @@ namespace Mibelix.WebScraping.Scraping
             if (disposed) return;
 
             // The file is saved to ResultFilePath instead of the default download location. The
-            // operation is kept so that its state events can be read and a failed navigation
-            // during the download is not reported.
+            // operation is kept so that a failed navigation during the download is not reported;
+            // its own events read the operation that raised them.
             this._downloadOperation = e.DownloadOperation;
             e.ResultFilePath = AppGlobal.Settings.ResultFilePath;
 
@@ -607,7 +607,7 @@ namespace Mibelix.WebScraping.Scraping
 
         private void DownloadOperation_BytesReceivedChanged(object sender, object e)
         {
-            AppSupport.WriteLog("WebView_DownloadOperation_BytesReceivedChanged: downloadOperation.BytesReceived: " + this._downloadOperation.BytesReceived.ToString());
+            AppSupport.WriteLog("WebView_DownloadOperation_BytesReceivedChanged: downloadOperation.BytesReceived: " + ((CoreWebView2DownloadOperation)sender).BytesReceived.ToString());
         }
 
         private async void DownloadOperation_StateChanged(object sender, object e)
