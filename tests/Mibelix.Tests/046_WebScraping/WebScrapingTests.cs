@@ -131,6 +131,25 @@ namespace Mibelix.Tests
       });
     }
 
+    // An empty control file (e.g. a failed download) is reported through ControlFileLoaded, not thrown.
+    [Fact]
+    public void Steuerdatei_LeereDateiWirdGemeldet()
+    {
+      OnOwnThread(() =>
+      {
+        string path = TempFile("");
+        var handler = new ControlFileHandler();
+        ControlFileLoadedEventArgs loaded = null;
+        handler.ControlFileLoaded += (s, e) => loaded = e;
+
+        handler.CheckControlFileVersion(path);
+
+        Assert.Equal("", loaded.Version);
+        Assert.NotNull(loaded.Error);
+        File.Delete(path);
+      });
+    }
+
     [Fact]
     public void HtmlParser_TabelleWirdZuKopfUndZeilen()
     {
