@@ -61,6 +61,29 @@ namespace Mibelix.Tests
         }
 
         /// <summary>
+        /// Eine Zeile mit nur sechs Feldern (ohne Benutzername) wird übersprungen; die übrigen Zeilen
+        /// werden gelesen.
+        /// </summary>
+        [Fact]
+        public void ReadRemindDat_ueberspringt_Zeile_mit_sechs_Feldern()
+        {
+            string heute = MibelixProcs.ConvDate2Hbci(DateTime.Today);
+            clsReminder rem = NeuerReminder();
+            string datei = rem.RemindPath + "Remind.dat";
+            try
+            {
+                File.WriteAllLines(datei, new[] { "H;" + heute + ";1;B;5;1", "H;" + heute + ";1;B;6;1;Anna" });
+                Assert.True(rem.ReadRemindDat(false));
+                Assert.Equal(6, Assert.Single(rem.FaelligeAuftraege).AuftrID);
+            }
+            finally
+            {
+                File.Delete(datei);
+                Directory.Delete(rem.RemindPath.TrimEnd('\\'), true);
+            }
+        }
+
+        /// <summary>
         /// Zeilen im Format von 045 clsManuell.MakeEntry (H;Datum;UserId;Art;ID;Typ;UserName); dessen
         /// Log.Add nennt BralaLia, das Mono nicht laden kann, daher stehen sie hier ausgeschrieben.
         /// ReadRemindDat teilt sie in fällige Aufträge und Vorschau und liest sie, wie 045 sie schreibt (UTF-8).
