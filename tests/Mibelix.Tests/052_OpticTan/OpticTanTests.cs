@@ -31,6 +31,15 @@ namespace Mibelix.Tests
       Assert.Equal(26, code.Length);
     }
 
+    // "Bär": ToHex drops the umlaut, so the length counts the 2 bytes sent ("4272"), not 3 characters.
+    // V3: Luhn over "1234567F4272" -> 7, XOR -> 2. V4: Luhn over "011234567F4272" -> 5, XOR -> D.
+    [Fact]
+    public void Umlaut_LaengeZaehltNurGesendeteBytes()
+    {
+      Assert.Equal("09" + "041234567F" + "124272" + "7" + "2", new OpticTanV3("1234567", "Bär", "", 3).Code);
+      Assert.Equal("0A" + "84011234567F" + "424272" + "5" + "D", new OpticTanV4("1234567", "Bär", "", "").Code);
+    }
+
     [Fact]
     public void V3_ZuLangesFeldWirftAusnahme()
     {
