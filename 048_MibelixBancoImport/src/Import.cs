@@ -2578,6 +2578,7 @@ namespace Mibelix.Banco.Import
         /// Returns true if two consecutive &lt;PmtInf&gt; blocks in one file carry different IBANs.
         /// The 22 characters read after &lt;IBAN&gt; are the length of a German IBAN. The scan
         /// starts after position 0, so a file beginning with &lt;PmtInf&gt; is not checked.
+        /// A file that cannot be opened also returns true, so the import stops there.
         /// </summary>
         private static bool IsMultiLogMultiKonto(string[] sFiles)
         {
@@ -2591,6 +2592,7 @@ namespace Mibelix.Banco.Import
                 {
                     using (StreamReader sr = GetStreamReader(sFile))
                     {
+                        if (sr == null) return true;
                         sXml = sr.ReadToEnd();
                         iPmtInf = sXml.IndexOf("<PmtInf>");
                         while (iPmtInf > 0)
