@@ -1635,7 +1635,7 @@ namespace Mibelix.Banco.Import
 
         /// <summary>
         /// Adds one split-export line as a split of the last row. The category is looked up as
-        /// "Kat/Unterkat". A numeric cost-centre value is not stored on the split, and only text is
+        /// "Kat/Unterkat". A numeric cost-centre value is stored on the split as its ID, and text is
         /// looked up as a cost centre.
         /// </summary>
         private static void AddStarmoneyZusatz(string[] sUms, MibelixKonto cKto)
@@ -1657,6 +1657,8 @@ namespace Mibelix.Banco.Import
                     {
                         cUmsSplit.Kostenstelle = Global.GetKostenstelleID(sUms[Global.gCSVFields.split_Kost]);
                     }
+                    else
+                        cUmsSplit.Kostenstelle = kst;
                 }
                 string svwz = (sUms.Count() >= Global.gCSVFields.split_vwz && Global.gCSVFields.split_vwz > -1) ? sUms[Global.gCSVFields.split_vwz] : "";
                 cUmsSplit.VWZ.Add(svwz);
