@@ -359,8 +359,9 @@ namespace Mibelix.Banco.Exe.Forms
             #endregion
 
             // Reset only after every control is filled. Moved any earlier, the programmatic
-            // assignments would mark the freshly loaded record as edited.
-            mbNoChange = false;
+            // assignments would mark the freshly loaded record as edited. Archive mode and open
+            // items stay read-only, so edits there never re-enable cmdEdit.
+            mbNoChange = Offene || User.Archiv;
             cmdEdit.IsEnabled = false;
             mbChanged = false;
 
