@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Mibelix.Banco.Serialize;
 using System.IO;
-using Wizard.Struc.SercoSign;
 
 namespace Mibelix.Banco.Option {
     using mibelixSettings = BralaLia.mibelixSettings;
