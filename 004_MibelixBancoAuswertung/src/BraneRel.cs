@@ -606,8 +606,8 @@ namespace Mibelix.Banco.Auswertung
             wiz.BtnCloseClicked += OnWizardCloseClick;
             wiz.BtnFinishClicked += OnWizardFinishClick;
 
-            a.tvKat.Background = AldaTraettings.Background;
-            a.tvKat.BorderBrush = AldaTraettings.Foreground;
+            a.tvKat.Background = AldaTraSettings.Background;
+            a.tvKat.BorderBrush = AldaTraSettings.Foreground;
 
 
 

@@ -48,7 +48,7 @@ namespace Mibelix.Banco.Auswertung
 			{
 				// Payees and IDs below -1 keep the default foreground; only other categories get
 				// income or expense colours.
-				if (Empfaenger || dKat.ID < -1) return AldaTraettings.Foreground;
+				if (Empfaenger || dKat.ID < -1) return AldaTraSettings.Foreground;
 				else if (Einnahme) return Brushes.Green;
 				else return Brushes.Red;
 			}

@@ -21,8 +21,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 IsTabStop = true;
                 Checked += (s, e) => Refresh();
                 Unchecked += (s, e) => Refresh();
@@ -39,9 +39,9 @@ namespace Mibelix.Banco.Controls
         /// </summary>
         public void Refresh()
         {
-            Foreground = AldaTraettings.Foreground;
-            Background = IsChecked == true ? AldaTraettings.Selected : AldaTraettings.Background;
-            BorderBrush = AldaTraettings.Foreground;
+            Foreground = AldaTraSettings.Foreground;
+            Background = IsChecked == true ? AldaTraSettings.Selected : AldaTraSettings.Background;
+            BorderBrush = AldaTraSettings.Foreground;
         }
         #endregion
     }

@@ -526,13 +526,13 @@ namespace Mibelix.Banco.Controls
         {
             Style st = new Style();
             st.TargetType = typeof(ContextMenu);
-            st.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraettings.Foreground));
-            st.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraettings.Background));
-            st.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraettings.Background));
+            st.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraSettings.Foreground));
+            st.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraSettings.Background));
+            st.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraSettings.Background));
             Trigger tr = new Trigger() { Property = MenuItem.IsMouseOverProperty, Value = true };
-            tr.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraettings.Foreground));
-            tr.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraettings.Ungerade));
-            tr.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraettings.Ungerade));
+            tr.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraSettings.Foreground));
+            tr.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraSettings.Ungerade));
+            tr.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraSettings.Ungerade));
             st.Triggers.Add(tr);
             return st;
         }
@@ -541,13 +541,13 @@ namespace Mibelix.Banco.Controls
         {
             Style st = new Style();
             st.TargetType = typeof(MenuItem);
-            st.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraettings.Foreground));
-            st.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraettings.Background));
-            st.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraettings.Background));
+            st.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraSettings.Foreground));
+            st.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraSettings.Background));
+            st.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraSettings.Background));
             Trigger tr = new Trigger() { Property = MenuItem.IsMouseOverProperty, Value = true };
-            tr.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraettings.Foreground));
-            tr.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraettings.Ungerade));
-            tr.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraettings.Ungerade));
+            tr.Setters.Add(new Setter(Control.ForegroundProperty, AldaTraSettings.Foreground));
+            tr.Setters.Add(new Setter(Control.BackgroundProperty, AldaTraSettings.Ungerade));
+            tr.Setters.Add(new Setter(Control.BorderBrushProperty, AldaTraSettings.Ungerade));
             st.Triggers.Add(tr);
             return st;
         }

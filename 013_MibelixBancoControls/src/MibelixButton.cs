@@ -23,10 +23,10 @@ namespace Mibelix.Banco.Controls
             try
             {
 
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
-                Height = AldaTraettings.BUTTON_HEIGHT;
-                Width = AldaTraettings.BUTTON_WIDTH;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
+                Height = AldaTraSettings.BUTTON_HEIGHT;
+                Width = AldaTraSettings.BUTTON_WIDTH;
                 IsTabStop = true;
 
                 System.Windows.ResourceDictionary ButtonStyle = new System.Windows.ResourceDictionary();

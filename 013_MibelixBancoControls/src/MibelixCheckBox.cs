@@ -13,15 +13,15 @@ namespace Mibelix.Banco.Controls
             // Any exception while applying the shared settings is swallowed, so the box keeps
             // whatever values were set before the failure.
             try {
-                FontSize       = AldaTraettings.FONT_SIZE;
-                FontFamily     = AldaTraettings.FONT_FAMILY;
+                FontSize       = AldaTraSettings.FONT_SIZE;
+                FontFamily     = AldaTraSettings.FONT_FAMILY;
                 IsTabStop      = true;
                 // The box sits at the top of its row, and its content is centred vertically beside
                 // the check mark.
                 VerticalAlignment         = System.Windows.VerticalAlignment.Top;
                 VerticalContentAlignment  = System.Windows.VerticalAlignment.Center;
-                BorderBrush    = AldaTraettings.Foreground;
-                Foreground     = AldaTraettings.Foreground;
+                BorderBrush    = AldaTraSettings.Foreground;
+                Foreground     = AldaTraSettings.Foreground;
                 Background     = System.Windows.Media.Brushes.White;
             }
             catch {}

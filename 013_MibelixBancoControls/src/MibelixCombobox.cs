@@ -13,8 +13,8 @@ namespace Mibelix.Banco.Controls
         public MibelixComboBox()
         {
             try {
-                FontSize       = AldaTraettings.FONT_SIZE;
-                FontFamily     = AldaTraettings.FONT_FAMILY;
+                FontSize       = AldaTraSettings.FONT_SIZE;
+                FontFamily     = AldaTraSettings.FONT_FAMILY;
                 Height         = 22;
                 VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
                 IsTabStop      = true;
@@ -29,8 +29,8 @@ namespace Mibelix.Banco.Controls
                 ItemContainerStyle = ComboBoxItemStyle();
                 // Overriding the system highlight keys locally gives the selected row the house
                 // marking brush, whether or not the list has focus.
-                Resources[SystemColors.HighlightBrushKey] = AldaTraettings.grdCustom.ZeileMarkiert;
-                Resources[SystemColors.InactiveSelectionHighlightBrushKey] = AldaTraettings.grdCustom.ZeileMarkiert;
+                Resources[SystemColors.HighlightBrushKey] = AldaTraSettings.grdCustom.ZeileMarkiert;
+                Resources[SystemColors.InactiveSelectionHighlightBrushKey] = AldaTraSettings.grdCustom.ZeileMarkiert;
             }
             catch {}
         }
@@ -57,19 +57,19 @@ namespace Mibelix.Banco.Controls
             T.Value = true;
             // Hover and selection use the same background, so a row looks the same under the mouse
             // as when it is chosen.
-            T.Setters.Add(new Setter(BackgroundProperty, AldaTraettings.Ungerade));
+            T.Setters.Add(new Setter(BackgroundProperty, AldaTraSettings.Ungerade));
             St.Triggers.Add(T);
             T = new Trigger();
             T.Property = ListBoxItem.IsSelectedProperty;
             T.Value = true;
-            T.Setters.Add(new Setter(BackgroundProperty, AldaTraettings.Ungerade));
+            T.Setters.Add(new Setter(BackgroundProperty, AldaTraSettings.Ungerade));
             St.Triggers.Add(T);
 
             // These base setters apply when no trigger matches. A trigger's setter takes
             // precedence while its condition holds.
-            St.Setters.Add(new Setter(ForegroundProperty, AldaTraettings.Foreground));
-            St.Setters.Add(new Setter(BackgroundProperty, AldaTraettings.Background));
-            St.Setters.Add(new Setter(BorderBrushProperty, AldaTraettings.Background));
+            St.Setters.Add(new Setter(ForegroundProperty, AldaTraSettings.Foreground));
+            St.Setters.Add(new Setter(BackgroundProperty, AldaTraSettings.Background));
+            St.Setters.Add(new Setter(BorderBrushProperty, AldaTraSettings.Background));
             return St;
         }
 

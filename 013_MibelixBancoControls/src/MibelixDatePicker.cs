@@ -13,9 +13,9 @@ namespace Mibelix.Banco.Controls
             try
             {
 
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
-                Height = AldaTraettings.BUTTON_HEIGHT24;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
+                Height = AldaTraSettings.BUTTON_HEIGHT24;
                 VerticalAlignment = VerticalAlignment.Center;
                 VerticalContentAlignment = VerticalAlignment.Center;
                 IsTabStop = true;

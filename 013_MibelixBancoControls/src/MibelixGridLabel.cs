@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
   {
     public MibelixGridLabel()
     {
-      FontSize = AldaTraettings.FONT_SIZE_GRID;
-      FontFamily = AldaTraettings.FONT_FAMILY;
+      FontSize = AldaTraSettings.FONT_SIZE_GRID;
+      FontFamily = AldaTraSettings.FONT_FAMILY;
       VerticalAlignment = VerticalAlignment.Center;
       VerticalContentAlignment = VerticalAlignment.Center;
     }

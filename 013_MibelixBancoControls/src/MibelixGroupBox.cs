@@ -14,9 +14,9 @@ namespace Mibelix.Banco.Controls
       try
       {
 
-        FontSize = AldaTraettings.FONT_SIZE;
-        FontFamily = AldaTraettings.FONT_FAMILY;
-        Foreground = AldaTraettings.Foreground;
+        FontSize = AldaTraSettings.FONT_SIZE;
+        FontFamily = AldaTraSettings.FONT_FAMILY;
+        Foreground = AldaTraSettings.Foreground;
         Background = System.Windows.Media.Brushes.Transparent;
         BorderThickness = new Thickness(1);
 

@@ -15,8 +15,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                Height = AldaTraettings.BUTTON_HEIGHT_INFO;
-                Width = AldaTraettings.BUTTON_HEIGHT_INFO;
+                Height = AldaTraSettings.BUTTON_HEIGHT_INFO;
+                Width = AldaTraSettings.BUTTON_HEIGHT_INFO;
                 Uri uri = new Uri("/MIBELIXBanCo10;component/Resources/Info.png", UriKind.Relative);
                 BitmapImage bi = new BitmapImage(uri);
                 this.Source = bi;

@@ -12,12 +12,12 @@ namespace Mibelix.Banco.Controls
     {
       try
       {
-        FontSize = AldaTraettings.FONT_SIZE;
-        FontFamily = AldaTraettings.FONT_FAMILY;
+        FontSize = AldaTraSettings.FONT_SIZE;
+        FontFamily = AldaTraSettings.FONT_FAMILY;
         VerticalAlignment = VerticalAlignment.Top;
         VerticalContentAlignment = VerticalAlignment.Center;
         HorizontalAlignment = HorizontalAlignment.Left;
-        this.Foreground = AldaTraettings.Foreground;
+        this.Foreground = AldaTraSettings.Foreground;
         this.Background = System.Windows.Media.Brushes.Transparent;
 
         // The new style wraps "LabelStyle" if it is found from here. If not, BasedOn stays null

@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 IsTabStop = true;
 
                 var lstStyle = new System.Windows.Style();
@@ -22,8 +22,8 @@ namespace Mibelix.Banco.Controls
 
                 // Set after the style, as local values, so these colours take precedence over any
                 // colours in the style.
-                Foreground = AldaTraettings.Foreground;
-                Background = AldaTraettings.Background;
+                Foreground = AldaTraSettings.Foreground;
+                Background = AldaTraSettings.Background;
             }
             catch
             {

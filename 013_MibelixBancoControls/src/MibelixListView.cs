@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 IsTabStop = true;
             }
             catch

@@ -15,14 +15,14 @@ namespace Mibelix.Banco.Controls
                 // Applies the house font and colours, then a style based on the "RadioButtonStyle"
                 // resource when one is found. Errors are swallowed, so missing settings leave the
                 // WPF defaults.
-                this.FontSize = AldaTraettings.FONT_SIZE;
-                this.FontFamily = AldaTraettings.FONT_FAMILY;
+                this.FontSize = AldaTraSettings.FONT_SIZE;
+                this.FontFamily = AldaTraSettings.FONT_FAMILY;
                 this.IsTabStop = true;
                 VerticalContentAlignment = VerticalAlignment.Center;
                 HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
-                Foreground = AldaTraettings.Foreground;
+                Foreground = AldaTraSettings.Foreground;
                 Background = Brushes.White;
-                BorderBrush = AldaTraettings.Foreground;
+                BorderBrush = AldaTraSettings.Foreground;
 
                 Style myStyle = new System.Windows.Style();
                 myStyle.TargetType = typeof(System.Windows.Controls.RadioButton);

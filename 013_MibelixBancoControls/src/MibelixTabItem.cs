@@ -15,8 +15,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                this.FontSize = AldaTraettings.FONT_SIZE;
-                this.FontFamily = AldaTraettings.FONT_FAMILY;
+                this.FontSize = AldaTraSettings.FONT_SIZE;
+                this.FontFamily = AldaTraSettings.FONT_FAMILY;
                 this.IsTabStop = true;
             }
             catch

@@ -15,9 +15,9 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
-                Foreground = AldaTraettings.Foreground;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
+                Foreground = AldaTraSettings.Foreground;
                 Background = Brushes.Transparent;
             }
             catch
@@ -38,8 +38,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE_GRID;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE_GRID;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 Background = Brushes.Transparent;
             }
             catch
@@ -54,8 +54,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE_GRID;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE_GRID;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 Background = Brushes.Transparent;
             }
             catch
@@ -73,8 +73,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 Style myStyle = new System.Windows.Style();
                 myStyle.TargetType = typeof(System.Windows.Controls.TextBlock);
                 myStyle.BasedOn = this.TryFindResource("TextBlockStyle") as System.Windows.Style;

@@ -15,8 +15,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 VerticalAlignment = VerticalAlignment.Center;
                 VerticalContentAlignment = VerticalAlignment.Center;
                 IsTabStop = true;
@@ -26,10 +26,10 @@ namespace Mibelix.Banco.Controls
                 myStyle.BasedOn = this.TryFindResource("TextBoxStyle") as System.Windows.Style;
                 Style = myStyle;
 
-                Foreground = AldaTraettings.Foreground;
-                Background = AldaTraettings.Background;
+                Foreground = AldaTraSettings.Foreground;
+                Background = AldaTraSettings.Background;
 
-                CaretBrush = AldaTraettings.Foreground;
+                CaretBrush = AldaTraSettings.Foreground;
             }
             catch
             {
@@ -46,8 +46,8 @@ namespace Mibelix.Banco.Controls
         {
             try
             {
-                FontSize = AldaTraettings.FONT_SIZE_GRID;
-                FontFamily = AldaTraettings.FONT_FAMILY;
+                FontSize = AldaTraSettings.FONT_SIZE_GRID;
+                FontFamily = AldaTraSettings.FONT_FAMILY;
                 VerticalAlignment = VerticalAlignment.Center;
                 VerticalContentAlignment = VerticalAlignment.Center;
                 IsTabStop = true;

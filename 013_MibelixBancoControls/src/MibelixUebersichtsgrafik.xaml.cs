@@ -68,7 +68,7 @@ namespace Mibelix.Banco.Controls
             // leaves 258 for the chart.
             mHeight = dHeight - 42;
 
-            brushSB = AldaTraettings.grdCustom.Hintergrund;
+            brushSB = AldaTraSettings.grdCustom.Hintergrund;
             this.Background = brushSB;
             grdTop.Background = brushSB;
             tcAusw.Background = brushSB;
@@ -358,7 +358,7 @@ namespace Mibelix.Banco.Controls
             // The same handler is hooked to both the press and the release of the right button, so
             // the menu is built twice for one click.
             btn.PreviewMouseRightButtonUp += new MouseButtonEventHandler(Right_Down);
-            btn.Foreground = AldaTraettings.grdCustom.TextFarbe;
+            btn.Foreground = AldaTraSettings.grdCustom.TextFarbe;
             btn.Background = brushSB;
 
             return btn;
@@ -514,13 +514,13 @@ namespace Mibelix.Banco.Controls
                 {
                     if (i == tag)
                     {
-                        ctrl.Background = AldaTraettings.grdCustom.ZeileMarkiert;
-                        ctrl.Foreground = AldaTraettings.grdCustom.TextFarbeMarkiert;
+                        ctrl.Background = AldaTraSettings.grdCustom.ZeileMarkiert;
+                        ctrl.Foreground = AldaTraSettings.grdCustom.TextFarbeMarkiert;
                     }
                     else
                     {
                         ctrl.Background = brushSB;
-                        ctrl.Foreground = AldaTraettings.grdCustom.TextFarbe;
+                        ctrl.Foreground = AldaTraSettings.grdCustom.TextFarbe;
                     }
                 }
             }

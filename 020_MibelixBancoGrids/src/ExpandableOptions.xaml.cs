@@ -64,8 +64,8 @@ namespace Mibelix.Banco.Grids
         {
             // The shared control settings are assigned before InitializeComponent, so the controls
             // built from the XAML can read these colors when they are created.
-            AldaTraettings.Foreground = colors.TextFarbe;
-            AldaTraettings.Background = colors.Hintergrund;
+            AldaTraSettings.Foreground = colors.TextFarbe;
+            AldaTraSettings.Background = colors.Hintergrund;
             InitializeComponent();
             bdDrop.Background = colors.Hintergrund;
             bdDrop.BorderBrush = colors.TextFarbe;

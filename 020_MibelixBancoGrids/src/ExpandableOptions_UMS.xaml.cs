@@ -59,8 +59,8 @@ namespace Mibelix.Banco.Grids
             bdDrop.Background = colors.Hintergrund;
             bdDrop.BorderBrush = colors.TextFarbe;
             
-            AldaTraettings.Foreground = colors.TextFarbe;
-            AldaTraettings.Background = colors.Hintergrund;
+            AldaTraSettings.Foreground = colors.TextFarbe;
+            AldaTraSettings.Background = colors.Hintergrund;
                         
             tcOptions.Background = colors.Hintergrund;
             tiColumns.Background = colors.Hintergrund;

@@ -81,7 +81,7 @@ namespace Mibelix.Banco.Exe
                 Log.Add("User.Init.Login");
                 if (login.Login(ref id, ref nam, ref DbPath))     //DbPath bekommt hier den Pfad der gestarteten Datenbank, z.B. Beispieldaten
                 {
-                    AldaTraettings.SetColors();
+                    AldaTraSettings.SetColors();
 
                     UserId = id;
                     // The demo database is never opened in all-users mode, whatever the login
@@ -632,7 +632,7 @@ namespace Mibelix.Banco.Exe
                 // must already be shown before pInitUser runs. The value is needed before any grid
                 // is built.
                 Mibelix.Banco.Grids.Global.dpi = System.Windows.PresentationSource.FromVisual(Global.MainWin).CompositionTarget.TransformToDevice.M11;
-                AldaTraettings.SetGridFontSize(BralaLia.Serializer.CurUser.Option.Setting.GridFontSize);
+                AldaTraSettings.SetGridFontSize(BralaLia.Serializer.CurUser.Option.Setting.GridFontSize);
                 Log.Add("Grid.dpi = " + Mibelix.Banco.Grids.Global.dpi.ToString());
 
                 Log.Add("Ribbon LoadSettings");

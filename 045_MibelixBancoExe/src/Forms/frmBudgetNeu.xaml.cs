@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Exe.Forms
             Background = BralaLia.Serializer.Colors.Farben.GetColor(BanCoColors.eColors.cltWindow);
             // This sets a shared control setting rather than a property of this window, so it
             // affects every Mibelix control that reads it.
-            Controls.AldaTraettings.Foreground = BralaLia.Serializer.Colors.Farben.GetColor(BanCoColors.eColors.cltWindowText);
+            Controls.AldaTraSettings.Foreground = BralaLia.Serializer.Colors.Farben.GetColor(BanCoColors.eColors.cltWindowText);
             tbUnten.Background = Background;
 
             // Owner must be set before the window is shown for WindowStartupLocation CenterOwner

@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Exe.Layout
 			}
 			// The grid font is applied right away, reading it back through CurUser.Option.Setting
 			// rather than BralaLia.Setting.
-			AldaTraettings.SetGridFontSize(BralaLia.Serializer.CurUser.Option.Setting.GridFontSize);
+			AldaTraSettings.SetGridFontSize(BralaLia.Serializer.CurUser.Option.Setting.GridFontSize);
 
 			// Anzeige von linien in den Tabellen
 			BralaLia.Setting.GridLines = cboLines.SelectedIndex;

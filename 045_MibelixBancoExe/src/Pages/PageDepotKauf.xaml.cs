@@ -105,7 +105,7 @@ namespace Mibelix.Banco.Exe.Pages
         public override void RefreshLayout()
         {
             tbUnten.Background = Background;
-            AldaTraettings.Foreground = BralaLia.Serializer.Colors.Farben.GetColor(BanCoColors.eColors.mibelixTextColorOeffentlich);
+            AldaTraSettings.Foreground = BralaLia.Serializer.Colors.Farben.GetColor(BanCoColors.eColors.mibelixTextColorOeffentlich);
         }
 
         public void SetPage(pageDepot pg)

@@ -142,7 +142,7 @@ namespace Mibelix.Banco.Exe.Pages
             mMultiPaySuche = BralaLia.Serializer.CurUser.Option.Setting.MultiPaySuche;
             cboFeld.SelectedIndex = mMultiPaySuche;
             mibelixZahl.Init(User.Db, User.Kategorien, User.Konten, Global.Images);
-            mibelixZahl.Background = AldaTraettings.Background;
+            mibelixZahl.Background = AldaTraSettings.Background;
         }
 
         private void FillToolBar()

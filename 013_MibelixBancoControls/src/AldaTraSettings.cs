@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Controls
     /// Shared sizes, font and colours for the Mibelix controls. Each control copies the values when
     /// it is constructed, so later changes only affect controls created afterwards.
     /// </summary>
-    public static class AldaTraettings
+    public static class AldaTraSettings
     {
         #region const
 
