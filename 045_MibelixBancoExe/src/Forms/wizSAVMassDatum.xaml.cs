@@ -41,7 +41,7 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         public int Turnus
         {
-            get { return (int)clsSammel.GetTurnusAsLong(cboTurnus.SelectedIndex, false); }
+            get { return clsSammel.GetTurnusAsLong(cboTurnus.SelectedIndex, false); }
         }
     }
 }
