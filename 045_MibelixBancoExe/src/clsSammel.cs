@@ -285,7 +285,7 @@ namespace Mibelix.Banco.Exe
                 rs.SetLong("ID", ID);
                 rs.SetLong("KontoID", KontoID);
                 rs.SetLong("Status", (int)eStatus.Offen);
-                rs.SetLong("Typ", 16);
+                rs.SetLong("Typ", BanCoKonstanten.SAMMEL_TYP_SEPA);
                 rs.SetValue("Kennung", Kennung);
                 rs.SetValue("Name", Name);
                 rs.SetLong("Anzahl", 0);
@@ -437,7 +437,7 @@ namespace Mibelix.Banco.Exe
             try
             {
                 List<int> ids = new List<int>();
-                using (RecordSet rs = new RecordSet("SELECT ID FROM Sammelaufträge WHERE Status = " + ((int)eStatus.Offen).ToString() + " AND Typ <> 10", User.Db))
+                using (RecordSet rs = new RecordSet("SELECT ID FROM Sammelaufträge WHERE Status = " + ((int)eStatus.Offen).ToString() + " AND Typ <> " + BanCoKonstanten.SAMMEL_TYP_BESTAND, User.Db))
                 {
                     rs.MoveFirst();
                     while (!rs.EOF)
@@ -1235,7 +1235,7 @@ namespace Mibelix.Banco.Exe
         public static void FillSammelCbo(ComboBox cbo, bool bGut, int ExcludeID = 0)
         {
             cbo.Items.Clear();
-            string sql = "SELECT * FROM Sammelaufträge WHERE Status = " + ((int)eStatus.Offen).ToString() + " AND Typ <> 10";
+            string sql = "SELECT * FROM Sammelaufträge WHERE Status = " + ((int)eStatus.Offen).ToString() + " AND Typ <> " + BanCoKonstanten.SAMMEL_TYP_BESTAND;
             if (gAktKontoID > 0 && !User.AlleKonten) sql += " AND KontoID = " + User.AktivKontoId.ToString();
             using (RecordSet rs = new RecordSet(sql + " ORDER BY Name", User.Db))
             {

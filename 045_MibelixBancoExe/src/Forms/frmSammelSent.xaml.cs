@@ -128,7 +128,7 @@ namespace Mibelix.Banco.Exe.Forms
             if (mAnzeigeID > 0) sql += "ID = " + mAnzeigeID.ToString();
             else
             {
-                sql += "Typ <> 10 AND ID <> " + mSammelID.ToString();
+                sql += "Typ <> " + BanCoKonstanten.SAMMEL_TYP_BESTAND + " AND ID <> " + mSammelID.ToString();
                 if (!mbAlle)
                     sql += " AND Status = " + ((int)(mModus == clsSammel.eSammelSentModus.Open ? clsSammel.eStatus.Offen : clsSammel.eStatus.Gesendet)).ToString();
                 if (clsSammel.gAktKontoID > 0 && !User.AlleKonten) sql += " AND KontoID = " + User.AktivKontoId.ToString();
