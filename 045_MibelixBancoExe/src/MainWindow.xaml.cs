@@ -407,7 +407,7 @@ namespace Mibelix.Banco.Exe
 
         private void ktoListe_DoubleClick(int NewKontoId)
         {
-            clsPages.NavitateToUms(NewKontoId);
+            clsPages.NavigateToUms(NewKontoId);
         }
 
         private void ktoListe_KontoAdd()

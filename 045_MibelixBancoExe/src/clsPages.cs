@@ -131,7 +131,7 @@ namespace Mibelix.Banco.Exe
             }
             return;
         }
-        public static void NavitateToUms(int KontoID)
+        public static void NavigateToUms(int KontoID)
         {
             // Account IDs of zero or less are ignored. For a positive ID, the account must exist
             // in User.Konten, because its type is read without a null check.

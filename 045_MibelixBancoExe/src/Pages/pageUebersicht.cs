@@ -202,7 +202,7 @@ namespace Mibelix.Banco.Exe.Pages
         {
             if (ID > 0)
             {
-                clsPages.NavitateToUms(ID);
+                clsPages.NavigateToUms(ID);
             }
        }
 
@@ -640,7 +640,7 @@ namespace Mibelix.Banco.Exe.Pages
                     }
                     else if (Key.StartsWith("Ums-"))
                     {
-                        clsPages.NavitateToUms(Key.Substring(4).StringToInt());
+                        clsPages.NavigateToUms(Key.Substring(4).StringToInt());
                     }
                     else if (Key.StartsWith("Zahl"))
                     {
