@@ -957,7 +957,7 @@ namespace Mibelix.Banco.Exe.Pages
 
 
     //-----------------------------------------------------------------------------------------------
-    private bool IsVVWRunnung()
+    private bool IsVVWRunning()
     {
       return false;
     }
