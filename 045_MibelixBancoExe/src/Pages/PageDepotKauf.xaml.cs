@@ -311,7 +311,7 @@ namespace Mibelix.Banco.Exe.Pages
             cboMenge.Items.Add(new cboiItem("Nominal"));
             cboMenge.SelectedIndex = 0;
 
-            FillOrderzusatCombo();
+            FillOrderzusatzCombo();
 
             cboHandelsZusatz.Items.Clear();
             cboHandelsZusatz.Items.Add(new cboiItem("Zum Kassakurs"));
@@ -408,7 +408,7 @@ namespace Mibelix.Banco.Exe.Pages
             }
         }
 
-        private void FillOrderzusatCombo()
+        private void FillOrderzusatzCombo()
         {
             cboOrderzusatz.Items.Clear();
             cboOrderzusatz.Items.Add(new cboiItem(""));
@@ -611,7 +611,7 @@ namespace Mibelix.Banco.Exe.Pages
             }
             // The order supplement reads "Stop Buy" or "Stop Loss" depending on direction, so it
             // is rebuilt on every mode change.
-            FillOrderzusatCombo();
+            FillOrderzusatzCombo();
 
             if (_OrderOnline)
             {
