@@ -60,7 +60,7 @@ namespace Mibelix.Banco.Exe.Forms
         #region Init
 
         /// <summary>
-        /// Order matters: the Turnus combo is filled before LoadBudget or LoadUnplaned, because
+        /// Order matters: the Turnus combo is filled before LoadBudget or LoadUnplanned, because
         /// both set cboTurnus.SelectedIndex and would select nothing in an empty combo.
         /// </summary>
         private void Init()
@@ -92,7 +92,7 @@ namespace Mibelix.Banco.Exe.Forms
             }
             else if (clsEdit.Unplaned)
             { 
-                LoadUnplaned();
+                LoadUnplanned();
             }
             else
             {
@@ -316,7 +316,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         //------------------------------------------
 
-        private void LoadUnplaned()
+        private void LoadUnplanned()
         {
             // clsEdit.Betrag is formatted and then parsed back, so the sign check uses the same
             // number the user sees.
