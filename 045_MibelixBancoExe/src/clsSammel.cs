@@ -1507,7 +1507,7 @@ namespace Mibelix.Banco.Exe
             f.ShowDialog();
             if (f.DialogResult == true && bDruck)
             {
-                if (f.DruckBegleitzellt) DruckBegleitzettel(SammelIDs);
+                if (f.DruckBegleitzettel) DruckBegleitzettel(SammelIDs);
                 if (f.DruckZBeleg) SammelZahlungsbelegDruck(null, SammelIDs, User.AktivKontoId);
             }
         }

@@ -28,7 +28,7 @@ namespace Mibelix.Banco.Exe.Forms
     /// <summary>
     /// Sollen auch Begleitzettel gedruckt werden
     /// </summary>
-    private bool mDruckBegleitzellt = false;
+    private bool mDruckBegleitzettel = false;
 
     /// <summary>
     /// Sollen auch Zusatzbelege gedruckt werden
@@ -59,9 +59,9 @@ namespace Mibelix.Banco.Exe.Forms
     /// <summary>
     /// Sollen auch Begleitzetel gedruckt werden
     /// </summary>
-    public bool DruckBegleitzellt
+    public bool DruckBegleitzettel
     {
-      get { return mDruckBegleitzellt; }
+      get { return mDruckBegleitzettel; }
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ namespace Mibelix.Banco.Exe.Forms
 
     private void chkBegleit_Click(object sender, RoutedEventArgs e)
     {
-      mDruckBegleitzellt = chkBegleit.IsChecked.Value;
+      mDruckBegleitzettel = chkBegleit.IsChecked.Value;
     }
 
     private void chkDetails_Click(object sender, RoutedEventArgs e)

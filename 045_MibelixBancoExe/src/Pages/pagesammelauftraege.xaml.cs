@@ -1300,7 +1300,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
                 // Cover sheets and payment receipts are printed only if chosen in the export
                 // dialog.
-                if (f.DruckBegleitzellt) clsSammel.DruckBegleitzettel(SelRows);
+                if (f.DruckBegleitzettel) clsSammel.DruckBegleitzettel(SelRows);
                 if (f.DruckZBeleg) clsSammel.SammelZahlungsbelegDruck(grdDetails, SelRows, User.AktivKontoId);
             }
         }
