@@ -934,12 +934,12 @@ namespace Mibelix.Banco.Exe.Pages
         {
             // 190 is the width of the saved-evaluations grid. The buttons only shrink, never grow
             // back: with 600 px wide and 4 tabs, 410/4 = 102.5 < 160, so each button gets 102.5.
-            double dWitdh = sp.ActualWidth - 190;
+            double dWidth = sp.ActualWidth - 190;
             // The count includes tab 0, so the divisor is one more than the number of buttons.
             int i = tcAusw.Items.Count;
-            if ((dWitdh / i) < 160)
+            if ((dWidth / i) < 160)
             {
-                double dNew = dWitdh / i;
+                double dNew = dWidth / i;
                 for (int k = 1; k < spTB.Children.Count - 1; k++)
                 {
                     MibelixButton b = spTB.Children[k] as MibelixButton;
