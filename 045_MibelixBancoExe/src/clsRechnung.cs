@@ -938,11 +938,11 @@ namespace Mibelix.Banco.Exe
             int niAKonto = 0; ;
             try
             {
-                int _FelligTage = 1;
+                int _FaelligTage = 1;
                 clsFaelligeRechung _Rechnungen = new clsFaelligeRechung();
                 // Dates are compared as yyyymmdd-style integers; adding 1 is only a calendar
                 // "tomorrow" inside a month, e.g. 20240131 + 1 gives 20240132.
-                int _Faellig = MibelixProcs.StringToInt(MibelixProcs.TodayHbci()) + _FelligTage;
+                int _Faellig = MibelixProcs.StringToInt(MibelixProcs.TodayHbci()) + _FaelligTage;
                 // Anything at or below this value counts as overdue; between it and _Faellig (both
                 // excluded) lies only today.
                 int _UeberFaellig = MibelixProcs.StringToInt(MibelixProcs.TodayHbci()) - 1;
