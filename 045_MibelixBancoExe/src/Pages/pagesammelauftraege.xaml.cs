@@ -825,7 +825,7 @@ namespace Mibelix.Banco.Exe.Pages
                 string von = "Sammellastschrift";
                 string Zu = "Sammelüberweisung";
                 string newKennung = "HKCME";
-                string orginalKennung = "HKCSE";
+                string originalKennung = "HKCSE";
 
                 if (IsGutschrift(clsSammel.gAktSammelID))
                 {
@@ -838,7 +838,7 @@ namespace Mibelix.Banco.Exe.Pages
                     else if (clsGVs.HbGVErlaubt("HKBME", false, 0)) newKennung = "HKBME";
                     else newKennung = "HKDME";
 
-                    orginalKennung = clsSammel.GetSammelKennung(false, false);
+                    originalKennung = clsSammel.GetSammelKennung(false, false);
                 }
 
                 // Answering No leaves the batch unchanged. Only Yes goes on.
@@ -857,7 +857,7 @@ namespace Mibelix.Banco.Exe.Pages
                     }
                 }
 
-                User.Db.Execute("Update Sammeleinzel set Kennung = '" + orginalKennung + "' where SammelID = " + clsSammel.gAktSammelID.ToString());
+                User.Db.Execute("Update Sammeleinzel set Kennung = '" + originalKennung + "' where SammelID = " + clsSammel.gAktSammelID.ToString());
 
                 // The grid is reloaded without reselecting, so the current selection and its items
                 // stay as they were.
