@@ -847,7 +847,7 @@ namespace Mibelix.Banco.Exe
         Boolean Buy = false;
 
         Double Kurs = 0;
-        Double orginalMenge = 0;//-> Stückpreis
+        Double originalMenge = 0;//-> Stückpreis
         Double Kaufpreis = 0;
         Double Kaufkurs = 0;
        
@@ -912,7 +912,7 @@ namespace Mibelix.Banco.Exe
                        drs.SetValue(DEP_COL_PRS, clsDepot.CBetrag2StrDepot(ZukuenftigeSumme / AktuelleAnzahl*100, clsDepot.mNachkommastellen));
 
                   if (Buy == true && drs.GetValue("Waehrung")!="%")
-                     { orginalMenge = menge / anz;
+                     { originalMenge = menge / anz;
                        Kaufpreis = BetragWertDepot(drs.GetValue("Kaufpreis"));
                        // From here on, AktuelleAnzahl holds the removed piece count, not the new
                        // count.
@@ -922,7 +922,7 @@ namespace Mibelix.Banco.Exe
                               // gives (1000 - 240) / 80 = 9.5. If all pieces were removed, the
                               // divisor would be zero, but that case is already handled by the
                               // delete branch above.
-                              Kaufkurs = ((Kaufpreis * Anzahl) - (orginalMenge * AktuelleAnzahl)) / (Anzahl - AktuelleAnzahl);
+                              Kaufkurs = ((Kaufpreis * Anzahl) - (originalMenge * AktuelleAnzahl)) / (Anzahl - AktuelleAnzahl);
 
                        drs.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(Kaufkurs, clsDepot.mNachkommastellen));
                      }
