@@ -8,7 +8,6 @@ using System.Windows.Input;
 
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Utilities;
 
 using Mibelix.Banco.Option;
 using System.ComponentModel;

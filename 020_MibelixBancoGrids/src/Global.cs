@@ -13,7 +13,6 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Utilities;
 using static Mibelix.Banco.Option.BralaLia;
 using static Mibelix.Banco.Option.clsFarben;
 using static System.Net.Mime.MediaTypeNames;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Mibelix.Banco.Serialize;
-using Mibelix.Banco.Utilities;
 
 namespace Mibelix.Banco.Grids
 {

@@ -1,5 +1,4 @@
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

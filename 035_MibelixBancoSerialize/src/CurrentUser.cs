@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using Mibelix.Banco.Utilities;
 using System.Collections.Generic;
 
 namespace Mibelix.Banco.Serialize
