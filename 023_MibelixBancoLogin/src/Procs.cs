@@ -130,7 +130,7 @@ namespace Mibelix.Banco.Login
             try
             {
                 conn = clsSecure.OpenConnection(usr.DbPath);
-                if (conn == null || conn.State() != 1)
+                if (conn == null || conn.State() != Connection.dbResult.ok)
                 {
                     Log.Add("PasswordExists: " + usr.DbPath + " " + clsSecure.LastError);
                     bUnknown = true;
@@ -399,7 +399,7 @@ namespace Mibelix.Banco.Login
             try
             {
                 conn = clsSecure.OpenConnection(DbPath);
-                if (conn == null || conn.State() != 1) return false;
+                if (conn == null || conn.State() != Connection.dbResult.ok) return false;
                 return conn.Tables().Exists(t => string.Equals(t, "Optionen", StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception)
