@@ -6,8 +6,7 @@ namespace Mibelix.Banco.Hbci
 {
     /// <summary>
     /// Ein Datenelement (bzw. eine Datenelementgruppe) eines Segments: seine Gruppendatenelemente
-    /// in der Reihenfolge der Nachricht. Geschrieben nach den Aufrufern; hier nur, was die
-    /// Herstellerserver-Verbindung (012 MibelixComm) nutzt, der HBCI-Teil ergänzt seine Mitglieder.
+    /// in der Reihenfolge der Nachricht.
     /// </summary>
     public partial class MibelixElement
     {
