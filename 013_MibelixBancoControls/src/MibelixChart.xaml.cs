@@ -116,7 +116,7 @@ namespace Mibelix.Banco.Controls
             // The host, mChart and the helper are pointed to the other control's chart, so they
             // must stay the same.
             this.host.Child = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
-            this.mChart = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
+            this.mChart = chart.Child;
             this._hlp.SetChart = chart.Child as System.Windows.Forms.DataVisualization.Charting.Chart;
         }
 
