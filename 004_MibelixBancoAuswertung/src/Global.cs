@@ -135,7 +135,7 @@ namespace Mibelix.Banco.Auswertung
         /// <summary>
         /// Werte der Spalte Typ in DepotVerlauf: 0 sind die Werte der Wertpapiere (Depot.WriteToDepotverlauf).
         /// </summary>
-        public enum eValsven
+        public enum eDepotVerlaufTyp
         {
             Wertpapier = 0
         }

@@ -62,22 +62,22 @@ namespace Mibelix.Banco.Auswertung
             if (von > DateTime.MinValue)
             {
                 if (iKontoNr > 0)
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eValsven.Wertpapier + " and  [KontoID] = " + iKontoNr.ToString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eDepotVerlaufTyp.Wertpapier + " and  [KontoID] = " + iKontoNr.ToString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
                 else if (iKontoNr < 0)
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eValsven.Wertpapier + " and  " + MakeDatenNullKontoSelectString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eDepotVerlaufTyp.Wertpapier + " and  " + MakeDatenNullKontoSelectString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
                 else
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eValsven.Wertpapier + " and " + MakeDatenKontoSelectString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eDepotVerlaufTyp.Wertpapier + " and " + MakeDatenKontoSelectString() + " AND [Datum] >= '" + MibelixProcs.ConvDate2Hbci(von) + "' AND [Datum] <= '" + MibelixProcs.ConvDate2Hbci(bis) + "' ";
 
                 sSQL += " ORDER BY Datum";
             }
             else
             {
                 if (iKontoNr > 0)
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eValsven.Wertpapier + " and  [KontoID] = " + iKontoNr.ToString();
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eDepotVerlaufTyp.Wertpapier + " and  [KontoID] = " + iKontoNr.ToString();
                 else if (iKontoNr < 0)
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eValsven.Wertpapier + " and   " + MakeDatenNullKontoSelectString();
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ = " + (int)Global.eDepotVerlaufTyp.Wertpapier + " and   " + MakeDatenNullKontoSelectString();
                 else
-                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ =" + (int)Global.eValsven.Wertpapier + " and   " + MakeDatenKontoSelectString();
+                    sSQL = "SELECT * FROM [DepotVerlauf] WHERE Typ =" + (int)Global.eDepotVerlaufTyp.Wertpapier + " and   " + MakeDatenKontoSelectString();
 
                 sSQL += " ORDER BY [Datum]";
             }
