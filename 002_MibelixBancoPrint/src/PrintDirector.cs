@@ -51,7 +51,7 @@ namespace Mibelix.Banco.Print
 
 		public bool IsDarkMode { get; set; }
 
-		public bool EnabelLog
+		public bool EnableLog
 		{
 			get { return Logger.getInstance().IsAvailable; }
 			set { Logger.getInstance().IsAvailable = value; }

@@ -89,7 +89,7 @@ namespace Mibelix.Banco.Grids
                 
                 _opt = opt;
                 PrintInit(out pr, out pd);
-                pd.EnabelLog = true;
+                pd.EnableLog = true;
                 pd.Landscape = opt.Querformat;
                 if (Header.Length > 0) PrintHeader(pd, Header);
                 if (Footer.Length > 0) PrintFooter(pd, Footer);
@@ -861,7 +861,7 @@ namespace Mibelix.Banco.Grids
 
                 _opt = opt;
                 PrintInit(out pr, out pd);
-                pd.EnabelLog = true;
+                pd.EnableLog = true;
                 pd.Landscape = opt.Querformat;
                 if (Header.Length > 0) PrintHeader(pd, Header);
                 if (Footer.Length > 0) PrintFooter(pd, Footer);
@@ -1054,7 +1054,7 @@ namespace Mibelix.Banco.Grids
 
                 _opt = opt;
                 PrintInit(out pr, out pd);
-                pd.EnabelLog = true;
+                pd.EnableLog = true;
                 pd.Landscape = opt.Querformat;
                 if (Header.Length > 0) PrintHeader(pd, Header);
                 if (Footer.Length > 0) PrintFooter(pd, Footer);
@@ -1305,7 +1305,7 @@ namespace Mibelix.Banco.Grids
 
                 _opt = opt;
                 PrintInit(out pr, out pd);
-                pd.EnabelLog = true;
+                pd.EnableLog = true;
                 pd.Landscape = opt.Querformat;
 
                 if (Header.Length > 0) PrintHeader(pd, Header);
@@ -2111,7 +2111,7 @@ namespace Mibelix.Banco.Grids
                 mFarbig = BralaLia.Flag.DruckBetrFarbig;
                 _opt = opt;
                 PrintInit(out pr, out pd);
-                pd.EnabelLog = true;
+                pd.EnableLog = true;
 
                 pd.Landscape = opt.Querformat;
                 

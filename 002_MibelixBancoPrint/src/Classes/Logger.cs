@@ -5,7 +5,7 @@ namespace Mibelix.Banco.Print.Classes
 {
 	/// <summary>
 	/// Sammelt ein Protokoll des Seitenaufbaus, das der Aufrufer im Fehlerfall in die
-	/// Zwischenablage legt (PrintDirector.EnabelLog / LogEntries).
+	/// Zwischenablage legt (PrintDirector.EnableLog / LogEntries).
 	/// </summary>
 	public class Logger
 	{
