@@ -19,7 +19,7 @@ namespace Mibelix.Banco.Db
         /// every other case it returns true. bVerbose only controls the message boxes, not the work
         /// done.
         /// </summary>
-        static public bool AlterColunmns(Connection Db, out string sError, bool bVerbose=false)
+        static public bool AlterColumns(Connection Db, out string sError, bool bVerbose=false)
         {
             // sError stays empty on every path except the outer catch and failed statements, so the
             // early false returns for a missing or non-SQL-Server database leave it empty.

@@ -109,7 +109,7 @@ namespace Mibelix.Banco.Exe
 			{
 				Log.Convert("Alter Columns");
 				string err;
-				if(!MibelixConvert.AlterColunmns(User.Db, out err, false))
+				if(!MibelixConvert.AlterColumns(User.Db, out err, false))
 				{
 					Log.Convert("AlterColumns = false");
 					if(!String.IsNullOrEmpty(err))
