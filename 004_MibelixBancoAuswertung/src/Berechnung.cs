@@ -22,7 +22,7 @@ namespace Mibelix.Banco.Auswertung
         /// call, which lets only that call apply the mid-month start.
         /// </summary>
         private static bool bFirstInterval = true;
-        private static bool mRelaod = false;
+        private static bool mReload = false;
         /// <summary>
         /// Holds the exchange rates found for non-EUR accounts, in step with iUmrechKIds at the
         /// same index. The lists are static and are never cleared here, so entries pile up across
@@ -38,7 +38,7 @@ namespace Mibelix.Banco.Auswertung
         /// </summary>
         public static bool DoAuswertung(bool reload = false)
         {
-            mRelaod = reload;
+            mReload = reload;
             bool bAusw = false;
             AuswDataTable clsData;
 
@@ -1047,7 +1047,7 @@ namespace Mibelix.Banco.Auswertung
             {
                 if (Global.gModus != Global.eModus.Start)
                 {
-                    if (mRelaod)
+                    if (mReload)
                         System.Windows.MessageBox.Show("Für diesen Zeitraum gibt es keine Umsätze.\r\nDie Auswertung ergibt deshalb keine Daten.\r\nDie vorherige Auswertung wird wieder geladen.", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     else
                         System.Windows.MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
@@ -1242,7 +1242,7 @@ namespace Mibelix.Banco.Auswertung
             clsD.SummeVerticalDetail(-1, true, 1, false, true, 0);
             if (!bOhneUmsaetze)
             {
-                if (mRelaod)
+                if (mReload)
                     System.Windows.MessageBox.Show("Für diesen Zeitraum gibt es keine Umsätze.\r\nDie Auswertung ergibt deshalb keine Daten.\r\nDie vorherige Auswertung wird wieder geladen.", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 else
                     System.Windows.MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
@@ -1433,7 +1433,7 @@ namespace Mibelix.Banco.Auswertung
             }
             if (!bOhneUmsaetze)
             {
-                if (mRelaod)
+                if (mReload)
                     System.Windows.MessageBox.Show("Für diesen Zeitraum gibt es keine Umsätze.\r\nDie Auswertung ergibt deshalb keine Daten.\r\nDie vorherige Auswertung wird wieder geladen.", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 else
                     System.Windows.MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
@@ -1541,7 +1541,7 @@ namespace Mibelix.Banco.Auswertung
             clsD.SummeVerticalDetail(-1, true, 1, false, true, 0);
             if (!bOhneUmsaetze)
             {
-                if (mRelaod)
+                if (mReload)
                     System.Windows.MessageBox.Show("Für diesen Zeitraum gibt es keine Umsätze.\r\nDie Auswertung ergibt deshalb keine Daten.\r\nDie vorherige Auswertung wird wieder geladen.",  "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 else
                     System.Windows.MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
