@@ -71,7 +71,7 @@ namespace Mibelix.Banco.Auswertung
         /// matches the type mask, then refills the grid. The mask is 207 for Kontostand and 195 for
         /// every other variant.
         /// </summary>
-        public void ShowInativKonten()
+        public void ShowInaktivKonten()
         {
             mibelixKontoTyp ek = 0;
             if (Global.gAusw.Variante == Global.eVariante.Kontostand)

@@ -111,7 +111,7 @@ namespace Mibelix.Banco.Auswertung
                 case Global.eVariante.Ein:
                     // Both the account list and its type mask depend on the variant, so the grid
                     // is rebuilt whenever the variant changes to one of these.
-                    Global.gfrmAusw.k.ShowInativKonten();
+                    Global.gfrmAusw.k.ShowInaktivKonten();
                     break;
                 default: Global.gfrmAusw.k.chkInaktivKonto.Visibility = Visibility.Hidden;
                     break;
