@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Controls
         private bool _XZoomed = false;
         private bool _ZoomX = true;
         private double _ChartWidth = 0;
-        private bool _IsStartAusertung = false;
+        private bool _IsStartAuswertung = false;
         // Label wurden von Hand eingeblendet
         private bool _LabelShown = false;
 
@@ -145,7 +145,7 @@ namespace Mibelix.Banco.Controls
         {
             set
             {
-                _IsStartAusertung = value;
+                _IsStartAuswertung = value;
             }
         }
         public bool ZoomX
@@ -924,7 +924,7 @@ namespace Mibelix.Banco.Controls
                         int x = irow * jrow;
                         // At the start of an analysis the view is always as wide as the point
                         // count, whatever the zoom settings are.
-                        if (_IsStartAusertung)
+                        if (_IsStartAuswertung)
                         {
                             mChart.ChartAreas[0].AxisX.ScaleView.Size = jrow;
                         }
