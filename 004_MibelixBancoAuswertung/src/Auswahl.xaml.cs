@@ -475,7 +475,7 @@ namespace Mibelix.Banco.Auswertung
 		private void AddItemToListViewRecursive(clsCheckView cKV, KategorieDaten kat)
         {
             cKV.isChecked = false;
-            cKV.isExpandeded = false;
+            cKV.isExpanded = false;
             cKV.dKat = kat;
             // mParentID is also used as a loop variable in CheckParentWithID; building the tree
             // overwrites it.
@@ -492,7 +492,7 @@ namespace Mibelix.Banco.Auswertung
 
             cNew.isChecked = false;
             // The parent is marked expanded as soon as it gets its first child.
-            cKV.isExpandeded = true;
+            cKV.isExpanded = true;
             cNew.dKat = kat;
             cNew.OutlineLevel = GetOutlineLevel(kat);
 

@@ -19,10 +19,10 @@ namespace Mibelix.Banco.Auswertung
 			set { _isChecked = value; OnChanged("isChecked"); }
 		}
 
-		public bool isExpandeded
+		public bool isExpanded
 		{
 			get { return _isExpanded; }
-			set { _isExpanded = value; OnChanged("isExpandeded"); }
+			set { _isExpanded = value; OnChanged("isExpanded"); }
 		}
 		public KategorieDaten dKat { get; set; }
 
