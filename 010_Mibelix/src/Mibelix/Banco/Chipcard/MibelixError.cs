@@ -101,7 +101,7 @@ namespace Mibelix.Banco.Chipcard
 		public static int GK_LOGRECORDNOTFOUND = 5000;	// keine Logs im Ladevorgang gefunden.
 		public static int GK_BOOKINGRECORDNOTFOUND = 5001;	// Buchungsvorgang nicht gefunden.
 
-		public static int CT_ALGEMEINFEHLER = 9999;	// Allgemeinfehler Kartenterminal 
+		public static int CT_ALLGEMEINFEHLER = 9999;	// Allgemeinfehler Kartenterminal 
 
 		/// <summary>
 		/// Return values of the CT-API calls. RetrieveCTAPIErrorText shows the member name itself
@@ -395,27 +395,27 @@ namespace Mibelix.Banco.Chipcard
 					bRet = true;
 					break;
 				case 0x6201:
-					giErrorcode = CT_ALGEMEINFEHLER;
+					giErrorcode = CT_ALLGEMEINFEHLER;
 					gsErrorText = "Karte schon in Benutzung";
 					bRet = true;
 					break;
 				case 0x6400:
-					giErrorcode = CT_ALGEMEINFEHLER;
+					giErrorcode = CT_ALLGEMEINFEHLER;
 					gsErrorText = "Reset ohne Erfolg";
 					bRet = true;
 					break;
 				case 0x6401:
-					giErrorcode = CT_ALGEMEINFEHLER;
+					giErrorcode = CT_ALLGEMEINFEHLER;
 					gsErrorText = "Prozess abgebrochen";
 					bRet = true;
 					break;
 				case 0x6900:
-					giErrorcode = CT_ALGEMEINFEHLER;
+					giErrorcode = CT_ALLGEMEINFEHLER;
 					gsErrorText = "Timer-Kommando nicht unterstützt";
 					bRet = true;
 					break;
 				default:
-					giErrorcode = CT_ALGEMEINFEHLER;
+					giErrorcode = CT_ALLGEMEINFEHLER;
 					gsErrorText = "Unbekannter Kartentyp";
 					bRet = true;
 					break;
@@ -434,7 +434,7 @@ namespace Mibelix.Banco.Chipcard
 			// Values not defined in eCTAPIErrors give a null text. The code is set to 9999 for
 			// every rc, including 0.
 			gsErrorText = Enum.GetName(typeof(MibelixError.eCTAPIErrors), rc);
-			giErrorcode = MibelixError.CT_ALGEMEINFEHLER;
+			giErrorcode = MibelixError.CT_ALLGEMEINFEHLER;
 		}
 		/// <summary>
 		/// Clears with an empty string, whereas a successful CheckResponse writes " ".
@@ -498,9 +498,9 @@ namespace Mibelix.Banco.Chipcard
 			rc = (ushort)(mibelixApdu.SW1 * 256 + mibelixApdu.SW2);
 			gsErrorText = rc.ToString();
 			// Every case below starts from this code. A case that sets only the text keeps
-			// giErrorcode 9999 (CT_ALGEMEINFEHLER). For example, 0x6A82 reports "Datei nicht
+			// giErrorcode 9999 (CT_ALLGEMEINFEHLER). For example, 0x6A82 reports "Datei nicht
 			// gefunden" with code 9999.
-			giErrorcode = CT_ALGEMEINFEHLER;
+			giErrorcode = CT_ALLGEMEINFEHLER;
 
 			switch (rc)
 			{
