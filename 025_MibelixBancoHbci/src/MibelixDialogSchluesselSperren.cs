@@ -13,7 +13,7 @@ namespace Mibelix.Banco.Hbci
         private const string SPERRGRUND = "1";
 
         public MibelixDialogSchluesselSperren(MibelixZugang ZugangsDaten)
-            : base(MibelixDialogTyp.SchluessenSperren, ZugangsDaten)
+            : base(MibelixDialogTyp.SchluesselSperren, ZugangsDaten)
         {
             if (ZugangsDaten != null)
                 SecMed = MibelixDialogBankKeys.SecMedZumZugang(ZugangsDaten);

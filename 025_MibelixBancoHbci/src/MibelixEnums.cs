@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Hbci
         BankKeysLength,
         Parameter,
         Protokoll,
-        SchluessenSperren,
+        SchluesselSperren,
         Standard,
         Sync,
         SendKeys,
