@@ -4,7 +4,7 @@ using System.Windows;
 namespace DbRepair
 {
     /// <summary>
-    /// Start of the repair program (the sources have no App.xaml): opens the main window.
+    /// Start of the repair program: opens the main window.
     /// </summary>
     static class App
     {
