@@ -44,7 +44,7 @@ namespace Mibelix.Banco.Controls
         /// Sichtbarkeit der Spalte "Konto" im Grid; die Lage der Detailspalten wird danach neu
         /// berechnet, weil die Spalte Konto vor Kategorie, Name und Verwendungszweck steht.
         /// </summary>
-        public Visibility KontoColumnVisibilty
+        public Visibility KontoColumnVisibility
         {
             get { return mKontoColumnVisibility; }
             set
@@ -57,7 +57,7 @@ namespace Mibelix.Banco.Controls
         /// <summary>
         /// Übernimmt Lage und Breite der Spalten Kategorie, Name, Verwendungszweck und Betrag aus
         /// dem DataGrid, in dessen Zeile das Control steht (Reihenfolge nach DisplayIndex, nur
-        /// sichtbare Spalten; "Konto" zählt nur, wenn KontoColumnVisibilty sichtbar ist).
+        /// sichtbare Spalten; "Konto" zählt nur, wenn KontoColumnVisibility sichtbar ist).
         /// </summary>
         public void SetColumns()
         {

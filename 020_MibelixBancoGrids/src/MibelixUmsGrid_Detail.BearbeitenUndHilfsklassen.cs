@@ -429,7 +429,7 @@ namespace Mibelix.Banco.Grids
                 if (ud != null && ums.WasExpanded)
                 {
                     ud.Width = DetailsWidth;
-                    ud.KontoColumnVisibilty = visKontoColumnVisibility;
+                    ud.KontoColumnVisibility = visKontoColumnVisibility;
                     ud.SetColumns();
                 }
             }
@@ -440,7 +440,7 @@ namespace Mibelix.Banco.Grids
             if (r != null)
             {
                 MibelixUmsDetails ud = FindVisualChild<MibelixUmsDetails>(r);
-                if (ud != null) ud.KontoColumnVisibilty = vis;
+                if (ud != null) ud.KontoColumnVisibility = vis;
             }
         }
 
@@ -455,11 +455,11 @@ namespace Mibelix.Banco.Grids
                     ud.Width = DetailsWidth;
                     if (ums.WasExpanded)
                     {
-                        ud.KontoColumnVisibilty = visKontoColumnVisibility;
+                        ud.KontoColumnVisibility = visKontoColumnVisibility;
                         ud.SetDetails(ums.ShowDetails, ums.ShowDetailsExtended, ums.IsSplit);
                         // Visibility is set again after SetDetails, apparently because SetDetails
                         // can change it.
-                        ud.KontoColumnVisibilty = visKontoColumnVisibility;
+                        ud.KontoColumnVisibility = visKontoColumnVisibility;
                     }
                 }
             }
