@@ -88,7 +88,7 @@ namespace Mibelix.Banco.Parser
         /// <summary>Sammelauftrag (Anzahl steht dann in Turnus)</summary>
         public bool Sammel { get; set; }
         public bool BtchBookg { get; set; }
-        public bool InstantPaymernt { get; set; }
+        public bool InstantPayment { get; set; }
         #endregion
 
         #region Termine

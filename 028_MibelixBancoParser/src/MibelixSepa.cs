@@ -372,7 +372,7 @@ namespace Mibelix.Banco.Parser
                             // other code makes the whole parse fail. INST marks the order as an
                             // instant payment.
                             if (sSequenceZahlung != "SEPA" && sSequenceZahlung != "CORE" && sSequenceZahlung != "INST") return false;
-                            auftrag.InstantPaymernt = ( sSequenceZahlung == "INST" );
+                            auftrag.InstantPayment = ( sSequenceZahlung == "INST" );
                             break;
 
                         case "SeqTp":
@@ -460,7 +460,7 @@ namespace Mibelix.Banco.Parser
                                 auftrag.AuftragGeber  = sAuftragGeber;
                                 auftrag.PmtInfId      = vorher.PmtInfId;
                                 auftrag.BtchBookg     = vorher.BtchBookg;
-                                auftrag.InstantPaymernt = vorher.InstantPaymernt;
+                                auftrag.InstantPayment = vorher.InstantPayment;
                                 // default Kennung festlegen, sollte nicht passieren, wird hier aber standardmässig auf Überweisung gesetzt 
                                 auftrag.Kennung       = "Überweisung";
                                 auftrag.XML           = sXML;
