@@ -58,10 +58,10 @@ namespace Mibelix.Banco.Vertraege
                     CboItem = new ComboBoxItemArt();
                     CboItem.ValueArtEnum = (Mibelix.Vvw.Classes.MyEnums.EnumItemType)enumsSorted.GetValue(i);
                     CboItem.ValueArtString = Mapping.mapItemTypeToString(CboItem.ValueArtEnum);
-                    // ItermType is the position in declaration order, not in the alphabetical list
+                    // ItemType is the position in declaration order, not in the alphabetical list
                     // shown. The two orders differ, so the combo index and ItemType are separate
                     // numbers.
-                    CboItem.ItermType =  enums.ToList().IndexOf(CboItem.ValueArtEnum);
+                    CboItem.ItemType =  enums.ToList().IndexOf(CboItem.ValueArtEnum);
                     _Arten.Add(CboItem);
                     // Global.bArten follows the order of _Arten exactly, and
                     // CBOArtSelectedItemConverter relies on that to turn an Art into a combo
@@ -393,7 +393,7 @@ namespace Mibelix.Banco.Vertraege
                 clsVorschau itm = (clsVorschau)cbo.DataContext;
                 if (itm.Art == cboItem.ValueArtEnum) return;
                 itm.Art = cboItem.ValueArtEnum;
-                itm.ItemType = cboItem.ItermType;
+                itm.ItemType = cboItem.ItemType;
                 // Picking a type also selects the row.
                 itm.isChecked = true;
             }
@@ -495,7 +495,7 @@ namespace Mibelix.Banco.Vertraege
     {
         public Mibelix.Vvw.Classes.MyEnums.EnumItemType ValueArtEnum { get; set; }
         public string ValueArtString { get; set; }
-        public int ItermType { get; set; }
+        public int ItemType { get; set; }
     }
 
     public class CBOArtSelectedItemConverter : IValueConverter
