@@ -896,9 +896,9 @@ namespace Mibelix.Banco.Sockets
 
 
                 // Encode a test message into a byte array.
-                byte[] messsage = Encoding.UTF8.GetBytes("Hello from the client." );
+                byte[] message = Encoding.UTF8.GetBytes("Hello from the client." );
                 // Send hello message to the server. 
-                ssl.Write(messsage);
+                ssl.Write(message);
                 ssl.Flush();
                 // Close client.
                 client.Close();
