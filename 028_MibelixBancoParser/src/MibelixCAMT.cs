@@ -268,7 +268,7 @@ namespace Mibelix.Banco.Parser
                     if (ums.GegenKonto.BLZ == "") ums.GegenKonto.BLZ = Pfad(agt, "FinInstnId", "ClrSysMmbId", "MmbId");
                 }
                 // Gläubiger-ID steht bei Lastschriften unter Cdtr/Id (bzw. CdtrSchmeId)
-                string gid = clsGlobal.GetGlaubigeID(tx, null);
+                string gid = clsGlobal.GetGlaubigerID(tx, null);
                 if (gid == "") gid = PfadAlle(tx, "RltdPties", "Cdtr", "Id", "PrvtId", "Othr", "Id");
                 ums.GlaubigerID = gid;
 

@@ -139,7 +139,7 @@ namespace Mibelix.Banco.Parser
                 foreach (XElement statusReport in psr.Elements())
                 {
                     // The namespace is taken from the document root, not from the report element;
-                    // GetGlaubigeID receives it later when reading mandate data.
+                    // GetGlaubigerID receives it later when reading mandate data.
                     xNS = sepaDoc.Root.Name.Namespace;
                     name = statusReport.Name.LocalName;
                     switch (name)
@@ -280,7 +280,7 @@ namespace Mibelix.Banco.Parser
                 // Dashes are removed from the signature date, so "2019-03-01" style values become
                 // eight digits.
                 auftrag.Auftrag.DtOfSgntr = GetInnerText(element, "DtOfSgntr").Replace("-", "");
-                auftrag.Auftrag.GläubigerID = clsGlobal.GetGlaubigeID(element, xNS);
+                auftrag.Auftrag.GläubigerID = clsGlobal.GetGlaubigerID(element, xNS);
                 auftrag.Auftrag.GegenKonto.BIC = clsGlobal.GetInnerText(element, new string[] { "DbtrAgt", "FinInstnId", "BICFI" });
                 auftrag.Auftrag.GegenKonto.IBAN = clsGlobal.GetInnerText(element, new string[] { "DbtrAcct", "Id", "IBAN" });
                 auftrag.Auftrag.Empfaenger = clsGlobal.GetInnerText(element, new string[] { "Dbtr", "Pty", "Nm" });

@@ -600,7 +600,7 @@ namespace Mibelix.Banco.Parser
                         break;
 
                         case "CdtrSchmeId":
-                            mGID = clsGlobal.GetGlaubigeID(element, xNS);
+                            mGID = clsGlobal.GetGlaubigerID(element, xNS);
                         break;
 
                         case "DrctDbtTxInf":
@@ -679,7 +679,7 @@ namespace Mibelix.Banco.Parser
                 auftrag.DtOfSgntr    = GetInnerText(element, "DtOfSgntr").Replace("-", "");
                 // A creditor id found inside the transaction overrides the one from CdtrSchmeId at
                 // block level. It stays in mGID for later transactions that carry none.
-                String sGID          = clsGlobal.GetGlaubigeID(element, xNS);
+                String sGID          = clsGlobal.GetGlaubigerID(element, xNS);
                 if (sGID != "" ) mGID = sGID;
 
                 auftrag.GläubigerID  = mGID;

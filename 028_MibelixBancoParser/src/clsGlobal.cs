@@ -376,7 +376,7 @@ namespace Mibelix.Banco.Parser
         }
 
         /// <summary>Gläubiger-ID aus CdtrSchmeId (Id/PrvtId/Othr/Id) unterhalb von element; sonst leer.</summary>
-        public static string GetGlaubigeID(XElement element, XNamespace xNS)
+        public static string GetGlaubigerID(XElement element, XNamespace xNS)
         {
             XElement x = element.Name.LocalName == "CdtrSchmeId" ? element
                 : element.Descendants().FirstOrDefault(d => d.Name.LocalName == "CdtrSchmeId");
