@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Wizard;
@@ -189,7 +190,7 @@ namespace Mibelix.Banco.Import
                 {
                     rsE.AddNew();
                     rsE.SetLong("ID", iEmpfID);
-                    rsE.SetLong("Typ", 2);
+                    rsE.SetLong("Typ", BanCoKonstanten.EMP_TYP_INLAND_NEU);
                     rsE.SetValue("Name", auf.Empfaenger ?? "");
                     rsE.SetValue("KontoNummer", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
                     rsE.SetValue("Bankleitzahl", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
@@ -202,7 +203,7 @@ namespace Mibelix.Banco.Import
                     rsZ.SetLong("Nr", iNr++);
                     rsZ.SetLong("EmpfID", iEmpfID++);
                     rsZ.SetLong("KontoID", 0);
-                    rsZ.SetLong("Typ", (k == 1 || rbGut.IsChecked == false) ? 2 : 1);
+                    rsZ.SetLong("Typ", (k == 1 || rbGut.IsChecked == false) ? BanCoKonstanten.ZAHL_TYP_LAS : BanCoKonstanten.ZAHL_TYP_GUT);
                     rsZ.SetLong("Flags", 0);
                     rsZ.SetValue("Betrag", auf.Betrag != null ? MibelixProcs.FormatBetrag(auf.Betrag.Wert) : "");
                     rsZ.SetValue("Währung", auf.Betrag != null && !string.IsNullOrEmpty(auf.Betrag.Waehrung) ? auf.Betrag.Waehrung : "EUR");
@@ -242,7 +243,7 @@ namespace Mibelix.Banco.Import
 
         private void SetEinzel(RecordSet rs, MibelixAuftrag auf, bool bLast, int iKontoID, string sAusf)
         {
-            rs.SetLong("Typ", 0);       // offener Auftrag, sendebereit
+            rs.SetLong("Typ", BanCoKonstanten.AUFT_TYP_OFFEN);       // offener Auftrag, sendebereit
             rs.SetLong("Status", 0);
             rs.SetLong("KontoID", iKontoID);
             if (bLast) rs.SetValue("Kennung", cbTyp.SelectedIndex == 1 ? "HKBSE" : "HKDSE");
@@ -267,7 +268,7 @@ namespace Mibelix.Banco.Import
         {
             int iTurnus = MibelixProcs.StringToInt(auf.Turnus);
             string sErst = !string.IsNullOrEmpty(auf.ErstmalsAusf) ? auf.ErstmalsAusf : sAusf;
-            rs.SetLong("Status", 8);
+            rs.SetLong("Status", BanCoKonstanten.BE_STATUS_MAN);
             rs.SetLong("KontoID", iKontoID);
             rs.SetValue("EmpfKonto", auf.GegenKonto != null ? auf.GegenKonto.IBAN ?? "" : "");
             rs.SetValue("EmpfBLZ", auf.GegenKonto != null ? auf.GegenKonto.BIC ?? "" : "");
@@ -317,8 +318,8 @@ namespace Mibelix.Banco.Import
                 rs.AddNew();
                 rs.SetLong("ID", ID);
                 rs.SetLong("KontoID", iKontoID);
-                rs.SetLong("Status", 0);
-                rs.SetLong("Typ", 16);
+                rs.SetLong("Status", BanCoKonstanten.SAMMEL_STATUS_OFFEN);
+                rs.SetLong("Typ", BanCoKonstanten.SAMMEL_TYP_SEPA);
                 rs.SetValue("Kennung", sKennung);
                 rs.SetValue("Name", "Import " + System.IO.Path.GetFileNameWithoutExtension(Global.gDateiname ?? "") + (sSequenz != "" ? " " + sSequenz : ""));
                 rs.SetLong("Anzahl", 0);
