@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Wizard;
@@ -240,7 +241,7 @@ namespace Mibelix.Banco.Import
                 string sTermin = HbciDatum(string.IsNullOrEmpty(o.Faellig) ? o.Datum : o.Faellig);
                 rs.AddNew();
                 rs.SetLong("ID", newID++);
-                rs.SetLong("Typ", dBetrag < 0 ? 40 : 32);
+                rs.SetLong("Typ", dBetrag < 0 ? BanCoKonstanten.BE_TYP_PLAN_AUS : BanCoKonstanten.BE_TYP_PLAN_EIN);
                 rs.SetLong("KontoID", iKontoID);
                 rs.SetValue("Name", o.Name);
                 rs.SetValue("Betrag", MibelixProcs.FormatBetrag(o.Betrag));
@@ -325,7 +326,7 @@ namespace Mibelix.Banco.Import
                 rs.SetValue("Waehrung", d.Währung);
                 rs.SetValue("Boerse", d.Boerse);
                 rs.SetValue("Ordernummer", d.OrderNr);
-                rs.SetLong("status", 6);
+                rs.SetLong("status", Mibelix.Banco.Exe.clsDepot.DEPOT_STATUS_AUSGEFUEHRT);
                 iAnz++;
             }
             if (iAnz > 0) rs.Update();
@@ -349,7 +350,7 @@ namespace Mibelix.Banco.Import
             rs.AddNew();
             rs.SetLong("ID", Global.GetMax("ID", "Aufträge", true));
             rs.SetValue("Kennung", bXML ? "HKAUP" : "HKAUB");
-            rs.SetLong("Typ", 0);       // offener Auftrag, sendebereit
+            rs.SetLong("Typ", BanCoKonstanten.AUFT_TYP_OFFEN);       // offener Auftrag, sendebereit
             rs.SetLong("Status", 0);
             rs.SetLong("KontoID", iKontoID);
             rs.SetValue("Memo", bXML ? new MibelixHKAUP(d).GenerateXML() : new MibelixDTAZV(d).DTAZV);
@@ -391,7 +392,7 @@ namespace Mibelix.Banco.Import
                 rs.SetLong("KontoID", Global.gfrmImport.k.GetKontoID(lst[0].Konto.BIC ?? "", lst[0].Konto.IBAN ?? ""));
                 rs.SetValue("Kennung", bLast ? (Global.gfrmImport.o.cbTyp.SelectedIndex == 1 ? "HKBME" : "HKDME") : "HKCCM");
                 rs.SetLong("SendDirekt", 1);
-                rs.SetLong("Typ", 0);   // offener Auftrag, sendebereit
+                rs.SetLong("Typ", BanCoKonstanten.AUFT_TYP_OFFEN);   // offener Auftrag, sendebereit
                 rs.SetLong("Status", 0);
                 rs.SetValue("Memo", sXML);
                 rs.SetValue("AuftragsID", Regex.Match(sXML, @"pain\.\d{3}\.\d{3}\.\d{2}").Value);
