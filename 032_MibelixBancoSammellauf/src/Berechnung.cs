@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.WpfControls;
 
@@ -134,7 +135,7 @@ namespace Mibelix.Banco.Sammellauf
                 rs.AddNew();
                 rs.SetLong("ID", ID);
                 rs.SetValue("Name", sName);
-                rs.SetLong("status", 0);
+                rs.SetLong("status", BanCoKonstanten.SAMMEL_STATUS_OFFEN);
                 rs.SetValue("RefNr", "");
                 rs.SetValue("AusfDatum", MibelixProcs.ConvDate2Hbci(Termin));
                 rs.SetValue("Kennung", sKennung);
@@ -143,7 +144,7 @@ namespace Mibelix.Banco.Sammellauf
                 rs.SetValue("Währung", "EUR");
                 rs.SetLong("Anzahl", 0);
                 rs.SetValue("Betrag", "0,00");
-                rs.SetLong("Typ", 16);
+                rs.SetLong("Typ", BanCoKonstanten.SAMMEL_TYP_SEPA);
                 if (sKennung == "HKDME")
                 {
                     clsGlaeubigerID gid = new clsGlaeubigerID();
