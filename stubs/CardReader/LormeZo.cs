@@ -33,7 +33,7 @@ namespace Mibelix.Banco.Chipcard
 		public HbSecModus GetCardVersion()
 		{
 			KeineKarte();
-			return (HbSecModus)(int)eSecError.Read;
+			return (HbSecModus)eSecError.Read;
 		}
 
 		public eVersion GetCardVersionIntern()
