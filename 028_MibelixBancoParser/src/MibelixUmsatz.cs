@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Parser
 {
@@ -17,7 +18,7 @@ namespace Mibelix.Banco.Parser
         {
             ED_Keine = 0,
             ED_Geaendert = 1,
-            ED_Splitt = 2
+            ED_Splitt = BanCoKonstanten.UMS_EDITSTATUS_SPLIT
         }
 
         /// <summary>Werte der Spalte Typ der Tabelle Bestand (Abgleich beim Schreiben).</summary>
@@ -34,7 +35,7 @@ namespace Mibelix.Banco.Parser
         /// <summary>Werte der Spalte Typ der Tabelle UmsZusatz.</summary>
         public enum Zusatz_Type
         {
-            ZT_Split = 1
+            ZT_Split = BanCoKonstanten.UMSZUS_TYP_SPLIT
         }
         #endregion
 

@@ -1,9 +1,11 @@
+using Mibelix.Banco.Option;
+
 namespace Mibelix.Banco.Parser
 {
     /// <summary>Werte der Spalte Typ der Tabelle UmsZusatz.</summary>
     public enum eUmsZusatzTyp
     {
-        Spl = 1
+        Spl = BanCoKonstanten.UMSZUS_TYP_SPLIT
     }
 
     /// <summary>Bits der Spalte EditStatus der Tabelle Umsätze.</summary>
@@ -11,6 +13,6 @@ namespace Mibelix.Banco.Parser
     {
         Keine = 0,
         Geaendert = 1,
-        Splitt = 2
+        Splitt = BanCoKonstanten.UMS_EDITSTATUS_SPLIT
     }
 }
