@@ -22,7 +22,7 @@ namespace Mibelix.Banco.Procs
         /// </summary>
         public enum mibelixUmsTyp
         {
-            Split = 1
+            Split = BanCoKonstanten.UMSZUS_TYP_SPLIT
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Mibelix.Banco.Procs
         /// </summary>
         public enum editStatus
         {
-            kategorie = 2
+            kategorie = BanCoKonstanten.UMS_EDITSTATUS_SPLIT
         }
 
         /// <summary>
@@ -56,10 +56,10 @@ namespace Mibelix.Banco.Procs
         /// </summary>
         public enum BestandTyp
         {
-            HKCDE = 12,
-            HKCSE = 13,
-            HKDSE = 15,
-            HKDDE = 14      // manuelle SEPA-Dauerlastschrift (BanCoKonstanten.BE_TYP_SEPA_LAS_DA_MAN)
+            HKCDE = BanCoKonstanten.BE_TYP_SEPA_DA_MANUELL,
+            HKCSE = BanCoKonstanten.BE_TYP_SEPA_TU_MANUELL,
+            HKDSE = BanCoKonstanten.BE_TYP_SEPA_LAS_TU_MAN,
+            HKDDE = BanCoKonstanten.BE_TYP_SEPA_LAS_DA_MAN
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Mibelix.Banco.Procs
         /// </summary>
         public enum eZahlTyp
         {
-            Buchung = 0
+            Buchung = BanCoKonstanten.ZAHL_TYP_EMPF
         }
         #endregion
 
