@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Send
     /// <summary>Spalte Typ der Tabelle Aufträge: 0 = offener Auftrag.</summary>
     internal enum AuftragsTyp
     {
-        Hbci = 0
+        Hbci = BanCoKonstanten.AUFT_TYP_OFFEN
     }
 
     /// <summary>
@@ -43,8 +43,8 @@ namespace Mibelix.Banco.Send
     /// <summary>Spalte Beleg der Tabelle Aufträge: 1 = Gutschrift-Beleg, 3 = Lastschrift-Beleg.</summary>
     internal enum BelegArt
     {
-        Gutschrift = 1,
-        Lastschrift = 3
+        Gutschrift = BanCoKonstanten.AUFT_BELEG_GUT,
+        Lastschrift = BanCoKonstanten.AUFT_BELEG_LAST
     }
 
     /// <summary>Werte für Aufträge (Typ/Status) und offene Umsätze (Typ) beim Screen-Scraping.</summary>
@@ -61,8 +61,8 @@ namespace Mibelix.Banco.Send
     /// <summary>Spalte Typ der Tabelle OffeneUmsätze: 0 = gesendeter Auftrag, 1 = ungebuchter Umsatz.</summary>
     internal enum OffeneUmsatzTyp
     {
-        Auftrag = 0,
-        Ungebucht = 1
+        Auftrag = BanCoKonstanten.OFF_TYP_GESENDET,
+        Ungebucht = BanCoKonstanten.OFF_TYP_MT942
     }
 
     /// <summary>Spalte Status der Tabelle OffeneUmsätze: 0 = noch nicht bearbeitet.</summary>
@@ -95,17 +95,17 @@ namespace Mibelix.Banco.Send
     [System.Flags]
     internal enum AbrufModus
     {
-        optKontoauszug = 0x01,
-        optLimKum = 0x02,
-        optKontoauszugCamtDtaus = 0x04,
-        optKontoauszugCamtBasis = 0x08,
-        optDepot = 0x10
+        optKontoauszug = BanCoKonstanten.KTO_ABRUF_UMS,
+        optLimKum = BanCoKonstanten.KTO_ABRUF_SDO,
+        optKontoauszugCamtDtaus = BanCoKonstanten.KTO_ABRUF_DAB,
+        optKontoauszugCamtBasis = BanCoKonstanten.KTO_ABRUF_TUB,
+        optDepot = BanCoKonstanten.KTO_ABRUF_DEP
     }
 
     /// <summary>Spalte OnlineKonto der Tabelle Konten: 99 = Screen-Scraping-Konto.</summary>
     internal enum mibelixOnlineModus
     {
-        SSC = 99
+        SSC = BanCoKonstanten.KTO_ONLINE_SSC
     }
 
     /// <summary>Bits der Spalte Flags der Tabelle Banken (die Bits 2 bis 5 setzt die Kontobearbeitung).</summary>
