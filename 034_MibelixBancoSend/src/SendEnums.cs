@@ -80,10 +80,10 @@ namespace Mibelix.Banco.Send
     /// </summary>
     internal enum BestandTyp
     {
-        Dauerauf = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_DA_ONLINE,
-        Einmalige = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_TU_ONLINE,
-        Einzel = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE,
-        Sammel = Mibelix.Banco.Option.BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE
+        Dauerauf = BanCoKonstanten.BE_TYP_SEPA_DA_ONLINE,
+        Einmalige = BanCoKonstanten.BE_TYP_SEPA_TU_ONLINE,
+        Einzel = BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE,
+        Sammel = BanCoKonstanten.BE_TYP_SEPA_LAS_ONLINE
     }
     #endregion
 
@@ -117,7 +117,7 @@ namespace Mibelix.Banco.Send
     /// <summary>Spalte Typ der Tabelle Daten.</summary>
     internal enum DatenArt
     {
-        Kim = Mibelix.Banco.Option.BanCoKonstanten.DAT_TYP_KIM
+        Kim = BanCoKonstanten.DAT_TYP_KIM
     }
     #endregion
 }
