@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Sammellauf
@@ -23,8 +24,8 @@ namespace Mibelix.Banco.Sammellauf
         /// <summary>Spalte Typ der Tabelle Zahlungen.</summary>
         public enum eRecType
         {
-            UEBERWEISUNG_EU = 1,
-            LASTSCHRIFT = 2
+            UEBERWEISUNG_EU = BanCoKonstanten.ZAHL_TYP_GUT,
+            LASTSCHRIFT = BanCoKonstanten.ZAHL_TYP_LAS
         }
 
         /// <summary>Spalte Flags der Tabelle Zahlungen (0 aktuell, 2 Historie, 3 gelöscht).</summary>
