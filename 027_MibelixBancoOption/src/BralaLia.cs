@@ -450,10 +450,10 @@ namespace Mibelix.Banco.Option
         }
 
         /// <summary>Typ der Gruppen in der Tabelle Gruppen (1 = Kontengruppen).</summary>
-        public enum mibelixGruppenTyp { cbKonten = 1 }
+        public enum mibelixGruppenTyp { cbKonten = BanCoKonstanten.GRP_TYP_KTO }
 
         /// <summary>Spalte Typ der Tabelle Aufträge (0 = offen, 1 = gesendet).</summary>
-        public enum eAuftragTyp { KontoAufträge = 0 }
+        public enum eAuftragTyp { KontoAufträge = BanCoKonstanten.AUFT_TYP_OFFEN }
         /// <summary>Spalte Status der Tabelle Aufträge (0 = sendebereit).</summary>
         public enum eAuftragStatus { OffenerAuftrag = 0 }
 
