@@ -1,7 +1,5 @@
 using System;
 
-using static Mibelix.Banco.Procs.DatenbankTools;
-
 using System.ComponentModel;
 using static Mibelix.Vvw.Classes.MyEnums;
 using Mibelix.Banco.Procs;
