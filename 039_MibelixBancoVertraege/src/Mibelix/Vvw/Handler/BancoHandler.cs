@@ -1,6 +1,6 @@
 // Teil der Vertragsverwaltungs-Schnittstelle (Mibelix.Vvw): die Datenklassen, mit denen Banco
 // (039 Vorschau) seine Umsätze an die Vertragserkennung (KategorienVvw) gibt und die erkannten
-// Verträge zurückbekommt. Geschrieben aus den Aufrufern.
+// Verträge zurückbekommt.
 using System.Collections.Generic;
 
 namespace Mibelix.Vvw.Handler
