@@ -2,8 +2,7 @@ using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Send
 {
-    // Werte der Datenbankspalten, die das Senden schreibt und liest. Die Zahlen folgen den
-    // Stellen, an denen andere Teile dieselben Spalten mit Zahlen lesen oder schreiben.
+    // Werte der Datenbankspalten, die das Senden schreibt und liest.
 
     #region Aufträge
     /// <summary>Spalte Typ der Tabelle Aufträge: 0 = offener Auftrag.</summary>
