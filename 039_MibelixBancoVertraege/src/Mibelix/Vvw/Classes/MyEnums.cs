@@ -1,7 +1,6 @@
 // Teil der Vertragsverwaltungs-Schnittstelle (Mibelix.Vvw), die die Verträge-Assistenten von
-// Banco (039, 045 pagevertraege) benutzen. Die Aufzählungen sind aus ihren Aufrufern geschrieben:
-// die Namen aus Mapping/clsVertragsart, die Turnus-Werte aus pagevertraege (Monate zwischen zwei
-// Buchungen: 0 einmalig, 1, 3, 4, 6, 12).
+// Banco (039, 045 pagevertraege) benutzen. Die Turnus-Werte sind Monate zwischen zwei Buchungen
+// (0 einmalig, 1, 3, 4, 6, 12).
 namespace Mibelix.Vvw.Classes
 {
     public class MyEnums

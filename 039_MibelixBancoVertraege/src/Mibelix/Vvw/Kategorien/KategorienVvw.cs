@@ -1,7 +1,7 @@
 // Teil der Vertragsverwaltungs-Schnittstelle (Mibelix.Vvw): die Vertragserkennung, die der
-// Verträge-Assistent von Banco (039 Vorschau) über die Umsätze laufen lässt. Geschrieben aus den
-// Aufrufern: Suchbegriffe aus DB_Kategorien.mdb (die der Assistent nach AppData kopiert),
-// Vertragsart je Umsatz, Turnus aus den Abständen wiederkehrender Zahlungen.
+// Verträge-Assistent von Banco (039 Vorschau) über die Umsätze laufen lässt. Sie nutzt die
+// Suchbegriffe aus DB_Kategorien.mdb (die der Assistent nach AppData kopiert) und ermittelt die
+// Vertragsart je Umsatz und den Turnus aus den Abständen wiederkehrender Zahlungen.
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
