@@ -26,7 +26,7 @@ namespace Mibelix.Banco.Parser
         /// Picks the separator for a category path. A leading quote means the character right after
         /// the closing quote is used.
         /// </summary>
-        private char FindDelimeter(string sKat)
+        private char FindDelimiter(string sKat)
         {
             string cD = "§";
             int iPosE = 0;
@@ -105,7 +105,7 @@ namespace Mibelix.Banco.Parser
             mNewID = 0;
             if (sKat.Trim().Length == 0)
                 return 0;
-            char cDel = FindDelimeter(sKat);
+            char cDel = FindDelimiter(sKat);
 
             string[] sArr = sKat.Split(cDel);
             // Income and expense trees are kept apart: the same name under the same parent is a

@@ -15,7 +15,7 @@ namespace Mibelix.Banco.Parser
         private int mVon = 0;
         private int mBis = 0;
         private int mPos = 0;
-        string m_Delimeter = "\r\n";
+        string m_Delimiter = "\r\n";
 
         private double mDepotBetrag = 0.0;
         private MibelixKonto mKonto = new MibelixKonto();
@@ -63,14 +63,14 @@ namespace Mibelix.Banco.Parser
 
                 // The delimiter is taken from the message itself; with none found there is no way
                 // to split lines, so parsing stops.
-                m_Delimeter = clsGlobal.GetDelimeter(mt535);
+                m_Delimiter = clsGlobal.GetDelimiter(mt535);
             
-                if (m_Delimeter == "") return false;
+                if (m_Delimiter == "") return false;
                 
                 // A leading delimiter would make the first GetLine call return an empty line,
                 // which ends every parse loop at once.
-                if ((mt535.IndexOf(m_Delimeter) == 0))   // Erste Zeile 
-                    mt535 = mt535.Substring(m_Delimeter.Length);
+                if ((mt535.IndexOf(m_Delimiter) == 0))   // Erste Zeile 
+                    mt535 = mt535.Substring(m_Delimiter.Length);
 
                 // The A, B and C sequences are cut out before any parsing; ParseCFolge must run
                 // before the B loop because its result decides whether :19A: inside a B sequence
@@ -608,12 +608,12 @@ namespace Mibelix.Banco.Parser
         {
             string t = "";
             // After a match mVon is advanced by 2, which assumes a two-character delimiter.
-            mBis = s.IndexOf(m_Delimeter, mVon);                 // \r\n
+            mBis = s.IndexOf(m_Delimiter, mVon);                 // \r\n
             // A delimiter right at mVon would give an empty line; it is skipped instead.
             if (mVon == mBis)
             {
-                mBis = s.IndexOf(m_Delimeter, mVon + 1);
-                mVon = mVon + m_Delimeter.Length;
+                mBis = s.IndexOf(m_Delimiter, mVon + 1);
+                mVon = mVon + m_Delimiter.Length;
             }
             if (mBis > 0)
             {

@@ -526,7 +526,7 @@ namespace Mibelix.Banco.Parser
         int mVon = 0;
         int mBis = 0;
         string sEND = "END";
-        string m_Delimeter = "\r\n";
+        string m_Delimiter = "\r\n";
         private int mPos = 0;
         int mAuszugNr = 0;
         int mSeitenNr = 0;
@@ -582,11 +582,11 @@ namespace Mibelix.Banco.Parser
             {
                 if (smt940.Length < 5) return false;
 
-                m_Delimeter = GetDelimeter(smt940);
-                if (m_Delimeter == "") return false;
+                m_Delimiter = GetDelimiter(smt940);
+                if (m_Delimiter == "") return false;
                 // A delimiter at the very start is dropped, so GetLine does not return null at
                 // once, which would mean end of input.
-                if (smt940.IndexOf(m_Delimeter) == 0) smt940 = smt940.Substring(m_Delimeter.Length);
+                if (smt940.IndexOf(m_Delimiter) == 0) smt940 = smt940.Substring(m_Delimiter.Length);
 
                 s = GetLine(smt940);
                 while (s != "")
@@ -881,9 +881,9 @@ namespace Mibelix.Banco.Parser
             {
                 if (smt940.Length < 5) return false;
 
-                m_Delimeter = GetDelimeter(smt940);
-                if (m_Delimeter == "") return false;
-                if (smt940.IndexOf(m_Delimeter) == 0) smt940 = smt940.Substring(m_Delimeter.Length);
+                m_Delimiter = GetDelimiter(smt940);
+                if (m_Delimiter == "") return false;
+                if (smt940.IndexOf(m_Delimiter) == 0) smt940 = smt940.Substring(m_Delimiter.Length);
 
                 s = GetLine(smt940);
 
@@ -1093,18 +1093,18 @@ namespace Mibelix.Banco.Parser
         {
             string sRet = "";
 
-            mBis = s.IndexOf(m_Delimeter, mVon);
+            mBis = s.IndexOf(m_Delimiter, mVon);
             // When the cursor sits on a delimiter (an empty line), the delimiter is skipped and
             // the search runs again from the next character.
             if (mVon == mBis)
             {
-                mBis = s.IndexOf(m_Delimeter, mVon + 1);
-                mVon += m_Delimeter.Length;
+                mBis = s.IndexOf(m_Delimiter, mVon + 1);
+                mVon += m_Delimiter.Length;
             }
             if (mBis > 0)
             {
                 sRet = s.Substring(mVon, mBis - mVon);
-                mVon = mBis + m_Delimeter.Length;
+                mVon = mBis + m_Delimiter.Length;
             }
             else
             {
@@ -1203,7 +1203,7 @@ namespace Mibelix.Banco.Parser
         /// The line delimiter is, in order: CRLF, LF, "@@", or else the doubled character at index
         /// 4 and 5. An empty result means the text cannot be parsed.
         /// </summary>
-        private string GetDelimeter(string smt940)
+        private string GetDelimiter(string smt940)
         {
             if (smt940.IndexOf("\r\n") > -1) return "\r\n";
             if (smt940.IndexOf("\n") > -1) return "\n";

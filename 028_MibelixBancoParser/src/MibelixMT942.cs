@@ -25,10 +25,10 @@ namespace Mibelix.Banco.Parser
         private int mBis = 0;
         private string sEND = "ENDE";
         /// <summary>
-        /// Every delimiter GetDelimeter can return is two characters long. GetLine relies on this
+        /// Every delimiter GetDelimiter can return is two characters long. GetLine relies on this
         /// when it skips past a delimiter with mBis + 2.
         /// </summary>
-        string m_Delimeter = "\r\n";
+        string m_Delimiter = "\r\n";
         private int mPos = 0;
 
         private int mAuszugNr = 0;
@@ -125,17 +125,17 @@ namespace Mibelix.Banco.Parser
             mVon = 0; mBis = 0; ;
             try
             {
-                // The length check guards the Substring(4..5) calls in GetDelimeter and the
+                // The length check guards the Substring(4..5) calls in GetDelimiter and the
                 // Substring(0,4) call below.
                 if (smt942.Length < 5) return false;
 
-                m_Delimeter = GetDelimeter(smt942);
-                if (m_Delimeter == "") return false;
+                m_Delimiter = GetDelimiter(smt942);
+                if (m_Delimiter == "") return false;
 
 
                 // A leading delimiter is dropped so that the first GetLine returns the first tag
                 // line and not an empty result.
-                if (smt942.IndexOf(m_Delimeter) == 0) smt942 = smt942.Substring(m_Delimeter.Length);
+                if (smt942.IndexOf(m_Delimiter) == 0) smt942 = smt942.Substring(m_Delimiter.Length);
 
                 sline = GetLine(smt942);
                 Logger.WriteLog("mt942 Start: " + sline,false);
@@ -286,13 +286,13 @@ namespace Mibelix.Banco.Parser
         private string GetLine(string s)
         {
             string sLine = "";
-            mBis = s.IndexOf(m_Delimeter, mVon);
+            mBis = s.IndexOf(m_Delimiter, mVon);
             // When mVon sits on a delimiter, the search restarts one character later and mVon
             // skips the delimiter, so a leading delimiter yields the following line.
             if (mVon == mBis)
             {
-                mBis = s.IndexOf(m_Delimeter, mVon + 1);
-                mVon += m_Delimeter.Length;
+                mBis = s.IndexOf(m_Delimiter, mVon + 1);
+                mVon += m_Delimiter.Length;
             }
             if (mBis > 0)
             {
@@ -369,7 +369,7 @@ namespace Mibelix.Banco.Parser
         /// Tries CRLF first, then "@@". Otherwise it accepts any doubled character at positions 4
         /// and 5 as the delimiter, and gives "" if there is none.
         /// </summary>
-        private string GetDelimeter(string smt942)
+        private string GetDelimiter(string smt942)
         {
             if (smt942.IndexOf("\r\n") > -1)
                 return "\r\n";

@@ -286,7 +286,7 @@ namespace Mibelix.Banco.Parser
         /// Zeilentrenner einer MT-Nachricht: CRLF, LF oder "@@" (einige Banken); leer, wenn keiner
         /// vorkommt.
         /// </summary>
-        public static string GetDelimeter(string sMT)
+        public static string GetDelimiter(string sMT)
         {
             if (string.IsNullOrEmpty(sMT)) return "";
             if (sMT.IndexOf("\r\n") >= 0) return "\r\n";

@@ -460,7 +460,7 @@ namespace Mibelix.Banco.Import
         /// Trennzeichen einer CSV-Zeile: das häufigste von ';', Tabulator, ',' und '|' außerhalb von
         /// Anführungszeichen; " " wenn keines vorkommt. Setzt gTrennzeichen.
         /// </summary>
-        public static string FindDelimeter(string sLine)
+        public static string FindDelimiter(string sLine)
         {
             if (string.IsNullOrEmpty(sLine)) return " ";
             char[] kandidaten = { ';', '\t', ',', '|' };

@@ -559,7 +559,7 @@ namespace Mibelix.Banco.Import
                     // the read. When line n matches, ipos already equals n.
                     if (sline != "")
                     {
-                        strenn = Global.FindDelimeter(sline);
+                        strenn = Global.FindDelimiter(sline);
                         if (AllocateCSVFields(sline, strenn))
                         {
                             // The post-increment returns the value before the increment, which is
@@ -599,7 +599,7 @@ namespace Mibelix.Banco.Import
         }
 
         /// <summary>
-        /// Sets Global.gTrennzeichen via FindDelimeter and, when allocation is active, maps the
+        /// Sets Global.gTrennzeichen via FindDelimiter and, when allocation is active, maps the
         /// columns. Returns false only when the delimiter or the configuration is missing. A failed
         /// column mapping returns true with bZuord set, so every caller must check bZuord after a
         /// true result.
@@ -607,13 +607,13 @@ namespace Mibelix.Banco.Import
         private static bool CheckCSV(string sLine, StreamReader sr, bool Verbose = true)
         {
             bZuord          = false;
-            string sTrenn   = Global.FindDelimeter(sLine);
+            string sTrenn   = Global.FindDelimiter(sLine);
             // " " means no delimiter was found. One retry is made on the next line, which skips a
             // single title line above the real header.
             if (sTrenn == " ")
             {
                 sLine = sr.ReadLine();
-                sTrenn = Global.FindDelimeter(sLine);
+                sTrenn = Global.FindDelimiter(sLine);
             }
 
             if (sTrenn == " ")
