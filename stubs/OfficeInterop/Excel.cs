@@ -275,11 +275,11 @@ namespace Microsoft.Office.Interop.Excel
             mWert = wert;
         }
 
-        public static implicit operator Range(string v) { return new Range((object)v); }
-        public static implicit operator Range(int v) { return new Range((object)v); }
-        public static implicit operator Range(long v) { return new Range((object)v); }
-        public static implicit operator Range(double v) { return new Range((object)v); }
-        public static implicit operator Range(decimal v) { return new Range((object)v); }
+        public static implicit operator Range(string v) { return new Range(v); }
+        public static implicit operator Range(int v) { return new Range(v); }
+        public static implicit operator Range(long v) { return new Range(v); }
+        public static implicit operator Range(double v) { return new Range(v); }
+        public static implicit operator Range(decimal v) { return new Range(v); }
 
         /// <summary>Cells[Zeile, Spalte] (relativ zur Range, 1-basiert); Columns[Spalte]</summary>
         public Range this[object RowIndex, object ColumnIndex = null]
