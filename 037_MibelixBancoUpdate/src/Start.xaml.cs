@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Update
 			Log.Add("Start.OnLoad");
 			mbUpdate = false;
 			lblInfo.Text = "Update-Informationen werden geladen ...";
-			mWiz.wiz.EnableButton(1, false);
+			mWiz.wiz.EnableButton(MibelixWizardButton.NEXT, false);
 			mUpdate.DownloadFinished += Update_DownloadFinished;
 			mUpdate.DownloadIni();
 			return true;
@@ -57,7 +57,7 @@ namespace Mibelix.Banco.Update
 					lblInfo.Text = "Für Ihre installierte Version ist kein Update mehr verfügbar. Bitte installieren Sie die aktuelle Version.";
 				else
 					lblInfo.Text = "Ihre Version ist aktuell. Es ist kein Update verfügbar.";
-				mWiz.wiz.EnableButton(1, mbUpdate);
+				mWiz.wiz.EnableButton(MibelixWizardButton.NEXT, mbUpdate);
 			}));
 		}
 		//#################################################################################################
