@@ -10,7 +10,7 @@ namespace Mibelix.WebScraping.App
     /// The string helpers return false for null input instead of throwing, except ContainsAny,
     /// which needs a non-null array.
     /// </summary>
-    static class Extentions
+    static class Extensions
     {
         public static bool EqualsIgnoreCase(this string source, string value)
         {
