@@ -71,7 +71,7 @@ namespace Mibelix.Banco.Sammellauf
         /// (SammelID). Global.SammelID ist danach der
         /// zuletzt beschriebene Sammelauftrag, Global.Log der Bericht.
         /// </summary>
-        public static bool SaveSamel(bool bAsSent)
+        public static bool SaveSammel(bool bAsSent)
         {
             try
             {

@@ -23,7 +23,7 @@ namespace Mibelix.Banco.Sammellauf
     {
       Global.bSammelVerwaltung = chkSAV.IsChecked == true && chkSAV.Visibility == Visibility.Visible;
       Global.bBegleit = chkBegleit.IsChecked == true && chkBegleit.Visibility == Visibility.Visible;
-      return Berechnung.SaveSamel(chkAsSent.IsChecked == true);
+      return Berechnung.SaveSammel(chkAsSent.IsChecked == true);
     }
     public override bool OnLoad()
     {
