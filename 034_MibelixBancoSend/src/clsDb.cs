@@ -587,7 +587,7 @@ namespace Mibelix.Banco.Send
                 // 8 or higher are left out. A second row with the same AuftragsID throws on Add
                 // and is skipped, so the first one wins. If the category of that row was added but
                 // its note was not, only the category is kept.
-                Dictionary<String, int> dicAKtegorien = new Dictionary<string, int>();
+                Dictionary<String, int> dicKategorien = new Dictionary<string, int>();
                 Dictionary<String, String> dicNotizen = new Dictionary<string, string>();
                 RecordSet rsBestand = new RecordSet("SELECT * FROM Bestand WHERE Kennung = '" + SqlText(Kennung) + "' AND KontoID = " + KtoID.ToString(), Global.Db);
 
@@ -598,7 +598,7 @@ namespace Mibelix.Banco.Send
                         // Gelöscht-Status nicht bearbeiten
                         try
                         {
-                            dicAKtegorien.Add(rsBestand.GetValue("AuftragsID"), rsBestand.GetLong("Kategorie"));
+                            dicKategorien.Add(rsBestand.GetValue("AuftragsID"), rsBestand.GetLong("Kategorie"));
                             dicNotizen.Add(rsBestand.GetValue("AuftragsID"), rsBestand.GetValue("Notiz"));
                         }
                         catch (Exception)
@@ -739,9 +739,9 @@ namespace Mibelix.Banco.Send
                                 rs.SetBool("Loeschbar", seg.GetValue(Elements.loeschbarkeitVorhanden) == "J");
 
                                 // alte Werte für Kategorie, Notiz wieder herstellen
-                                if(dicAKtegorien.ContainsKey(sID))
+                                if(dicKategorien.ContainsKey(sID))
                                 {
-                                    rs.SetLong("Kategorie", dicAKtegorien[sID]);
+                                    rs.SetLong("Kategorie", dicKategorien[sID]);
                                 }
                                 if(dicNotizen.ContainsKey(sID))
                                 {
