@@ -1330,7 +1330,7 @@ namespace Mibelix.Banco.Parser
         }
         /// <summary>
         /// Decodes one ":61:" line plus its continuation lines into ums. mPos is a shared cursor:
-        /// Read2NextAlpha, Read2NextNummeric and GetBetrag each start at mPos within
+        /// Read2NextAlpha, Read2NextNumeric and GetBetrag each start at mPos within
         /// sLine.Substring(4) and leave it after what they read, so the call order here matters.
         /// </summary>
         private void SetUmsatzData(MibelixUmsatz ums, string sLine, bool bTargobank= false)
@@ -1420,7 +1420,7 @@ namespace Mibelix.Banco.Parser
             // Reads the non-digits after the date, such as "C", "D", "RC", "RD" or "CR". RC
             // becomes "D" and RD becomes "C" (reversals). For other two- or three-letter marks
             // only the first letter is kept.
-            Saldo.Kennung = Read2NextNummeric(sLine.Substring(4));
+            Saldo.Kennung = Read2NextNumeric(sLine.Substring(4));
             if(Saldo.Kennung.Length == 2 || Saldo.Kennung.Length == 3)
             {
                 if (Saldo.Kennung[0] == 'R') 
@@ -1728,7 +1728,7 @@ namespace Mibelix.Banco.Parser
         /// The mirror of Read2NextAlpha: it collects non-digits from mPos and stops at the next
         /// digit.
         /// </summary>
-        private string Read2NextNummeric(string sLine)
+        private string Read2NextNumeric(string sLine)
         {
             string s = "";
             int x = 0;

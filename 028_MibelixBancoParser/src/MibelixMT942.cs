@@ -492,7 +492,7 @@ namespace Mibelix.Banco.Parser
             // Reads the letters up to the amount, such as "C", "D", "RC" or "RD". A reversal swaps
             // the sign: "RC" becomes "D" and "RD" becomes "C". A two-letter mark whose second
             // letter is R keeps only its first letter.
-            clsSaldo.Kennung = Read2NextNummeric(sLine);
+            clsSaldo.Kennung = Read2NextNumeric(sLine);
             if (clsSaldo.Kennung.Length == 2)
             {
                 if (clsSaldo.Kennung[0] == 'R')
@@ -708,7 +708,7 @@ namespace Mibelix.Banco.Parser
         /// <summary>
         /// Collects non-digits from mPos up to the first digit, and moves mPos to that digit.
         /// </summary>
-        private string Read2NextNummeric( string sLine)
+        private string Read2NextNumeric( string sLine)
         {
             string s = "";
             int i = 0;
