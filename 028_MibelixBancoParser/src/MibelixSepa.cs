@@ -1503,7 +1503,7 @@ namespace Mibelix.Banco.Parser
                 // For anlage_3_3_7 the creditor scheme id is written once at PmtInf level, taken
                 // from the first order. Per-transaction values are not used. AddPaymentLast3_7
                 // therefore writes no CdtrSchmeId of its own.
-                xE.Add(SetGlauebigerID());
+                xE.Add(SetGlaeubigerID());
 
                 for (Int32 i = 0; i < iAnzahl; i++)
                 {
@@ -2209,7 +2209,7 @@ namespace Mibelix.Banco.Parser
 
             // For anlage_3_3_1 the creditor scheme id is written inside each transaction's
             // DrctDbtTx, right after the mandate data.
-            DrctDbtTx.Add(SetGlauebigerID());
+            DrctDbtTx.Add(SetGlaeubigerID());
             paymentNode.Add(DrctDbtTx);
 
             if (aktAuftrag.GegenKonto.BIC.Length > 0)
@@ -2374,15 +2374,15 @@ namespace Mibelix.Banco.Parser
             return paymentNode;
         }
 
-        private XElement SetGlauebigerID()
+        private XElement SetGlaeubigerID()
         {
 
             if (aktAuftrag.GläubigerID == null)
-                Logger.WriteLog("SetGlauebigerID Null", false);
+                Logger.WriteLog("SetGlaeubigerID Null", false);
             else if (String.IsNullOrEmpty(aktAuftrag.GläubigerID))
-                Logger.WriteLog("SetGlauebigerID Leer", false);
+                Logger.WriteLog("SetGlaeubigerID Leer", false);
             else        
-                Logger.WriteLog("SetGlauebigerID vorhanden", false);
+                Logger.WriteLog("SetGlaeubigerID vorhanden", false);
 
             XElement MndtRltdInf = new XElement(clsGlobal.CreateElement(xNS,
                                                    new String[] { "CdtrSchmeId", "Id", "PrvtId", "Othr", "Id", aktAuftrag.GläubigerID }
