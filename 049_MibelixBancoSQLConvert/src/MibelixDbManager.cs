@@ -20,7 +20,7 @@ namespace Mibelix.Banco.SQLConvert
         {
             ltDefault = 0,
             ltFibu = 1,
-            ltNotitzen = 2,
+            ltNotizen = 2,
             ltStamm = 3,
             ltKatalog = 4,
             ltRegler = 5,

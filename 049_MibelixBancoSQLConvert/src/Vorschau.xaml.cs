@@ -184,7 +184,7 @@ namespace Mibelix.Banco.SQLConvert
 
                             // Same replacement as for Daten, applied only to these report types.
                             if (nTyp == (long)MibelixDbManager.ReportType.ltFibu |
-                                nTyp == (long)MibelixDbManager.ReportType.ltNotitzen |
+                                nTyp == (long)MibelixDbManager.ReportType.ltNotizen |
                                 nTyp == (long)MibelixDbManager.ReportType.ltStamm |
                                 nTyp == (long)MibelixDbManager.ReportType.ltKatalog |
                                 nTyp == (long)MibelixDbManager.ReportType.ltRegler |
