@@ -89,7 +89,7 @@ namespace Mibelix.Banco.Db
         private bool bSQLCrypt = true;
 
         /// <summary>
-        /// Die zuletzt geöffnete Benutzerdatenbank (.obdaria/.alfsql), gesetzt von Open, gelesen von UseConnection.
+        /// Die zuletzt geöffnete Benutzerdatenbank (.alfdb/.alfsql), gesetzt von Open, gelesen von UseConnection.
         /// </summary>
         private static class Global
         {
@@ -107,12 +107,12 @@ namespace Mibelix.Banco.Db
             try
             {
                 consql = Sqlite;
-                // Only connection strings that contain ".obdaria7" set sDBPath. If the cut text
+                // Only connection strings that contain ".alfdb7" set sDBPath. If the cut text
                 // still contains "Password", the path stays empty so no key ends up stored in it.
-                int p = consql.ConnectionString.IndexOf(".obdaria7");
+                int p = consql.ConnectionString.IndexOf(".alfdb7");
                 if (p > -1)
                 {
-                    sDBPath = consql.ConnectionString.Substring(0, p + 9);
+                    sDBPath = consql.ConnectionString.Substring(0, p + 7);
                     if (sDBPath.IndexOf("Password") > -1)
                         sDBPath = "";
                 }
@@ -787,7 +787,7 @@ namespace Mibelix.Banco.Db
             {
                 OpenSQLServer(db);
             }
-            if (db.Contains(".obdaria") || db.Contains(".alfsql"))
+            if (db.Contains(".alfdb") || db.Contains(".alfsql"))
                 Global.gConn = this;
         }
 
