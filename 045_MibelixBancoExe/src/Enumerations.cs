@@ -275,21 +275,6 @@ namespace Mibelix.Banco.Exe
         public const mibelixCommState real = mibelixCommState.RegBasis;
     }
 
-    /// <summary>
-    /// Rückgabewert von RecordSet.State() im Namen der ADO-Typbibliothek: 1 = geöffnet
-    /// (ADODB.ObjectStateEnum.adStateOpen, Ersatz in stubs/ADODB). Als Konstante vom Typ int,
-    /// weil State() eine Zahl liefert.
-    /// </summary>
-    internal static class adoODB
-    {
-        internal static class ADODB
-        {
-            internal static class ObjectStateEnum
-            {
-                public const int adStateOpen = (int)global::ADODB.ObjectStateEnum.adStateOpen;
-            }
-        }
-    }
     #endregion
 }
 

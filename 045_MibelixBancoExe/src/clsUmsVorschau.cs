@@ -204,7 +204,7 @@ namespace Mibelix.Banco.Exe
       // der klassische Bestand (nur vorhandene Daueraufträge, Lastschrift usw.)
       sql = "select * FROM Bestand where KontoID = " + kto.KontoID;
       rsBestand.Open(sql, User.Db);
-      if (rsBestand.State() == adoODB.ADODB.ObjectStateEnum.adStateOpen)
+      if (rsBestand.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
       {
         // Ist er leer?
         if (!rsBestand.EOF) r = true;
@@ -251,7 +251,7 @@ namespace Mibelix.Banco.Exe
         {
           string sql = "select * FROM OffeneUmsätze WHERE KontoID = " + kto.KontoID + " AND Typ = " + (int)eUmsatzVorschau.Sent;
           RecordSet rsAuftraege = new RecordSet(sql, User.Db);
-          if (rsAuftraege.State() == adoODB.ADODB.ObjectStateEnum.adStateOpen)
+          if (rsAuftraege.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
           {
             // Ist er leer?
             if (!rsAuftraege.EOF)
@@ -273,7 +273,7 @@ namespace Mibelix.Banco.Exe
           // Anzeige der Offenen Einreichungen
           string sql1 = "select * FROM Aufträge where Typ = " + (int)eUmsatzVorschau.Sent + " AND (Kennung = 'HKUEB' OR Kennung = 'HKCCS' OR Kennung = 'HKIPZ') AND KontoID = " + kto.KontoID;
           RecordSet rsAuftrag = new RecordSet(sql1, User.Db);
-          if (rsAuftrag.State() == adoODB.ADODB.ObjectStateEnum.adStateOpen)
+          if (rsAuftrag.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
           {
             // Ist er leer?
             if (!rsAuftrag.EOF) r = true;
@@ -301,7 +301,7 @@ namespace Mibelix.Banco.Exe
     {
       int endRowMT942 = grdDaten.Rows;
       RecordSet rs= new RecordSet("SELECT * FROM OffeneUmsätze WHERE KontoID = " + kto.KontoID + " AND Typ = " + (int)(eUmsatzVorschau.MT942) + " ORDER BY Buchungsdatum", User.Db);
-      if (rs.State() == adoODB.ADODB.ObjectStateEnum.adStateOpen)
+      if (rs.State() == (int)ADODB.ObjectStateEnum.adStateOpen)
       {
         while(!rs.EOF)
         {
