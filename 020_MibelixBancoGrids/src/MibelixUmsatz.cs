@@ -81,7 +81,7 @@ namespace Mibelix.Banco.Grids
         public int EditStatus { get { return _EditStatus; } set { Set(ref _EditStatus, value); } }
         /// <summary>Markierungen (Farb-Flags) des Umsatzes.</summary>
         public int Flags { get { return _Flags; } set { Set(ref _Flags, value); } }
-        /// <summary>LeseStatus: 0 = ungelesen, 1 = gelesen, 2 = Korrektur.</summary>
+        /// <summary>LeseStatus (MibelixEStatic.LeseStatus): 0 = gelesen, 1 = neu, 2 = als ungelesen markiert oder Korrektur.</summary>
         public int IsRead { get { return _IsRead; } set { Set(ref _IsRead, value); } }
         public bool IsSplit { get { return _IsSplit; } set { Set(ref _IsSplit, value); } }
         public bool IsSelected { get { return _IsSelected; } set { Set(ref _IsSelected, value); } }
