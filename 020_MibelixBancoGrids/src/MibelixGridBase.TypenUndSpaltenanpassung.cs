@@ -593,14 +593,14 @@ namespace Mibelix.Banco.Grids
             Point pos = e.GetPosition(ScrollViewer);
             // The top 15 percent of the scroll viewer scrolls up and everything past 80 percent
             // scrolls down. The band in between leaves the view still.
-            double dayDayHeight = ScrollViewer.ActualHeight * 0.15;
-            double dayDayHeightTmp = ScrollViewer.ActualHeight * 0.80;
+            double dLineUpHeight = ScrollViewer.ActualHeight * 0.15;
+            double dLineDownHeight = ScrollViewer.ActualHeight * 0.80;
 
             // The position relative to the scroll viewer is compared against the bands. With a
             // height of 400, the bands are 60 and 320.
-            if (pos.Y < dayDayHeight)
+            if (pos.Y < dLineUpHeight)
                 ScrollViewer.LineUp();
-            if (pos.Y > dayDayHeightTmp)
+            if (pos.Y > dLineDownHeight)
                 ScrollViewer.LineDown();
         }
 
