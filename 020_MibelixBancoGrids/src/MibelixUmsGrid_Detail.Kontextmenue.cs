@@ -363,7 +363,7 @@ namespace Mibelix.Banco.Grids
                 // offered; otherwise HKLSW is preferred, with HKDSW as fallback, each only if the
                 // bank's parameter data allows it.
                 bLastschrift = ums.GVCode == "005" || ums.GVCode == "105";
-                bKorrektur = ums.IsRead == 2;
+                bKorrektur = ums.IsRead == BanCoKonstanten.UMS_LESESTATUS_KORREKTUR;
             }
             // Bit 1 in Flags marks a flagged direct debit. The check reads only the first selected
             // booking, even when several are selected.
