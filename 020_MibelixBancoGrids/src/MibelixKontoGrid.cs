@@ -136,7 +136,7 @@ namespace Mibelix.Banco.Grids
             lstBoldRows = new List<int>();
             lstZeilenArt = new List<int>();
 
-            List<KontoDaten> sichtbar = mKontoliste.Where(k => (k.KontoFlags & 1) == 0).ToList();
+            List<KontoDaten> sichtbar = mKontoliste.Where(k => (k.KontoFlags & BanCoKonstanten.KTO_FLAG_START_HIDE) == 0).ToList();
             mbGruppiert = BralaLia.Flag.KontenGruppieren && mDB != null;
             double gesamt = 0;
 
