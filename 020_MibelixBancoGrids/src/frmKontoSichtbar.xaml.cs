@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Grids
                 Grids.clsKto k = new clsKto();
                 // Bit 0 of KontoFlags means hidden, so a cleared bit shows the box ticked. Other
                 // bits are left as they are.
-                k.isChecked = (K.KontoFlags & 1) == 0;
+                k.isChecked = (K.KontoFlags & Option.BanCoKonstanten.KTO_FLAG_START_HIDE) == 0;
                 k.Kontonummer = K.KontoNummer;
                 k.Kontoname = K.KontoName;
                 k.KontoID = K.KontoID;
@@ -79,22 +79,22 @@ namespace Mibelix.Banco.Grids
                                     if (X.isChecked)
                                     {
                                         // Already visible, so no database write is needed.
-                                        if (((K.KontoFlags & 1)) == 0)
+                                        if (((K.KontoFlags & Option.BanCoKonstanten.KTO_FLAG_START_HIDE)) == 0)
                                             break;
 
                                         iFlag = K.KontoFlags;
-                                        UpdateKontoFlag(1, true, K.KontoID, 
+                                        UpdateKontoFlag(Option.BanCoKonstanten.KTO_FLAG_START_HIDE, true, K.KontoID, 
                                                         ref iFlag);
                                         K.KontoFlags = iFlag;
                                     }
                                     else
                                     {
                                         // Already hidden, so no database write is needed.
-                                        if (((K.KontoFlags & 1)) != 0)
+                                        if (((K.KontoFlags & Option.BanCoKonstanten.KTO_FLAG_START_HIDE)) != 0)
                                             break;
 
                                         iFlag = K.KontoFlags;
-                                        UpdateKontoFlag(1, false, K.KontoID, 
+                                        UpdateKontoFlag(Option.BanCoKonstanten.KTO_FLAG_START_HIDE, false, K.KontoID, 
                                                         ref iFlag);
                                         K.KontoFlags = iFlag;
                                     }
