@@ -581,7 +581,7 @@ namespace Mibelix.Banco.Grids
             Edit = false;
         }
         public bool Visible;
-        public bool IsAlwasyVisible;
+        public bool IsAlwaysVisible;
         public bool Edit;
         public bool CannotResort;
         public bool CannotReorder;
@@ -598,7 +598,7 @@ namespace Mibelix.Banco.Grids
         {
             // Example: flag 0x05 gives Visible and Edit.
             Visible = ((flag & F_VIS) == F_VIS);
-            IsAlwasyVisible = ((flag & F_IAV) == F_IAV);
+            IsAlwaysVisible = ((flag & F_IAV) == F_IAV);
             CannotReorder = ((flag & F_CRO) == F_CRO);
             CannotResize = ((flag & F_CRS) == F_CRS);
             Edit = ((flag & F_EDT) == F_EDT);

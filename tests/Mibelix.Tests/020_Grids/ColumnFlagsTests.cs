@@ -14,7 +14,7 @@ namespace Mibelix.Tests
             ColumnFlags cf = new ColumnFlags(0x05);
             Assert.True(cf.Visible);
             Assert.True(cf.Edit);
-            Assert.False(cf.IsAlwasyVisible);
+            Assert.False(cf.IsAlwaysVisible);
             Assert.False(cf.CannotResort);
 
             cf = new ColumnFlags(-1);
