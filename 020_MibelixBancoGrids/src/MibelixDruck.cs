@@ -1524,7 +1524,7 @@ namespace Mibelix.Banco.Grids
             double[] dSumme = new double[2]; // [0]=Haben, [1]=Soll
 
             // Anfangssaldo?
-            if (Saldo) PrintUmsAnfangsssaldo(tb);
+            if (Saldo) PrintUmsAnfangssaldo(tb);
 
             // Absteigend sortiert?
             if (UmsAbsteigend)
@@ -1548,7 +1548,7 @@ namespace Mibelix.Banco.Grids
             PrintUmsSums(ref tb, dSumme);
         }
 
-        private static void PrintUmsAnfangsssaldo(Table tb)
+        private static void PrintUmsAnfangssaldo(Table tb)
         {
             // The opening balance comes from the oldest booking. In descending order that is the
             // last item, otherwise it is the first.
@@ -1775,7 +1775,7 @@ namespace Mibelix.Banco.Grids
         {
             double[] dSumme = new double[2]; // [0]=Haben, [1]=Soll
 
-            if (Saldo) PrintUmsAnfangsssaldo(tb);
+            if (Saldo) PrintUmsAnfangssaldo(tb);
 
             // Absteigend sortiert?
             if (UmsAbsteigend)
