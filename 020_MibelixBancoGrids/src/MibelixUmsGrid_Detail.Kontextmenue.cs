@@ -685,7 +685,7 @@ namespace Mibelix.Banco.Grids
                     bFire = true;
                     break;
                 case "splitdelete":
-                    DeleteSplibuchungen();
+                    DeleteSplitbuchungen();
                     break;
                 case "showumb":
                     bFire = true;

@@ -343,7 +343,7 @@ namespace Mibelix.Banco.Grids
             }
         }
 
-        private void DeleteSplibuchungen()
+        private void DeleteSplitbuchungen()
         {
             string strSQL = "";
             // With an empty selection the method returns at once and shows no prompt.
