@@ -913,13 +913,13 @@ namespace Mibelix.Banco.Grids
 
 
 
-        public void SetEditableColumns(string editCoumns)
+        public void SetEditableColumns(string editColumns)
         {
             foreach (DataGridColumn dgc in mGrid.Columns)
             {
                 // The list must be framed with semicolons, for example ";Name;Betrag;", so that
                 // one name cannot match part of another; all columns not listed become read-only.
-                if (editCoumns.IndexOf(";" + dgc.Header.ToString() + ";") > -1) dgc.IsReadOnly = false;
+                if (editColumns.IndexOf(";" + dgc.Header.ToString() + ";") > -1) dgc.IsReadOnly = false;
                 else dgc.IsReadOnly = true;
             }
         }
