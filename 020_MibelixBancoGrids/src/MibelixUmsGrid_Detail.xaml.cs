@@ -30,7 +30,7 @@ namespace Mibelix.Banco.Grids
         private Boolean mbPayPalKonto = false;
         private Boolean mbPayPalKonto_old = false;
         private Boolean mPayPalShort = false;
-        private Boolean mbShoNoUms = false;
+        private Boolean mbShowNoUms = false;
         private MibelixBereich mBereich = null;
         private MibelixUmsatz umsKat;
         private RowDefinitionCollection rdc;

@@ -148,7 +148,7 @@ namespace Mibelix.Banco.Grids
                     u.VisIsEmpty = Visibility.Visible;
                     u.VisShowDetails = Visibility.Collapsed;
                     u.IsNotEmpty = false;
-                    u.KeineDaten = mbShoNoUms ? Global.KEINE_DATEN_UMS_KONTO : Global.KEINE_DATEN_UMS;
+                    u.KeineDaten = mbShowNoUms ? Global.KEINE_DATEN_UMS_KONTO : Global.KEINE_DATEN_UMS;
                     u.IsExpanded = true;
                     u.VisIsExpanded = Visibility.Visible;
                     u.DetailWidth = this.ActualWidth - 3f;
@@ -363,7 +363,7 @@ namespace Mibelix.Banco.Grids
                     ums.VisIsEmpty = Visibility.Visible;
                     ums.VisShowDetails = Visibility.Collapsed;
                     ums.IsNotEmpty = false;
-                    ums.KeineDaten = mbShoNoUms ? Global.KEINE_DATEN_UMS_KONTO : Global.KEINE_DATEN_UMS;
+                    ums.KeineDaten = mbShowNoUms ? Global.KEINE_DATEN_UMS_KONTO : Global.KEINE_DATEN_UMS;
                     ums.IsExpanded = true;
                     ums.VisIsExpanded = Visibility.Visible;
                     ums.DetailWidth = this.ActualWidth - 3f;
