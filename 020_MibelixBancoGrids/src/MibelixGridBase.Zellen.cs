@@ -850,7 +850,7 @@ namespace Mibelix.Banco.Grids
             }
             mGrid.ContextMenu = ctxm;
             mGrid.ContextMenu.IsOpen = true;
-            mIsColumContextMenuOpen = true;
+            mIsColumnContextMenuOpen = true;
         }
 
         void BaseContextMenuClosed(object sender, RoutedEventArgs e)
@@ -862,7 +862,7 @@ namespace Mibelix.Banco.Grids
             {
                 // Only handles closing of the column chooser menu; other context menus are
                 // ignored.
-                if (!mIsColumContextMenuOpen) return;
+                if (!mIsColumnContextMenuOpen) return;
 
                 // grid ContextMenu
                 if (mGrid.ContextMenu == null) return;
@@ -906,7 +906,7 @@ namespace Mibelix.Banco.Grids
 
             // The flag is reset even when an exception is caught above, so the next menu close is
             // not handled as a column change.
-            mIsColumContextMenuOpen = false;
+            mIsColumnContextMenuOpen = false;
 
 
         }

@@ -194,7 +194,7 @@ namespace Mibelix.Banco.Grids
         public bool bNotizVisible = false;
         public bool bDoResize = false;
         public bool bUmsHScrollbar = false;
-        public bool mIsColumContextMenuOpen = false;
+        public bool mIsColumnContextMenuOpen = false;
         #endregion
 
         #region Generic Controls

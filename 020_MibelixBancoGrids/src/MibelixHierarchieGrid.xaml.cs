@@ -927,8 +927,8 @@ namespace Mibelix.Banco.Grids
 				ShowPopupColumns();
 				return;
 			}
-			if (mIsColumContextMenuOpen)
-				mIsColumContextMenuOpen = false;
+			if (mIsColumnContextMenuOpen)
+				mIsColumnContextMenuOpen = false;
 
 			DataGridRow row = ItemsControl.ContainerFromElement((DataGrid)sender, e.OriginalSource as DependencyObject) as DataGridRow;
 			if (row == null)
