@@ -22,7 +22,7 @@ namespace Mibelix.Banco.Grids
         /// Appended directly after each amount, so it must carry its own leading space; Update
         /// overwrites it on every call.
         /// </summary>
-        private string KontoWahrung = " EUR";
+        private string KontoWaehrung = " EUR";
 
         public ExpandableSum()
         {
@@ -52,7 +52,7 @@ namespace Mibelix.Banco.Grids
             if (bCollapsed)
                 return;
 
-            KontoWahrung = Waehrung;
+            KontoWaehrung = Waehrung;
             if( bMargin ) 
                 this.Margin = mrgn;
             ShowSums(sTop, sEin, sAus, sSum);
@@ -61,9 +61,9 @@ namespace Mibelix.Banco.Grids
         private void ShowSums(string sTop, string sEin, string sAus, string sSum)
         {
             lblTop.Content = "Summierung: " + sTop;
-            lblEin.Content = sEin + KontoWahrung;
-            lblAus.Content = sAus + KontoWahrung;
-            lblSum.Content = sSum + KontoWahrung;
+            lblEin.Content = sEin + KontoWaehrung;
+            lblAus.Content = sAus + KontoWaehrung;
+            lblSum.Content = sSum + KontoWaehrung;
 
             // Any minus sign in the formatted difference turns it red; a sign elsewhere in the
             // string would trigger this too.
