@@ -251,7 +251,7 @@ namespace Mibelix.Banco.Grids
                 {
                     // The column count comes from _dt while the values come from cData, so each
                     // cData row needs at least that many cells.
-                    row.Cells.Add(new clsCell(((object)clsLastRecord.Cells[c]).ToString()));
+                    row.Cells.Add(new clsCell(clsLastRecord.Cells[c].ToString()));
                 }
 
                 j = AddChildren(row.Children, i, level);
@@ -284,7 +284,7 @@ namespace Mibelix.Banco.Grids
                     row.IsVisible = false;
                     for (int c = 0; c < _dt.Columns.Count; c++)
                     {
-                        row.Cells.Add(new clsCell(((object)clsLastRecord.Cells[c]).ToString()));
+                        row.Cells.Add(new clsCell(clsLastRecord.Cells[c].ToString()));
                     }
 
                     added++;
