@@ -19,7 +19,7 @@ internal class SubstitutionCipher
         for (i = 0; i < plaintext.Length; i++)
         {
             pos = plaintext[i] - mFrom;
-            ok = pos < mKey.Length;
+            ok = pos >= 0 && pos < mKey.Length;
             if (ok == true)
             {
                 a[i] = mKey[pos];
@@ -40,8 +40,8 @@ internal class SubstitutionCipher
         char[] a = new char[ciphertext.Length];
         for (i = 0; i < ciphertext.Length; i++)
         {
-            pos = mKey.IndexOf(ciphertext[i]) + mFrom;
-            a[i] = (char)pos;
+            pos = mKey.IndexOf(ciphertext[i]);
+            a[i] = pos < 0 ? ciphertext[i] : (char)(pos + mFrom);
         }
         pt = new string(a);
         return pt;
