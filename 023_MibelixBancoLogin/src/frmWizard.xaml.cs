@@ -198,8 +198,8 @@ namespace Mibelix.Banco.Login
         /// </summary>
         private void wiz_BtnFinishClicked(object sender, EventArgs e)
         {
-            // DemoDaten is set only when finishing from the Start page. Both the demo choice and
-            // the Umstieg choice set it to true.
+            // DemoDaten and Umstieg are set only when finishing from the Start page: the demo
+            // choice sets DemoDaten, the Umstieg choice sets Umstieg.
             if (wiz.GetPage() == tabStart)            // Hier nur Prüfen, ob Button "Fertigstellen" auf der Startseite gedrückt wurde
             {
                 if (tabStart.optDemo.IsChecked.Value)
@@ -208,7 +208,7 @@ namespace Mibelix.Banco.Login
                 }
                 else if (tabStart.optUmstieg.IsChecked.Value)
                 {
-                    DemoDaten = true;
+                    Umstieg = true;
                 }
             }
             // Result is true only when Finish is clicked. Closing the window through the close
