@@ -486,11 +486,12 @@ namespace Mibelix.Banco.Wizard
             var selectedItem = new TabItem();
 
             // The current page must pass its own check before any move, finish or wrap-around.
-            if (!page.Plausi()) return;
+            if (!page.Plausi()) { bFromButton = false; return; }
             // Without Rotate, forward on the last page acts as Finish. With Rotate it wraps to
             // page 0 below.
             if (Rotate == false && !(iPage < lstPages.Count() - 1))
             {
+                bFromButton = false;
                 OnBtnFinishClicked(this, e);
                 return;
             }
