@@ -65,7 +65,6 @@ namespace Mibelix.Banco.Exe.Forms
             bool inDb;
 
             inDb = optInDb.IsChecked.Value;
-            BralaLia.Flag.AuszugInDB = inDb;
             if (!inDb)
             {
                 // An empty text and a path that does not exist are both rejected, so PdfPath is
@@ -77,6 +76,7 @@ namespace Mibelix.Banco.Exe.Forms
                 }
                 BralaLia.Setting.PdfPath = txtOrdner.Text;
             }
+            BralaLia.Flag.AuszugInDB = inDb;
 
             // chkInDb decides whether existing statements are moved. The dialog closes first, so
             // the move runs after it is gone. inDb gives the direction: true moves them into the
