@@ -31,6 +31,9 @@ namespace Mibelix.Banco.Export
             MessageBoxResult msgRes = MessageBoxResult.Yes;
 
             Global.gbOK = false;
+            // The MT940 and CAMT writers never refresh the cancel flag, so a cancel left from an
+            // earlier run must not hold back their marker.
+            Global.gbCancel = false;
 
             // Only CSV and Excel use the user's field selection and order. Those settings must be
             // loaded before any line is built, because every line builder reads gSort and
@@ -87,21 +90,11 @@ namespace Mibelix.Banco.Export
                             // sorts as a 12-character string.
                             if (!rs.EOF) sDatum = rs.GetValue("BuchungsID").PadRight(12, '0');
 
-                            try
-                            {
-                                // The marker is stored before the format writer runs, so an export
-                                // that fails or is cancelled still moves the "since last export"
-                                // start past these bookings. Any error while storing is swallowed
-                                // so it cannot stop the export.
-                                SetLastExportDate(iKontoID, sDatum);
-                            }
-                            catch
-                            {
-                            }
+                            // Each writer sets gbOK only when it has written this account.
+                            Global.gbOK = false;
 
                             // The numbers are the integer values of Global.eFormat. Formats not
-                            // listed here export nothing for this account, but the last-export
-                            // marker above was still written.
+                            // listed here export nothing for this account and store no marker.
                             switch ((int)Global.gFormat)
                             {
                                 case 8:
@@ -125,6 +118,21 @@ namespace Mibelix.Banco.Export
                                 case 9:
                                     ExportUmsExcel(rs, Global.gAnzExports, iKontoID);
                                     break;
+                            }
+
+                            // The marker is stored only after the writer has written every
+                            // booking, so a failed, locked or cancelled export keeps the "since
+                            // last export" start before these bookings. Any error while storing
+                            // is swallowed so it cannot stop the export.
+                            if (Global.gbOK && !Global.gbCancel)
+                            {
+                                try
+                                {
+                                    SetLastExportDate(iKontoID, sDatum);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
                         else
