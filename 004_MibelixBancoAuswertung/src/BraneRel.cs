@@ -106,7 +106,7 @@ namespace Mibelix.Banco.Auswertung
             Global.gKonten = konten;
             Global.gbLoad = true;
             Global.gResult = false;
-            DoAuswertung(db, "", Global.gChart, true, bStart);
+            DoAuswertung(db, "", Global.gChart, true, bStart, konten);
         }
 
         public BraneRel(Connection db, MibelixKonten konten)
@@ -116,7 +116,7 @@ namespace Mibelix.Banco.Auswertung
             Global.gKonten = konten;
             Global.gbLoad = true;
             Global.gResult = false;
-            DoAuswertung(db, "", Global.gChart, true);
+            DoAuswertung(db, "", Global.gChart, true, false, konten);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Mibelix.Banco.Auswertung
             mAuswID = ID;
             Global.gKonten = konten;
             Global.gResult = false;
-            DoAuswertung(db, sParam, mChart);
+            DoAuswertung(db, sParam, mChart, false, false, konten);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Mibelix.Banco.Auswertung
             mAuswID = ID;
             Global.gKonten = konten;
             Global.gResult = false;
-            DoAuswertung(db, sParam, mChart, false, true);
+            DoAuswertung(db, sParam, mChart, false, true, konten);
         }
 
         /// <summary>
@@ -381,11 +381,11 @@ namespace Mibelix.Banco.Auswertung
 
         /// <summary>
         /// Shared body of the connection-based constructors. It always starts from a new AuswData
-        /// carrying mAuswID and clears gKonten, so lists passed to a constructor are dropped before
-        /// the branches run.
+        /// carrying mAuswID and sets gKonten to the account list passed by the constructor, or
+        /// clears it when none was passed so Init fills it from the database.
         /// </summary>
         private void DoAuswertung(Connection db, string sParam, MibelixChart mChart, bool bInitChart = false,
-            bool bStart = false)
+            bool bStart = false, MibelixKonten konten = null)
         {
             InitializeComponent();
 
@@ -394,7 +394,7 @@ namespace Mibelix.Banco.Auswertung
             Global.gDB = db;
 
             Global.gAusw = new AuswData();
-            Global.gKonten = null;
+            Global.gKonten = konten;
             Global.gAusw.ID = mAuswID;
 
             Global.gbBudget = false;
