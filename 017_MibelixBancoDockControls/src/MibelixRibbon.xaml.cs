@@ -739,11 +739,11 @@ namespace Mibelix.Banco.DockControls
                     Popup(key);
 
                     var conMenu = this.ContextMenu;
-                    // The handler may replace or null ContextMenu; Closed is attached before the
-                    // null check, so a null here throws.
-                    conMenu.Closed += ConMenu_Closed;
+                    // The handler may replace or null ContextMenu; a null menu is neither
+                    // watched nor opened.
                     if (conMenu != null)
                     {
+                        conMenu.Closed += ConMenu_Closed;
                         conMenu.IsOpen = true;                      
                     }
 
