@@ -18,6 +18,8 @@ namespace Mibelix.Banco.DockControls
         public delegate void KontoChangedDel(int NewKontoId);
         public event KontoChangedDel KontoChanged;
         double mWinHeight = 0;
+        // bdDrop can have only one visual parent, so its adorner is made once and kept.
+        PopupAdorner mPopup = null;
 
 
       
@@ -222,9 +224,12 @@ namespace Mibelix.Banco.DockControls
             grdMain.Children.Remove(bdDrop);
 
 
-            PopupAdorner pa = new PopupAdorner(this, bdDrop, new System.Windows.Vector(0, 29));
+            if (mPopup == null)
+            {
+                mPopup = new PopupAdorner(this, bdDrop, new System.Windows.Vector(0, 29));
+                mPopup.Show();
+            }
             bdDrop.Visibility = Visibility.Visible;
-            pa.Show();
             bdDrop.BeginAnimation(Border.HeightProperty, animation);
         }
 

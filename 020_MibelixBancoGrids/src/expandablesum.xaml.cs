@@ -18,6 +18,8 @@ namespace Mibelix.Banco.Grids
         /// </summary>
         private BralaLia.mibelixPages page = BralaLia.mibelixPages.Active;
         private bool mExpanded = false;
+        // bdDrop can have only one visual parent, so its adorner is made once and kept.
+        private PopupAdorner mPopup = null;
         /// <summary>
         /// Appended directly after each amount, so it must carry its own leading space; Update
         /// overwrites it on every call.
@@ -153,9 +155,12 @@ namespace Mibelix.Banco.Grids
                 // The border must leave grdMain before PopupAdorner takes it, because a WPF
                 // element can have only one visual parent.
                 this.grdMain.Children.Remove(this.bdDrop);
-                PopupAdorner adorner = new PopupAdorner(this, this.bdDrop, new Vector(0, 0));
+                if (mPopup == null)
+                {
+                    mPopup = new PopupAdorner(this, this.bdDrop, new Vector(0, 0));
+                    mPopup.Show();
+                }
                 bdDrop.Visibility = Visibility.Visible;
-                adorner.Show();
                 bdDrop.BeginAnimation(Border.HeightProperty, da);
 
                 mExpanded = true;
