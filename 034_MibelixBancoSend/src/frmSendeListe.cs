@@ -427,19 +427,19 @@ namespace Mibelix.Banco.Send
                         bank.URL = rsBank.GetValue("Kommunikationsadresse");
                         if (bank.Modus == HbSecModus.PINTAN)
                         {
-                            // The first entry for the chosen record supplies the TAN method. The
-                            // stored record is updated only when the bank was already PIN/TAN;
-                            // otherwise only the in-memory value changes.
+                            // The first entry for the chosen record supplies the TAN method of the
+                            // bank object. The stored record is updated only when the bank was
+                            // already PIN/TAN and the method differs from the stored one.
                             foreach (clsMedium derMed in medien.Medien)
                             {
                                 if (derMed.BankId == medium.BankId)
                                 {
                                     if (oldModus == HbSecModus.PINTAN)
                                     {
+                                        bank.TANVerf = derMed.TANVerf;
                                         // Nur bei einem PIN/TAN-Medium erlauben, das TAN-Verfahren zu wechseln
                                         if (derMed.TANVerf != rsBank.GetValue("TANVerfahren"))
                                         {
-                                            bank.TANVerf = derMed.TANVerf;
                                             Log.Add("  TAN-Verfahren = " + derMed.TANVerf);
                                             rsBank.SetValue("TANVerfahren", derMed.TANVerf);
                                             rsBank.Update();
