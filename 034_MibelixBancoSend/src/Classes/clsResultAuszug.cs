@@ -159,11 +159,12 @@ namespace Mibelix.Banco.Send.Classes
             }
             // BestandID and KontoID come from the current row of the order record set; a BestandID
             // of 0 means no existing statement entry is tied to the order, so one is looked up or
-            // created.
+            // created. The entry belongs to the first statement of the reply only; further
+            // statements are looked up or created the same way, so they do not overwrite it.
             BestandID = rsAufträge.GetLong("BestandID");
             KontoID_ = rsAufträge.GetLong("KontoID");
 
-            if (BestandID == 0)
+            if (BestandID == 0 || AzNr > 0)
             {
                 Log.Add("   BestandID = 0");
                 CreateAuszugEintrag(KontoID_, daten, dateiname, SaveInDB, PfadRelativeTo, PfadAuszug);
