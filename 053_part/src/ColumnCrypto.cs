@@ -279,7 +279,9 @@ internal static class ColumnCrypto
 			}
 			return result;
 		}
-		catch (Exception)
+		// A failed command (action below 1200) reaches its caller, so IsValidKey and
+		// IsNativeAvailable can report it; text calls return "".
+		catch (Exception) when (action >= 1200)
 		{
 			return "";
 		}
