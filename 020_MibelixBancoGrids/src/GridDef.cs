@@ -118,6 +118,8 @@ namespace Mibelix.Banco.Grids
         public GridDef(AuswData ausw)
         {
             _ausw = ausw;
+            // LoadData reads the level of cData row i from _outline[i].
+            _outline = ausw.cData.Rows.Select(r => r.Outlinelevel).ToList();
 
             _dt = ausw.cData.GetData(1);
 
