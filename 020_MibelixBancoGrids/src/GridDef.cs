@@ -253,7 +253,7 @@ namespace Mibelix.Banco.Grids
                 {
                     // The column count comes from _dt while the values come from cData, so each
                     // cData row needs at least that many cells.
-                    row.Cells.Add(new clsCell(clsLastRecord.Cells[c].ToString()));
+                    row.Cells.Add(new clsCell(clsLastRecord.Cells[c].Data));
                 }
 
                 j = AddChildren(row.Children, i, level);
@@ -286,7 +286,7 @@ namespace Mibelix.Banco.Grids
                     row.IsVisible = false;
                     for (int c = 0; c < _dt.Columns.Count; c++)
                     {
-                        row.Cells.Add(new clsCell(clsLastRecord.Cells[c].ToString()));
+                        row.Cells.Add(new clsCell(clsLastRecord.Cells[c].Data));
                     }
 
                     added++;
