@@ -1009,6 +1009,11 @@ namespace Mibelix.Banco.Grids
                     {
                         List<Entry> names = new List<Entry>();
                         MibelixKategorien Kat = new MibelixKategorien(rsNames.Conn);
+                        while (!rsNames.EOF)
+                        {
+                            names.Add(new Entry(WpfControls.eAutoCompleteModus.Kat, rsNames, Kat));
+                            rsNames.MoveNext();
+                        }
                         lstPopup.ItemsSource = names;
                         lstPopup.SelectedIndex = 0;
                         lstPopup.Visibility = Visibility.Visible;
