@@ -541,8 +541,9 @@ namespace Mibelix.Banco.Grids
                 // VopErgebnis grids never save their column layout.
                 if (mModus == eModus.VopErgebnis) return;
 
-                // Save runs before the widths are measured, so anything it writes is based on the
-                // widths from the previous save.
+                // Save measures the live widths itself and keeps the same GridColumn objects in the
+                // user's profile, so the star percentages set below still reach what is stored;
+                // run after them, Save would overwrite those percentages with pixel widths.
                 Save();
 
                 int c = 0;
