@@ -127,8 +127,9 @@ namespace Mibelix.Banco.Grids
 
         public void CollapseOptions()
         {
-            // Records whether the panel was open when collapsed. An open panel stays closed to
-            // Update until it is shown again.
+            // Collapse clears mExpanded, so this always clears bCollapsed: ShowSums collapses the
+            // panel below two selected rows and the next Update shows the sums again. The close
+            // icon keeps the panel shut until the next call here.
             if (mExpanded)
                 Collapse();
             bCollapsed = mExpanded;
