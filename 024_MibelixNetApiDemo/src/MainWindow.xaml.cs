@@ -151,10 +151,10 @@ namespace MibelixNetApi_Demo {
         private void btnSammelEinzel_Click(object sender, RoutedEventArgs e) {
             int KontoID = GetKontoID;
             if (KontoID > 0) {
-                mBanCo.Online.Init();
                 // Only the first add creates the order, from the account selected then; later adds
                 // reuse it whatever account is selected.
                 if (SammelAuftrag == null) {
+                    mBanCo.Online.Init();
                     SammelAuftrag = mBanCo.Online.Add(KontoID);
                 }
                 if (SetzeZahlDaten(SammelAuftrag)) {
