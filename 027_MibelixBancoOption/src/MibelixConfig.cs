@@ -681,6 +681,8 @@ namespace Mibelix.Banco.Option {
                     return cFlag.ZahlCheckDoppelt   ;
                 case mibelixFlags.ZahlLastShowAutoSammel :
                     return cFlag.ZahlLastShowAutoSammel   ;
+                case mibelixFlags.ExAutoADO :
+                    return cFlag.ExAutoADO;
                 case mibelixFlags.ExAutoPrgEnd:
                     return cFlag.ExAutoPrgEnd;
                 case mibelixFlags.ExMT940Warnung :
@@ -1081,10 +1083,8 @@ namespace Mibelix.Banco.Option {
                 case mibelixFlags.ZahlLastShowAutoSammel :
                     cFlag.ZahlLastShowAutoSammel  = bValue;
                     break;
-                 // ExAutoADO has no matching case in GetFlag, so reading it back goes to the
-                 // default branch.
                  case mibelixFlags.ExAutoADO :
-                    cFlag.ZahlEmpfVwz = bValue;
+                    cFlag.ExAutoADO = bValue;
                     break;
                 case mibelixFlags.ExAutoPrgEnd:
                     cFlag.ExAutoPrgEnd = bValue;
