@@ -722,7 +722,7 @@ namespace Mibelix.Banco.Option
             CamtEinzelposten,
             // neue Einträge (nur am Ende anfügen)
             DafueShowStart, DataCodeChanged, KeinHttpClientWCopyV4, Minimalbetrieb, Online, SEND_NOW_DEFAULT,
-            SendManuSperr, TrxPerPageA4, UMBOFFL_TEXT, flagSofortUpload,
+            SendManuSperr, TrxPerPageA4, UMBOFFL_TEXT, flagSofortUpload, DruckUmsKategorie,
             // weitere Namen der Aufrufer für bestehende Einträge
             // Meldungs-Optionen ohne Einstellung (MsgBox ohne Merk-Flag)
             DoNotSendToHbLog = None, ImportantMessage = None, UserAction = None, WriteOnlyToLog = None,

@@ -70,8 +70,8 @@ namespace Mibelix.Banco.Option
 			AddOption(BralaLia.mibelixFlags.DruckKontoinhaber, "Im Druckkopf bei den Konto-Daten auch den Kontoinhaber mit drucken", true);
 
 			optDruck.AddHeader("Mehrzeiliger Umsatz-Druck");
-			// Both rows are bound to DruckUmsKatFull; the second is added only in expert mode.
-			AddOption(BralaLia.mibelixFlags.DruckUmsKatFull, "Bei mehrzeiligem Umsatz-Druck Kategorie drucken", false);
+			// The full-name row is added only in expert mode.
+			AddOption(BralaLia.mibelixFlags.DruckUmsKategorie, "Bei mehrzeiligem Umsatz-Druck Kategorie drucken", false);
 			AddOption(BralaLia.mibelixFlags.DruckUmsKatFull, "Bei mehrzeiligem Umsatz-Druck vollen Kategorie-Namen drucken", true);
 
 			optDruck.AddHeader("Belegdruck");

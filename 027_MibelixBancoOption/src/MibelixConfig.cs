@@ -531,6 +531,8 @@ namespace Mibelix.Banco.Option {
                     return cFlag.DruckBetrFarbig;
                 case mibelixFlags.DruckUmsKatFull:
                     return cFlag.DruckUmsKatFull ;
+                case mibelixFlags.DruckUmsKategorie:
+                    return cFlag.DruckUmsKategorie;
                 case mibelixFlags.DruckBelegLast:
                     return cFlag.DruckBelegLast;
                 case mibelixFlags.DruckDatumUhrzeit :
@@ -852,6 +854,9 @@ namespace Mibelix.Banco.Option {
                     break; 
                 case mibelixFlags.DruckUmsKatFull :
                     cFlag.DruckUmsKatFull = bValue;
+                    break;
+                case mibelixFlags.DruckUmsKategorie :
+                    cFlag.DruckUmsKategorie = bValue;
                     break;
                 case mibelixFlags.DruckBelegLast :
                     cFlag.DruckBelegLast = bValue;
