@@ -138,8 +138,7 @@ namespace Mibelix.Banco.Grids
         #region Toggle Options
         private void Expand()
         {
-            // The border has already been lifted into the adorner, so a second expand would try to
-            // move it again.
+            // An open panel is left as it is; the grow animation runs only when it opens.
             if (bdDrop.Visibility == Visibility.Visible)
                 return;
             try
