@@ -1195,10 +1195,9 @@ namespace Mibelix.Banco.Exe.Pages
                 return SaveLoadedAuswertung(!bStandard);
             else
             {
-                // The return is true even when a new save was cancelled, so callers such as
-                // DeleteAuswertung go on regardless.
-                if (SaveNewAuswertung(!bStandard))
-                    mAktAuswData.IsDirty = false;
+                // A cancelled new save returns false, so DeleteAuswertung keeps the evaluation open.
+                if (!SaveNewAuswertung(!bStandard)) return false;
+                mAktAuswData.IsDirty = false;
                 return true;
             }
         }
