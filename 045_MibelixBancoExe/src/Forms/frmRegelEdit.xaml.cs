@@ -494,10 +494,10 @@ namespace Mibelix.Banco.Exe.Forms
             else
             {
                 // Without the colour-editing right, three fixed marks are offered. Their tags are
-                // not numeric, so TryParse in Menu_Click sets mKatID to 0 for them.
-                cxm.Items.Add(AddMenu("rote Markierung", "mark_4", 3158271));
-                cxm.Items.Add(AddMenu("grüne Markierung", "mark_5", 2413604));
-                cxm.Items.Add(AddMenu("gelbe Markierung", "mark_6", 4253182));
+                // the mark references 4, 5 and 6, which Menu_Click takes as mKatID.
+                cxm.Items.Add(AddMenu("rote Markierung", "4", 3158271));
+                cxm.Items.Add(AddMenu("grüne Markierung", "5", 2413604));
+                cxm.Items.Add(AddMenu("gelbe Markierung", "6", 4253182));
             }
         }
         /// <summary>
