@@ -1691,9 +1691,9 @@ namespace Mibelix.Banco.Exe
         EinAusSalden = pInitUmsListeMehrzeilig(Table1, optionen, out SdoSpalte);
       }
 
-      // When a balance is wanted but no balance column was set up, the column count is used as the
+      // When a balance is wanted but no balance column was set up, the last column is used as the
       // position.
-      if (optionen.Saldo & (SdoSpalte == 0)) SdoSpalte = Table1.Columns.Count;
+      if (optionen.Saldo & (SdoSpalte == 0)) SdoSpalte = Table1.Columns.Count - 1;
 
       if (optionen.Bereich == DruckBereich.Selection)
       {
