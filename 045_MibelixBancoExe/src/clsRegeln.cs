@@ -49,9 +49,9 @@ namespace Mibelix.Banco.Exe
         }
         /// <summary>
         /// Each category line is "ID;Parent;Income(1/0);Name[;Stand]" and each rule line is
-        /// "Typ;KontoID;KatID;Text[;Stand]". A row is imported only when its Stand is greater than
-        /// the RegelVersion stored in the database. A manual import compares against -1, so every
-        /// row qualifies.
+        /// "Typ;KontoID;KatID;Text[;Stand[;Daten]]". A row is imported only when its Stand is greater
+        /// than the RegelVersion stored in the database. A manual import compares against -1, so
+        /// every row qualifies.
         /// </summary>
         public static void ImportKatUndRegeln(string[] sLines, bool bAutoUpdate, bool bSilent, int VerNeu)
         {
@@ -311,6 +311,7 @@ namespace Mibelix.Banco.Exe
                                 rsRegeln.SetLong("KontoID", RegelKonto);
                                 rsRegeln.SetLong("KatID", RegelKatID);
                                 rsRegeln.SetValue("Regel", RegelText);
+                                if (sParts.Length > 5) rsRegeln.SetValue("Daten", string.Join(";", sParts, 5, sParts.Length - 5));
                                 rsRegeln.SetLong("Stand", RegelStand);
                                 DoRegelLog(" Regel add : " + Convert.ToString(cKatID) + " KatID= " + Convert.ToString(RegelKatID) + "  " + RegelText, false);
                                 nRegelCount += 1;
@@ -451,8 +452,9 @@ namespace Mibelix.Banco.Exe
             return Text;
         }
         /// <summary>
-        /// Writes every category and every rule in the block format that the import reads. No Stand
-        /// column is written, so on re-import each row takes 0 or the file version.
+        /// Writes every category and every rule in the block format that the import reads. Categories
+        /// carry no Stand column, so on re-import each takes 0 or the file version; rules carry their
+        /// Stand and Daten (note, name or split template).
         /// </summary>
         public static void ExportRegeln()
         {
@@ -506,7 +508,8 @@ namespace Mibelix.Banco.Exe
                             while (!rs.EOF)
                             {
                                 sLine = rs.GetLong("Typ").ToString() + ";" + rs.GetLong("KontoID").ToString()
-                                    + ";" + rs.GetLong("KatID").ToString() + ";" + rs.GetValue("Regel");
+                                    + ";" + rs.GetLong("KatID").ToString() + ";" + rs.GetValue("Regel")
+                                    + ";" + rs.GetLong("Stand").ToString() + ";" + rs.GetValue("Daten");
                                 sw.WriteLine(sLine);
                                 rs.MoveNext();
                             }
