@@ -96,7 +96,8 @@ namespace Mibelix.Banco.Db
                 foreach (DataRow row in dt.Rows)
                 {
                     if (row.RowState == DataRowState.Deleted) continue;
-                    row[col] = ColumnCrypto.EncryptText(row[col].ToString());
+                    string text = ColumnCrypto.EncryptText(row[col].ToString());
+                    if (text.Length > 0 || row[col].ToString().Length == 0) row[col] = text;
                 }
             }
             return dt;

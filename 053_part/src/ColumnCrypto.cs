@@ -55,7 +55,11 @@ internal static class ColumnCrypto
 			{
 				foreach (DataRow dataRow in table.Rows)
 				{
-					dataRow[dataColumn.ColumnName] = DecryptText(dataRow[dataColumn.ColumnName].ToString(), 0);
+					string text = DecryptText(dataRow[dataColumn.ColumnName].ToString(), 0);
+					if (text.Length > 0 || dataRow[dataColumn.ColumnName].ToString().Length == 0)
+					{
+						dataRow[dataColumn.ColumnName] = text;
+					}
 				}
 			}
 		}
@@ -77,7 +81,11 @@ internal static class ColumnCrypto
 			{
 				foreach (DataRow dataRow in table.Rows)
 				{
-					dataRow[dataColumn.ColumnName] = EncryptText(dataRow[dataColumn.ColumnName].ToString(), 0);
+					string text = EncryptText(dataRow[dataColumn.ColumnName].ToString(), 0);
+					if (text.Length > 0 || dataRow[dataColumn.ColumnName].ToString().Length == 0)
+					{
+						dataRow[dataColumn.ColumnName] = text;
+					}
 				}
 			}
 		}
