@@ -264,7 +264,7 @@ internal static class ColumnCrypto
 				IntPtr intPtr = Marshal.AllocCoTaskMem(6);
 				if (paddedLength > length)
 				{
-					text.PadRight(paddedLength, '\0');
+					text = text.PadRight(paddedLength, '\0');
 				}
 				if (action == 16734)
 				{
