@@ -266,6 +266,7 @@ internal static class ColumnCrypto
 				{
 					text = text.PadRight(paddedLength, '\0');
 				}
+				Marshal.FreeCoTaskMem(intPtr);
 				if (action == 16734)
 				{
 					intPtr = Marshal.AllocCoTaskMem(paddedLength * 2);
@@ -274,6 +275,7 @@ internal static class ColumnCrypto
 				{
 					intPtr = Marshal.AllocCoTaskMem(paddedLength);
 				}
+				Marshal.FreeCoTaskMem(intPtr);
 				intPtr = CBF(action, text, s, paddedLength, stdKey);
 				if (action == 16734)
 				{
