@@ -578,8 +578,9 @@ namespace Mibelix.Banco.Export
                 while (!rs.EOF)
                 {
                     // With value-date mode on, the value date replaces the booking date in the D
-                    // line. Both are expected as yyyyMMdd.
-                    if (Global.gbUmsValuta)
+                    // line; a booking without value date keeps its booking date. Both are expected
+                    // as yyyyMMdd.
+                    if (Global.gbUmsValuta && rs.GetValue("Wertstellungsdatum") != "")
                     {
                         if (Global.gbClipboard)
                             Global.gsClipboard = Global.gsClipboard + "D" + GetQIFDate(rs.GetValue("Wertstellungsdatum")) + System.Environment.NewLine;
