@@ -1350,6 +1350,7 @@ namespace Mibelix.Banco.Export
             int iAnz = 0;
             string sDQ = ";";
             string sOut = "";
+            StreamWriter sw = null;
             try
             {
                 string[] sPNames = new string[2];
@@ -1358,7 +1359,6 @@ namespace Mibelix.Banco.Export
                 rs.MoveFirst();
                 if ((iAnz = rs.RecordCount) == 0) return;
 
-                StreamWriter sw = null;
                 // The writer is opened even in clipboard mode, so the target file is created or
                 // emptied there too.
                 if (iRun < 1 || Global.gbMultiDatei)
@@ -1424,11 +1424,13 @@ namespace Mibelix.Banco.Export
                 Global.gbOK = true;
                 if (Global.gbMultiDatei) Global.gAnzExportFiles++;
 
-                if (!Global.gbClipboard) sw.Close();
+                sw.Close();
 
             }
             catch (Exception e)
             {
+                // The writer is open in clipboard mode too, so it is closed on either path.
+                if (sw != null) sw.Close();
                 CheckFileOpen(e, Global.gDateiname, "Umsätze exportieren");
             }
         }
