@@ -861,7 +861,7 @@ namespace Mibelix.Banco.Hbci
 		/// <summary>
 		/// Bestand anzeigen.
 		/// </summary>
-		/// <param name="kennung">MibelixSegmentKennung, HKCDB oder HKCSB</param>
+		/// <param name="kennung">MibelixSegmentKennung, HKCMB, HKDMB oder HKBMB</param>
 		/// <param name="bpd">BPD zum Abfragen der versionen</param>
 		/// <param name="auftragsDaten">MibelixAuftrag</param>
 		/// <returns></returns>
@@ -871,9 +871,9 @@ namespace Mibelix.Banco.Hbci
 			
 			SetzeAuftraggeberKonto(seg, bpd, auftragsDaten);
 			string paindesc = bpd.PainDescriptor.GetNewestGut;
-			// HKCD kinds ask for the direct debit descriptor; all other kinds use the credit
-			// transfer one.
-			if(kennung.StartsWith("HKCD"))
+			// Direct debit kinds (HKDMB, HKBMB) ask for the direct debit descriptor; all other
+			// kinds use the credit transfer one.
+			if(kennung.StartsWith("HKD") || kennung == "HKBMB")
 			{
 				paindesc = bpd.PainDescriptor.GetNewestLast;
 			}

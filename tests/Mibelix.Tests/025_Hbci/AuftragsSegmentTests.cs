@@ -156,6 +156,14 @@ namespace Mibelix.Tests
             Assert.EndsWith("+3'", Standardsegment(LadeBpd("HIEKAS:10:5:3+1+1+0+J:J:12:1:3'"), "HKEKA", d => { }));
         }
 
+        // Der Bestand terminierter Sammellastschriften (HKDMB) fragt nach dem Lastschrift-Format (pain.008).
+        [Fact]
+        public void Hkdmb_BestandMitLastschriftDeskriptor()
+        {
+            MibelixBPD bpd = LadeBpd("HISPAS:4:1:3+1+1+0+J:N:N:" + URN + "pain.001.001.09:" + URN + "pain.008.001.08'");
+            Assert.Contains("pain.008.001.08", Standardsegment(bpd, "HKDMB", d => { }));
+        }
+
         private class TestDialog : MibelixDialogBase
         {
             public TestDialog(MibelixZugang zugang) : base(MibelixDialogTyp.None, zugang, false) { }
