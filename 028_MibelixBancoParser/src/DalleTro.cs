@@ -87,7 +87,7 @@ namespace Mibelix.Banco.Parser
                 }
                 catch (Exception)
                 {
-
+                    return false;
                 }
                 return true;
             }

@@ -48,5 +48,12 @@ namespace Mibelix.Tests
             Assert.Equal("Kd 4711 RE-2024-0042", d.Referenz);
             Assert.Equal("RE-2024-0042", d.VWZ);
         }
+
+        // Eine abgeschnittene 1.0-Datei gilt nicht als gelesen.
+        [Fact]
+        public void ZugferdVersion1_KaputtesXml_KeineZahlDaten()
+        {
+            Assert.Null(new Mibelix.Banco.Parser.DalleTro(V1.Substring(0, 200), 1).ZahlDaten);
+        }
     }
 }
