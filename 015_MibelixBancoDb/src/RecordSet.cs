@@ -202,7 +202,7 @@ namespace Mibelix.Banco.Db
             {
                 try
                 {
-                    if (bCommit && dbType != eDBType.SQL_Server) dt.AcceptChanges();
+                    if (bCommit && dbType != eDBType.SQL_Server) Update();
                     dt.DefaultView[mPos].Row.Delete();
                     if (bCommit)
                     {

@@ -117,6 +117,24 @@ namespace Mibelix.Tests
             Assert.Equal("Wasser", rs.GetValue("Name"));
         }
 
+        // Delete with commit first writes the edits and rows not yet updated.
+        [Fact]
+        public void RecordSet_DeleteWritesPendingChanges()
+        {
+            mDb.Execute("insert into Kostenstellen (Name) values ('Miete')");
+            mDb.Execute("insert into Kostenstellen (Name) values ('Strom')");
+            RecordSet rs = Load("Select * from Kostenstellen order by ID");
+            rs.SetValue("Name", "Wasser");
+            rs.AddNew("ID", "Kostenstellen");
+            rs.SetValue("Name", "Gas");
+            rs.Delete(1);
+            rs = Load("Select * from Kostenstellen order by ID");
+            Assert.Equal(2, rs.RecordCount);
+            Assert.Equal("Wasser", rs.GetValue("Name"));
+            rs.MoveNext();
+            Assert.Equal("Gas", rs.GetValue("Name"));
+        }
+
         [Fact]
         public void RecordSet_SelectCount_KeepsOpenData()
         {
