@@ -1911,8 +1911,7 @@ namespace Mibelix.Banco.Parser
                     Count++;
                 }
                 // Rows are only sent to the database here, after the loop, and committed together.
-                // An exception before this point writes nothing, and Count then reports rows that
-                // were not stored.
+                // An exception before the commit rolls the rows back, so Count is then reset to 0.
                 rsUms.Update();
                 rsEx.Update();
                 m_DB.CommitTrans();
@@ -1922,6 +1921,7 @@ namespace Mibelix.Banco.Parser
             {
                 if (TransOffen)
                     m_DB.RollbackTrans();
+                Count = 0;
                 Logger.WriteLog("Parser: UmsWriteDb " + ex.ToString(), false);
                 MessageBox.Show("Ein Fehler ist aufgetreten:\r\n" + ex.ToString(),
                         "Parser: UmsWriteDb ", MessageBoxButton.OK, MessageBoxImage.Error);
