@@ -41,14 +41,16 @@ namespace Mibelix.Banco.Controls
         DependencyProperty.Register("Zeitraumwaehlen", typeof(bool), typeof(MibelixBereich));
 
         /// <summary>
-        /// Changing Modus rebuilds the whole context menu, because which entries appear (alle,
-        /// extra months, Zeitraum, year count) depends on the mode.
+        /// Changing Modus resets CurrentMonth to the mode's default and rebuilds the whole context
+        /// menu, because which entries appear (alle, extra months, Zeitraum, year count) depends on
+        /// the mode.
         /// </summary>
         private static void OnModusChangedEvent(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             try
             {
                 MibelixBereich x = obj as MibelixBereich;
+                x.bCurrentMonth = x.Modus != eModus.Auswertung;
                 x.Init();
             }
             catch
@@ -84,8 +86,8 @@ namespace Mibelix.Banco.Controls
                 // here unless a style sets Modus first. The setter already runs SetNewBereich and
                 // can raise SelectionChanged before Init has built any menu.
                 CurrentMonth = Modus != eModus.Auswertung;
-                // Builds the menu for the default mode. A later Modus assignment rebuilds it
-                // through OnModusChangedEvent.
+                // Builds the menu for the default mode. A later Modus assignment sets CurrentMonth
+                // again and rebuilds the menu through OnModusChangedEvent.
                 Init();
             }
             catch (Exception ex)
@@ -95,7 +97,8 @@ namespace Mibelix.Banco.Controls
         }
         /// <summary>
         /// This overload never calls Init, so the context menu exists only after Modus is set to a
-        /// value different from its default.
+        /// value different from its default. That assignment also replaces bCurrentMonth with the
+        /// mode's default.
         /// </summary>
         public MibelixBereich(bool bCurrentMonth)
         {
