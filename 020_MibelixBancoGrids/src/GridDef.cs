@@ -135,8 +135,8 @@ namespace Mibelix.Banco.Grids
             _rowNumber = 0;
 
             // These events are static on RowDef. Each GridDef constructed adds its handlers, and
-            // this class never detaches them, so the handlers of every instance run for rows of
-            // any grid.
+            // they stay until DetachRowEvents, which the grid calls when it replaces this GridDef;
+            // until then the handlers of every instance run for rows of any grid.
             RowDef.RowExpanding += new System.Action<RowDef>(RowDef_RowExpanding);
             RowDef.RowCollapsing += new System.Action<RowDef>(RowDef_RowCollapsing);
             RowDef.RowSelected += new System.Action<RowDef>(RowDef_RowSelected);
@@ -163,6 +163,18 @@ namespace Mibelix.Banco.Grids
                         break;
                     }
             }
+        }
+
+        /// <summary>
+        /// Removes the handlers that Init added to the static RowDef events, so a GridDef that a
+        /// grid no longer shows is released and no longer runs for other grids' rows.
+        /// </summary>
+        public void DetachRowEvents()
+        {
+            RowDef.RowExpanding -= RowDef_RowExpanding;
+            RowDef.RowCollapsing -= RowDef_RowCollapsing;
+            RowDef.RowSelected -= RowDef_RowSelected;
+            RowDef.RowChanged -= RowDef_RowChanged;
         }
 
         void RowDef_RowExpanding(RowDef row)

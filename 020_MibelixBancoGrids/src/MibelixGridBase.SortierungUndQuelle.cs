@@ -443,6 +443,9 @@ namespace Mibelix.Banco.Grids
         
         public void SetHierarchieItemSource()
         {
+            // Every branch below builds a new GridDef, so the current one is detached first.
+            if (mGridDef != null)
+                mGridDef.DetachRowEvents();
             // A visible details area with one row means only the info row is there, so that row is
             // shown merged with a "no data" text.
             if (mGrid.RowDetailsVisibilityMode == DataGridRowDetailsVisibilityMode.Visible && mTable.Rows.Count == 1)
