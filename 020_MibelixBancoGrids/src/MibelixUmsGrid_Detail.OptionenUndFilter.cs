@@ -491,6 +491,9 @@ namespace Mibelix.Banco.Grids
 
     #region Grid functions
 
+    // Set once the class handlers on MibelixUmsDetails are registered; they cannot be removed.
+    private static bool mbDetailsHandlers = false;
+
     private void Init()
     {
       InitializeComponent();
@@ -506,9 +509,14 @@ namespace Mibelix.Banco.Grids
       _umsaetze = (Umsaetze)this.FindResource("umsaetze");
 
       // Class handlers registered this way apply to every MibelixUmsDetails instance in the
-      // program, and passing true also catches events already marked handled.
-      EventManager.RegisterClassHandler(typeof(Mibelix.Banco.Controls.MibelixUmsDetails), PreviewMouseDownEvent, new MouseButtonEventHandler(DetailsMouseKlick), true);
-      EventManager.RegisterClassHandler(typeof(Mibelix.Banco.Controls.MibelixUmsDetails), PreviewMouseDoubleClickEvent, new MouseButtonEventHandler(DetailsMouseDoubleKlick), true);
+      // program, and passing true also catches events already marked handled. They are
+      // registered once and pass each event to the grid that holds the clicked details.
+      if (!mbDetailsHandlers)
+      {
+        EventManager.RegisterClassHandler(typeof(Mibelix.Banco.Controls.MibelixUmsDetails), PreviewMouseDownEvent, new MouseButtonEventHandler((s, e) => ((DependencyObject)s).TryFindParent<MibelixUmsGrid_Detail>()?.DetailsMouseKlick(s, e)), true);
+        EventManager.RegisterClassHandler(typeof(Mibelix.Banco.Controls.MibelixUmsDetails), PreviewMouseDoubleClickEvent, new MouseButtonEventHandler((s, e) => ((DependencyObject)s).TryFindParent<MibelixUmsGrid_Detail>()?.DetailsMouseDoubleKlick(s, e)), true);
+        mbDetailsHandlers = true;
+      }
 
       Serialiser = Option.BralaLia.Serializer;
 
