@@ -351,9 +351,10 @@ namespace Mibelix.Banco.Grids
                 List<GridColumn> gcl = lColumns.OrderBy(si => si.Index).ToList();
                 lColumns = gcl;
 
-                // This adds Exop_Ums to the layout grid on every call, so SetColumns runs once per
-                // new key.
-                grd.Children.Add(Exop_Ums);
+                // Exop_Ums is added to the layout grid only when it is set and not placed yet: this
+                // grid does not create it, and a later key must not add it a second time.
+                if (Exop_Ums != null && Exop_Ums.Parent == null)
+                    grd.Children.Add(Exop_Ums);
                 mCol = null;
 
                 foreach (GridColumn gc in lColumns)
