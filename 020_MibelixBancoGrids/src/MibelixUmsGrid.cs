@@ -294,9 +294,9 @@ namespace Mibelix.Banco.Grids
                     rs.MoveNext();
                 }
 
-                // Grid sources, sorting and the category tree are only set up when at least one
-                // row was added; an empty recordset leaves the previous tree and mKatCol
-                // unchanged.
+                // Sorting and the category tree are only set up when at least one row was added;
+                // an empty recordset leaves the previous tree and mKatCol unchanged, but still
+                // rebuilds the grid source, which then shows the info row instead of the old rows.
                 if (iRow > 0)
                 {
                     SetItemSource(false);
@@ -317,6 +317,8 @@ namespace Mibelix.Banco.Grids
                         }
                     }
                 }
+                else
+                    SetItemSource(false);
             }
             catch(Exception ex)
             {
