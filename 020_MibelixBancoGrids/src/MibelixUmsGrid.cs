@@ -588,7 +588,8 @@ namespace Mibelix.Banco.Grids
             {
                 RowDef rdefNext;
                 bool bExpanded = false;
-                // A null IsExpanded counts as collapsed, which selects just the row itself.
+                // A null IsExpanded counts as collapsed, which selects just the row itself, so the
+                // range is that one row.
                 if (rdef.IsExpanded != null)
                     bExpanded = (bool)rdef.IsExpanded;
                 if (rdef.Parent == null)
@@ -611,6 +612,8 @@ namespace Mibelix.Banco.Grids
                     }
                     else
                     {
+                        mSelFrom = rdef.RowNumber;
+                        mSelTo = mSelFrom + 1;
                         rdef.IsSelected = true;
                         var item = aGrid.Items[mRow];
                         DataGridRow DataGridRowSelected = (DataGridRow)aGrid.ItemContainerGenerator.ContainerFromItem(item);
