@@ -598,8 +598,9 @@ namespace Mibelix.Banco.Grids
                     {
                         mRow = rdef.RowNumber;
                         mSelFrom = mRow;
-                        // If no later main row exists, mSelTo keeps its old value, so the last
-                        // group in the grid gets no new end index.
+                        // If no later main row exists, the last group ends with the grid's last
+                        // row.
+                        mSelTo = aGrid.Items.Count;
                         for (int i = mRow + 1; i < Rows; i++)
                         {
                             rdefNext = (RowDef)aGrid.Items[i];
@@ -626,8 +627,10 @@ namespace Mibelix.Banco.Grids
                 else //Select Kinder
                 {
                     mRow = rdef.RowNumber;
-                    // A child row searches forward for the next main row to set the end, then
-                    // backward for its own main row to set the start.
+                    // A child row searches forward for the next main row to set the end (the
+                    // grid's end in the last group), then backward for its own main row to set
+                    // the start.
+                    mSelTo = aGrid.Items.Count;
                     for (int i = mRow; i < Rows; i++)
                     {
                         rdefNext = (RowDef)aGrid.Items[i];
