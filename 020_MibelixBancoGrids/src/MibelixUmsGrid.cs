@@ -613,7 +613,8 @@ namespace Mibelix.Banco.Grids
                     }
                     else
                     {
-                        mSelFrom = rdef.RowNumber;
+                        mRow = rdef.RowNumber;
+                        mSelFrom = mRow;
                         mSelTo = mSelFrom + 1;
                         rdef.IsSelected = true;
                         var item = aGrid.Items[mRow];
