@@ -552,12 +552,12 @@ namespace Mibelix.Banco.Export
         {
             int j = 0;
             int iAnz = 0;
+            StreamWriter sw = null;
             try
             {
                 rs.MoveFirst();
                 if ((iAnz = rs.RecordCount) == 0) return;
 
-                StreamWriter sw = null;
                 if (!Global.gbClipboard)
                 {
                     // Same file rule as CSV: a new file for the first account or per-account
@@ -697,6 +697,7 @@ namespace Mibelix.Banco.Export
             }
             catch (Exception e)
             {
+                if (sw != null) sw.Close();
                 CheckFileOpen(e, Global.gDateiname, "Umsätze exportieren");
             }
         }
