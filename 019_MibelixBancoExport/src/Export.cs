@@ -1383,7 +1383,7 @@ namespace Mibelix.Banco.Export
                     // Dates are written in the current culture's short date format, so the output
                     // depends on the machine's regional settings.
                     sOut = sOut + "\"" + MibelixProcs.ConvHbci2Date(rs.GetValue("Buchungsdatum")).ToShortDateString() + "\"" + sDQ;
-                    sOut = sOut + "\"" + MibelixProcs.ConvHbci2Date(rs.GetValue("Wertstellungsdatum")).ToShortDateString() + "\"" + sDQ;
+                    sOut = sOut + "\"" + (string.IsNullOrEmpty(rs.GetValue("Wertstellungsdatum")) ? "" : MibelixProcs.ConvHbci2Date(rs.GetValue("Wertstellungsdatum")).ToShortDateString()) + "\"" + sDQ;
                     sOut = sOut + "\"" + rs.GetValue("Betrag") + "\"" + sDQ;
                     sOut = sOut + "\"" + (sPNames.Count() > 0 ? sPNames[0] : "") + "\"" + sDQ;
                     sOut = sOut + "\"" + (sPNames.Count() > 1 ? sPNames[1] : "") + "\"" + sDQ;
